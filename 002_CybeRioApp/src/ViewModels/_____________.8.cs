@@ -1,0 +1,6 @@
+using System;
+using CybeRio.Core;
+
+namespace CybeRio.App.ViewModels;
+
+public sealed record ОписаниеЧисла(ТипСтатьи Вид, Guid? СтатьяИд);

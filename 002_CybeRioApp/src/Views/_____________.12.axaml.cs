@@ -1,0 +1,7 @@
+using Avalonia.Controls;
+
+namespace CybeRio.App.Views;
+
+public partial class ПанельПроекта : UserControl
+{
+}

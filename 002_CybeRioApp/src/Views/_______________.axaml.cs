@@ -1,0 +1,188 @@
+using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
+using Avalonia.Input;
+using Avalonia.Interactivity;
+using Avalonia.Media;
+using FluentAvalonia.UI.Controls;
+using CybeRio.App.ViewModels;
+using CybeRio.Core;
+
+namespace CybeRio.App.Views;
+
+public partial class РазделКалендаря : UserControl
+{
+    private async void ЗаписатьДеньКлик(object? отправитель, RoutedEventArgs e)
+    {
+        // The menu item's Tag picks the action. The day comes from the cell whose menu was opened.
+        if (отправитель is not MenuItem { Tag: string вид } || _деньМеню is not { } день || Модель is not { } модель)
+            return;
+        // Дата — тот самый день ячейки.
+        var дата = день.Дата;
+        switch (вид)
+        {
+            case "правило":
+                await модель.НовоеСДня(дата);
+                break;
+            case "срок":
+                if (TopLevel.GetTopLevel(this)?.DataContext is ГлавнаяМодель главная)
+                {
+                    await РазделСроков.Карточка(главная.Сроки, null, null, this, null, null, null, дата);
+                    // The list is re-read whatever the card returns. If the window's DataContext
+                    // is not ГлавнаяМодель, the menu item does nothing.
+                    модель.Перечитать();
+                }
+                break;
+            case "напоминание":
+                if (await ДиалогНапоминанияПлатежа.Показать(модель.СоздатьКонтекст, null, дата))
+                    модель.Перечитать();
+                break;
+            case "лента":
+                модель.ОткрытьДень(день);
+                break;
+            case "расход":
+            case "доход":
+                var вводАрендыИлиСнятия = await БыстраяЗапись.Открыть(
+                    this,
+                    вид == "доход" ? ВидОперации.Доход : ВидОперации.Расход,
+                    null,
+                    null,
+                    в => в.Когда = new DateTimeOffset(дата.ToDateTime(TimeOnly.MinValue)));
+                if (вводАрендыИлиСнятия is not null)
+                    модель.Перечитать();
+                break;
+        }
+    }
+
+    private async void КарточкаПоля_Открыта(object? отправитель, EventArgs e)
+    {
+        if (Модель is null)
+            return;
+        // If the open card cannot be released, stop before asking for a name.
+        if (!await ОтпуститьКарточку())
+            return;
+        var поле = new TextBox
+        {
+            Text = string.Empty,
+            PlaceholderText = "Аренда, Подписка, Зарплата",
+            Width = 320,
+            HorizontalAlignment = Avalonia.Layout.HorizontalAlignment.Left,
+        };
+        var диалог = new FAContentDialog
+        {
+            Title = "Новое правило",
+            Content = new StackPanel
+            {
+                Spacing = 10,
+                Children =
+                {
+                    new TextBlock { Text = "Как назвать? Потом в карточке справа — что заводить и когда.", TextWrapping = TextWrapping.Wrap, MaxWidth = 400 },
+                    поле,
+                },
+            },
+            PrimaryButtonText = "Дальше",
+            CloseButtonText = "Отмена",
+            DefaultButton = FAContentDialogButton.Primary,
+        };
+        диалог.Opened += (_, _) => поле.Focus();
+        if ((await диалог.ShowAsync()) != FAContentDialogResult.Primary)
+            return;
+        // A null Text is passed as an empty string.
+        Модель.НовоеПослеОтвета(поле.Text ?? string.Empty);
+        ВыставитьКарточку();
+        Вспыхнуть();
+    }
+
+    private async void ИсполнитьСтроку_Нажато(object? отправитель, RoutedEventArgs e)
+    {
+        if (отправитель is not Button { Tag: СтрокаКалендаря строка } || Модель is not { } модель)
+            return;
+        // Rows without a Срок are ignored.
+        if (строка.Срок is not null)
+        {
+            var сегодня = await ПроведениеБудущей.Спросить(this, строка.Срок.Дата, строка.Название);
+            if (сегодня is null)
+                return;
+            // A null answer cancels. True carries out the item as of today; false passes no date
+            // to Провести.
+            var дата = сегодня == true ? (DateOnly?)DateOnly.FromDateTime(DateTime.Today) : null;
+            // Уточняющие привычки сначала просят фактическую сумму.
+            IReadOnlyList<long>? суммы = null;
+            // Only a varying amount outside a scenario that is tied to an operation asks for the
+            // sum; in every other case суммы stays null.
+            if (строка.Уточняется && !строка.Сценарий && строка.Срок?.ОперацияИд is { } опИд)
+            {
+                // The context is disposed when this block ends, so it covers only the amount
+                // prompt and not Провести.
+                using var контекст = модель.СоздатьКонтекст();
+                суммы = await УточнениеСуммы.Спросить(контекст, опИд, строка.Название);
+                // Cancelling the amount prompt abandons the whole execution.
+                if (суммы is null)
+                    return;
+            }
+            Пожаловаться(модель.Провести(строка, суммы, дата));
+        }
+    }
+
+    private async void ДеньЛента_Нажато(object? sender, RoutedEventArgs e)
+    {
+        if (sender is not Button { Tag: ДеньСетки день } || Модель is not { } модель)
+            return;
+        // A fixed ru-RU culture keeps the month name Russian regardless of the system culture.
+        var когда = день.Дата.ToString("d MMMM yyyy", System.Globalization.CultureInfo.GetCultureInfo("ru-RU"));
+        if (!await РазделСроков.Спросить("Записи дня", $"Перейти в реестр и показать записи за {когда}? Вернуться — «Календарь» на рельсе слева.", "Перейти"))
+            return;
+        модель.ОткрытьДень(день);
+    }
+
+    private async void РельсоКалендаря_ЕщёНажато(object? отправитель, RoutedEventArgs e)
+    {
+        if (отправитель is not Button { Tag: Guid id } || Модель is not { } модель)
+            return;
+        if (await ДиалогНапоминанияПлатежа.Показать(модель.СоздатьКонтекст, id))
+            модель.Перечитать();
+    }
+
+    private static async Task<string?> СпроситьСумму(long прошлая, int знаков, string название, string единица)
+    {
+        var поле = new TextBox
+        {
+            Text = Деньги.ДляПравки(прошлая, знаков),
+            Width = 200,
+            HorizontalAlignment = Avalonia.Layout.HorizontalAlignment.Left,
+            FontFamily = new FontFamily("Cascadia Mono, Consolas, monospace"),
+        };
+        var диалог = new FAContentDialog
+        {
+            Title = "Сколько на этот раз?",
+            Content = new StackPanel
+            {
+                Spacing = 10,
+                Children =
+                {
+                    new TextBlock { Text = "«" + название + "»: сумма уточняется каждый раз. Подставлена прошлая — поправьте, если пришло иначе.", TextWrapping = TextWrapping.Wrap, MaxWidth = 400 },
+                    new StackPanel
+                    {
+                        Orientation = Avalonia.Layout.Orientation.Horizontal,
+                        Spacing = 8,
+                        Children =
+                        {
+                            поле,
+                            new TextBlock { Text = единица, VerticalAlignment = Avalonia.Layout.VerticalAlignment.Center },
+                        },
+                    },
+                },
+            },
+            PrimaryButtonText = "Подтвердить",
+            CloseButtonText = "Отмена",
+            DefaultButton = FAContentDialogButton.Primary,
+        };
+        // Selecting the prefilled previous amount lets typing replace it outright.
+        диалог.Opened += (_, _) =>
+        {
+            поле.Focus();
+            поле.SelectAll();
+        };
+        // Returns the raw text without parsing it, or null when cancelled.
+        return (await диалог.ShowAsync()) == FAContentDialogResult.Primary ? поле.Text : null;
+    }
+}

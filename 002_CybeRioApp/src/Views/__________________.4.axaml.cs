@@ -1,0 +1,6 @@
+using Avalonia.Controls;
+
+namespace CybeRio.App.Views;
+
+public partial class РазделСправочников : UserControl {
+}

@@ -1,0 +1,2434 @@
+#pragma warning disable CS1591
+
+using System;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+
+namespace CybeRio.Data.Migrations
+{
+    [DbContext(typeof(КонтекстБазы))]
+    [Migration("20261003082748_ВидМашины")]
+    partial class ВидМашины
+    {
+        /// <inheritdoc />
+        protected override void BuildTargetModel(ModelBuilder modelBuilder)
+        {
+#pragma warning disable 612, 618
+            modelBuilder
+                .HasAnnotation("ProductVersion", "10.0.11");
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.АватарУчастника", b =>
+                {
+                    b.Property<Guid>("Ид")
+                        .HasColumnType("TEXT");
+
+                    b.Property<byte[]>("Данные")
+                        .IsRequired()
+                        .HasColumnType("BLOB");
+
+                    b.Property<string>("ТипСодержимого")
+                        .HasColumnType("TEXT");
+
+                    b.HasKey("Ид");
+
+                    b.ToTable("АватарыУчастников", (string)null);
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.Вложение", b =>
+                {
+                    b.Property<Guid>("Ид")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("ИмяФайла")
+                        .IsRequired()
+                        .HasMaxLength(260)
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid?>("ОперацияИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid?>("ПроектИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<long>("Размер")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<DateTime>("РевизияUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime>("СозданоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid?>("СчётИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("ТипСодержимого")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime?>("УдаленоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid>("УстройствоИд")
+                        .HasColumnType("TEXT");
+
+                    b.HasKey("Ид");
+
+                    b.HasIndex("ОперацияИд");
+
+                    b.HasIndex("ПроектИд");
+
+                    b.HasIndex("РевизияUtc");
+
+                    b.HasIndex("СчётИд");
+
+                    b.ToTable("Вложения", (string)null);
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.ВложениеДанные", b =>
+                {
+                    b.Property<Guid>("Ид")
+                        .HasColumnType("TEXT");
+
+                    b.Property<byte[]>("Данные")
+                        .IsRequired()
+                        .HasColumnType("BLOB");
+
+                    b.HasKey("Ид");
+
+                    b.ToTable("ВложенияДанные", (string)null);
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.ВопросСценария", b =>
+                {
+                    b.Property<Guid>("Ид")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("Ключ")
+                        .IsRequired()
+                        .HasMaxLength(60)
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("Подпись")
+                        .IsRequired()
+                        .HasMaxLength(200)
+                        .HasColumnType("TEXT");
+
+                    b.Property<int>("Порядок")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<DateTime>("РевизияUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime>("СозданоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid>("СценарийИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime?>("УдаленоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("Умолчание")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid>("УстройствоИд")
+                        .HasColumnType("TEXT");
+
+                    b.HasKey("Ид");
+
+                    b.HasIndex("РевизияUtc");
+
+                    b.HasIndex("СценарийИд");
+
+                    b.ToTable("ВопросыСценариев", (string)null);
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.ДвижениеПоСчёту", b =>
+                {
+                    b.Property<Guid>("Ид")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid>("ЕдиницаИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid>("ОперацияИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime>("РевизияUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime>("СозданоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<long>("Сумма")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<Guid>("СчётИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime?>("УдаленоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid>("УстройствоИд")
+                        .HasColumnType("TEXT");
+
+                    b.HasKey("Ид");
+
+                    b.HasIndex("ОперацияИд");
+
+                    b.HasIndex("РевизияUtc");
+
+                    b.HasIndex("СчётИд", "ОперацияИд");
+
+                    b.ToTable("ДвиженияПоСчетам", (string)null);
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.ДвижениеТовара", b =>
+                {
+                    b.Property<Guid>("Ид")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("TEXT");
+
+                    b.Property<int>("Вид")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<DateOnly>("Дата")
+                        .HasColumnType("TEXT");
+
+                    b.Property<decimal>("Количество")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid?>("МестоВИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid?>("МестоИзИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("Причина")
+                        .HasMaxLength(200)
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime>("РевизияUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime>("СозданоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid>("ТоварИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime?>("УдаленоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid>("УстройствоИд")
+                        .HasColumnType("TEXT");
+
+                    b.HasKey("Ид");
+
+                    b.HasIndex("Дата");
+
+                    b.HasIndex("МестоВИд");
+
+                    b.HasIndex("МестоИзИд");
+
+                    b.HasIndex("РевизияUtc");
+
+                    b.HasIndex("ТоварИд");
+
+                    b.ToTable("ДвиженияТовара", (string)null);
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.ЕдиницаИзмерения", b =>
+                {
+                    b.Property<Guid>("Ид")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("TEXT");
+
+                    b.Property<bool>("Архивная")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<int>("ЗнаковПослеЗапятой")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<string>("Название")
+                        .IsRequired()
+                        .HasMaxLength(120)
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("Обозначение")
+                        .IsRequired()
+                        .HasMaxLength(16)
+                        .HasColumnType("TEXT");
+
+                    b.Property<int>("Порядок")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<DateTime>("РевизияUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime>("СозданоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime?>("УдаленоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid>("УстройствоИд")
+                        .HasColumnType("TEXT");
+
+                    b.HasKey("Ид");
+
+                    b.HasIndex("РевизияUtc");
+
+                    b.ToTable("ЕдиницыИзмерения", (string)null);
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.ЕдиницаУчёта", b =>
+                {
+                    b.Property<Guid>("Ид")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("TEXT");
+
+                    b.Property<bool>("Архивная")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<bool>("Базовая")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<int>("Вид")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<int>("ЗнаковПослеЗапятой")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<string>("Код")
+                        .IsRequired()
+                        .HasMaxLength(16)
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("Название")
+                        .IsRequired()
+                        .HasMaxLength(120)
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime>("РевизияUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("Символ")
+                        .IsRequired()
+                        .HasMaxLength(8)
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime>("СозданоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime?>("УдаленоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid>("УстройствоИд")
+                        .HasColumnType("TEXT");
+
+                    b.HasKey("Ид");
+
+                    b.HasIndex("Код")
+                        .IsUnique();
+
+                    b.HasIndex("РевизияUtc");
+
+                    b.ToTable("ЕдиницыУчёта", (string)null);
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.ЗаписьЖурнала", b =>
+                {
+                    b.Property<long>("Номер")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("INTEGER");
+
+                    b.Property<int>("Действие")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<Guid>("ЗаписьИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime>("РевизияUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("Таблица")
+                        .IsRequired()
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid>("УстройствоИд")
+                        .HasColumnType("TEXT");
+
+                    b.HasKey("Номер");
+
+                    b.HasIndex("РевизияUtc");
+
+                    b.HasIndex("Таблица", "ЗаписьИд");
+
+                    b.ToTable("ЖурналИзменений", (string)null);
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.ЗапускСценария", b =>
+                {
+                    b.Property<Guid>("Ид")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid>("ГруппаИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateOnly>("Дата")
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("Ответы")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime>("РевизияUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime>("СозданоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid>("СценарийИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime?>("УдаленоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid>("УстройствоИд")
+                        .HasColumnType("TEXT");
+
+                    b.HasKey("Ид");
+
+                    b.HasIndex("ГруппаИд");
+
+                    b.HasIndex("РевизияUtc");
+
+                    b.HasIndex("СценарийИд");
+
+                    b.ToTable("ЗапускиСценариев", (string)null);
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.КартинкаМашины", b =>
+                {
+                    b.Property<Guid>("Ид")
+                        .HasColumnType("TEXT");
+
+                    b.Property<byte[]>("Данные")
+                        .IsRequired()
+                        .HasColumnType("BLOB");
+
+                    b.Property<string>("ТипСодержимого")
+                        .HasColumnType("TEXT");
+
+                    b.HasKey("Ид");
+
+                    b.ToTable("КартинкиМашин", (string)null);
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.КартинкаМеста", b =>
+                {
+                    b.Property<Guid>("Ид")
+                        .HasColumnType("TEXT");
+
+                    b.Property<byte[]>("Данные")
+                        .IsRequired()
+                        .HasColumnType("BLOB");
+
+                    b.Property<string>("ТипСодержимого")
+                        .HasColumnType("TEXT");
+
+                    b.HasKey("Ид");
+
+                    b.ToTable("КартинкиМест", (string)null);
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.КартинкаТовара", b =>
+                {
+                    b.Property<Guid>("Ид")
+                        .HasColumnType("TEXT");
+
+                    b.Property<byte[]>("Данные")
+                        .IsRequired()
+                        .HasColumnType("BLOB");
+
+                    b.Property<string>("ТипСодержимого")
+                        .HasColumnType("TEXT");
+
+                    b.HasKey("Ид");
+
+                    b.ToTable("КартинкиТоваров", (string)null);
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.Контакт", b =>
+                {
+                    b.Property<Guid>("Ид")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("TEXT");
+
+                    b.Property<bool>("Архивный")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<int>("Вид")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<string>("Значок")
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("Название")
+                        .IsRequired()
+                        .HasMaxLength(200)
+                        .HasColumnType("TEXT");
+
+                    b.Property<int>("Порядок")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<string>("Примечание")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime>("РевизияUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime>("СозданоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime?>("УдаленоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid>("УстройствоИд")
+                        .HasColumnType("TEXT");
+
+                    b.HasKey("Ид");
+
+                    b.HasIndex("Название");
+
+                    b.HasIndex("РевизияUtc");
+
+                    b.ToTable("Контакты", (string)null);
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.Магазин", b =>
+                {
+                    b.Property<Guid>("Ид")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("TEXT");
+
+                    b.Property<bool>("Архивный")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<string>("Значок")
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("Название")
+                        .IsRequired()
+                        .HasMaxLength(200)
+                        .HasColumnType("TEXT");
+
+                    b.Property<int>("Порядок")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<string>("Примечание")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime>("РевизияUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime>("СозданоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime?>("УдаленоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid>("УстройствоИд")
+                        .HasColumnType("TEXT");
+
+                    b.HasKey("Ид");
+
+                    b.HasIndex("Название");
+
+                    b.HasIndex("РевизияUtc");
+
+                    b.ToTable("Магазины", (string)null);
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.Машина", b =>
+                {
+                    b.Property<Guid>("Ид")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("TEXT");
+
+                    b.Property<bool>("Архивная")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<string>("Госномер")
+                        .HasMaxLength(20)
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("Кузов")
+                        .HasMaxLength(40)
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("Название")
+                        .IsRequired()
+                        .HasMaxLength(200)
+                        .HasColumnType("TEXT");
+
+                    b.Property<int>("Порядок")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<string>("Примечание")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid?>("ПроектИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime>("РевизияUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime>("СозданоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid?>("СчётИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime?>("УдаленоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid>("УстройствоИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("Цвет")
+                        .HasMaxLength(20)
+                        .HasColumnType("TEXT");
+
+                    b.HasKey("Ид");
+
+                    b.HasIndex("ПроектИд");
+
+                    b.HasIndex("РевизияUtc");
+
+                    b.HasIndex("СчётИд");
+
+                    b.ToTable("Машины", (string)null);
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.МестоТовара", b =>
+                {
+                    b.Property<Guid>("Ид")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("TEXT");
+
+                    b.Property<bool>("Архивное")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<string>("Значок")
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("Название")
+                        .IsRequired()
+                        .HasMaxLength(200)
+                        .HasColumnType("TEXT");
+
+                    b.Property<int>("Порядок")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<DateTime>("РевизияUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime>("СозданоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime?>("УдаленоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid>("УстройствоИд")
+                        .HasColumnType("TEXT");
+
+                    b.HasKey("Ид");
+
+                    b.HasIndex("РевизияUtc");
+
+                    b.ToTable("МестаТовара", (string)null);
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.Мета", b =>
+                {
+                    b.Property<string>("Ключ")
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("Значение")
+                        .HasColumnType("TEXT");
+
+                    b.HasKey("Ключ");
+
+                    b.ToTable("Мета", (string)null);
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.Настройка", b =>
+                {
+                    b.Property<string>("Ключ")
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("Значение")
+                        .HasColumnType("TEXT");
+
+                    b.HasKey("Ключ");
+
+                    b.ToTable("Настройки", (string)null);
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.Операция", b =>
+                {
+                    b.Property<Guid>("Ид")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("TEXT");
+
+                    b.Property<int>("Вид")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<TimeOnly?>("Время")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid?>("ГруппаИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateOnly>("Дата")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateOnly?>("ДатаПовторения")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid?>("КонтактИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid?>("МагазинИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid?>("ОбщаяСтатьяИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("ОтпечатокИмпорта")
+                        .HasMaxLength(64)
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("ОтпечатокЧека")
+                        .HasMaxLength(64)
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid?>("ПовторениеИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<bool>("Подтверждена")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<int>("ПорядокВДне")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<string>("Примечание")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid?>("ПроектИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime>("РевизияUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime>("СозданоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime?>("УдаленоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid>("УстройствоИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid?>("УчастникИд")
+                        .HasColumnType("TEXT");
+
+                    b.HasKey("Ид");
+
+                    b.HasIndex("ГруппаИд");
+
+                    b.HasIndex("Дата");
+
+                    b.HasIndex("КонтактИд");
+
+                    b.HasIndex("МагазинИд");
+
+                    b.HasIndex("ОбщаяСтатьяИд");
+
+                    b.HasIndex("ОтпечатокИмпорта");
+
+                    b.HasIndex("ОтпечатокЧека");
+
+                    b.HasIndex("ПроектИд");
+
+                    b.HasIndex("РевизияUtc");
+
+                    b.HasIndex("УчастникИд");
+
+                    b.HasIndex("ПовторениеИд", "ДатаПовторения");
+
+                    b.ToTable("Операции", (string)null);
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.ОтметкаСрока", b =>
+                {
+                    b.Property<Guid>("Ид")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateOnly?>("БылоДо")
+                        .HasColumnType("TEXT");
+
+                    b.Property<long?>("БылоКм")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<DateOnly>("Дата")
+                        .HasColumnType("TEXT");
+
+                    b.Property<long?>("Км")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<string>("Примечание")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime>("РевизияUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime>("СозданоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid>("СрокИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateOnly?>("СталоДо")
+                        .HasColumnType("TEXT");
+
+                    b.Property<long?>("СталоКм")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<DateTime?>("УдаленоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid>("УстройствоИд")
+                        .HasColumnType("TEXT");
+
+                    b.HasKey("Ид");
+
+                    b.HasIndex("РевизияUtc");
+
+                    b.HasIndex("СрокИд", "Дата");
+
+                    b.ToTable("ОтметкиСроков", (string)null);
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.ПамятьИмпорта", b =>
+                {
+                    b.Property<Guid>("Ид")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("Ключ")
+                        .IsRequired()
+                        .HasMaxLength(300)
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime>("РевизияUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime>("СозданоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid>("СтатьяИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime?>("УдаленоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid>("УстройствоИд")
+                        .HasColumnType("TEXT");
+
+                    b.HasKey("Ид");
+
+                    b.HasIndex("Ключ");
+
+                    b.HasIndex("РевизияUtc");
+
+                    b.HasIndex("СтатьяИд");
+
+                    b.ToTable("ПамятьИмпорта", (string)null);
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.ПериодБюджета", b =>
+                {
+                    b.Property<Guid>("Ид")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateOnly>("ДатаПо")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateOnly>("ДатаС")
+                        .HasColumnType("TEXT");
+
+                    b.Property<bool>("Закрыт")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<string>("Название")
+                        .IsRequired()
+                        .HasMaxLength(200)
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime>("РевизияUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime>("СозданоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime?>("УдаленоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid>("УстройствоИд")
+                        .HasColumnType("TEXT");
+
+                    b.HasKey("Ид");
+
+                    b.HasIndex("РевизияUtc");
+
+                    b.ToTable("ПериодыБюджета", (string)null);
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.Повторение", b =>
+                {
+                    b.Property<Guid>("Ид")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("TEXT");
+
+                    b.Property<bool>("Активно")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<int>("Вид")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<int?>("ГоризонтСвой")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<DateOnly>("ДатаНачала")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateOnly?>("ДатаОкончания")
+                        .HasColumnType("TEXT");
+
+                    b.Property<int>("ДеньМесяца")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<int>("ДниНедели")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<DateOnly?>("ЗаведеноПо")
+                        .HasColumnType("TEXT");
+
+                    b.Property<int>("Каждые")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<Guid?>("КонтактИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid?>("МагазинИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<int>("Месяц")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<string>("Название")
+                        .IsRequired()
+                        .HasMaxLength(200)
+                        .HasColumnType("TEXT");
+
+                    b.Property<long>("НеДеньгами")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<Guid?>("ОбщаяСтатьяИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("ОтветыСценария")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateOnly?>("ПаузаДо")
+                        .HasColumnType("TEXT");
+
+                    b.Property<int>("Перенос")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<string>("Примечание")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid?>("ПроектИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("ПропущенныеДаты")
+                        .HasColumnType("TEXT");
+
+                    b.Property<int>("Расписание")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<DateTime>("РевизияUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<int?>("СколькоРаз")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<DateTime>("СозданоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("Состав")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid?>("СтавкаСчётаИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid?>("СтатьяИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<long>("Сумма")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<bool>("СуммаУточняется")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<Guid?>("СценарийИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid?>("СчётИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid?>("СчётКудаИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime?>("УдаленоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid>("УстройствоИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid?>("УчастникИд")
+                        .HasColumnType("TEXT");
+
+                    b.HasKey("Ид");
+
+                    b.HasIndex("ОбщаяСтатьяИд");
+
+                    b.HasIndex("РевизияUtc");
+
+                    b.HasIndex("СтавкаСчётаИд");
+
+                    b.HasIndex("СценарийИд");
+
+                    b.ToTable("Повторения", (string)null);
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.ПоказаниеСчётчика", b =>
+                {
+                    b.Property<Guid>("Ид")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateOnly>("Дата")
+                        .HasColumnType("TEXT");
+
+                    b.Property<bool>("Замена")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<decimal>("Значение")
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("Примечание")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime>("РевизияUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime>("СозданоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid>("СчётчикИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime?>("УдаленоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid>("УстройствоИд")
+                        .HasColumnType("TEXT");
+
+                    b.HasKey("Ид");
+
+                    b.HasIndex("РевизияUtc");
+
+                    b.HasIndex("СчётчикИд", "Дата");
+
+                    b.ToTable("ПоказанияСчётчиков", (string)null);
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.ПробегМашины", b =>
+                {
+                    b.Property<Guid>("Ид")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateOnly>("Дата")
+                        .HasColumnType("TEXT");
+
+                    b.Property<long>("Км")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<Guid>("МашинаИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("Примечание")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime>("РевизияUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime>("СозданоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime?>("УдаленоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid>("УстройствоИд")
+                        .HasColumnType("TEXT");
+
+                    b.HasKey("Ид");
+
+                    b.HasIndex("РевизияUtc");
+
+                    b.HasIndex("МашинаИд", "Дата");
+
+                    b.ToTable("ПробегМашин", (string)null);
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.Проект", b =>
+                {
+                    b.Property<Guid>("Ид")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateOnly?>("ДатаЗакрытия")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateOnly?>("ДатаНачала")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateOnly?>("ДатаОкончания")
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("Название")
+                        .IsRequired()
+                        .HasMaxLength(200)
+                        .HasColumnType("TEXT");
+
+                    b.Property<bool>("Открыт")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<int>("Порядок")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<string>("Примечание")
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("Путь")
+                        .IsRequired()
+                        .HasMaxLength(600)
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime>("РевизияUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid?>("РодительИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<long?>("Смета")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<DateTime>("СозданоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime?>("УдаленоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid>("УстройствоИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("Цвет")
+                        .HasColumnType("TEXT");
+
+                    b.HasKey("Ид");
+
+                    b.HasIndex("Путь");
+
+                    b.HasIndex("РевизияUtc");
+
+                    b.HasIndex("РодительИд");
+
+                    b.ToTable("Проекты", (string)null);
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.Сверка", b =>
+                {
+                    b.Property<Guid>("Ид")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateOnly>("Дата")
+                        .HasColumnType("TEXT");
+
+                    b.Property<long>("Остаток")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<DateTime>("РевизияUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime>("СозданоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid>("СчётИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime?>("УдаленоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid>("УстройствоИд")
+                        .HasColumnType("TEXT");
+
+                    b.HasKey("Ид");
+
+                    b.HasIndex("РевизияUtc");
+
+                    b.HasIndex("СчётИд", "Дата");
+
+                    b.ToTable("Сверки", (string)null);
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.Срок", b =>
+                {
+                    b.Property<Guid>("Ид")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("TEXT");
+
+                    b.Property<bool>("Архивный")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<int>("Вид")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<DateOnly?>("ДействуетДо")
+                        .HasColumnType("TEXT");
+
+                    b.Property<int>("ЗаДней")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<int?>("КаждыеКм")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<int?>("КаждыеМесяцев")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<Guid?>("МашинаИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("Название")
+                        .IsRequired()
+                        .HasMaxLength(200)
+                        .HasColumnType("TEXT");
+
+                    b.Property<int>("Порядок")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<string>("Примечание")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime>("РевизияUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<long?>("СледующийКм")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<DateTime>("СозданоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid?>("СтатьяИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime?>("УдаленоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid>("УстройствоИд")
+                        .HasColumnType("TEXT");
+
+                    b.HasKey("Ид");
+
+                    b.HasIndex("МашинаИд");
+
+                    b.HasIndex("РевизияUtc");
+
+                    b.HasIndex("СтатьяИд");
+
+                    b.ToTable("Сроки", (string)null);
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.Статья", b =>
+                {
+                    b.Property<Guid>("Ид")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("TEXT");
+
+                    b.Property<bool>("Архивная")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<Guid?>("ЕдиницаИзмеренияПоУмолчаниюИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid?>("ЕдиницаПоУмолчаниюИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("Значок")
+                        .HasColumnType("TEXT");
+
+                    b.Property<bool>("Избранное")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<string>("Название")
+                        .IsRequired()
+                        .HasMaxLength(200)
+                        .HasColumnType("TEXT");
+
+                    b.Property<int>("Порядок")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<int>("ПорядокИзбранного")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<string>("Путь")
+                        .IsRequired()
+                        .HasMaxLength(600)
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime>("РевизияUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid?>("РодительИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime>("СозданоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<long?>("СуммаПоУмолчанию")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<int>("Тип")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<DateTime?>("УдаленоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid>("УстройствоИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("Цвет")
+                        .HasColumnType("TEXT");
+
+                    b.HasKey("Ид");
+
+                    b.HasIndex("ЕдиницаИзмеренияПоУмолчаниюИд");
+
+                    b.HasIndex("ЕдиницаПоУмолчаниюИд");
+
+                    b.HasIndex("Путь");
+
+                    b.HasIndex("РевизияUtc");
+
+                    b.HasIndex("РодительИд");
+
+                    b.ToTable("Статьи", (string)null);
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.СтрокаБюджета", b =>
+                {
+                    b.Property<Guid>("Ид")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid>("ПериодИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<long>("ПланСумма")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<string>("Примечание")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid?>("ПроектИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<int?>("ПроцентСотых")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<DateTime>("РевизияUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime>("СозданоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid?>("СтатьяИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime?>("УдаленоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid>("УстройствоИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<bool>("ЭтоОстаток")
+                        .HasColumnType("INTEGER");
+
+                    b.HasKey("Ид");
+
+                    b.HasIndex("ПроектИд");
+
+                    b.HasIndex("РевизияUtc");
+
+                    b.HasIndex("СтатьяИд");
+
+                    b.HasIndex("ПериодИд", "ПроектИд");
+
+                    b.HasIndex("ПериодИд", "СтатьяИд");
+
+                    b.ToTable("СтрокиБюджета", (string)null);
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.СтрокаРазбиения", b =>
+                {
+                    b.Property<Guid>("Ид")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid?>("ЕдиницаИзмеренияИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<long?>("Количество")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<Guid?>("МестоИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid>("ОперацияИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<int>("Порядок")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<string>("Примечание")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid?>("ПроектИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime>("РевизияUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<int?>("СкидкаСотых")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<DateTime>("СозданоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid>("СтатьяИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<long>("Сумма")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<Guid?>("ТоварИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime?>("УдаленоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid>("УстройствоИд")
+                        .HasColumnType("TEXT");
+
+                    b.HasKey("Ид");
+
+                    b.HasIndex("ЕдиницаИзмеренияИд");
+
+                    b.HasIndex("МестоИд");
+
+                    b.HasIndex("ОперацияИд");
+
+                    b.HasIndex("РевизияUtc");
+
+                    b.HasIndex("СтатьяИд");
+
+                    b.HasIndex("ТоварИд");
+
+                    b.ToTable("СтрокиРазбиения", (string)null);
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.СтрокаСценария", b =>
+                {
+                    b.Property<Guid>("Ид")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("TEXT");
+
+                    b.Property<int>("Вид")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<Guid?>("КонтактИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid?>("МагазинИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<int>("Порядок")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<string>("Примечание")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid?>("ПроектИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime>("РевизияUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime>("СозданоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid?>("СтатьяИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("СуммаФормула")
+                        .IsRequired()
+                        .HasMaxLength(400)
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid>("СценарийИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid>("СчётИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid?>("СчётКудаИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime?>("УдаленоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid>("УстройствоИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid?>("УчастникИд")
+                        .HasColumnType("TEXT");
+
+                    b.HasKey("Ид");
+
+                    b.HasIndex("ПроектИд");
+
+                    b.HasIndex("РевизияUtc");
+
+                    b.HasIndex("СтатьяИд");
+
+                    b.HasIndex("СценарийИд");
+
+                    b.HasIndex("СчётИд");
+
+                    b.HasIndex("СчётКудаИд");
+
+                    b.ToTable("СтрокиСценариев", (string)null);
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.Сценарий", b =>
+                {
+                    b.Property<Guid>("Ид")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("TEXT");
+
+                    b.Property<bool>("Архивный")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<bool>("Избранное")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<string>("Название")
+                        .IsRequired()
+                        .HasMaxLength(200)
+                        .HasColumnType("TEXT");
+
+                    b.Property<int>("Порядок")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<int>("ПорядокИзбранного")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<string>("Примечание")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime>("РевизияUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime>("СозданоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime?>("УдаленоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid>("УстройствоИд")
+                        .HasColumnType("TEXT");
+
+                    b.HasKey("Ид");
+
+                    b.HasIndex("РевизияUtc");
+
+                    b.ToTable("Сценарии", (string)null);
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.Счёт", b =>
+                {
+                    b.Property<Guid>("Ид")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("TEXT");
+
+                    b.Property<bool>("Архивный")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<int>("Вид")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<int?>("ДеньНачисления")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<int?>("ДеньПлатежа")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<Guid>("ЕдиницаИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("Значок")
+                        .HasColumnType("TEXT");
+
+                    b.Property<bool>("Избранное")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<long?>("КредитныйЛимит")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<string>("Название")
+                        .IsRequired()
+                        .HasMaxLength(200)
+                        .HasColumnType("TEXT");
+
+                    b.Property<int?>("НачислятьРазВМесяцев")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<bool>("ОстатокКакВБанке")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<bool>("Портфель")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<int>("Порядок")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<int>("ПорядокИзбранного")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<string>("Примечание")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid?>("ПроектИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("Путь")
+                        .IsRequired()
+                        .HasMaxLength(600)
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime>("РевизияUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid?>("РодительИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime>("СозданоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<int?>("СтавкаСотых")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<Guid?>("СтатьяНачисленияИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid?>("СчётНачисленияИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime?>("УдаленоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid>("УстройствоИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("Цвет")
+                        .HasColumnType("TEXT");
+
+                    b.Property<bool>("ЭтоГруппа")
+                        .HasColumnType("INTEGER");
+
+                    b.HasKey("Ид");
+
+                    b.HasIndex("ЕдиницаИд");
+
+                    b.HasIndex("ПроектИд");
+
+                    b.HasIndex("Путь");
+
+                    b.HasIndex("РевизияUtc");
+
+                    b.HasIndex("РодительИд");
+
+                    b.HasIndex("СтатьяНачисленияИд");
+
+                    b.HasIndex("СчётНачисленияИд");
+
+                    b.ToTable("Счета", (string)null);
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.Счётчик", b =>
+                {
+                    b.Property<Guid>("Ид")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("TEXT");
+
+                    b.Property<bool>("Архивный")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<int>("Вид")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<DateOnly?>("ДатаПоверки")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid?>("ЕдиницаИзмеренияИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<int>("Знаков")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<string>("Название")
+                        .IsRequired()
+                        .HasMaxLength(200)
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("Номер")
+                        .HasMaxLength(100)
+                        .HasColumnType("TEXT");
+
+                    b.Property<int?>("ПередаватьПо")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<int?>("ПередаватьС")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<int>("Порядок")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<string>("Примечание")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime>("РевизияUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime>("СозданоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid?>("СтатьяИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime?>("УдаленоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid>("УстройствоИд")
+                        .HasColumnType("TEXT");
+
+                    b.HasKey("Ид");
+
+                    b.HasIndex("ЕдиницаИзмеренияИд");
+
+                    b.HasIndex("РевизияUtc");
+
+                    b.HasIndex("СтатьяИд");
+
+                    b.ToTable("Счётчики", (string)null);
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.Товар", b =>
+                {
+                    b.Property<Guid>("Ид")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("TEXT");
+
+                    b.Property<bool>("Архивный")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<Guid?>("ЕдиницаИзмеренияИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("Значок")
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("Название")
+                        .IsRequired()
+                        .HasMaxLength(200)
+                        .HasColumnType("TEXT");
+
+                    b.Property<int>("Порядок")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<string>("Примечание")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime>("РевизияUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid?>("РодительИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime>("СозданоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime?>("УдаленоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid>("УстройствоИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<long?>("ЦенаПродажи")
+                        .HasColumnType("INTEGER");
+
+                    b.HasKey("Ид");
+
+                    b.HasIndex("ЕдиницаИзмеренияИд");
+
+                    b.HasIndex("Название");
+
+                    b.HasIndex("РевизияUtc");
+
+                    b.HasIndex("РодительИд");
+
+                    b.ToTable("Товары", (string)null);
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.Участник", b =>
+                {
+                    b.Property<Guid>("Ид")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("TEXT");
+
+                    b.Property<bool>("Архивный")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<string>("Значок")
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("Название")
+                        .IsRequired()
+                        .HasMaxLength(120)
+                        .HasColumnType("TEXT");
+
+                    b.Property<bool>("ПоУмолчанию")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<int>("Порядок")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<DateTime>("РевизияUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime>("СозданоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime?>("УдаленоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid>("УстройствоИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("Цвет")
+                        .HasColumnType("TEXT");
+
+                    b.HasKey("Ид");
+
+                    b.HasIndex("РевизияUtc");
+
+                    b.ToTable("Участники", (string)null);
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.ЦенаЕдиницы", b =>
+                {
+                    b.Property<Guid>("Ид")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateOnly>("Дата")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid>("ЕдиницаИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<int>("Источник")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<int>("Номинал")
+                        .HasColumnType("INTEGER");
+
+                    b.Property<DateTime>("РевизияUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime>("СозданоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<DateTime?>("УдаленоUtc")
+                        .HasColumnType("TEXT");
+
+                    b.Property<Guid>("УстройствоИд")
+                        .HasColumnType("TEXT");
+
+                    b.Property<long>("ЦенаВБазовой")
+                        .HasColumnType("INTEGER");
+
+                    b.HasKey("Ид");
+
+                    b.HasIndex("РевизияUtc");
+
+                    b.HasIndex("ЕдиницаИд", "Дата")
+                        .IsUnique();
+
+                    b.ToTable("ЦеныЕдиниц", (string)null);
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.Вложение", b =>
+                {
+                    b.HasOne("CybeRio.Core.Сущности.Операция", "Операция")
+                        .WithMany()
+                        .HasForeignKey("ОперацияИд")
+                        .OnDelete(DeleteBehavior.Cascade);
+
+                    b.HasOne("CybeRio.Core.Сущности.Проект", "Проект")
+                        .WithMany()
+                        .HasForeignKey("ПроектИд")
+                        .OnDelete(DeleteBehavior.Cascade);
+
+                    b.HasOne("CybeRio.Core.Сущности.Счёт", "Счёт")
+                        .WithMany()
+                        .HasForeignKey("СчётИд")
+                        .OnDelete(DeleteBehavior.Cascade);
+
+                    b.Navigation("Операция");
+
+                    b.Navigation("Проект");
+
+                    b.Navigation("Счёт");
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.ВопросСценария", b =>
+                {
+                    b.HasOne("CybeRio.Core.Сущности.Сценарий", "Сценарий")
+                        .WithMany("Вопросы")
+                        .HasForeignKey("СценарийИд")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.Navigation("Сценарий");
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.ДвижениеПоСчёту", b =>
+                {
+                    b.HasOne("CybeRio.Core.Сущности.Операция", "Операция")
+                        .WithMany("Движения")
+                        .HasForeignKey("ОперацияИд")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.HasOne("CybeRio.Core.Сущности.Счёт", "Счёт")
+                        .WithMany()
+                        .HasForeignKey("СчётИд")
+                        .OnDelete(DeleteBehavior.Restrict)
+                        .IsRequired();
+
+                    b.Navigation("Операция");
+
+                    b.Navigation("Счёт");
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.ДвижениеТовара", b =>
+                {
+                    b.HasOne("CybeRio.Core.Сущности.МестоТовара", "МестоВ")
+                        .WithMany()
+                        .HasForeignKey("МестоВИд")
+                        .OnDelete(DeleteBehavior.Restrict);
+
+                    b.HasOne("CybeRio.Core.Сущности.МестоТовара", "МестоИз")
+                        .WithMany()
+                        .HasForeignKey("МестоИзИд")
+                        .OnDelete(DeleteBehavior.Restrict);
+
+                    b.HasOne("CybeRio.Core.Сущности.Товар", "Товар")
+                        .WithMany()
+                        .HasForeignKey("ТоварИд")
+                        .OnDelete(DeleteBehavior.Restrict)
+                        .IsRequired();
+
+                    b.Navigation("МестоВ");
+
+                    b.Navigation("МестоИз");
+
+                    b.Navigation("Товар");
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.ЗапускСценария", b =>
+                {
+                    b.HasOne("CybeRio.Core.Сущности.Сценарий", "Сценарий")
+                        .WithMany()
+                        .HasForeignKey("СценарийИд")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.Navigation("Сценарий");
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.Машина", b =>
+                {
+                    b.HasOne("CybeRio.Core.Сущности.Проект", "Проект")
+                        .WithMany()
+                        .HasForeignKey("ПроектИд")
+                        .OnDelete(DeleteBehavior.SetNull);
+
+                    b.HasOne("CybeRio.Core.Сущности.Счёт", "Счёт")
+                        .WithMany()
+                        .HasForeignKey("СчётИд")
+                        .OnDelete(DeleteBehavior.SetNull);
+
+                    b.Navigation("Проект");
+
+                    b.Navigation("Счёт");
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.Операция", b =>
+                {
+                    b.HasOne("CybeRio.Core.Сущности.Контакт", "Контакт")
+                        .WithMany()
+                        .HasForeignKey("КонтактИд")
+                        .OnDelete(DeleteBehavior.Restrict);
+
+                    b.HasOne("CybeRio.Core.Сущности.Магазин", "Магазин")
+                        .WithMany()
+                        .HasForeignKey("МагазинИд")
+                        .OnDelete(DeleteBehavior.Restrict);
+
+                    b.HasOne("CybeRio.Core.Сущности.Статья", "ОбщаяСтатья")
+                        .WithMany()
+                        .HasForeignKey("ОбщаяСтатьяИд")
+                        .OnDelete(DeleteBehavior.Restrict);
+
+                    b.HasOne("CybeRio.Core.Сущности.Проект", "Проект")
+                        .WithMany()
+                        .HasForeignKey("ПроектИд")
+                        .OnDelete(DeleteBehavior.Restrict);
+
+                    b.HasOne("CybeRio.Core.Сущности.Участник", "Участник")
+                        .WithMany()
+                        .HasForeignKey("УчастникИд")
+                        .OnDelete(DeleteBehavior.Restrict);
+
+                    b.Navigation("Контакт");
+
+                    b.Navigation("Магазин");
+
+                    b.Navigation("ОбщаяСтатья");
+
+                    b.Navigation("Проект");
+
+                    b.Navigation("Участник");
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.ОтметкаСрока", b =>
+                {
+                    b.HasOne("CybeRio.Core.Сущности.Срок", "Срок")
+                        .WithMany()
+                        .HasForeignKey("СрокИд")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.Navigation("Срок");
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.ПамятьИмпорта", b =>
+                {
+                    b.HasOne("CybeRio.Core.Сущности.Статья", "Статья")
+                        .WithMany()
+                        .HasForeignKey("СтатьяИд")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.Navigation("Статья");
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.Повторение", b =>
+                {
+                    b.HasOne("CybeRio.Core.Сущности.Статья", "ОбщаяСтатья")
+                        .WithMany()
+                        .HasForeignKey("ОбщаяСтатьяИд")
+                        .OnDelete(DeleteBehavior.SetNull);
+
+                    b.HasOne("CybeRio.Core.Сущности.Счёт", "СтавкаСчёта")
+                        .WithMany()
+                        .HasForeignKey("СтавкаСчётаИд")
+                        .OnDelete(DeleteBehavior.Cascade);
+
+                    b.HasOne("CybeRio.Core.Сущности.Сценарий", "Сценарий")
+                        .WithMany()
+                        .HasForeignKey("СценарийИд")
+                        .OnDelete(DeleteBehavior.SetNull);
+
+                    b.Navigation("ОбщаяСтатья");
+
+                    b.Navigation("СтавкаСчёта");
+
+                    b.Navigation("Сценарий");
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.ПоказаниеСчётчика", b =>
+                {
+                    b.HasOne("CybeRio.Core.Сущности.Счётчик", "Счётчик")
+                        .WithMany()
+                        .HasForeignKey("СчётчикИд")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.Navigation("Счётчик");
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.ПробегМашины", b =>
+                {
+                    b.HasOne("CybeRio.Core.Сущности.Машина", "Машина")
+                        .WithMany()
+                        .HasForeignKey("МашинаИд")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.Navigation("Машина");
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.Проект", b =>
+                {
+                    b.HasOne("CybeRio.Core.Сущности.Проект", "Родитель")
+                        .WithMany("Потомки")
+                        .HasForeignKey("РодительИд")
+                        .OnDelete(DeleteBehavior.Restrict);
+
+                    b.Navigation("Родитель");
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.Сверка", b =>
+                {
+                    b.HasOne("CybeRio.Core.Сущности.Счёт", "Счёт")
+                        .WithMany()
+                        .HasForeignKey("СчётИд")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.Navigation("Счёт");
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.Срок", b =>
+                {
+                    b.HasOne("CybeRio.Core.Сущности.Машина", "Машина")
+                        .WithMany()
+                        .HasForeignKey("МашинаИд")
+                        .OnDelete(DeleteBehavior.SetNull);
+
+                    b.HasOne("CybeRio.Core.Сущности.Статья", "Статья")
+                        .WithMany()
+                        .HasForeignKey("СтатьяИд")
+                        .OnDelete(DeleteBehavior.SetNull);
+
+                    b.Navigation("Машина");
+
+                    b.Navigation("Статья");
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.Статья", b =>
+                {
+                    b.HasOne("CybeRio.Core.Сущности.ЕдиницаИзмерения", "ЕдиницаИзмеренияПоУмолчанию")
+                        .WithMany()
+                        .HasForeignKey("ЕдиницаИзмеренияПоУмолчаниюИд")
+                        .OnDelete(DeleteBehavior.Restrict);
+
+                    b.HasOne("CybeRio.Core.Сущности.ЕдиницаУчёта", "ЕдиницаПоУмолчанию")
+                        .WithMany()
+                        .HasForeignKey("ЕдиницаПоУмолчаниюИд")
+                        .OnDelete(DeleteBehavior.Restrict);
+
+                    b.HasOne("CybeRio.Core.Сущности.Статья", "Родитель")
+                        .WithMany("Потомки")
+                        .HasForeignKey("РодительИд")
+                        .OnDelete(DeleteBehavior.Restrict);
+
+                    b.Navigation("ЕдиницаИзмеренияПоУмолчанию");
+
+                    b.Navigation("ЕдиницаПоУмолчанию");
+
+                    b.Navigation("Родитель");
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.СтрокаБюджета", b =>
+                {
+                    b.HasOne("CybeRio.Core.Сущности.ПериодБюджета", "Период")
+                        .WithMany("Строки")
+                        .HasForeignKey("ПериодИд")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.HasOne("CybeRio.Core.Сущности.Проект", "Проект")
+                        .WithMany()
+                        .HasForeignKey("ПроектИд")
+                        .OnDelete(DeleteBehavior.Cascade);
+
+                    b.HasOne("CybeRio.Core.Сущности.Статья", "Статья")
+                        .WithMany()
+                        .HasForeignKey("СтатьяИд")
+                        .OnDelete(DeleteBehavior.Restrict);
+
+                    b.Navigation("Период");
+
+                    b.Navigation("Проект");
+
+                    b.Navigation("Статья");
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.СтрокаРазбиения", b =>
+                {
+                    b.HasOne("CybeRio.Core.Сущности.ЕдиницаИзмерения", "ЕдиницаИзмерения")
+                        .WithMany()
+                        .HasForeignKey("ЕдиницаИзмеренияИд")
+                        .OnDelete(DeleteBehavior.Restrict);
+
+                    b.HasOne("CybeRio.Core.Сущности.МестоТовара", "Место")
+                        .WithMany()
+                        .HasForeignKey("МестоИд")
+                        .OnDelete(DeleteBehavior.Restrict);
+
+                    b.HasOne("CybeRio.Core.Сущности.Операция", "Операция")
+                        .WithMany("Разбиение")
+                        .HasForeignKey("ОперацияИд")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.HasOne("CybeRio.Core.Сущности.Статья", "Статья")
+                        .WithMany()
+                        .HasForeignKey("СтатьяИд")
+                        .OnDelete(DeleteBehavior.Restrict)
+                        .IsRequired();
+
+                    b.HasOne("CybeRio.Core.Сущности.Товар", "Товар")
+                        .WithMany()
+                        .HasForeignKey("ТоварИд")
+                        .OnDelete(DeleteBehavior.Restrict);
+
+                    b.Navigation("ЕдиницаИзмерения");
+
+                    b.Navigation("Место");
+
+                    b.Navigation("Операция");
+
+                    b.Navigation("Статья");
+
+                    b.Navigation("Товар");
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.СтрокаСценария", b =>
+                {
+                    b.HasOne("CybeRio.Core.Сущности.Проект", "Проект")
+                        .WithMany()
+                        .HasForeignKey("ПроектИд")
+                        .OnDelete(DeleteBehavior.SetNull);
+
+                    b.HasOne("CybeRio.Core.Сущности.Статья", "Статья")
+                        .WithMany()
+                        .HasForeignKey("СтатьяИд")
+                        .OnDelete(DeleteBehavior.Restrict);
+
+                    b.HasOne("CybeRio.Core.Сущности.Сценарий", "Сценарий")
+                        .WithMany("Строки")
+                        .HasForeignKey("СценарийИд")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.HasOne("CybeRio.Core.Сущности.Счёт", "Счёт")
+                        .WithMany()
+                        .HasForeignKey("СчётИд")
+                        .OnDelete(DeleteBehavior.Restrict)
+                        .IsRequired();
+
+                    b.HasOne("CybeRio.Core.Сущности.Счёт", "СчётКуда")
+                        .WithMany()
+                        .HasForeignKey("СчётКудаИд")
+                        .OnDelete(DeleteBehavior.Restrict);
+
+                    b.Navigation("Проект");
+
+                    b.Navigation("Статья");
+
+                    b.Navigation("Сценарий");
+
+                    b.Navigation("Счёт");
+
+                    b.Navigation("СчётКуда");
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.Счёт", b =>
+                {
+                    b.HasOne("CybeRio.Core.Сущности.ЕдиницаУчёта", "Единица")
+                        .WithMany()
+                        .HasForeignKey("ЕдиницаИд")
+                        .OnDelete(DeleteBehavior.Restrict)
+                        .IsRequired();
+
+                    b.HasOne("CybeRio.Core.Сущности.Проект", "Проект")
+                        .WithMany()
+                        .HasForeignKey("ПроектИд")
+                        .OnDelete(DeleteBehavior.SetNull);
+
+                    b.HasOne("CybeRio.Core.Сущности.Счёт", "Родитель")
+                        .WithMany("Потомки")
+                        .HasForeignKey("РодительИд")
+                        .OnDelete(DeleteBehavior.Restrict);
+
+                    b.HasOne("CybeRio.Core.Сущности.Статья", "СтатьяНачисления")
+                        .WithMany()
+                        .HasForeignKey("СтатьяНачисленияИд")
+                        .OnDelete(DeleteBehavior.SetNull);
+
+                    b.HasOne("CybeRio.Core.Сущности.Счёт", "СчётНачисления")
+                        .WithMany()
+                        .HasForeignKey("СчётНачисленияИд")
+                        .OnDelete(DeleteBehavior.SetNull);
+
+                    b.Navigation("Единица");
+
+                    b.Navigation("Проект");
+
+                    b.Navigation("Родитель");
+
+                    b.Navigation("СтатьяНачисления");
+
+                    b.Navigation("СчётНачисления");
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.Счётчик", b =>
+                {
+                    b.HasOne("CybeRio.Core.Сущности.ЕдиницаИзмерения", "ЕдиницаИзмерения")
+                        .WithMany()
+                        .HasForeignKey("ЕдиницаИзмеренияИд")
+                        .OnDelete(DeleteBehavior.SetNull);
+
+                    b.HasOne("CybeRio.Core.Сущности.Статья", "Статья")
+                        .WithMany()
+                        .HasForeignKey("СтатьяИд")
+                        .OnDelete(DeleteBehavior.SetNull);
+
+                    b.Navigation("ЕдиницаИзмерения");
+
+                    b.Navigation("Статья");
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.Товар", b =>
+                {
+                    b.HasOne("CybeRio.Core.Сущности.ЕдиницаИзмерения", "ЕдиницаИзмерения")
+                        .WithMany()
+                        .HasForeignKey("ЕдиницаИзмеренияИд")
+                        .OnDelete(DeleteBehavior.Restrict);
+
+                    b.HasOne("CybeRio.Core.Сущности.Товар", "Родитель")
+                        .WithMany("Потомки")
+                        .HasForeignKey("РодительИд")
+                        .OnDelete(DeleteBehavior.Restrict);
+
+                    b.Navigation("ЕдиницаИзмерения");
+
+                    b.Navigation("Родитель");
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.ЦенаЕдиницы", b =>
+                {
+                    b.HasOne("CybeRio.Core.Сущности.ЕдиницаУчёта", "Единица")
+                        .WithMany("Цены")
+                        .HasForeignKey("ЕдиницаИд")
+                        .OnDelete(DeleteBehavior.Restrict)
+                        .IsRequired();
+
+                    b.Navigation("Единица");
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.ЕдиницаУчёта", b =>
+                {
+                    b.Navigation("Цены");
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.Операция", b =>
+                {
+                    b.Navigation("Движения");
+
+                    b.Navigation("Разбиение");
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.ПериодБюджета", b =>
+                {
+                    b.Navigation("Строки");
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.Проект", b =>
+                {
+                    b.Navigation("Потомки");
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.Статья", b =>
+                {
+                    b.Navigation("Потомки");
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.Сценарий", b =>
+                {
+                    b.Navigation("Вопросы");
+
+                    b.Navigation("Строки");
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.Счёт", b =>
+                {
+                    b.Navigation("Потомки");
+                });
+
+            modelBuilder.Entity("CybeRio.Core.Сущности.Товар", b =>
+                {
+                    b.Navigation("Потомки");
+                });
+#pragma warning restore 612, 618
+        }
+    }
+}
