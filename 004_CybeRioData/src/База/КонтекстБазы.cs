@@ -1,0 +1,117 @@
+using System.Linq.Expressions;
+using CybeRio.Core.Сущности;
+using Microsoft.EntityFrameworkCore;
+using ЖурналОтмены = CybeRio.Data.Отмена.ЖурналОтмены;
+
+namespace CybeRio.Data;
+
+/// <summary>
+/// Контекст базы <c>.дф</c>. Модель — модель последнего снимка миграций
+/// (<see cref="Migrations.КонтекстБазыModelSnapshot"/>) и фильтр мягкого удаления.
+/// </summary>
+public sealed class КонтекстБазы(DbContextOptions<КонтекстБазы> настройки) : DbContext(настройки)
+{
+    /// <summary>Журнал отмены сессии; у контекста без сессии — <c>null</c>.</summary>
+    public ЖурналОтмены? Отмена { get; init; }
+
+    /// <summary>Идёт сохранение поправок переоценки: шапки операций не поднимаются.</summary>
+    public bool ИдётПересчётПереоценок { get; private set; }
+
+    public DbSet<Операция> Операции => Set<Операция>();
+    public DbSet<ДвижениеПоСчёту> Движения => Set<ДвижениеПоСчёту>();
+    public DbSet<СтрокаРазбиения> Разбиения => Set<СтрокаРазбиения>();
+    public DbSet<Счёт> Счета => Set<Счёт>();
+    public DbSet<Статья> Статьи => Set<Статья>();
+    public DbSet<ЕдиницаУчёта> Единицы => Set<ЕдиницаУчёта>();
+    public DbSet<Настройка> Настройки => Set<Настройка>();
+    public DbSet<Проект> Проекты => Set<Проект>();
+    public DbSet<Контакт> Контакты => Set<Контакт>();
+    public DbSet<Магазин> Магазины => Set<Магазин>();
+    public DbSet<Участник> Участники => Set<Участник>();
+    public DbSet<Питомец> Питомцы => Set<Питомец>();
+    public DbSet<Товар> Товары => Set<Товар>();
+    public DbSet<Смысл> Смыслы => Set<Смысл>();
+    public DbSet<Повторение> Повторения => Set<Повторение>();
+    public DbSet<Машина> Машины => Set<Машина>();
+    public DbSet<Срок> Сроки => Set<Срок>();
+    public DbSet<Счётчик> Счётчики => Set<Счётчик>();
+    public DbSet<Сверка> Сверки => Set<Сверка>();
+    public DbSet<Сценарий> Сценарии => Set<Сценарий>();
+    public DbSet<Эпоха> Эпохи => Set<Эпоха>();
+    public DbSet<Вложение> Вложения => Set<Вложение>();
+    public DbSet<ВложениеДанные> ДанныеВложений => Set<ВложениеДанные>();
+    public DbSet<Примерка> Примерки => Set<Примерка>();
+    public DbSet<СтрокаБюджета> СтрокиБюджета => Set<СтрокаБюджета>();
+    public DbSet<ПериодБюджета> ПериодыБюджета => Set<ПериодБюджета>();
+    public DbSet<СтрокаСценария> СтрокиСценариев => Set<СтрокаСценария>();
+    public DbSet<ЗапускСценария> ЗапускиСценариев => Set<ЗапускСценария>();
+    public DbSet<ВопросСценария> ВопросыСценариев => Set<ВопросСценария>();
+    public DbSet<ЦенаЕдиницы> ЦеныЕдиниц => Set<ЦенаЕдиницы>();
+    public DbSet<ДвижениеТовара> ДвиженияТовара => Set<ДвижениеТовара>();
+    public DbSet<МестоТовара> МестаТовара => Set<МестоТовара>();
+    public DbSet<ЕдиницаИзмерения> ЕдиницыИзмерения => Set<ЕдиницаИзмерения>();
+    public DbSet<ЧеловекСемьи> ЛюдиСемьи => Set<ЧеловекСемьи>();
+    public DbSet<ЗанятиеСемьи> ЗанятияСемьи => Set<ЗанятиеСемьи>();
+    public DbSet<ПосещениеСемьи> ПосещенияСемьи => Set<ПосещениеСемьи>();
+    public DbSet<ЛекарствоСемьи> ЛекарстваСемьи => Set<ЛекарствоСемьи>();
+    public DbSet<КассаКласса> КассыКлассов => Set<КассаКласса>();
+    public DbSet<СемьяКласса> СемьиКлассов => Set<СемьяКласса>();
+    public DbSet<СборКассы> СборыКассы => Set<СборКассы>();
+    public DbSet<ВзносКассы> ВзносыКассы => Set<ВзносКассы>();
+    public DbSet<ЗанятиеПитомца> ЗанятияПитомцев => Set<ЗанятиеПитомца>();
+    public DbSet<ПродукцияПитомца> ПродукцияПитомцев => Set<ПродукцияПитомца>();
+    public DbSet<ПоголовьеПитомца> ПоголовьеПитомцев => Set<ПоголовьеПитомца>();
+    public DbSet<ВесПитомца> ВесПитомцев => Set<ВесПитомца>();
+    public DbSet<ПробегМашины> ПробегМашин => Set<ПробегМашины>();
+    public DbSet<ОтметкаСрока> ОтметкиСроков => Set<ОтметкаСрока>();
+    public DbSet<ПоказаниеСчётчика> ПоказанияСчётчиков => Set<ПоказаниеСчётчика>();
+    public DbSet<ПамятьИмпорта> ПамятьИмпорта => Set<ПамятьИмпорта>();
+    public DbSet<АватарУчастника> АватарыУчастников => Set<АватарУчастника>();
+    public DbSet<КартинкаМашины> КартинкиМашин => Set<КартинкаМашины>();
+    public DbSet<КартинкаПроекта> КартинкиПроектов => Set<КартинкаПроекта>();
+    public DbSet<КартинкаТовара> КартинкиТоваров => Set<КартинкаТовара>();
+    public DbSet<КартинкаМеста> КартинкиМест => Set<КартинкаМеста>();
+    public DbSet<КартинкаЧеловека> КартинкиЛюдей => Set<КартинкаЧеловека>();
+
+    /// <summary>Модель снимка миграций, затем фильтр мягкого удаления на всех записях.</summary>
+    protected override void OnModelCreating(ModelBuilder модель)
+    {
+        // Сущности без набора: иначе снимок заведёт их по имени без класса.
+        модель.Entity<ЗаписьЖурнала>();
+        модель.Entity<Мета>();
+        модель.Entity<КартинкаПитомца>();
+        new Migrations.КонтекстБазыModelSnapshot().Построить(модель);
+        foreach (var тип in модель.Model.GetEntityTypes().Where(т => typeof(Запись).IsAssignableFrom(т.ClrType)).ToList())
+        {
+            var з = Expression.Parameter(тип.ClrType, "з");
+            модель.Entity(тип.ClrType).HasQueryFilter(Expression.Lambda(Expression.Equal(
+                Expression.Property(з, nameof(Запись.УдаленоUtc)), Expression.Constant(null, typeof(DateTime?))), з));
+        }
+    }
+
+    /// <summary>Сохраняет, затем подгоняет суммы переоценок на затронутых счетах и сохраняет поправки.</summary>
+    public override int SaveChanges(bool принятьВсё)
+    {
+        if (ИдётПересчётПереоценок) return base.SaveChanges(принятьВсё);
+        var затронутые = ПересчётПереоценок.Затронутые(this);
+        var итог = base.SaveChanges(принятьВсё);
+        if (затронутые.Count == 0) return итог;
+        ИдётПересчётПереоценок = true;
+        try { if (ПересчётПереоценок.Подогнать(this, затронутые) > 0) base.SaveChanges(принятьВсё); }
+        finally { ИдётПересчётПереоценок = false; }
+        return итог;
+    }
+
+    /// <inheritdoc cref="SaveChanges(bool)"/>
+    public override async Task<int> SaveChangesAsync(bool принятьВсё, CancellationToken отмена = default)
+    {
+        if (ИдётПересчётПереоценок) return await base.SaveChangesAsync(принятьВсё, отмена);
+        var затронутые = ПересчётПереоценок.Затронутые(this);
+        var итог = await base.SaveChangesAsync(принятьВсё, отмена);
+        if (затронутые.Count == 0) return итог;
+        ИдётПересчётПереоценок = true;
+        try { if (ПересчётПереоценок.Подогнать(this, затронутые) > 0) await base.SaveChangesAsync(принятьВсё, отмена); }
+        finally { ИдётПересчётПереоценок = false; }
+        return итог;
+    }
+}
