@@ -15,34 +15,26 @@ namespace CybeRio.Data.Migrations
         /// <inheritdoc />
         protected override void Up(MigrationBuilder migrationBuilder)
         {
-            // Tables are created parent first: Машины before ПробегМашин and Сроки, and Сроки
-            // before ОтметкиСроков, so every foreign key names a table that already exists. Машины
-            // also points at Проекты and Счета, which this migration does not create, so they must
-            // exist before it runs.
             migrationBuilder.CreateTable(
                 name: "Машины",
                 columns: table => new
                 {
                     Ид = table.Column<Guid>(type: "TEXT", nullable: false),
-                    Имя = table.Column<string>(type: "TEXT", maxLength: 200, nullable: false),
-                    ГосударственныйНомер = table.Column<string>(type: "TEXT", maxLength: 20, nullable: true),
                     ПроектИд = table.Column<Guid>(type: "TEXT", nullable: true),
                     СчётИд = table.Column<Guid>(type: "TEXT", nullable: true),
-                    Заметка = table.Column<string>(type: "TEXT", nullable: true),
-                    Архив = table.Column<bool>(type: "INTEGER", nullable: false),
-                    ПорядокОтображения = table.Column<int>(type: "INTEGER", nullable: false),
+                    Архивная = table.Column<bool>(type: "INTEGER", nullable: false),
+                    Госномер = table.Column<string>(type: "TEXT", maxLength: 20, nullable: true),
+                    Название = table.Column<string>(type: "TEXT", maxLength: 200, nullable: false),
+                    Порядок = table.Column<int>(type: "INTEGER", nullable: false),
+                    Примечание = table.Column<string>(type: "TEXT", nullable: true),
                     РевизияUtc = table.Column<DateTime>(type: "TEXT", nullable: false),
-                    ДатаСоздания = table.Column<DateTime>(type: "TEXT", nullable: false),
-                    ДатаУдаления = table.Column<DateTime>(type: "TEXT", nullable: true),
-                    ПользовательИд = table.Column<Guid>(type: "TEXT", nullable: false)
+                    СозданоUtc = table.Column<DateTime>(type: "TEXT", nullable: false),
+                    УдаленоUtc = table.Column<DateTime>(type: "TEXT", nullable: true),
+                    УстройствоИд = table.Column<Guid>(type: "TEXT", nullable: false)
                 },
                 constraints: table =>
                 {
-                    // Ид is a Guid stored as TEXT rather than a number the database generates, so
-                    // a client can create the id before the row reaches the database.
                     table.PrimaryKey("PK_Машины", x => x.Ид);
-                    // Deleting a project or an account leaves the car in place and sets its link
-                    // to null, which is why both link columns are nullable.
                     table.ForeignKey(
                         name: "FK_Машины_Проекты_ПроектИд",
                         column: x => x.ПроектИд,
@@ -64,18 +56,16 @@ namespace CybeRio.Data.Migrations
                     Ид = table.Column<Guid>(type: "TEXT", nullable: false),
                     МашинаИд = table.Column<Guid>(type: "TEXT", nullable: false),
                     Дата = table.Column<DateOnly>(type: "TEXT", nullable: false),
-                    Пробег = table.Column<long>(type: "INTEGER", nullable: false),
-                    Заметка = table.Column<string>(type: "TEXT", nullable: true),
+                    Км = table.Column<long>(type: "INTEGER", nullable: false),
+                    Примечание = table.Column<string>(type: "TEXT", nullable: true),
                     РевизияUtc = table.Column<DateTime>(type: "TEXT", nullable: false),
-                    ДатаСоздания = table.Column<DateTime>(type: "TEXT", nullable: false),
-                    ДатаУдаления = table.Column<DateTime>(type: "TEXT", nullable: true),
-                    ПользовательИд = table.Column<Guid>(type: "TEXT", nullable: false)
+                    СозданоUtc = table.Column<DateTime>(type: "TEXT", nullable: false),
+                    УдаленоUtc = table.Column<DateTime>(type: "TEXT", nullable: true),
+                    УстройствоИд = table.Column<Guid>(type: "TEXT", nullable: false)
                 },
                 constraints: table =>
                 {
                     table.PrimaryKey("PK_ПробегМашин", x => x.Ид);
-                    // Readings belong to one car: МашинаИд is required and deleting the car
-                    // deletes its readings. Пробег is a long stored as an SQLite INTEGER.
                     table.ForeignKey(
                         name: "FK_ПробегМашин_Машины_МашинаИд",
                         column: x => x.МашинаИд,
@@ -84,37 +74,31 @@ namespace CybeRio.Data.Migrations
                         onDelete: ReferentialAction.Cascade);
                 });
 
-            // Each period column is nullable on its own, so a deadline may repeat by months, by
-            // days, by kilometres or by any mix of these. ПредупреждатьЗаДней is required, so
-            // every deadline stores a warning lead time, even if it is zero.
             migrationBuilder.CreateTable(
                 name: "Сроки",
                 columns: table => new
                 {
                     Ид = table.Column<Guid>(type: "TEXT", nullable: false),
-                    Имя = table.Column<string>(type: "TEXT", maxLength: 200, nullable: false),
-                    Вид = table.Column<int>(type: "INTEGER", nullable: false),
                     МашинаИд = table.Column<Guid>(type: "TEXT", nullable: true),
-                    ПодсказкаНачальнойДаты = table.Column<DateOnly>(type: "TEXT", nullable: true),
-                    ПериодМесяцев = table.Column<int>(type: "INTEGER", nullable: true),
-                    ПериодДней = table.Column<int>(type: "INTEGER", nullable: true),
-                    ПериодКмМашины = table.Column<long>(type: "INTEGER", nullable: true),
-                    ПредупреждатьЗаДней = table.Column<int>(type: "INTEGER", nullable: false),
                     СтатьяИд = table.Column<Guid>(type: "TEXT", nullable: true),
-                    Заметка = table.Column<string>(type: "TEXT", nullable: true),
-                    Архив = table.Column<bool>(type: "INTEGER", nullable: false),
-                    ПорядокОтображения = table.Column<int>(type: "INTEGER", nullable: false),
+                    Архивный = table.Column<bool>(type: "INTEGER", nullable: false),
+                    Вид = table.Column<int>(type: "INTEGER", nullable: false),
+                    ДействуетДо = table.Column<DateOnly>(type: "TEXT", nullable: true),
+                    ЗаДней = table.Column<int>(type: "INTEGER", nullable: false),
+                    КаждыеКм = table.Column<int>(type: "INTEGER", nullable: true),
+                    КаждыеМесяцев = table.Column<int>(type: "INTEGER", nullable: true),
+                    Название = table.Column<string>(type: "TEXT", maxLength: 200, nullable: false),
+                    Порядок = table.Column<int>(type: "INTEGER", nullable: false),
+                    Примечание = table.Column<string>(type: "TEXT", nullable: true),
                     РевизияUtc = table.Column<DateTime>(type: "TEXT", nullable: false),
-                    ДатаСоздания = table.Column<DateTime>(type: "TEXT", nullable: false),
-                    ДатаУдаления = table.Column<DateTime>(type: "TEXT", nullable: true),
-                    ПользовательИд = table.Column<Guid>(type: "TEXT", nullable: false)
+                    СледующийКм = table.Column<long>(type: "INTEGER", nullable: true),
+                    СозданоUtc = table.Column<DateTime>(type: "TEXT", nullable: false),
+                    УдаленоUtc = table.Column<DateTime>(type: "TEXT", nullable: true),
+                    УстройствоИд = table.Column<Guid>(type: "TEXT", nullable: false)
                 },
                 constraints: table =>
                 {
                     table.PrimaryKey("PK_Сроки", x => x.Ид);
-                    // A deadline outlives its car: deleting the car only clears МашинаИд. A
-                    // deadline with no car is still valid, and so is one with neither a car nor a
-                    // budget item.
                     table.ForeignKey(
                         name: "FK_Сроки_Машины_МашинаИд",
                         column: x => x.МашинаИд,
@@ -129,33 +113,27 @@ namespace CybeRio.Data.Migrations
                         onDelete: ReferentialAction.SetNull);
                 });
 
-            // Each mark stores the date and mileage it was planned for and the next date and
-            // mileage. The next due point can be read from the latest mark without replaying the
-            // whole history. All four values are nullable because a deadline may track only dates
-            // or only mileage.
             migrationBuilder.CreateTable(
                 name: "ОтметкиСроков",
                 columns: table => new
                 {
                     Ид = table.Column<Guid>(type: "TEXT", nullable: false),
                     СрокИд = table.Column<Guid>(type: "TEXT", nullable: false),
+                    БылоДо = table.Column<DateOnly>(type: "TEXT", nullable: true),
+                    БылоКм = table.Column<long>(type: "INTEGER", nullable: true),
                     Дата = table.Column<DateOnly>(type: "TEXT", nullable: false),
-                    Пробег = table.Column<long>(type: "INTEGER", nullable: true),
-                    ПлановаяДата = table.Column<DateOnly>(type: "TEXT", nullable: true),
-                    ПлановыйПробег = table.Column<long>(type: "INTEGER", nullable: true),
-                    СледующаяДата = table.Column<DateOnly>(type: "TEXT", nullable: true),
-                    СледующийПробег = table.Column<long>(type: "INTEGER", nullable: true),
-                    Заметка = table.Column<string>(type: "TEXT", nullable: true),
+                    Км = table.Column<long>(type: "INTEGER", nullable: true),
+                    Примечание = table.Column<string>(type: "TEXT", nullable: true),
                     РевизияUtc = table.Column<DateTime>(type: "TEXT", nullable: false),
-                    ДатаСоздания = table.Column<DateTime>(type: "TEXT", nullable: false),
-                    ДатаУдаления = table.Column<DateTime>(type: "TEXT", nullable: true),
-                    ПользовательИд = table.Column<Guid>(type: "TEXT", nullable: false)
+                    СозданоUtc = table.Column<DateTime>(type: "TEXT", nullable: false),
+                    СталоДо = table.Column<DateOnly>(type: "TEXT", nullable: true),
+                    СталоКм = table.Column<long>(type: "INTEGER", nullable: true),
+                    УдаленоUtc = table.Column<DateTime>(type: "TEXT", nullable: true),
+                    УстройствоИд = table.Column<Guid>(type: "TEXT", nullable: false)
                 },
                 constraints: table =>
                 {
                     table.PrimaryKey("PK_ОтметкиСроков", x => x.Ид);
-                    // Marks cannot outlive their deadline: deleting the deadline deletes all of
-                    // its marks.
                     table.ForeignKey(
                         name: "FK_ОтметкиСроков_Сроки_СрокИд",
                         column: x => x.СрокИд,
@@ -169,9 +147,6 @@ namespace CybeRio.Data.Migrations
                 table: "Машины",
                 column: "ПроектИд");
 
-            // Every table has a РевизияUtc column and an index on it, so rows changed after a
-            // given moment can be found for syncing. ДатаУдаления is nullable and marks a soft
-            // delete, so deleted rows still exist and can still be synced.
             migrationBuilder.CreateIndex(
                 name: "IX_Машины_РевизияUtc",
                 table: "Машины",
@@ -187,16 +162,11 @@ namespace CybeRio.Data.Migrations
                 table: "ОтметкиСроков",
                 column: "РевизияUtc");
 
-            // The composite key (СрокИд, Дата) serves both the foreign-key lookup and the
-            // per-deadline history in date order, so there is no separate index on СрокИд. The
-            // index is not unique, so two marks on the same date are allowed.
             migrationBuilder.CreateIndex(
                 name: "IX_ОтметкиСроков_СрокИд_Дата",
                 table: "ОтметкиСроков",
                 columns: new[] { "СрокИд", "Дата" });
 
-            // Like the index on marks, (МашинаИд, Дата) lets a car's readings be fetched in date
-            // order, and it also covers the cascade lookup on МашинаИд.
             migrationBuilder.CreateIndex(
                 name: "IX_ПробегМашин_МашинаИд_Дата",
                 table: "ПробегМашин",

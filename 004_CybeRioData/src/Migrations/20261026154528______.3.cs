@@ -9,6 +9,8 @@ namespace CybeRio.Data.Migrations
     /// <inheritdoc />
     public partial class Семья : Migration
     {
+        // Построенные Up и Down — в 20261026154528______.cs и 20261026154528______.2.cs.
+#if ПОВТОР
         /// <inheritdoc />
         protected override void Up(MigrationBuilder migrationBuilder)
         {
@@ -272,6 +274,7 @@ namespace CybeRio.Data.Migrations
                 oldType: "TEXT")
                 .Annotation("Sqlite:Autoincrement", true);
         }
+#endif
 
         /// <inheritdoc />
         protected override void BuildTargetModel(ModelBuilder modelBuilder)

@@ -28,8 +28,8 @@ namespace CybeRio.Data.Migrations
                 columns: table => new
                 {
                     Ид = table.Column<Guid>(type: "TEXT", nullable: false),
-                    Картинка = table.Column<byte[]>(type: "BLOB", nullable: false),
-                    Тип = table.Column<string>(type: "TEXT", nullable: true)
+                    Данные = table.Column<byte[]>(type: "BLOB", nullable: false),
+                    ТипСодержимого = table.Column<string>(type: "TEXT", nullable: true)
                 },
                 constraints: table =>
                 {
@@ -41,22 +41,22 @@ namespace CybeRio.Data.Migrations
                 columns: table => new
                 {
                     Ид = table.Column<Guid>(type: "TEXT", nullable: false),
-                    Имя = table.Column<string>(type: "TEXT", maxLength: 200, nullable: false),
-                    Пол = table.Column<int>(type: "INTEGER", nullable: false),
-                    ДатаРождения = table.Column<DateOnly>(type: "TEXT", nullable: true),
-                    ПроектИд = table.Column<Guid>(type: "TEXT", nullable: true),
-                    Процент = table.Column<int>(type: "INTEGER", nullable: true),
-                    Курс = table.Column<int>(type: "INTEGER", nullable: true),
-                    Роль = table.Column<string>(type: "TEXT", maxLength: 20, nullable: true),
-                    СчётИд = table.Column<Guid>(type: "TEXT", nullable: true),
                     МестоИд = table.Column<Guid>(type: "TEXT", nullable: true),
-                    Комментарий = table.Column<string>(type: "TEXT", nullable: true),
-                    Архив = table.Column<bool>(type: "INTEGER", nullable: false),
+                    ПроектИд = table.Column<Guid>(type: "TEXT", nullable: true),
+                    СчётИд = table.Column<Guid>(type: "TEXT", nullable: true),
+                    Архивный = table.Column<bool>(type: "INTEGER", nullable: false),
+                    ДатаРождения = table.Column<DateOnly>(type: "TEXT", nullable: true),
+                    Класс = table.Column<int>(type: "INTEGER", nullable: true),
+                    КлассВГоду = table.Column<int>(type: "INTEGER", nullable: true),
+                    Название = table.Column<string>(type: "TEXT", maxLength: 200, nullable: false),
                     Порядок = table.Column<int>(type: "INTEGER", nullable: false),
-                    СоздС = table.Column<DateTime>(type: "TEXT", nullable: false),
+                    Примечание = table.Column<string>(type: "TEXT", nullable: true),
                     РевизияUtc = table.Column<DateTime>(type: "TEXT", nullable: false),
-                    УдалитьUtc = table.Column<DateTime>(type: "TEXT", nullable: true),
-                    Устройство = table.Column<Guid>(type: "TEXT", nullable: false)
+                    Роль = table.Column<int>(type: "INTEGER", nullable: false),
+                    СозданоUtc = table.Column<DateTime>(type: "TEXT", nullable: false),
+                    УдаленоUtc = table.Column<DateTime>(type: "TEXT", nullable: true),
+                    УстройствоИд = table.Column<Guid>(type: "TEXT", nullable: false),
+                    Цвет = table.Column<string>(type: "TEXT", maxLength: 20, nullable: true)
                 },
                 constraints: table =>
                 {
@@ -86,23 +86,23 @@ namespace CybeRio.Data.Migrations
                 columns: table => new
                 {
                     Ид = table.Column<Guid>(type: "TEXT", nullable: false),
-                    ЧеловекИд = table.Column<Guid>(type: "TEXT", nullable: false),
-                    Название = table.Column<string>(type: "TEXT", maxLength: 200, nullable: false),
-                    Вид = table.Column<int>(type: "INTEGER", nullable: false),
-                    Сумма = table.Column<long>(type: "INTEGER", nullable: false),
-                    Курс = table.Column<int>(type: "INTEGER", nullable: true),
                     КонтактИд = table.Column<Guid>(type: "TEXT", nullable: true),
+                    МестоИд = table.Column<Guid>(type: "TEXT", nullable: true),
                     ПроектИд = table.Column<Guid>(type: "TEXT", nullable: true),
                     СтатьяИд = table.Column<Guid>(type: "TEXT", nullable: true),
-                    МестоИд = table.Column<Guid>(type: "TEXT", nullable: true),
-                    Периодичность = table.Column<int>(type: "INTEGER", nullable: false),
-                    Архив = table.Column<bool>(type: "INTEGER", nullable: false),
-                    Комментарий = table.Column<string>(type: "TEXT", nullable: true),
+                    ЧеловекИд = table.Column<Guid>(type: "TEXT", nullable: false),
+                    Вычет = table.Column<int>(type: "INTEGER", nullable: false),
+                    Закрыто = table.Column<bool>(type: "INTEGER", nullable: false),
+                    ЗанятийВАбонементе = table.Column<int>(type: "INTEGER", nullable: true),
+                    Название = table.Column<string>(type: "TEXT", maxLength: 200, nullable: false),
+                    Оплата = table.Column<int>(type: "INTEGER", nullable: false),
                     Порядок = table.Column<int>(type: "INTEGER", nullable: false),
-                    СоздС = table.Column<DateTime>(type: "TEXT", nullable: false),
+                    Примечание = table.Column<string>(type: "TEXT", nullable: true),
                     РевизияUtc = table.Column<DateTime>(type: "TEXT", nullable: false),
-                    УдалитьUtc = table.Column<DateTime>(type: "TEXT", nullable: true),
-                    Устройство = table.Column<Guid>(type: "TEXT", nullable: false)
+                    СозданоUtc = table.Column<DateTime>(type: "TEXT", nullable: false),
+                    УдаленоUtc = table.Column<DateTime>(type: "TEXT", nullable: true),
+                    УстройствоИд = table.Column<Guid>(type: "TEXT", nullable: false),
+                    Цена = table.Column<long>(type: "INTEGER", nullable: false)
                 },
                 constraints: table =>
                 {
@@ -145,13 +145,13 @@ namespace CybeRio.Data.Migrations
                 {
                     Ид = table.Column<Guid>(type: "TEXT", nullable: false),
                     ЗанятиеИд = table.Column<Guid>(type: "TEXT", nullable: false),
+                    Был = table.Column<bool>(type: "INTEGER", nullable: false),
                     Дата = table.Column<DateOnly>(type: "TEXT", nullable: false),
-                    Принял = table.Column<bool>(type: "INTEGER", nullable: false),
-                    Комментарий = table.Column<string>(type: "TEXT", nullable: true),
-                    СоздС = table.Column<DateTime>(type: "TEXT", nullable: false),
+                    Примечание = table.Column<string>(type: "TEXT", nullable: true),
                     РевизияUtc = table.Column<DateTime>(type: "TEXT", nullable: false),
-                    УдалитьUtc = table.Column<DateTime>(type: "TEXT", nullable: true),
-                    Устройство = table.Column<Guid>(type: "TEXT", nullable: false)
+                    СозданоUtc = table.Column<DateTime>(type: "TEXT", nullable: false),
+                    УдаленоUtc = table.Column<DateTime>(type: "TEXT", nullable: true),
+                    УстройствоИд = table.Column<Guid>(type: "TEXT", nullable: false)
                 },
                 constraints: table =>
                 {

@@ -7,8 +7,11 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace CybeRio.Data.Migrations
 {
     /// <inheritdoc />
+    // Атрибуты — в 20261027172612__________________.Designer.cs.
+#if ПОВТОР
     [DbContext(typeof(КонтекстБазы))]
     [Migration("20261027172612_РасписаниеЗанятий")]
+#endif
     public partial class РасписаниеЗанятий : Migration
     {
         /// <inheritdoc />

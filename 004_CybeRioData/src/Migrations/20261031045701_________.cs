@@ -16,40 +16,32 @@ namespace CybeRio.Data.Migrations
         /// <inheritdoc />
         protected override void Up(MigrationBuilder migrationBuilder)
         {
-            // SQLite has no native Guid, date or decimal types, so those columns are stored as
-            // TEXT and booleans as INTEGER 0/1; comparisons and sorting on СуммаОтбора therefore
-            // happen on text, not numeric value, inside SQLite.
             migrationBuilder.CreateTable(
                 name: "Примерки",
                 columns: table => new
                 {
                     Ид = table.Column<Guid>(type: "TEXT", nullable: false),
-                    Наименование = table.Column<string>(type: "TEXT", maxLength: 200, nullable: false),
-                    ИсточникиДанныхРуководства = table.Column<int>(type: "INTEGER", nullable: false),
-                    ЭтоПрезентация = table.Column<bool>(type: "INTEGER", nullable: false),
-                    ПеременныеКонтекста = table.Column<long>(type: "INTEGER", nullable: false),
-                    ОграничениеПоИсточнику = table.Column<bool>(type: "INTEGER", nullable: false),
-                    ДатаНачала = table.Column<DateOnly>(type: "TEXT", nullable: false),
-                    ДатаОкончания = table.Column<DateOnly>(type: "TEXT", nullable: true),
-                    ВидПериодаСеткиОтчётов = table.Column<int>(type: "INTEGER", nullable: true),
-                    СуммаОтбора = table.Column<decimal>(type: "TEXT", nullable: true),
-                    ЧислоПериодовСеткиОтчётов = table.Column<int>(type: "INTEGER", nullable: true),
-                    ПовторятьПоНаименованию = table.Column<bool>(type: "INTEGER", nullable: false),
-                    НачалоДействияНастроек = table.Column<DateTime>(type: "TEXT", nullable: false),
+                    Вид = table.Column<int>(type: "INTEGER", nullable: false),
+                    Включена = table.Column<bool>(type: "INTEGER", nullable: false),
+                    Ежемесячно = table.Column<bool>(type: "INTEGER", nullable: false),
+                    Месяцев = table.Column<int>(type: "INTEGER", nullable: true),
+                    НаПокупку = table.Column<bool>(type: "INTEGER", nullable: false),
+                    Название = table.Column<string>(type: "TEXT", maxLength: 200, nullable: false),
+                    По = table.Column<DateOnly>(type: "TEXT", nullable: true),
+                    Процент = table.Column<int>(type: "INTEGER", nullable: true),
                     РевизияUtc = table.Column<DateTime>(type: "TEXT", nullable: false),
-                    ОкончаниеДействияНастроек = table.Column<DateTime>(type: "TEXT", nullable: true),
-                    ИсторияСнимков = table.Column<Guid>(type: "TEXT", nullable: false)
+                    С = table.Column<DateOnly>(type: "TEXT", nullable: false),
+                    СозданоUtc = table.Column<DateTime>(type: "TEXT", nullable: false),
+                    Ставка = table.Column<decimal>(type: "TEXT", nullable: true),
+                    Сумма = table.Column<long>(type: "INTEGER", nullable: false),
+                    УдаленоUtc = table.Column<DateTime>(type: "TEXT", nullable: true),
+                    УстройствоИд = table.Column<Guid>(type: "TEXT", nullable: false)
                 },
                 constraints: table =>
                 {
-                    // Ид is a client-supplied Guid, so inserts must set it; duplicates fail on
-                    // this key.
                     table.PrimaryKey("PK_Примерки", x => x.Ид);
                 });
 
-            // Non-unique index on РевизияUtc: several rows may share a revision time. Because the
-            // value is stored as TEXT, ordering by it follows string order, which matches time
-            // order only while every value is written in the same format.
             migrationBuilder.CreateIndex(
                 name: "IX_Примерки_РевизияUtc",
                 table: "Примерки",

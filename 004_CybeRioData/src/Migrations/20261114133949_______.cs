@@ -9,13 +9,11 @@ using Microsoft.EntityFrameworkCore.Migrations;
 /// <inheritdoc />
 [DbContext(typeof(КонтекстБазы))]
 [Migration("20261114133949_Смыслы")]
-public class Смыслы : Migration
+public partial class Смыслы : Migration
 {
     /// <inheritdoc />
     protected override void Up(MigrationBuilder migrationBuilder)
     {
-        // Nullable, so existing accounts, split lines and items keep a null reference and need no
-        // default value.
         migrationBuilder.AddColumn<Guid>(
             name: "СмыслИд",
             table: "Счета",
@@ -34,22 +32,24 @@ public class Смыслы : Migration
             type: "TEXT",
             nullable: true);
 
-        // Guid keys and dates are stored as TEXT because SQLite has no native Guid or date type.
         migrationBuilder.CreateTable(
             name: "Смыслы",
             columns: table => new
             {
                 Ид = table.Column<Guid>(type: "TEXT", nullable: false),
+                Значок = table.Column<string>(type: "TEXT", nullable: true),
                 Название = table.Column<string>(type: "TEXT", maxLength: 80, nullable: false),
-                НаименованиеНаКазахском = table.Column<string>(type: "TEXT", nullable: true),
-                ИконкаФайл = table.Column<string>(type: "TEXT", nullable: true),
-                Префикс = table.Column<int>(type: "INTEGER", nullable: false),
-                РасчётНачалаОттока = table.Column<DateTime>(type: "TEXT", nullable: false),
-                РасчётНачалаОплаты = table.Column<DateTime>(type: "TEXT", nullable: false),
-                РасчётИсключатьКанцелированные = table.Column<DateTime>(type: "TEXT", nullable: true),
-                РевизияUtc = table.Column<Guid>(type: "TEXT", nullable: false)
+                Порядок = table.Column<int>(type: "INTEGER", nullable: false),
+                РевизияUtc = table.Column<DateTime>(type: "TEXT", nullable: false),
+                СозданоUtc = table.Column<DateTime>(type: "TEXT", nullable: false),
+                УдаленоUtc = table.Column<DateTime>(type: "TEXT", nullable: true),
+                УстройствоИд = table.Column<Guid>(type: "TEXT", nullable: false),
+                Цвет = table.Column<string>(type: "TEXT", nullable: true)
             },
-            constraints: table => { table.PrimaryKey("PK_Смыслы", x => x.Ид); });
+            constraints: table =>
+            {
+                table.PrimaryKey("PK_Смыслы", x => x.Ид);
+            });
 
         migrationBuilder.CreateIndex(
             name: "IX_Счета_СмыслИд",
@@ -66,14 +66,11 @@ public class Смыслы : Migration
             table: "Статьи",
             column: "СмыслИд");
 
-        // Indexes the revision column of the new table so lookups by revision avoid a full scan.
         migrationBuilder.CreateIndex(
             name: "IX_Смыслы_РевизияUtc",
             table: "Смыслы",
             column: "РевизияUtc");
 
-        // With Restrict, deleting a meaning that is still referenced from any of the three tables
-        // fails. Callers must clear or reassign those references first.
         migrationBuilder.AddForeignKey(
             name: "FK_Статьи_Смыслы_СмыслИд",
             table: "Статьи",

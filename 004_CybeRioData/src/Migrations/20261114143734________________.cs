@@ -6,8 +6,11 @@ using Microsoft.EntityFrameworkCore.Infrastructure;
 
 namespace CybeRio.Data.Migrations
 {
+    // Атрибуты — в 20261114143734________________.Designer.cs.
+#if ПОВТОР
     [DbContext(typeof(КонтекстБазы))]
     [Migration("20261114143734_БанкИСрокВклада")]
+#endif
     public partial class БанкИСрокВклада : Migration
     {
         /// <summary>

@@ -7,8 +7,11 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace CybeRio.Data.Migrations;
 
 /// <inheritdoc />
+// Атрибуты — в 20261122075228______________.Designer.cs.
+#if ПОВТОР
 [DbContext(typeof(КонтекстБазы))]
 [Migration("20261122075228_РевизияГруппы")]
+#endif
 public partial class РевизияГруппы : Migration {
     /// <inheritdoc />
     protected override void Up(MigrationBuilder migrationBuilder) {

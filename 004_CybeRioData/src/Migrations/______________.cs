@@ -6,8 +6,11 @@ using CybeRio.Data;
 
 namespace CybeRio.Data.Migrations
 {
+    // Атрибуты — в ______________.Designer.cs.
+#if ПОВТОР
     [DbContext(typeof(КонтекстБазы))]
     [Migration("20260901054613_КредитнаяКарта")]
+#endif
     public partial class КредитнаяКарта : Migration
     {
         /// <inheritdoc />
