@@ -32,7 +32,7 @@ public sealed class Поле
     {
         var a = new List<Предмет>();
         var id = 0;
-        var рельсы = lv.НаправленияНаПоле().ToDictionary(d => (d.X, d.Y), d => Тема.Курсы[d.Букв]);
+        var рельсы = lv.НаправленияНаПоле().ToDictionary(d => (d.X, d.Y), d => Тема.Курсы[d.На]);
         for (var y = 0; y < lv.Карта.Count; y++)
         {
             for (var x = 0; x < lv.Карта[y].Length; x++)
@@ -55,9 +55,11 @@ public sealed class Поле
     public IEnumerable<Предмет> Все(string роль) => Предметы.Where(q => Есть(q, роль));
     /// <summary>Сам кот (не слово)</summary>
     public Предмет? Кот => Предметы.FirstOrDefault(q => !q.Слово && q.Имя == "кот");
+    /// <summary>Роли, по которым вид рисует предметы. Спит — кот, который «Я»: сидит и отзывается на ходы</summary>
+    public const string Я = "Я", Провал = "Провал", Груз = "Груз", Лёд = "Лёд", Спит = "Я";
 
     /// <summary>На что упрётся: толкаемые и обратимые уходят, остальное стоит</summary>
-    bool Толкаемый(Предмет q) => q.Слово || Есть(q, "") || Есть(q, "");
+    bool Толкаемый(Предмет q) => q.Слово || Есть(q, "Груз") || Есть(q, "Прицеп");
 
     /// <summary>Шаг предмета и всего, что на его пути. false — стена или не пустить</summary>
     bool Шагнуть(Предмет o, int dx, int dy, Событие ev)
@@ -68,8 +70,8 @@ public sealed class Поле
         foreach (var q in на)
         {
             if (Толкаемый(q)) continue;
-            if (Есть(q, "")) return false;
-            if (Есть(q, "") && !Есть(o, "")) { if (!o.Слово) ev.Замок = (o.Имя, q.Id); return false; }
+            if (Есть(q, "Стоп")) return false;
+            if (Есть(q, "Пост") && !Есть(o, "Допуск")) { if (!o.Слово) ev.Замок = (o.Имя, q.Id); return false; }
         }
         foreach (var q in на.Where(Толкаемый)) if (!Шагнуть(q, dx, dy, ev)) return false;
         o.X = tx;
@@ -81,7 +83,7 @@ public sealed class Поле
     void Потянуть(int fromX, int fromY, int dx, int dy, HashSet<Предмет> moved, Событие ev)
     {
         int bx = fromX - dx, by = fromY - dy;
-        var тащим = Предметы.Where(q => q.X == bx && q.Y == by && !moved.Contains(q) && Есть(q, "")).ToList();
+        var тащим = Предметы.Where(q => q.X == bx && q.Y == by && !moved.Contains(q) && Есть(q, "Прицеп")).ToList();
         foreach (var q in тащим)
             if (Шагнуть(q, dx, dy, ev))
             {
@@ -101,16 +103,16 @@ public sealed class Поле
         foreach (var (o, dx, dy) in предметы.ToList())
         {
             bool s = false;
-            while (Предметы.Any(q => !ReferenceEquals(q, o) && q.X == o.X && q.Y == o.Y && Есть(q, "")))
+            while (Предметы.Any(q => !ReferenceEquals(q, o) && q.X == o.X && q.Y == o.Y && Есть(q, "Лёд")))
             {
                 int tx = o.X + dx, ty = o.Y + dy;
                 if (tx < 0 || ty < 0 || tx >= Тема.Поле.Ширина || ty >= Тема.Поле.Высота) break;
                 var на = Предметы.Where(q => !ReferenceEquals(q, o) && q.X == tx && q.Y == ty).ToList();
-                if (на.Any(q => Толкаемый(q) || Есть(q, "") || (Есть(q, "") && !Есть(o, "")))) break;
+                if (на.Any(q => Толкаемый(q) || Есть(q, "Стоп") || (Есть(q, "Пост") && !Есть(o, "Допуск")))) break;
                 o.X = tx;
                 o.Y = ty;
                 s = true;
-                if (на.Any(q => !Есть(q, ""))) break;
+                if (на.Any(q => !Есть(q, "Лёд"))) break;
             }
             if (s) ev.Скользнули.Add(o.Id);
         }
@@ -124,7 +126,7 @@ public sealed class Поле
         {
             var в = гр.ToList();
             if (в.Count <= 1) continue;
-            if (в.Any(q => Есть(q, "")))
+            if (в.Any(q => Есть(q, "Топь")))
             {
                 foreach (var o in в) gone.Add(o);
             }
@@ -136,9 +138,9 @@ public sealed class Поле
     /// <summary>Поглощается, если наткнулся на то, что может погубить. Возвращает погибших</summary>
     List<Предмет> Погубить()
     {
-        var gone = Предметы.Where(y => Есть(y, "") && (_задели.Contains(y)
-            || Предметы.Any(q => q.X == y.X && q.Y == y.Y && Есть(q, ""))
-            || Встретил(y, ""))).ToList();
+        var gone = Предметы.Where(y => Есть(y, "Я") && (_задели.Contains(y)
+            || Предметы.Any(q => q.X == y.X && q.Y == y.Y && Есть(q, "Провал"))
+            || Встретил(y, "Провал"))).ToList();
         Предметы = Предметы.Where(o => !gone.Contains(o)).ToList();
         return gone;
     }
@@ -187,7 +189,7 @@ public sealed class Поле
         ev.Сдвинулись = задели.Count > 0;
         Скользить(pos0, ev);
 
-        _задели = Все("Я").Where(y => Предметы.Any(q => !ReferenceEquals(q, y) && q.X == y.X && q.Y == y.Y && Есть(q, ""))).ToList();
+        _задели = Все("Я").Where(y => Предметы.Any(q => !ReferenceEquals(q, y) && q.X == y.X && q.Y == y.Y && Есть(q, "Провал"))).ToList();
 
         // 2. Мотор шагает по своей стрелке, а упёршись — разворачивается
         var позЯ = Предметы.ToDictionary(o => o, o => (o.X, o.Y));
@@ -263,12 +265,12 @@ public sealed class Поле
         var наЯ = Все("Я").ToList();
         foreach (var o in наЯ)
             if (задели.Contains(o))
-                foreach (var q in Предметы.Where(q => !ReferenceEquals(q, o) && Есть(q, "") && q.X == o.X && q.Y == o.Y)) ev.Прошли.Add(q.Id);
+                foreach (var q in Предметы.Where(q => !ReferenceEquals(q, o) && Есть(q, "Пост") && q.X == o.X && q.Y == o.Y)) ev.Прошли.Add(q.Id);
         // Никто не сдвинулся, а перед кем-то из «Я» стоит преграда
-        ev.Затор = !ev.Сдвинулись && toes.Any(y => Предметы.Any(q => q.X == y.X + dx && q.Y == y.Y + dy && !q.Слово && Есть(q, "") && !Есть(q, "")));
+        ev.Затор = !ev.Сдвинулись && toes.Any(y => Предметы.Any(q => q.X == y.X + dx && q.Y == y.Y + dy && !q.Слово && Есть(q, "Стоп") && !Есть(q, "Груз")));
 
         ev.НиктоНеЯ = наЯ.Count == 0;
-        Победа = наЯ.Any(y => Предметы.Any(q => !ReferenceEquals(q, y) && q.X == y.X && q.Y == y.Y && Есть(q, "")) || Встретил(y, ""));
+        Победа = наЯ.Any(y => Предметы.Any(q => !ReferenceEquals(q, y) && q.X == y.X && q.Y == y.Y && Есть(q, "Победа")) || Встретил(y, "Победа"));
         ev.Победа = Победа;
         return ev;
     }
@@ -313,13 +315,13 @@ public sealed class Поле
         if (ev.Погибли.Any(q => q.Имя == "кот")) return т.Сообщение("минусКот");
         if (словаТонут.Any(q => !q.Слово && q.Имя == "кот")) return т.Сообщение("утонулКот");
         if (ev.Погибли.Count > 0 && !ev.Погибли.Any(q => q.Имя == "кот")) return т.Сообщение("минусСебя");
-        if (ev.НиктоНеЯ && ev.Превращения.Any(p => p.Имя == "кот" && p.В != "кот")) return т.Сообщение("котПревратился");
+        if (ev.НиктоНеЯ && ev.Превращения.Any(p => p.Было == "кот" && p.Следы != "кот")) return т.Сообщение("котПревратился");
         if (ev.НиктоНеЯ) return т.Сообщение("никтоНеЯ");
         if (словаТонут.FirstOrDefault(q => q.Слово) is { } слово) { var s = т.Сообщение("словоУтонуло", null, null, слово.Имя) + (словаТонулиУже ? "" : т.Сообщение("словаТонут")); словаТонулиУже = true; return s; }
         if (словаТонут.FirstOrDefault(q => !q.Слово) is { } предмет) return т.Сообщение("утонулПредмет", null, null, т.Предметы[предмет.Имя].Слово);
         if (ev.Замок is (var имя, _))
         {
-            if (имя == "кот" && Предметы.Any(q => !q.Слово && q.Имя != "кот" && Есть(q, ""))) return т.Сообщение("замокДругой");
+            if (имя == "кот" && Предметы.Any(q => !q.Слово && q.Имя != "кот" && Есть(q, "Допуск"))) return т.Сообщение("замокДругой");
             return т.Сообщение("замок", т.Кого(имя));
         }
         if (ev.Затор) return т.Сообщение("упёрлись");
@@ -331,4 +333,7 @@ public sealed class Поле
     }
 }
 
+#if ПОВТОР
+// Повтор: в сборке запись Следствие из _________.cs
 public readonly record struct Следствие(int Id, int X, int Y, List<string> Прибыло, List<string> Убыло);
+#endif
