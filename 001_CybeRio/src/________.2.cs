@@ -83,8 +83,8 @@ public static class Решатель
             if (best is { g: var bg } && g >= bg) break;
             var os = Разобрать(key);
             var rules = РазборСКешем(т, os, rulesCache);
-            var ты = os.Where(o => rules.Есть(o, "Ты")).ToList();
-            if (ты.Count != 1 || os.Any(o => rules.Есть(o, "Стоп") || rules.Есть(o, "Движется") || rules.Есть(o, "Победа"))) continue;
+            var ты = os.Where(o => rules.Есть(o, "Я")).ToList();
+            if (ты.Count != 1 || os.Any(o => rules.Есть(o, "Стоп") || rules.Есть(o, "Мотор") || rules.Есть(o, "Победа"))) continue;
             var кот = ты[0];
             var допуск = rules.Есть(кот, "Допуск");
             var wallStop = wallset != null && rules.Роли(стена).Contains("Стоп");
@@ -94,15 +94,15 @@ public static class Решатель
                 if (!at.TryGetValue((o.X, o.Y), out var l)) at[(o.X, o.Y)] = l = new List<Предмет>();
                 l.Add(o);
             }
-            bool Толкаемый(Предмет t) => t.Слово || rules.Есть(t, "Фраза") || rules.Есть(t, "Меняется");
+            bool Толкаемый(Предмет t) => t.Слово || rules.Есть(t, "Груз") || rules.Есть(t, "Прицеп");
             bool Проходим((int x, int y) p)
             {
                 if (p.x < 0 || p.y < 0 || p.x >= т.Поле.Ширина || p.y >= т.Поле.Высота) return false;
                 if (wallStop && wallset!.Contains(p)) return false;
                 if (!at.TryGetValue(p, out var l)) return true;
                 foreach (var o in l)
-                    if (!ReferenceEquals(o, кот) && (Толкаемый(o) || rules.Есть(o, "Стоп") || (rules.Есть(o, "Толкай") && !допуск)
-                        || rules.Есть(o, "Движется") || rules.Есть(o, "Победа"))) return false;
+                    if (!ReferenceEquals(o, кот) && (Толкаемый(o) || rules.Есть(o, "Стоп") || (rules.Есть(o, "Пост") && !допуск)
+                        || rules.Есть(o, "Мотор") || rules.Есть(o, "Победа"))) return false;
                 return true;
             }
             var cost = new Dictionary<(int, int), (int, string)> { [(кот.X, кот.Y)] = (0, "") };
@@ -121,7 +121,7 @@ public static class Решатель
                 }
             }
             // вариант 1: кот сам доходит до цели
-            foreach (var o in os.Where(y => !ReferenceEquals(y, кот) && rules.Есть(y, "Цель")))
+            foreach (var o in os.Where(y => !ReferenceEquals(y, кот) && rules.Есть(y, "Победа")))
                 if (cost.TryGetValue((o.X, o.Y), out var c) && c.Item1 > 0
                     && (best == null || g + c.Item1 < best.Value.g))
                     best = (g + c.Item1, key, c.Item2);
@@ -218,7 +218,7 @@ public static class Решатель
         }
         var pos0 = objs.ToDictionary(o => o, o => (o.X, o.Y));
         var толкнуты = new HashSet<Предмет>();
-        bool Толкаемый(Предмет q) => q.Слово || rules.Есть(q, "Фраза") || rules.Есть(q, "Меняется");
+        bool Толкаемый(Предмет q) => q.Слово || rules.Есть(q, "Груз") || rules.Есть(q, "Прицеп");
         bool Проходим(Предмет o, int mdx, int mdy)
         {
             int nx = o.X + mdx, ny = o.Y + mdy;
@@ -230,7 +230,7 @@ public static class Решатель
                 if (!Толкаемый(q))
                 {
                     if (rules.Есть(q, "Стоп")) return false;
-                    if (rules.Есть(q, "Толкай") && !rules.Есть(o, "Движется")) return false;
+                    if (rules.Есть(q, "Пост") && !rules.Есть(o, "Допуск")) return false;
                 }
             }
             foreach (var q in тут)
@@ -248,14 +248,14 @@ public static class Решатель
         {
             var b = (fx - mdx, fy - mdy);
             if (!at.TryGetValue(b, out var lb)) return;
-            foreach (var q in lb.Where(q => !moved.Contains(q) && rules.Есть(q, "Толкай")).ToList())
+            foreach (var q in lb.Where(q => !moved.Contains(q) && rules.Есть(q, "Прицеп")).ToList())
                 if (Проходим(q, mdx, mdy))
                 {
                     moved.Add(q);
                     Толчок(b.Item1, b.Item2, mdx, mdy, moved);
                 }
         }
-        // сдвинутый предмет, на клетке которого остался «Ты», едет дальше в ту же сторону
+        // сдвинутый предмет, на клетке которого остался «Лёд», едет дальше в ту же сторону
         void патч(Dictionary<Предмет, (int, int)> p0)
         {
             var bulk = objs.Where(o => p0.TryGetValue(o, out var p) && (p.Item1 != o.X || p.Item2 != o.Y))
@@ -266,22 +266,22 @@ public static class Решатель
                 do
                 {
                     if (!at.TryGetValue((o.X, o.Y), out var lб)
-                        || !lб.Any(q => !ReferenceEquals(q, o) && rules.Есть(q, "Ты"))) break;
+                        || !lб.Any(q => !ReferenceEquals(q, o) && rules.Есть(q, "Лёд"))) break;
                     var tgt = (o.X + mdx, o.Y + mdy);
                     if (tgt.Item1 < 0 || tgt.Item2 < 0 || tgt.Item1 >= т.Поле.Ширина || tgt.Item2 >= т.Поле.Высота
                         || (wallStop && wallset!.Contains(tgt))) break;
                     тут = at.TryGetValue(tgt, out var l) ? l.Where(q => !ReferenceEquals(q, o)).ToList() : new List<Предмет>();
-                    if (тут.Any(q => Толкаемый(q) || rules.Есть(q, "Стоп") || (rules.Есть(q, "Толкай") && !rules.Есть(o, "Движется"))))
+                    if (тут.Any(q => Толкаемый(q) || rules.Есть(q, "Стоп") || (rules.Есть(q, "Пост") && !rules.Есть(o, "Допуск"))))
                         break;
                     at[(o.X, o.Y)].Remove(o);
                     if (!at.TryGetValue(tgt, out var d2)) at[tgt] = d2 = new List<Предмет>();
                     d2.Add(o);
                     o.X = tgt.Item1; o.Y = tgt.Item2;
-                } while (!тут.Any(q => !rules.Есть(q, "Ты")));
+                } while (!тут.Any(q => !rules.Есть(q, "Лёд")));
             }
         }
         if (dx != 0 || dy != 0)
-            foreach (var o in objs.Where(o => rules.Есть(o, "Ты")).ToList())
+            foreach (var o in objs.Where(o => rules.Есть(o, "Я")).ToList())
             {
                 if (толкнуты.Contains(o)) continue;
                 var bx = o.X; var by = o.Y;
@@ -292,11 +292,11 @@ public static class Решатель
                 }
             }
         патч(pos0);
-        var задели = objs.Where(y => rules.Есть(y, "Движется")
-            && objs.Any(q => !ReferenceEquals(q, y) && q.X == y.X && q.Y == y.Y && rules.Есть(q, "Секретно"))).ToHashSet();
+        var задели = objs.Where(y => rules.Есть(y, "Я")
+            && objs.Any(q => !ReferenceEquals(q, y) && q.X == y.X && q.Y == y.Y && rules.Есть(q, "Провал"))).ToHashSet();
         var pos = objs.ToDictionary(o => o, o => (o.X, o.Y));
         var толкнуты2 = new HashSet<Предмет>();
-        foreach (var o in objs.Where(o => rules.Есть(o, "Движется")).ToList())
+        foreach (var o in objs.Where(o => rules.Есть(o, "Мотор")).ToList())
         {
             int dx2 = o.Dx, dy2 = o.Dy;
             int bx = o.X, by = o.Y;
@@ -335,23 +335,23 @@ public static class Решатель
         foreach (var группа in objs.GroupBy(o => (o.X, o.Y)))
         {
             var клетка = группа.ToList();
-            if (клетка.Count > 1 && клетка.Any(q => rules.Есть(q, "Секретно")))
+            if (клетка.Count > 1 && клетка.Any(q => rules.Есть(q, "Топь")))
                 foreach (var q in клетка) gone.Add(q);
         }
         objs = objs.Where(o => !gone.Contains(o)).ToList();
-        var dead = objs.Where(y => rules.Есть(y, "Движется")
-            && (задели.Contains(y) || objs.Any(q => q.X == y.X && q.Y == y.Y && rules.Есть(q, "Секретно"))
-                || cross.Any(p => (ReferenceEquals(p.a, y) && rules.Есть(p.b, "Секретно") && !gone.Contains(p.b))
-                    || (ReferenceEquals(p.b, y) && rules.Есть(p.a, "Секретно") && !gone.Contains(p.a)))))
+        var dead = objs.Where(y => rules.Есть(y, "Я")
+            && (задели.Contains(y) || objs.Any(q => q.X == y.X && q.Y == y.Y && rules.Есть(q, "Провал"))
+                || cross.Any(p => (ReferenceEquals(p.a, y) && rules.Есть(p.b, "Провал") && !gone.Contains(p.b))
+                    || (ReferenceEquals(p.b, y) && rules.Есть(p.a, "Провал") && !gone.Contains(p.a)))))
             .ToHashSet();
         objs = objs.Where(o => !dead.Contains(o)).ToList();
         rules = РазборСКешем(т, objs, кеш);
-        var ты = objs.Where(o => rules.Есть(o, "Ты")).ToList();
+        var ты = objs.Where(o => rules.Есть(o, "Я")).ToList();
         var alive = objs.ToHashSet();
-        // победа: «Ты» на одной клетке с «Победой» или поменялся с ней клетками
+        // победа: «Я» на одной клетке с «Победой» или поменялся с ней клетками
         var победа = ты.Any(y => objs.Any(q => !ReferenceEquals(q, y) && q.X == y.X && q.Y == y.Y && rules.Есть(q, "Победа")))
             || ты.Any(y => cross.Any(p => (ReferenceEquals(p.a, y) && rules.Есть(p.b, "Победа") && alive.Contains(p.b))
                 || (ReferenceEquals(p.b, y) && rules.Есть(p.a, "Победа") && alive.Contains(p.a))));
-        return (objs, победа, ты.Count > 0, objs.Any(o => rules.Есть(o, "Цель")));
+        return (objs, победа, ты.Count > 0, objs.Any(o => rules.Есть(o, "Победа")));
     }
 }
