@@ -2,12 +2,14 @@
 // число знаков после запятой и вид единицы.
 namespace CybeRio.Core;
 
+#if ПОВТОР // повтор: строится ВидЕдиницы из Enums.cs
 public enum ВидЕдиницы
 {
     Валюта,
     Металл,
     Криптовалюта,
 }
+#endif
 
 /// <summary>
 /// Знаков is the number of digits after the decimal point for the unit: JPY has 0, metals counted

@@ -14,6 +14,8 @@ namespace CybeRio.Core;
 
 public sealed class СрокОбменаИстёкException : TimeoutException
 {
+    public СрокОбменаИстёкException(TimeSpan срок) : base($"Обмен не закончен за {срок}.") => Срок = срок;
+
     public TimeSpan Срок { get; }
 }
 
@@ -100,6 +102,8 @@ public sealed record УстройствоОбмена(
 
 public sealed class НужноСопряжениеException : Exception
 {
+    public НужноСопряжениеException(string устройство, string почему) : base(почему) => (Устройство, Почему) = (устройство, почему);
+
     public string Устройство { get; }
     public string Почему { get; }
 }
