@@ -187,3 +187,31 @@ public enum ПереносСВыходного
     /// <summary>На ближайший рабочий день.</summary>
     Ближайший = 3
 }
+
+/// <summary>Какие записи показать в реестре.</summary>
+[JsonConverter(typeof(JsonStringEnumConverter))]
+public enum ВидЗаписей
+{
+    /// <summary>Все записи.</summary>
+    Все = 0,
+    /// <summary>Операции.</summary>
+    Операции = 1,
+    /// <summary>Переносы.</summary>
+    Переносы = 2,
+    /// <summary>Расходы.</summary>
+    Расходы = 3,
+    /// <summary>Доходы.</summary>
+    Доходы = 4,
+    /// <summary>Переводы.</summary>
+    Переводы = 5,
+    /// <summary>Обмены валют.</summary>
+    Обмены = 6,
+    /// <summary>Начальные остатки.</summary>
+    НачальныеОстатки = 7,
+    /// <summary>Переоценки.</summary>
+    Переоценки = 8,
+    /// <summary>Составные чеки.</summary>
+    Составные = 9,
+    /// <summary>Оплаченное не деньгами.</summary>
+    НеДеньгами = 10
+}
