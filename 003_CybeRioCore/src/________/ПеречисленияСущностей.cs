@@ -12,7 +12,7 @@ public enum ВидСрока
     Страховка = 1,
     /// <summary>Техосмотр.</summary>
     Техосмотр = 2,
-    /// <summary>Техобслуживание машины.</summary>
+    /// <summary>Техобслуживание.</summary>
     Техобслуживание = 3,
     /// <summary>Смена шин.</summary>
     Шины = 4,
@@ -30,22 +30,65 @@ public enum ВидСрока
     ОсмотрУВетеринара = 10,
     /// <summary>Купить лекарство.</summary>
     КупитьЛекарство = 11,
-    /// <summary>Платёж.</summary>
+    /// <summary>Платёж, напоминание о платеже.</summary>
     Платёж = 12,
-    /// <summary>Уход.</summary>
-    Уход = 13,
-    /// <summary>Визит к ветеринару.</summary>
-    ВетВизит = 14,
-    /// <summary>Обработка.</summary>
-    Обработка = 15,
-    /// <summary>Платёжная дата.</summary>
-    ПлатёжнаяДата = 16,
-    /// <summary>Проверка здоровья.</summary>
-    ПроверкаЗдоровья = 17,
-    /// <summary>Простое напоминание.</summary>
-    Напоминание = 18
+    /// <summary>Проверка здоровья: медосмотр, анализы.</summary>
+    ПроверкаЗдоровья = 13,
+    /// <summary>Повторяемая справка или рецепт.</summary>
+    СерийныйПлатёж = 14,
+    /// <summary>Продление: полис, договор.</summary>
+    Продление = 15,
+    /// <summary>Свой срок, следующий ставится вручную.</summary>
+    Описанный = 16,
+    /// <summary>Доверенность.</summary>
+    Доверенность = 17,
+    /// <summary>Абонемент.</summary>
+    Абонемент = 18,
+    /// <summary>План.</summary>
+    План = 19,
+    /// <summary>Цель.</summary>
+    Цель = 20,
+    /// <summary>Отпуск.</summary>
+    Отпуск = 21,
+    /// <summary>Гостехосмотр.</summary>
+    Гососмотр = 22,
+    /// <summary>ТО по пробегу.</summary>
+    КпэмоТО = 23,
+    /// <summary>Замена масла.</summary>
+    ЗаменаМасла = 24,
+    /// <summary>Сезонная резина.</summary>
+    СезоннаяРезина = 25,
+    /// <summary>Малый сервис.</summary>
+    МалыйСервис = 26,
+    /// <summary>Патент.</summary>
+    Патент = 27,
+    /// <summary>Единый налог.</summary>
+    ЕдиныйНалог = 28,
+    /// <summary>Прочее.</summary>
+    Прочее = 29,
+    /// <summary>Вид сверх знакомых старым версиям.</summary>
+    Больше = 30,
+    /// <summary>Другое имя <see cref="УходОсобый"/>.</summary>
+    Уход = УходОсобый,
+    /// <summary>Другое имя <see cref="ОсмотрУВетеринара"/>.</summary>
+    ВетВизит = ОсмотрУВетеринара,
+    /// <summary>Другое имя <see cref="ОсмотрУВетеринара"/>.</summary>
+    Осмотр = ОсмотрУВетеринара,
+    /// <summary>Другое имя <see cref="ОбработкаОтПаразитов"/>.</summary>
+    Обработка = ОбработкаОтПаразитов,
+    /// <summary>Другое имя <see cref="КупитьЛекарство"/>.</summary>
+    Лекарство = КупитьЛекарство,
+    /// <summary>Другое имя <see cref="Техобслуживание"/>.</summary>
+    ТехОбслуживание = Техобслуживание,
+    /// <summary>Другое имя <see cref="Платёж"/>.</summary>
+    Напоминание = Платёж,
+    /// <summary>Другое имя <see cref="Платёж"/>.</summary>
+    ОплатаНапоминания = Платёж,
+    /// <summary>Другое имя <see cref="Платёж"/>.</summary>
+    Платежи = Платёж,
+    /// <summary>Другое имя <see cref="Платёж"/>.</summary>
+    ПлатёжнаяДата = Платёж
 }
-
 
 /// <summary>Вид счётчика.</summary>
 [JsonConverter(typeof(JsonStringEnumConverter))]
@@ -60,9 +103,30 @@ public enum ВидСчётчика
     /// <summary>Газ.</summary>
     Газ = 3,
     /// <summary>Тепло.</summary>
-    Тепло = 4
+    Тепло = 4,
+    /// <summary>Другой счётчик.</summary>
+    Другое = 5,
+    /// <summary>Абонемент.</summary>
+    Абонемент = 6,
+    /// <summary>Другое имя <see cref="ХолоднаяВода"/>.</summary>
+    ВодаХолодная = ХолоднаяВода,
+    /// <summary>Другое имя <see cref="ХолоднаяВода"/>.</summary>
+    ХВС = ХолоднаяВода,
+    /// <summary>Другое имя <see cref="ГорячаяВода"/>.</summary>
+    ВодаГорячая = ГорячаяВода,
+    /// <summary>Другое имя <see cref="ГорячаяВода"/>.</summary>
+    ГВС = ГорячаяВода,
+    /// <summary>Другое имя <see cref="Электричество"/>.</summary>
+    Электроэнергия = Электричество,
+    /// <summary>Другое имя <see cref="Электричество"/>.</summary>
+    ЭЭ = Электричество,
+    /// <summary>Другое имя <see cref="Тепло"/>.</summary>
+    Отопление = Тепло,
+    /// <summary>Другое имя <see cref="Тепло"/>.</summary>
+    Теплоэнергия = Тепло,
+    /// <summary>Другое имя <see cref="Другое"/>.</summary>
+    Произвольный = Другое
 }
-
 
 /// <summary>Пол питомца; номер пункта в списке выбора.</summary>
 [JsonConverter(typeof(JsonStringEnumConverter))]
@@ -73,9 +137,20 @@ public enum ПолПитомца
     /// <summary>Мальчик.</summary>
     Мальчик = 1,
     /// <summary>Девочка.</summary>
-    Девочка = 2
+    Девочка = 2,
+    /// <summary>Другое имя <see cref="НеУказан"/>.</summary>
+    Не_указан = НеУказан,
+    /// <summary>Другое имя <see cref="НеУказан"/>.</summary>
+    Неизвестен = НеУказан,
+    /// <summary>Другое имя <see cref="Мальчик"/>.</summary>
+    Самец = Мальчик,
+    /// <summary>Другое имя <see cref="Мальчик"/>.</summary>
+    Мужской = Мальчик,
+    /// <summary>Другое имя <see cref="Мальчик"/>.</summary>
+    Кобель = Мальчик,
+    /// <summary>Другое имя <see cref="Девочка"/>.</summary>
+    Сука = Девочка
 }
-
 
 /// <summary>Роль карточки питомца.</summary>
 [JsonConverter(typeof(JsonStringEnumConverter))]
@@ -91,7 +166,7 @@ public enum РольПитомца
     Ученик = 3,
     /// <summary>Подопечный на передержке.</summary>
     Подопечный = 4,
-    /// <summary>Подворье.</summary>
+    /// <summary>Группа подворья.</summary>
     Подворье = 5,
     /// <summary>Приют.</summary>
     Приют = 6,
@@ -100,9 +175,38 @@ public enum РольПитомца
     /// <summary>Дрессура.</summary>
     Дрессура = 8,
     /// <summary>Гнездо.</summary>
-    Гнездо = 9
+    Гнездо = 9,
+    /// <summary>Посев.</summary>
+    Посев = 10,
+    /// <summary>Родитель помёта.</summary>
+    ПомётРодитель = 11,
+    /// <summary>Другое имя <see cref="Животное"/>.</summary>
+    Наш = Животное,
+    /// <summary>Другое имя <see cref="Животное"/>.</summary>
+    Питомец = Животное,
+    /// <summary>Другое имя <see cref="Животное"/>.</summary>
+    Свой = Животное,
+    /// <summary>Другое имя <see cref="Животное"/>.</summary>
+    Домашний = Животное,
+    /// <summary>Другое имя <see cref="Животное"/>.</summary>
+    Спутник = Животное,
+    /// <summary>Другое имя <see cref="Животное"/>.</summary>
+    ЖивётСоМнойДома = Животное,
+    /// <summary>Другое имя <see cref="Животное"/>.</summary>
+    Взрослый = Животное,
+    /// <summary>Другое имя <see cref="Помёт"/>.</summary>
+    Помет = Помёт,
+    /// <summary>Другое имя <see cref="Детёныш"/>.</summary>
+    ПомётРебёнок = Детёныш,
+    /// <summary>Другое имя <see cref="Детёныш"/>.</summary>
+    МалышПомёта = Детёныш,
+    /// <summary>Другое имя <see cref="Детёныш"/>.</summary>
+    Ребёнок = Детёныш,
+    /// <summary>Другое имя <see cref="Детёныш"/>.</summary>
+    Подросший = Детёныш,
+    /// <summary>Другое имя <see cref="Подворье"/>.</summary>
+    ГруппаПодворья = Подворье
 }
-
 
 /// <summary>Статус питомца.</summary>
 [JsonConverter(typeof(JsonStringEnumConverter))]
@@ -129,9 +233,12 @@ public enum СтатусПитомца
     /// <summary>На лечении.</summary>
     НаЛечении = 9,
     /// <summary>Свободен.</summary>
-    Свободен = 10
+    Свободен = 10,
+    /// <summary>Другое имя <see cref="НаЛечении"/>.</summary>
+    ВЛечении = НаЛечении,
+    /// <summary>Другое имя <see cref="НаПередержке"/>.</summary>
+    Передержка = НаПередержке
 }
-
 
 /// <summary>Выбытие питомца.</summary>
 [JsonConverter(typeof(JsonStringEnumConverter))]
@@ -139,14 +246,25 @@ public enum ВыбытиеПитомца
 {
     /// <summary>Ещё здесь.</summary>
     Нет = 0,
-    /// <summary>Пристроен.</summary>
+    /// <summary>Пристроен, отдан в руки.</summary>
     Пристроен = 1,
-    /// <summary>Умер.</summary>
+    /// <summary>Умер, нет с нами.</summary>
     Умер = 2,
     /// <summary>Оставлен.</summary>
-    Оставлен = 3
+    Оставлен = 3,
+    /// <summary>Другое имя <see cref="Нет"/>.</summary>
+    Дома = Нет,
+    /// <summary>Другое имя <see cref="Нет"/>.</summary>
+    Жив = Нет,
+    /// <summary>Другое имя <see cref="Нет"/>.</summary>
+    Местное = Нет,
+    /// <summary>Другое имя <see cref="Пристроен"/>.</summary>
+    Отдан = Пристроен,
+    /// <summary>Другое имя <see cref="Пристроен"/>.</summary>
+    ОтдалиВРуки = Пристроен,
+    /// <summary>Другое имя <see cref="Умер"/>.</summary>
+    НетСНами = Умер
 }
-
 
 /// <summary>Вид примерки плана.</summary>
 [JsonConverter(typeof(JsonStringEnumConverter))]
@@ -161,28 +279,40 @@ public enum ВидПримерки
     /// <summary>Единичный расход.</summary>
     ЕдиничныйРасход = 3,
     /// <summary>Единичный доход.</summary>
-    ЕдиничныйДоход = 4
+    ЕдиничныйДоход = 4,
+    /// <summary>Другое имя <see cref="ЕдиничныйРасход"/>.</summary>
+    Трата = ЕдиничныйРасход,
+    /// <summary>Другое имя <see cref="ЕдиничныйДоход"/>.</summary>
+    Доход = ЕдиничныйДоход,
+    /// <summary>Другое имя <see cref="СдвигДоходов"/>.</summary>
+    Доходы = СдвигДоходов
 }
 
-
-/// <summary>Роль человека в семье.</summary>
+/// <summary>Роль человека в семье: вкладка раздела «Семья».</summary>
 [JsonConverter(typeof(JsonStringEnumConverter))]
 public enum РольВСемье
 {
-    /// <summary>Ученик.</summary>
-    Ученик = 0,
-    /// <summary>Родитель.</summary>
-    Родитель = 1,
     /// <summary>Ребёнок.</summary>
-    Ребёнок = 2,
+    Ребёнок = 0,
+    /// <summary>Родитель, пожилой.</summary>
+    Родитель = 1,
+    /// <summary>Ученик.</summary>
+    Ученик = 2,
     /// <summary>Родня.</summary>
     Родня = 3,
     /// <summary>Взрослый.</summary>
     Взрослый = 4,
-    /// <summary>Пожилой.</summary>
-    Пожилой = 5
+    /// <summary>Касса класса.</summary>
+    Взнос = 5,
+    /// <summary>Другое имя <see cref="Ребёнок"/>.</summary>
+    Ребенок = Ребёнок,
+    /// <summary>Другое имя <see cref="Родитель"/>.</summary>
+    Пожилой = Родитель,
+    /// <summary>Другое имя <see cref="Родня"/>.</summary>
+    Родственник = Родня,
+    /// <summary>Другое имя <see cref="Взнос"/>.</summary>
+    Вложение = Взнос
 }
-
 
 /// <summary>Где живёт родитель.</summary>
 [JsonConverter(typeof(JsonStringEnumConverter))]
@@ -193,9 +323,10 @@ public enum ЖильёРодителя
     /// <summary>Отдельно.</summary>
     Отдельно = 1,
     /// <summary>В пансионате.</summary>
-    Пансионат = 2
+    Пансионат = 2,
+    /// <summary>Другое имя <see cref="СНами"/>.</summary>
+    Выбрано = СНами
 }
-
 
 /// <summary>Как оплачивается занятие.</summary>
 [JsonConverter(typeof(JsonStringEnumConverter))]
@@ -206,9 +337,10 @@ public enum ОплатаЗанятия
     /// <summary>Абонемент.</summary>
     Абонемент = 1,
     /// <summary>По месяцам.</summary>
-    ПоМесяцам = 2
+    ПоМесяцам = 2,
+    /// <summary>Другое имя <see cref="ПоМесяцам"/>.</summary>
+    ВМесяц = ПоМесяцам
 }
-
 
 /// <summary>Налоговый вычет за занятие.</summary>
 [JsonConverter(typeof(JsonStringEnumConverter))]
