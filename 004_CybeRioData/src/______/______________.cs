@@ -2,7 +2,6 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
 
 using CybeRio.Core;
-using CybeRio.Core.Бюджет;
 using CybeRio.Core.Сущности;
 
 namespace CybeRio.Data.Отмена;
@@ -207,10 +206,10 @@ public sealed record ИтогОтмены(bool Удалось, string Сообщ
 public static class СловаОтмены
 {
     /// <summary>Чего: «валюты» или «единицы учёта».</summary>
-    public static string ЧегоЕдиницы(ВидЕдиницы вид) => вид is ВидЕдиницы.Валюта or ВидЕдиницы.Атрибут ? "валюты" : "единицы учёта";
+    public static string ЧегоЕдиницы(ВидЕдиницы вид) => вид is ВидЕдиницы.Валюта or ВидЕдиницы.Криптовалюта ? "валюты" : "единицы учёта";
 
     /// <summary>То, что завели: для подписей самой записи.</summary>
-    public static string НоваяЕдиница(ВидЕдиницы вид) => вид is ВидЕдиницы.Валюта or ВидЕдиницы.Атрибут ? "новая валюта" : "новая единица учёта";
+    public static string НоваяЕдиница(ВидЕдиницы вид) => вид is ВидЕдиницы.Валюта or ВидЕдиницы.Криптовалюта ? "новая валюта" : "новая единица учёта";
 
     /// <summary>Отказ вернуть узел под родителя, который теперь лежит внутри узла.</summary>
     public static string Кольцо(string? узел, string? родитель, bool повтор = false)
@@ -359,7 +358,7 @@ public static class СловаОтмены
         // used.
         var неВалюта = тип == typeof(ЕдиницаУчёта)
             && база.Единицы.IgnoreQueryFilters().AsNoTracking().Where(е => е.Ид == ид).Select(е => (ВидЕдиницы?)е.Вид).FirstOrDefault() is { } вид
-            && вид is not (ВидЕдиницы.Валюта or ВидЕдиницы.Атрибут);
+            && вид is not (ВидЕдиницы.Валюта or ВидЕдиницы.Криптовалюта);
         // Units that are neither Валюта nor Атрибут get the "единица учёта" wording instead of the
         // type's own.
         var c = неВалюта ? "новую единицу учёта" : новый;
