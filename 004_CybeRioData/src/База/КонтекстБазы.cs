@@ -1,6 +1,7 @@
 using System.Linq.Expressions;
 using CybeRio.Core.Сущности;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Metadata;
 using ЖурналОтмены = CybeRio.Data.Отмена.ЖурналОтмены;
 
 namespace CybeRio.Data;
@@ -73,14 +74,53 @@ public sealed class КонтекстБазы(DbContextOptions<КонтекстБ
     public DbSet<КартинкаМеста> КартинкиМест => Set<КартинкаМеста>();
     public DbSet<КартинкаЧеловека> КартинкиЛюдей => Set<КартинкаЧеловека>();
 
-    /// <summary>Модель снимка миграций, затем фильтр мягкого удаления на всех записях.</summary>
+    /// <summary>
+    /// Модель снимка миграций, перенесённая на классы сущностей (снимок описывает их по именам,
+    /// перечисления — числами), затем фильтр мягкого удаления на всех записях.
+    /// </summary>
     protected override void OnModelCreating(ModelBuilder модель)
     {
-        // Сущности без набора: иначе снимок заведёт их по имени без класса.
-        модель.Entity<ЗаписьЖурнала>();
-        модель.Entity<Мета>();
-        модель.Entity<КартинкаПитомца>();
-        new Migrations.КонтекстБазыModelSnapshot().Построить(модель);
+        var образец = new Migrations.КонтекстБазыModelSnapshot().Model;
+        Type Класс(IReadOnlyTypeBase тип) => typeof(Запись).Assembly.GetType(тип.Name)!;
+        foreach (var тип in образец.GetEntityTypes())
+        {
+            var b = модель.Entity(Класс(тип));
+            b.ToTable(тип.GetTableName());
+            foreach (var п in тип.GetProperties())
+            {
+                var с = b.Property(п.Name).HasColumnType(п.GetColumnType());
+                if (!с.Metadata.ClrType.IsValueType || Nullable.GetUnderlyingType(с.Metadata.ClrType) is not null) с.IsRequired(!п.IsNullable);
+                if (п.GetMaxLength() is int длина) с.HasMaxLength(длина);
+                if (п.FindAnnotation(RelationalAnnotationNames.DefaultValue) is not null) с.HasDefaultValue(п.GetDefaultValue());
+                if (п.ValueGenerated == ValueGenerated.OnAdd) с.ValueGeneratedOnAdd(); else с.ValueGeneratedNever();
+            }
+            b.HasKey(тип.FindPrimaryKey()!.Properties.Select(п => п.Name).ToArray());
+            foreach (var лишнее in b.Metadata.GetProperties().Where(п => тип.FindProperty(п.Name) is null).ToList()) b.Ignore(лишнее.Name);
+            foreach (var и in тип.GetIndexes())
+            {
+                var ив = b.HasIndex(и.Properties.Select(п => п.Name).ToArray(), и.GetDatabaseName()!).IsUnique(и.IsUnique);
+                if (и.GetFilter() is { } фильтр) ив.HasFilter(фильтр);
+            }
+        }
+        foreach (var тип in образец.GetEntityTypes())
+            foreach (var с in тип.GetForeignKeys())
+            {
+                var b = модель.Entity(Класс(тип));
+                var поля = с.Properties.Select(п => п.Name).ToArray();
+                var к = b.HasOne(Класс(с.PrincipalEntityType), с.DependentToPrincipal?.Name);
+                if (с.IsUnique)
+                    к.WithOne(с.PrincipalToDependent?.Name).HasForeignKey(Класс(тип), поля)
+                        .OnDelete(с.DeleteBehavior).IsRequired(с.IsRequired).HasConstraintName(с.GetConstraintName());
+                else
+                    к.WithMany(с.PrincipalToDependent?.Name).HasForeignKey(поля)
+                        .OnDelete(с.DeleteBehavior).IsRequired(с.IsRequired).HasConstraintName(с.GetConstraintName());
+            }
+        foreach (var тип in модель.Model.GetEntityTypes().ToList())
+        {
+            var свой = образец.FindEntityType(тип.Name);
+            if (свой is null) { модель.Ignore(тип.ClrType); continue; }
+            foreach (var н in тип.GetNavigations().Where(н => свой.FindNavigation(н.Name) is null).ToList()) модель.Entity(тип.ClrType).Ignore(н.Name);
+        }
         foreach (var тип in модель.Model.GetEntityTypes().Where(т => typeof(Запись).IsAssignableFrom(т.ClrType)).ToList())
         {
             var з = Expression.Parameter(тип.ClrType, "з");
