@@ -84,7 +84,57 @@ public sealed class БазаТесты : IDisposable
             Assert.NotNull(база.Счета.IgnoreQueryFilters().Single().УдаленоUtc);
             Assert.True(сессия.Отмена.Отменить(база).Удалось);
         }
-        using (var база = сессия.СоздатьКонтекст()) Assert.Equal("Кошелёк", база.Счета.Single().Название);
+        using (var база = сессия.СоздатьКонтекст())
+        {
+            Assert.Equal("Кошелёк", база.Счета.Single().Название);
+            Assert.True(сессия.Отмена.Повторить(база).Удалось);
+        }
+        using (var база = сессия.СоздатьКонтекст()) Assert.Empty(база.Счета);
+    }
+
+    [Fact]
+    public void Отмена_не_затирает_позднюю_правку()
+    {
+        using var сессия = Открыть(Путь).Сессия!;
+        Записать(сессия);
+        void Назвать(string имя)
+        {
+            using var база = сессия.СоздатьКонтекст();
+            база.Счета.Single().Название = имя;
+            база.SaveChanges();
+        }
+        using (ЖурналОтмены.Начать("переименование")) Назвать("Сейф");
+        Назвать("Копилка");
+        using var база = сессия.СоздатьКонтекст();
+        Assert.True(сессия.Отмена.Есть);
+        Assert.False(сессия.Отмена.Отменить(база).Удалось);
+        Assert.Equal("Копилка", база.Счета.AsNoTracking().Single().Название);
+    }
+
+    [Fact]
+    public void Брошенный_замок_не_держит_базу()
+    {
+        void Замок(string устройство, DateTimeOffset когда, int процесс) => File.WriteAllText(ЗамокБазы.Файл(Путь),
+            System.Text.Json.JsonSerializer.Serialize(new СведенияОЗамке(устройство, "", когда, процесс)));
+        Замок(Environment.MachineName, DateTimeOffset.UtcNow, int.MaxValue);
+        Открыть(Путь).Сессия!.Dispose();
+        Замок("другой", DateTimeOffset.UtcNow - ЗамокБазы.Срок * 2, 1);
+        Открыть(Путь).Сессия!.Dispose();
+        Assert.False(File.Exists(ЗамокБазы.Файл(Путь)));
+    }
+
+    [Fact]
+    public void Нет_файла_или_чужой_файл_не_открываются()
+    {
+        Assert.Equal(ИсходОткрытия.Ошибка, new ОткрывательБазы().Открыть(Путь).Исход);
+        using (var чужой = new Microsoft.Data.Sqlite.SqliteConnection($"Data Source={Путь};Pooling=False"))
+        {
+            чужой.Open();
+            using var к = чужой.CreateCommand();
+            к.CommandText = "CREATE TABLE Т (А INTEGER);";
+            к.ExecuteNonQuery();
+        }
+        Assert.Equal(ИсходОткрытия.ЧужойФайл, Открыть(Путь).Исход);
     }
 
     [Fact]
