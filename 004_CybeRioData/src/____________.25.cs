@@ -1,5 +1,4 @@
 using CybeRio.Core;
-using CybeRio.Core.Правила;
 using CybeRio.Core.Сущности;
 using Microsoft.EntityFrameworkCore;
 

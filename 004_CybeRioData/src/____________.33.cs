@@ -1,5 +1,4 @@
 using System.Linq.Expressions;
-using CybeRio.Core.Обмен;
 using CybeRio.Core.Сущности;
 using CybeRio.Data.Настройки;
 using CybeRio.Data.Повторения;

@@ -1,4 +1,3 @@
-using CybeRio.Core.Domain;
 
 namespace CybeRio.Data;
 

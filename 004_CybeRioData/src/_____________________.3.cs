@@ -1,4 +1,3 @@
-using Договоры = CybeRio.Data.Договоры;
 using Счётчики = CybeRio.Data.Счётчики;
 using CybeRio.Core;
 

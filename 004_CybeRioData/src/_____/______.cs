@@ -1,5 +1,4 @@
 using CybeRio.Core;
-using CybeRio.Core.Доступ;
 using CybeRio.Core.Сущности;
 
 namespace CybeRio.Data.Засев;

@@ -1,10 +1,8 @@
 using System.Data;
 using CybeRio.Core.Сущности;
-using CybeRio.Core.Перечисления;
 using CybeRio.Data;
 using CybeRio.Data.Открытие;
 using CybeRio.Data.Засев.Глубина;
-using CybeRio.Data.Операции;
 using CybeRio.Data.Спутник;
 using CybeRio.Data.Настройки;
 using Microsoft.EntityFrameworkCore;

@@ -2,7 +2,6 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
 
 using CybeRio.Core;
-using CybeRio.Core.Бюджет;
 using CybeRio.Core.Сущности;
 
 namespace CybeRio.Data.Отмена;

@@ -1,7 +1,6 @@
 using System.Text.Encodings.Web;
 using System.Text.Json;
 
-using CybeRio.Core.Перечисления;
 
 using Microsoft.EntityFrameworkCore;
 
