@@ -86,7 +86,7 @@ public sealed class ПодсказкиРасхождения
                 .Select(г => new Запись_(
                     г.Key, г.First().Дата, г.First().Подтверждена, г.First().Вид, г.First().МагазинИд,
                     г.First().КонтактИд, г.First().Примечание, г.First().ОтпечатокИмпорта, г.Sum(з => з.Сумма)))
-                .Where(з => з.Вид != ВидОперации.Корректировка && з.Сумма != 0)
+                .Where(з => з.Вид != ВидОперации.Переоценка && з.Сумма != 0)
         ];
 
         // Only posted entries dated up to the day make up the recorded balance. Unposted and later

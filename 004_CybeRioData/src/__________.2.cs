@@ -24,7 +24,7 @@ public sealed class СлужбаГода
         DateOnly? перваяОперация = контекст.Операции.AsNoTracking().Where(о => о.Подтверждена).OrderBy(о => о.Дата)
             .Select(о => (DateOnly?)о.Дата).FirstOrDefault();
 
-        var кошельки = контекст.Счета.AsNoTracking().Where(с => !с.ЭтоГруппа && с.Вид == ВидСчёта.Кошелёк).Select(с => с.Ид).ToHashSet();
+        var кошельки = контекст.Счета.AsNoTracking().Where(с => !с.ЭтоГруппа && с.Вид == ВидСчёта.Деньги).Select(с => с.Ид).ToHashSet();
         var ограничение = кошельки.Count > 0 ? new ОтборОтчёта(кошельки) : null;
 
         // Actuals exist only when the window starts on or before today. They run up to today or to

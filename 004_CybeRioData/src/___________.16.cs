@@ -60,10 +60,10 @@ public sealed partial class СлужбаСемьи
         // Exact name match that skips Двойной and archived categories. Otherwise a new category is
         // created.
         if (dbContext.Статьи.AsNoTracking().FirstOrDefault(с => с.Название == "Взносы родственников"
-                                                          && с.Тип != ТипСтатьи.Двойной
+                                                          && с.Тип != ТипСтатьи.Обе
                                                           && !с.Архивная) is { } уже) return уже.Ид;
         var итог = new СлужбаСтатей(dbContext).Создать("Взносы родственников",
-            ТипСтатьи.Доходная, null, null, "family");
+            ТипСтатьи.Доход, null, null, "family");
         // Null tells the caller to refuse the contribution.
         return итог.Удалось ? итог.Запись : null;
     }

@@ -51,7 +51,7 @@ public sealed record ОтборОтчёта(
         var движения = база.Движения.AsNoTracking();
         var подтвержденные = база.Операции.AsNoTracking()
             .Where(о => о.Дата >= с && о.Дата <= по && о.Подтверждена
-                        && (о.Вид == ВидОперации.ВЦелом || о.Вид == ВидОперации.ПоПроводкам));
+                        && (о.Вид == ВидОперации.Перевод || о.Вид == ВидОперации.Обмен));
         // The join yields one row per movement, so the same operation may appear several times;
         // the hash set removes duplicates.
         var записи = подтвержденные.Join(движения, о => о.Ид, д => д.ОперацияИд, (о, д) => new { о, д })

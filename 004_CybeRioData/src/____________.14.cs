@@ -29,7 +29,7 @@ public sealed class СлужбаПогоды
         var свои = список.Select(с => с.Ид).ToHashSet();
         var смыслСтатьи = смыслы.СмыслыСтатей();
 
-        var статьи = _база.Статьи.AsNoTracking().Where(х => х.Тип != ТипСтатьи.Счёт)
+        var статьи = _база.Статьи.AsNoTracking().Where(х => х.Тип != ТипСтатьи.Доход)
             .Select(х => new { х.Ид, х.РодительИд, х.Название })
             .ToList().ToDictionary(х => х.Ид);
 

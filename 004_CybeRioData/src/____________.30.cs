@@ -12,7 +12,7 @@ public sealed partial class СлужбаСчетов
         // movement of the operation, so -500 and +500 give 0. Tuples can't appear in an expression
         // tree, so they are built after AsEnumerable.
         return [.. dbContext.Операции.AsNoTracking()
-            .Where(о => (о.Вид == ВидОперации.Перенос || о.Вид == ВидОперации.Перевод) &&
+            .Where(о => (о.Вид == ВидОперации.Обмен || о.Вид == ВидОперации.Перевод) &&
                         dbContext.Движения.Any(д => д.ОперацияИд == о.Ид && д.СчётИд == а) &&
                         dbContext.Движения.Any(д => д.ОперацияИд == о.Ид && д.СчётИд == б) &&
                         !dbContext.Движения.Any(д => д.ОперацияИд == о.Ид && д.СчётИд != а && д.СчётИд != б))

@@ -20,7 +20,7 @@ public sealed partial class СлужбаСчетов
     private List<(Guid Счёт, DateOnly Дата, long Сумма)> НачальныеОстатки(Guid счётИд) =>
         dbContext.Операции.AsNoTracking()
             .Join(dbContext.Движения.AsNoTracking(), о => о.Ид, д => д.ОперацияИд, (о, д) => new { о, д })
-            .Where(h => h.о.Вид == ВидОперации.АнализОстатка && h.д.СчётИд == счётИд)
+            .Where(h => h.о.Вид == ВидОперации.НачальныйОстаток && h.д.СчётИд == счётИд)
             .Select(h => new { h.о.Ид, h.о.Дата, h.д.Сумма })
             .AsEnumerable()
             .GroupBy(х => (х.Ид, х.Дата))

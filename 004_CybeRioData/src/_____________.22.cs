@@ -10,7 +10,7 @@ public sealed partial class СлужбаСмыслов
     /// Grouping runs in memory after ToList. Ties go to whichever group appears first among the
     /// returned rows. Gives null when no account qualifies.
     /// </summary>
-    private Guid? СмыслЗапасов() => dbContext.Счета.AsNoTracking().Where(х => !х.ЭтоГруппа && х.СмыслИд != null && х.Вид != ВидСчёта.Корреспондентский).Select(х => х.СмыслИд).ToList().GroupBy(х => х).OrderByDescending(г => г.Count()).Select(г => г.Key).FirstOrDefault();
+    private Guid? СмыслЗапасов() => dbContext.Счета.AsNoTracking().Where(х => !х.ЭтоГруппа && х.СмыслИд != null && х.Вид != ВидСчёта.Долг).Select(х => х.СмыслИд).ToList().GroupBy(х => х).OrderByDescending(г => г.Count()).Select(г => г.Key).FirstOrDefault();
 
     private decimal ДоходЗа(DateOnly с, DateOnly по) => Посчитать(с, по).Доход;
 

@@ -19,13 +19,13 @@ public sealed partial class СлужбаТоваров
         // remainder cover all history. Only the *ЗаПериод figures are limited by входит.
         var строки = dbContext.Разбиения.AsNoTracking().Join(dbContext.Операции.AsNoTracking(), р => р.ОперацияИд, о => о.Ид,
             (р, о) => new { р, о }).Where(х => х.р.ТоварИд != null && х.о.Подтверждена && х.о.Дата <= по
-                && (х.о.Вид == ВидОперации.Покупка || х.о.Вид == ВидОперации.Продажа)).Select(х =>
+                && (х.о.Вид == ВидОперации.Расход || х.о.Вид == ВидОперации.Доход)).Select(х =>
                 new { ТоварИд = х.р.ТоварИд!.Value, ОперацияИд = х.о.Ид, х.о.Дата, Вид = (ВидОперации)х.о.Вид, х.р.Сумма, х.р.Количество, х.р.ЕдиницаИзмеренияИд, х.р.МестоИд,
                     ГруппаИд = (Guid?)х.о.ГруппаИд }).ToList();
         var вОсновную = ПересчётВОсновную(строки.Select(х => х.ОперацияИд));
         var пересчитанные = строки.Select(х => new { х.ТоварИд, х.Дата, х.Вид, Сумма = вОсновную(х.ОперацияИд, х.Сумма), х.Количество, х.ЕдиницаИзмеренияИд, х.МестоИд, х.ГруппаИд }).ToList();
         var движения = dbContext.ДвиженияТовара.AsNoTracking().Where(д => д.Дата <= по).ToList();
-        var группыПродаж = ГруппыПродаж(пересчитанные.Where(х => х.Вид == ВидОперации.Продажа)
+        var группыПродаж = ГруппыПродаж(пересчитанные.Where(х => х.Вид == ВидОперации.Доход)
             .Select(х => ((Guid? ГруппаИд, Guid ТоварИд))(х.ГруппаИд, х.ТоварИд)));
         var поТовару = пересчитанные.ToLookup(х => х.ТоварИд);
         var движенияПо = движения.ToLookup(д => д.ТоварИд);
@@ -75,7 +75,7 @@ public sealed partial class СлужбаТоваров
                 // An operation in an incompatible unit is dropped from every total. It is only
                 // counted, and its unit name is listed once.
                 if (несовместимЕд) continue; // единица несовместима с единицей товара — в пересчёт не идёт
-                if (х.Вид == ВидОперации.Покупка)
+                if (х.Вид == ВидОперации.Расход)
                 {
                     // A zero-quantity purchase whose group also holds a sale of this item adds
                     // nothing to cost or surcharges. Its sum goes to непроданоЗаПериод, which is

@@ -70,7 +70,7 @@ public sealed class СлужбаВкладов(КонтекстБазы база
 
         // The earlier return guarantees источник is non-null here. The deposit takes the source's
         // unit and starts at zero, because the money arrives by the transfer.
-        var создание = new СлужбаСчетов(база).Создать(д.Название, источник!.ЕдиницаИд, ВидСчёта.Карта,
+        var создание = new СлужбаСчетов(база).Создать(д.Название, источник!.ЕдиницаИд, ВидСчёта.Деньги,
             д.ГруппаИд ?? ГруппаВложений(), 0, null, null, false, "deposit");
         if (!создание.Удалось) return Откат(создание.Возражения);
 

@@ -139,7 +139,7 @@ public sealed class СлужбаКапитала
             if (задетыеВне.Contains(д.Ид)) { доСвои += в.Value; принятыеПрежние.Add(д.Ид); continue; }
             // Доля поступления или расхода, которую не учитывают, выносится
             // отдельно; остаток идёт в свою строку.
-            if (д.Вид is ВидОперации.Расход or ВидОперации.Поступление && долиСвоих.TryGetValue(д.Ид, out var доля))
+            if (д.Вид is ВидОперации.Расход or ВидОперации.Доход && долиСвоих.TryGetValue(д.Ид, out var доля))
             {
                 // With доля 0.25 and в = -200, -50 goes to вСвоих and -150 goes on as an expense.
                 // With доля of 1 or more, the whole movement goes to вСвоих.
@@ -157,7 +157,7 @@ public sealed class СлужбаКапитала
                     расходы += -в.Value;
                     доРасходов.Add(д.Ид);
                     break;
-                case ВидОперации.Поступление:
+                case ВидОперации.Доход:
                     // Полный возврат уменьшает расходы, а не пополняет поступления.
                     if (целиком.Contains(д.Ид))
                     {
@@ -169,7 +169,7 @@ public sealed class СлужбаКапитала
                     поступления += в.Value;
                     доПоступлений.Add(д.Ид);
                     break;
-                case ВидОперации.Коррекция:
+                case ВидОперации.Переоценка:
                     коррекции += в.Value;
                     доКоррекций.Add(д.Ид);
                     break;
@@ -184,7 +184,7 @@ public sealed class СлужбаКапитала
         // Transfer legs are summed in the base currency. Legs in the same unit cancel, and legs in
         // different units leave the rate difference. A transfer is dropped whole if any leg lacks
         // a rate.
-        foreach (var группа in движения.Where(д => д.Вид == ВидОперации.Перенос && !задетыеВне.Contains(д.Ид)).GroupBy(д => д.Ид))
+        foreach (var группа in движения.Where(д => д.Вид == ВидОперации.Перевод && !задетыеВне.Contains(д.Ид)).GroupBy(д => д.Ид))
         {
             decimal в = 0;
             var все = true;

@@ -52,7 +52,7 @@ public sealed partial class СлужбаКредитов(КонтекстБаз�
     /// </summary>
     public Guid? СтатьяПроцентов()
     {
-        var статьи = база.Статьи.AsNoTracking().Where(с => !с.Архивная && с.Тип != ТипСтатьи.Перевод)
+        var статьи = база.Статьи.AsNoTracking().Where(с => !с.Архивная && с.Тип != ТипСтатьи.Доход)
             .Select(с => new { с.Ид, с.Название, с.Порядок }).ToList()
             .OrderBy(с => с.Порядок).ToList();
         // Earlier matches win, and ties go to the lower order.
@@ -321,7 +321,7 @@ public sealed partial class СлужбаКредитов(КонтекстБаз�
         else return [о.Ид];
         // Only cash expenses from the group are taken, which are the interest parts.
         var прочие = база.Операции.AsNoTracking()
-            .Where(x => x.ГруппаИд == группа && x.Ид != о.Ид && x.Вид == ВидОперации.РасходНаличными)
+            .Where(x => x.ГруппаИд == группа && x.Ид != о.Ид && x.Вид == ВидОперации.Расход)
             .Select(x => x.Ид).ToList();
         return [о.Ид, .. прочие];
     }
@@ -394,7 +394,7 @@ public sealed partial class СлужбаКредитов(КонтекстБаз�
         var взятые = чужие.Select(о => о.Ид).ToHashSet();
         // Interest recorded without a group is matched by note prefix and payment account.
         var прочие = база.Операции.AsNoTracking().Include(о => о.Движения).Where(
-            о => о.Вид == ВидОперации.РасходНаличными && о.ГруппаИд == null
+            о => о.Вид == ВидОперации.Расход && о.ГруппаИд == null
                 && о.Примечание != null && о.Примечание.StartsWith(начало))
             .ToList()
             .Where(о => !взятые.Contains(о.Ид) && о.Движения.Any(д => д.СчётИд == договор.СчётОплаты))
@@ -438,7 +438,7 @@ public sealed partial class СлужбаКредитов(КонтекстБаз�
             var всего = найдено.Success ? int.Parse(найдено.Groups[1].Value, CultureInfo.InvariantCulture) : номер;
             var сумма = о.ГруппаИд is { } г
                 ? -база.Операции.AsNoTracking()
-                    .Where(о => о.ГруппаИд == г && о.Ид != переводИд && о.Вид == ВидОперации.РасходНаличными)
+                    .Where(о => о.ГруппаИд == г && о.Ид != переводИд && о.Вид == ВидОперации.Расход)
                     .SelectMany(о => о.Движения).Sum(дв => дв.Сумма)
                 : 0;
             return new ПлатёжГрафика(д.СчётИд, договор.Название, о.Дата, д.Сумма, сумма, номер, всего);

@@ -29,7 +29,7 @@ public static class ДолгиПоКошельку
 			база.Операции.AsNoTracking()
 				.Join(база.Движения.AsNoTracking(), о => о.Ид, д => д.ОперацияИд,
 					(о, д) => new { о, д })
-				.Where(х => х.о.Вид == ВидОперации.Трата && х.о.Подтверждена == подтверждённые
+				.Where(х => х.о.Вид == ВидОперации.Расход && х.о.Подтверждена == подтверждённые
 					&& х.о.Дата >= с && х.о.Дата <= по)
 				.Select(х => new { х.о.Ид, х.о.Дата, х.д.СчётИд, х.д.ЕдиницаИд, х.д.Сумма })
 				.ToList();
@@ -41,9 +41,9 @@ public static class ДолгиПоКошельку
 			// Only operations with exactly one budget-account movement count; none or several
 			// means the payment leg is ambiguous, so the operation is skipped.
 			var в = группа
-				.Where(х => виды.GetValueOrDefault(х.СчётИд) == ВидСчёта.Бюджетный).ToList();
+				.Where(х => виды.GetValueOrDefault(х.СчётИд) == ВидСчёта.Деньги).ToList();
 			if (в.Count != 1) continue;
-			if (!группа.Any(х => виды.GetValueOrDefault(х.СчётИд) == ВидСчёта.Долговой)) continue; // не долговая
+			if (!группа.Any(х => виды.GetValueOrDefault(х.СчётИд) == ВидСчёта.Долг)) continue; // не долговая
 
 			var оплаты = в[0];
 			if (оплаты.Сумма == 0) continue;
@@ -71,7 +71,7 @@ public static class ДолгиПоКошельку
 		IEnumerable<Повторения.Срок> сроки, DateOnly сегодня)
 	{
 		var долги = new Dictionary<DateOnly, (long, long)>();
-		var будущие = сроки.Where(с => с.Вид == ВидОперации.Трата
+		var будущие = сроки.Where(с => с.Вид == ВидОперации.Расход
 			&& с.Состояние == Повторения.СостояниеСрока.НеЗаведено && с.Сумма > 0).ToList();
 		// Returns early so no accounts or repeats are loaded.
 		if (будущие.Count == 0) return долги;
@@ -92,8 +92,8 @@ public static class ДолгиПоКошельку
 			// A repeat missing either account cannot be classified.
 			if (п.СчётИд is not { } спис || п.СчётКудаИд is not { } эдет) continue;
 			if (!виды.TryGetValue(спис, out var вСписания) || !виды.TryGetValue(эдет, out var вЗачисления)) continue;
-			bool долгаяТрата = вСписания.Вид == ВидСчёта.Бюджетный && вЗачисления.Вид == ВидСчёта.Долговой;
-			bool страхДоплата = вСписания.Вид == ВидСчёта.Долговой && вЗачисления.Вид == ВидСчёта.Бюджетный;
+			bool долгаяТрата = вСписания.Вид == ВидСчёта.Деньги && вЗачисления.Вид == ВидСчёта.Долг;
+			bool страхДоплата = вСписания.Вид == ВидСчёта.Долг && вЗачисления.Вид == ВидСчёта.Деньги;
 			if (!долгаяТрата && !страхДоплата) continue; // не долговой кошелёк
 
 			// Converts at today's rate, not at the term's date, using the debiting account's unit.

@@ -60,7 +60,7 @@ public sealed partial class СлужбаОтчётаКуда
         }
 
         internal bool HasAccountKind(MovementRow6<Guid, DateOnly, Guid, Guid, long, Guid?> д) =>
-            счета.TryGetValue(д.СчётИд, out var счёт) && счёт.Вид == ВидСчёта.Карта;
+            счета.TryGetValue(д.СчётИд, out var счёт) && счёт.Вид == ВидСчёта.Деньги;
 
         /// <summary>
         /// The balance at the end of the period decides the sign; the balance on the day before the
@@ -86,7 +86,7 @@ public sealed partial class СлужбаОтчётаКуда
         internal ПереводПотока ToTransferItem(KeyValuePair<Guid, decimal> п) => new ПереводПотока(
             п.Key, счета[п.Key].Название, счета[п.Key].Вид,
             Деньги.ДоМинорной(п.Value),
-            счета[п.Key].Вид == ВидСчёта.Дебетовая && HasPositiveBalance(п.Key));
+            счета[п.Key].Вид == ВидСчёта.Деньги && HasPositiveBalance(п.Key));
     }
 
     private sealed class AccountEntryFilter
@@ -145,7 +145,7 @@ public sealed partial class СлужбаОтчётаКуда
 
         internal bool IsAllowedAccountRow(MovementRow6<Guid, DateOnly, Guid, Guid, long, Guid?> д) =>
             Context.счета.TryGetValue(д.СчётИд, out var счёт) &&
-            счёт.Вид == ВидСчёта.Карта &&
+            счёт.Вид == ВидСчёта.Деньги &&
             о.ПоСчёту(д.СчётИд);
     }
 

@@ -33,8 +33,8 @@ public sealed class ПоискРасхождения
             .OrderByDescending(с => с.З.Дата).ThenByDescending(с => с.З.ПорядокВДне)
             .ToList();
         // Entries of this kind are folded into the opening balance and left out of the rows.
-        левый += записи.Where(з => з.З.Вид == ВидОперации.ОстатокПрошлыйИлиПрочие).Sum(з => з.Сумма);
-        записи = записи.Where(з => з.З.Вид != ВидОперации.ОстатокПрошлыйИлиПрочие).ToList();
+        левый += записи.Where(з => з.З.Вид == ВидОперации.НачальныйОстаток).Sum(з => з.Сумма);
+        записи = записи.Where(з => з.З.Вид != ВидОперации.НачальныйОстаток).ToList();
         Dictionary<Guid, ИменаЗаписей.Название> имена = ИменаЗаписей.Назвать(fla, счётИд,
             записи.Select(с => new ИменаЗаписей.Запись(с.З.Ид, с.З.Вид, с.З.МагазинИд, с.З.КонтактИд, с.З.Примечание, с.Сумма)).ToList());
         // Hints target the gap from the closing balance to the bank's: bank 10000 and closing 9500

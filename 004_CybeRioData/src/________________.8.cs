@@ -37,7 +37,7 @@ public sealed partial class СлужбаОтчётаКуда
             .Join(dbContext.Операции.AsNoTracking(), д => д.ОперацияИд, о => о.Ид,
                 (д, о) => new { д, о })
             .Where(h => h.о.Дата >= отрезок.С && h.о.Дата <= отрезок.По && h.о.Подтверждена
-                && (h.о.Вид == ВидОперации.Обмен || h.о.Вид == ВидОперации.Разница))
+                && (h.о.Вид == ВидОперации.Обмен || h.о.Вид == ВидОперации.Перевод))
             .Select(h => new { h.о.Ид, h.о.Дата, h.д.СчётИд, h.д.ЕдиницаИд, h.д.Сумма, h.о.УчастникИд })
             .ToList();
         // Both the stored and the passed filter apply in turn, so each narrows the result. An
@@ -76,7 +76,7 @@ public sealed partial class СлужбаОтчётаКуда
             .OrderByDescending(п => Math.Abs(п.Сумма))
             .ToList();
         var расходы = BuildFlow(ТипСтатьи.Расход, суммы, true);
-        var приходы = BuildFlow(ТипСтатьи.Приход, знаковые, false);
+        var приходы = BuildFlow(ТипСтатьи.Доход, знаковые, false);
         return new ПотокПоСтатьям(приходы, расходы, переводы, возвраты);
     }
 }

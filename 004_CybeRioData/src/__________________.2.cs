@@ -118,13 +118,13 @@ public sealed partial class СлужбаИтоговМесяца
                     расходы -= сумма;
                     break;
                 case ВидОперации.Перевод:
-                case ВидОперации.ВнутреннийПеревод:
+                case ВидОперации.Обмен:
                     // Only the first matching account is credited when several closed accounts of
                     // that kind take part.
                     var доЗатраты = статью
-                        .FirstOrDefault(х => х.Вид is ВидСчёта.Накопления or ВидСчёта.БудущиеЗатраты)
+                        .FirstOrDefault(х => х.Вид is ВидСчёта.Вложение or ВидСчёта.Имущество)
                         .СчётИд;
-                    var доДолги = статью.FirstOrDefault(х => х.Вид == ВидСчёта.Пассив).СчётИд;
+                    var доДолги = статью.FirstOrDefault(х => х.Вид == ВидСчёта.Долг).СчётИд;
                     // Savings and future-cost accounts take precedence; a transfer touching both
                     // kinds counts only once, toward savings.
                     if (доЗатраты != Guid.Empty)
@@ -145,8 +145,8 @@ public sealed partial class СлужбаИтоговМесяца
 
         // Start capital is taken on the day before the period so that movements on its first day
         // fall inside the month.
-        long капиталНаНачало = капиталы.НаКанун(с).ПоВиду(ВидСчёта.Актив);
-        long капиталНаКонец = капиталы.НаДату(по).ПоВиду(ВидСчёта.Актив);
+        long капиталНаНачало = капиталы.НаКанун(с).ПоВиду(ВидСчёта.Деньги);
+        long капиталНаКонец = капиталы.НаДату(по).ПоВиду(ВидСчёта.Деньги);
         return new ДеньгиМесяца(
             капиталНаНачало,
             капиталНаКонец,

@@ -72,6 +72,15 @@ namespace CybeRio.Data.Настройки
 
 namespace CybeRio.Data
 {
+    /// <summary>Стартовый набор смыслов: четыре основных или по ступеням.</summary>
+    [JsonConverter(typeof(JsonStringEnumConverter))]
+    public enum НаборСмыслов
+    {
+        Четыре,
+        ПоСтупеням,
+        Ступени
+    }
+
     /// <summary>Как далеко вперёд смотреть.</summary>
     [JsonConverter(typeof(JsonStringEnumConverter))]
     public enum Горизонт
