@@ -130,7 +130,7 @@ namespace CybeRio.Data
             string взятое = название + " (архив)";
             // For "Food" this tries "Food (архив)", then "Food (архив 2)", "Food (архив 3)", and
             // so on, until a name is free under the same parent.
-            for (int номер = 2; ИмяЗанято(взятое, родительИд); номер++)
+            for (int номер = 2; ИмяЗанято(взятое, родительИд, null); номер++)
                 взятое = $"{название} (архив {номер})";
             return взятое;
         }

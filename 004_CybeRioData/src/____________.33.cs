@@ -44,7 +44,7 @@ public sealed partial class СлужбаСчетов
 			.Select(п => п.Ид).ToList()).Distinct().ToList())
 		{
 			var убрано = рассрочки.Удалить(рассрочка, ныне);
-			if(!убрано.Удалось) { return string.Join(" ", убрано.Возражения.Select(в => в.Суть)); }
+			if(!убрано.Удалось) { return string.Join(" ", убрано.Возражения.Select(в => в.Текст)); }
 		}
 		// Only transfers whose second value is zero are deleted; any id left over in the result
 		// counts as a failure.
@@ -68,7 +68,7 @@ public sealed partial class СлужбаСчетов
 				foreach(var начало in уставка)
 				{
 					var убрано = записи.Удалить(начало.Item1);
-					if(!убрано.Удалось) { return string.Join(" ", убрано.Возражения.Select(в => в.Суть)); }
+					if(!убрано.Удалось) { return string.Join(" ", убрано.Возражения.Select(в => в.Текст)); }
 				}
 				// A folded opening balance that sums to zero is removed rather than kept.
 				if(движение.Сумма == 0 && !записи.Удалить(началоЦели.Item1).Удалось)
@@ -147,6 +147,6 @@ public sealed partial class СлужбаСчетов
 		dbContext.SaveChanges();
 		// The source is deleted only after all links are repointed and saved.
 		var удалено = Удалить(изЧего);
-		return удалено.Удалось ? null : string.Join(" ", удалено.Возражения.Select(в => в.Суть));
+		return удалено.Удалось ? null : string.Join(" ", удалено.Возражения.Select(в => в.Текст));
 	}
 }
