@@ -63,7 +63,7 @@ public sealed class СлужбаПотока
         IReadOnlyList<МесяцПотока> месяцы, ШагОтчёта шаг)
     {
         // Months are already the finest cells, so the daily step returns them unchanged.
-        if (шаг == ШагОтчёта.День) 
+        if (шаг == ШагОтчёта.Месяцы) 
             return месяцы;
         var слитые = new List<МесяцПотока>();
         // GroupBy keeps groups in first-seen order and items in input order, so with chronological

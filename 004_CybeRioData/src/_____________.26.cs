@@ -102,7 +102,7 @@ public sealed partial class СлужбаТоваров
                 switch (д.Вид)
                 {
                     // A split only moves stock between places and leaves totals unchanged.
-                    case ВидДвиженияТовара.Разбиение:
+                    case ВидДвиженияТовара.Перемещение:
                         ВМесто(д.МестоИзИд, -д.Количество);
                         ВМесто(д.МестоВИд, д.Количество);
                         break;
