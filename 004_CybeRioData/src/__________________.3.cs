@@ -31,8 +31,8 @@ public sealed partial class СлужбаИтоговМесяца
         // unit and converted at the rate for the last day of the period. An expense with no legs
         // counts as zero and is dropped by the next filter.
         var крупнейшие = поиски.Select(о => (о, сумма: наСчетах.TryGetValue(о.Ид, out var ноги) && ноги.Count > 0
-                ? ноги.Sum(н => Курсы.СуммаВРубля(н.Сумма / неУчитывать.Дробь(н.ЕдиницаИд),
-                    неУчитывать.Валюто(н.ЕдиницаИд), по, курсы))
+                ? ноги.Sum(н => (курсы.ВБазовой(Math.Abs(н.Сумма), н.ЕдиницаИд, по) ?? 0m)
+                    * (1 - неУчитывать.GetValueOrDefault(о.Ид)))
                 : decimal.Zero))
             .Where(х => х.сумма > decimal.Zero).OrderByDescending(х => х.сумма).ThenBy(х => х.о.Дата)
             .Take(5).ToList();
