@@ -1,6 +1,5 @@
 using System.Text.RegularExpressions;
 
-using CybeRio.Core.Сущность;
 
 namespace CybeRio.Data.ИмпортВыписок;
 

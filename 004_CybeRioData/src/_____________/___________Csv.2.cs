@@ -57,7 +57,7 @@ public sealed partial class ЧитательПсбCsv : IЧитательВып�
             var датаВремя = поля[0].Trim().Split(' ', 2);
             var дата = ПомощникВыписок.ДатаИзСтроки(датаВремя[0]);
             // Income or expense comes only from the sign in the fifth column.
-            var сумма = ПомощникВыписок.Деньги(поля[4], знаков, знакФайла: false);
+            var сумма = ПомощникВыписок.Деньги(поля[4], знаков, дробьИзТрёхЦифр: false);
             if (дата is null || сумма is null)
             {
                 замечания.Add($"Строка {с2 + 1}: не разобрались дата или сумма — " +
@@ -111,7 +111,7 @@ public sealed partial class ЧитательПсбCsv : IЧитательВып�
         {
             // A missing or unparsable total adds neither a line nor a note.
             if (ПомощникВыписок.Деньги(шапка.GetValueOrDefault(ключ, ""), знаков,
-                    знакФайла: false) is not { } вфайле)
+                    дробьИзТрёхЦифр: false) is not { } вфайле)
             {
                 return;
             }

@@ -94,7 +94,7 @@ public sealed partial class ЧитательОтпPdf : IЧитательВып�
                     сл => СуммаРегекс().IsMatch(сл.Текст));
                 // After a skipped row, its continuation lines attach to the previous operation.
                 if (сумма is not { } у ||
-                    ПомощникВыписок.Деньги(у.Текст, знаков, знакФайла: false)
+                    ПомощникВыписок.Деньги(у.Текст, знаков, дробьИзТрёхЦифр: false)
                         is not { } величина)
                 {
                     замечания.Add($"Строка {основная.Groups[1].Value} без суммы — пропущена.");

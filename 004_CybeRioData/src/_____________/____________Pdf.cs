@@ -120,7 +120,7 @@ public sealed partial class ЧитательОзонPdf : IЧитательВы�
                 for (var i = номерСуммы + 1; i < строка.Слова.Count && строка.Слова[i].Текст != "₽"; i++)
                     кусок.Add(строка.Слова[i].Текст);
                 // сумма может набраться из нескольких кусков
-                var сумма = ПомощникВыписок.Деньги(string.Join(" ", кусок), знаков, настоящаяСумма: false);
+                var сумма = ПомощникВыписок.Деньги(string.Join(" ", кусок), знаков, дробьИзТрёхЦифр: false);
                 if (сумма is null)
                 {
                     замечания.Add("Сумма не разобралась — строка пропущена: «" + ПомощникВыписок.Кратко(текст) + "»");
@@ -285,7 +285,7 @@ public sealed partial class ЧитательОзонPdf : IЧитательВы�
         // The first amount followed by " ₽" in the line. Spaces are allowed as thousands
         // separators and two decimals are required.
         var m = System.Text.RegularExpressions.Regex.Match(текст, @"(-?[\d\s]+\.\d{2}) ₽");
-        return m.Success ? ПомощникВыписок.Деньги(m.Groups[1].Value, знаков, настоящаяСумма: false) : null;
+        return m.Success ? ПомощникВыписок.Деньги(m.Groups[1].Value, знаков, дробьИзТрёхЦифр: false) : null;
     }
 
     /// <summary>

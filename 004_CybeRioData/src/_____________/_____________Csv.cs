@@ -1,5 +1,4 @@
 using System.Text.RegularExpressions;
-using CybeRio.Core.Доход;
 
 namespace CybeRio.Data.ИмпортВыписок;
 

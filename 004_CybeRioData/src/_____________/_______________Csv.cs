@@ -88,7 +88,7 @@ public sealed class ЧитательПростойCsv : IЧитательВып�
             string Поле(int к) => к < 0 || к >= поля.Count ? string.Empty : поля[к].Trim();
 
             var когда = Дата(Поле(дата));
-            var величина = ПомощникВыписок.Деньги(Поле(сумма), знаков, знакФайла: false);
+            var величина = ПомощникВыписок.Деньги(Поле(сумма), знаков, дробьИзТрёхЦифр: false);
             // An item row needs no date, a non-empty «Товар» and a parsable amount.
             if (когда is null && Поле(товар).Length > 0 && величина is not null)
             {

@@ -1,4 +1,3 @@
-using CybeRio.Core.Сущность;
 
 namespace CybeRio.Data.ИмпортВыписок;
 

@@ -277,8 +277,7 @@ public sealed partial class ЧитательТБанкДоговорPdf : IЧи�
         };
         // The fingerprint covers bank, account, date, time, amount and description; changing any
         // of them changes it.
-        операция.Отпечаток = ПомощникВыписок.Отпечаток("Т-Банк", счёт, о.Дата, о.Время, о.Сумма, описание);
-        return операция;
+        return операция with { Отпечаток = ПомощникВыписок.Отпечаток("Т-Банк", счёт, о.Дата, о.Время, о.Сумма, описание) };
     }
 
     private static long? СуммаВСтроке(string текст, int знаков)
