@@ -7,10 +7,7 @@ using System.Text;
 using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
 using CybeRio.Core;
-using CybeRio.Core.Правила;
 using CybeRio.Core.Сущности;
-using CybeRio.Core.Мастера;
-using CybeRio.Data.Службы;
 
 namespace CybeRio.Data.Импорт;
 

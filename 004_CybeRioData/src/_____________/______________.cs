@@ -34,7 +34,7 @@ public static class ЖурналЗагрузок
         з = з with { Записи = з.Записи.Concat(записи ?? []).Distinct().ToList() };
         var все = з.Сверки ?? [];
         // An empty reconciliation list is stored as null.
-        з.Сверки = все.Concat(сверки ?? []).Distinct().ToList() is { Count: > 0 } общ ? общ : null;
+        з = з with { Сверки = все.Concat(сверки ?? []).Distinct().ToList() is { Count: > 0 } общ ? общ : null };
         строка.Значение = JsonSerializer.Serialize(з);
         база.SaveChanges();
     }
@@ -68,7 +68,7 @@ public static class ЖурналЗагрузок
             // did not create them.
             var съёмыЗагрузки = база.Операции.AsNoTracking()
                 .Join(база.Движения.AsNoTracking(), о => о.Ид, д => д.ОперацияИд, (о, д) => new { о, д })
-                .Where(н => н.о.Вид == ВидОперации.Съём)
+                .Where(н => н.о.Вид == ВидОперации.НачальныйОстаток)
                 .Select(н => new { Ид = н.о.Ид, СчётИд = н.д.СчётИд })
                 .ToList()
                 .Where(н => своиЗаписи.Contains(н.Ид))
