@@ -5,7 +5,7 @@ namespace CybeRio.Data.ИмпортВыписок;
 /// <summary>Строки страниц PDF через PdfPig: слова одной высоты — одна строка, сверху вниз, слева направо.</summary>
 public static class ЧтениеPdf
 {
-    /// <summary>Насколько (в пунктах) могут расходиться низы слов одной строки.</summary>
+    /// <summary>Насколько (в пунктах) могут расходиться базовые линии слов одной строки.</summary>
     private const double ДопускСтроки = 2.5;
 
     /// <summary>Строки страниц файла; <paramref name="страниц"/> — сколько первых страниц читать (null — все).</summary>
@@ -17,10 +17,11 @@ public static class ЧтениеPdf
         for (int номер = 1; номер <= всего; номер++)
         {
             var строки = new List<(double Y, List<СловоPdf> Слова)>();
+            // Строка — по базовой линии: буквы с хвостом вниз («р», «у») не уводят слово в другую строку.
             foreach (var слово in документ.GetPage(номер).GetWords()
-                         .OrderByDescending(с => с.BoundingBox.Bottom).ThenBy(с => с.BoundingBox.Left))
+                         .OrderByDescending(с => с.Letters[0].StartBaseLine.Y).ThenBy(с => с.BoundingBox.Left))
             {
-                double низ = слово.BoundingBox.Bottom;
+                double низ = слово.Letters[0].StartBaseLine.Y;
                 if (строки.Count == 0 || строки[^1].Y - низ > ДопускСтроки) строки.Add((низ, []));
                 строки[^1].Слова.Add(new СловоPdf(слово.Text, слово.BoundingBox.Left, слово.BoundingBox.Right));
             }
