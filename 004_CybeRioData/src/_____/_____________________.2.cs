@@ -11,8 +11,8 @@ namespace CybeRio.Data.Курсы;
 /// </summary>
 public sealed partial class ЗагрузчикКурсовКрипто
 {
-    private const string Адрес =
-        "https://api.coingecko.com/api/v3/coins/{0}/market_chart?vs_currency={1}&days={2}&interval=daily";
+    private static string Адрес => Сайт
+        + "/api/v3/coins/{0}/market_chart?vs_currency={1}&days={2}&interval=daily";
 
     /// <summary>Больше этого за один запрос сервис не отдаст без подписки.</summary>
     public const int ДнейИстории = 365;
