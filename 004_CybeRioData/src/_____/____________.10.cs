@@ -49,6 +49,7 @@ public static partial class СлужбаОбмена
 		string Название,
 		DateTime Ревизия);
 
+#if ПОВТОР // устаревшая копия ОперацияП; построена ______________.cs
 	/// <summary>Снимок операции для служебного файла обмена.</summary>
 	public sealed partial record ОперацияП(
 		Guid Ид,
@@ -69,4 +70,5 @@ public static partial class СлужбаОбмена
 		Guid? ПовторИд = null,
 		DateOnly? ДатаОкончания = null,
 		long? Сумма = null);
+#endif
 }

@@ -27,7 +27,7 @@ public static partial class СлужбаОбмена
     /// Each parameter name also becomes the property name, so renaming one renames the field seen
     /// by any serializer that reads or writes this record.
     /// </summary>
-    public sealed record ПравилоП(
+    public sealed partial record ПравилоП(
         Guid Ид, string Название, bool Активно, DateOnly? ПаузаДо,
         ВидРасписания Расписание, int Каждые, int ДниНедели, int ДеньМесяца, int Месяц,
         ПереносСВыходного Перенос,

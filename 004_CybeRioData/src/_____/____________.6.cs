@@ -7,7 +7,7 @@ public static partial class СлужбаОбмена
     /// <summary>
     ///     Питомец с выбытием и его регулярным занятием.
     /// </summary>
-    public sealed record ПитомецП(
+    public sealed partial record ПитомецП(
         Guid Ид,
         string Название,
         string? Вид,

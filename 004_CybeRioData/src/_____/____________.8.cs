@@ -4,12 +4,14 @@ namespace CybeRio.Data.Обмен;
 
 public static partial class СлужбаОбмена
 {
+#if ПОВТОР // повтор ПродукцияП; построена ____________.7.cs
 /// <summary>
 /// Количество is decimal, so it can be fractional, while ЦенаЗаЕдиницу is a whole long.
 /// </summary>
 public sealed record ПродукцияП(
   Guid Ид, Guid ПитомецИд, DateOnly Дата, string Что,
   decimal Количество, string Мера, long ЦенаЗаЕдиницу, string Примечание, DateTime Ревизия);
+#endif
 /// <summary>
 /// Изменение is a signed int and can be negative.
 /// </summary>

@@ -46,6 +46,7 @@ public static partial class СлужбаОбмена
         Guid ОперацияИд,
         DateTime Ревизия);
 
+#if ПОВТОР // устаревшая копия ЗанятиеСемьиП; построена _________________.cs
     /// <summary>Занятие человека из семьи с оплатой и ценой.</summary>
     public sealed record ЗанятиеСемьиП(
         Guid Ид,
@@ -63,4 +64,5 @@ public static partial class СлужбаОбмена
         string Примечание,
         int Порядок,
         DateTime Ревизия);
+#endif
 }

@@ -57,6 +57,7 @@ public static partial class СлужбаОбмена
 		public decimal? Т3 { get; init; }
 	}
 
+#if ПОВТОР // устаревшая копия МашинаП; построена ____________.______.3.cs
 	/// <summary>
 	/// Машина для обмена
 	/// </summary>
@@ -70,4 +71,5 @@ public static partial class СлужбаОбмена
 		bool Архивная,
 		int Порядок,
 		DateTime Ревизия);
+#endif
 }

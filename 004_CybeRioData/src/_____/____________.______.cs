@@ -1,7 +1,5 @@
 using System.Text.Json;
 
-using CybeRio.Ядро;
-using CybeRio.Ядро.Модели;
 
 namespace CybeRio.Data.Обмен;
 
@@ -87,5 +85,54 @@ public static partial class СлужбаОбмена
         public List<Guid> ИзвестныеТовары { get => firstIds; init => firstIds = value; }
         public List<Guid> ИзвестныеМеста { get => knownPlaces; init => knownPlaces = value; }
         public List<Guid> ИзвестныеМеры { get => knownMeasures; init => knownMeasures = value; }
+
+        // Поля за свойствами выше: сериализатор видит только свойства.
+        private List<ВесП> petWeights;
+        private List<УдалениеП> extraDeletions1;
+        private List<УдалениеП> extraDeletions2;
+        private List<ЗанятиеП> activities;
+        private List<ПродукцияП> petProducts;
+        private List<ПоголовьеП> livestock;
+        private List<УдалениеП> activityDeletions;
+        private List<УдалениеП> extraDeletions4;
+        private List<УдалениеП> extraDeletions5;
+        private List<ЧеловекП> familyPeople;
+        private List<ЗанятиеСемьиП> familyActivities;
+        private List<ПосещениеП> familyVisits;
+        private List<УдалениеП> extraDeletions6;
+        private List<УдалениеП> extraDeletions7;
+        private List<УдалениеП> extraDeletions8;
+        private List<ЛекарствоП> familyMedicines;
+        private List<УдалениеП> extraDeletions9;
+        private List<КассаП> cashBoxes;
+        private List<СемьяКлассаП> classFamilies;
+        private List<СборКассыП> cashCollections;
+        private List<ВзносКассыП> cashContributions;
+        private List<УдалениеП> cashDeletions;
+        private List<УдалениеП> classFamilyDeletions;
+        private List<УдалениеП> collectionDeletions;
+        private List<УдалениеП> contributionDeletions;
+        private List<СверкаП> reconciliations;
+        private List<string> labels;
+        private bool? firstFlag;
+        private List<УдалениеП> articleDeletions;
+        private List<УдалениеП> accountDeletions;
+        private List<УдалениеП> extraDeletions16;
+        private List<УдалениеП> extraDeletions17;
+        private List<УдалениеП> contactDeletions;
+        private List<УдалениеП> extraDeletions19;
+        private List<СмыслП> meanings;
+        private List<УдалениеП> extraDeletions20;
+        private bool? meaningsInTransit;
+        private bool? meaningRevisions;
+        private bool? depositsInTransit;
+        private List<ЭпохаП> epochs;
+        private List<УдалениеП> epochDeletions;
+        private bool? epochsInTransit;
+        private bool? groupRevisions;
+        private string? baseCurrency;
+        private List<Guid> firstIds;
+        private List<Guid> knownPlaces;
+        private List<Guid> knownMeasures;
     }
 }

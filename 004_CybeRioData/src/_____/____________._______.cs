@@ -8,6 +8,7 @@ public static partial class СлужбаОбмена
 {
     public sealed partial record ПравилоП
     {
+#if ПОВТОР // повтор параметров ПравилоП: построена позиционная запись в ____________.5.cs
         /// <summary>
         /// Unlike the members below it, ДатаНачала is not nullable and always carries a date, even
         /// when an instance is built without setting it.
@@ -35,8 +36,10 @@ public static partial class СлужбаОбмена
         public int? ГоризонтСвой { get; init; }
         public string? ПропущенныеДаты { get; init; }
         public DateTime Ревизия { get; init; }
+#endif
         public string? Время { get; init; }
 
+#if ПОВТОР // Deconstruct повторяет созданный позиционной записью в ____________.5.cs
         /// <summary>
         /// Positional deconstruction binds by this out-parameter order. Adding or removing an out
         /// breaks every existing deconstruction at compile time. Swapping two outs of the same type
@@ -87,6 +90,7 @@ public static partial class СлужбаОбмена
             ПропущенныеДаты = this.ПропущенныеДаты;
             Ревизия = this.Ревизия;
         }
+#endif
     }
 
     /// <summary>
