@@ -18,7 +18,8 @@ namespace CybeRio.Data.Мессенджер;
 /// </summary>
 public sealed class КаналTelegram : IКаналБота
 {
-    private const string Адрес = "https://api.telegram.org/";
+    /// <summary>Адрес Bot API; переменная среды CYBERIO_TELEGRAM_URL подставляет другой (например, стенд на этой машине).</summary>
+    private static string Адрес => Environment.GetEnvironmentVariable("CYBERIO_TELEGRAM_URL") is { Length: > 0 } свой ? свой.TrimEnd('/') + "/" : "https://api.telegram.org/";
 
     private readonly string ключ;
     private readonly HttpClient http;

@@ -18,7 +18,8 @@ public sealed class КаналВКонтакте : IКаналБота
     /// <summary>Версия API.</summary>
     public const string Версия = "5.199";
 
-    private const string Адрес = "https://api.vk.com/method/";
+    /// <summary>Адрес API; переменная среды CYBERIO_VK_URL подставляет другой (например, стенд на этой машине).</summary>
+    private static string Адрес => Environment.GetEnvironmentVariable("CYBERIO_VK_URL") is { Length: > 0 } свой ? свой.TrimEnd('/') + "/method/" : "https://api.vk.com/method/";
 
     /// <summary>
     /// Префикс номера и текста события, пришедшего от мини-приложения.
