@@ -114,7 +114,7 @@ public static class ОбновительКурсов
                 // Архивные не обновляются; что загружается с сайта, решает ЗагрузкаКурсов.Можно.
                 var рабочие = база.Единицы.AsNoTracking()
                     .Where(е => !е.Базовая && !е.Архивная && (
-                        е.Вид == ВидЕдиницы.Валюта || е.Вид == ВидЕдиницы.Крипто || е.Вид == ВидЕдиницы.Металл))
+                        е.Вид == ВидЕдиницы.Валюта || е.Вид == ВидЕдиницы.Криптовалюта || е.Вид == ВидЕдиницы.Металл))
                     .OrderBy(е => е.Код)
                     .Select(е => new { е.Ид, е.Код, е.Вид })
                     .ToList()
@@ -138,7 +138,7 @@ public static class ОбновительКурсов
                     // 10.03 gives 11.03 for a currency and 10.03 for crypto. A unit with no price
                     // goes back one year.
                     DateOnly нужноС = последняя.HasValue
-                        ? последняя.Value.AddDays(е.Вид == ВидЕдиницы.Крипто ? 0 : 1)
+                        ? последняя.Value.AddDays(е.Вид == ВидЕдиницы.Криптовалюта ? 0 : 1)
                         : сегодня.AddYears(-1);
 
                     // The unit already has a price for today, so there is nothing to request.
@@ -148,7 +148,7 @@ public static class ОбновительКурсов
                     }
 
                     // A crypto request never reaches further back than 364 days before today.
-                    if (е.Вид == ВидЕдиницы.Крипто && нужноС < сегодня.AddDays(-364))
+                    if (е.Вид == ВидЕдиницы.Криптовалюта && нужноС < сегодня.AddDays(-364))
                     {
                         нужноС = сегодня.AddDays(-364);
                     }
@@ -324,7 +324,7 @@ public static class ОбновительКурсов
 
                     // Starts 14 days before the given date: 15.03 gives 01.03.
                     DateOnly сНуля = последняя.AddDays(-ДнейЗапасаДогрузки);
-                    if (единица.Вид == ВидЕдиницы.Крипто && сНуля < сегодня.AddDays(-364))
+                    if (единица.Вид == ВидЕдиницы.Криптовалюта && сНуля < сегодня.AddDays(-364))
                     {
                         // The given date itself is outside the year crypto can serve, so no
                         // request is made and the user is asked to enter the rate by hand.

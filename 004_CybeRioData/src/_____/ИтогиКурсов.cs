@@ -42,7 +42,7 @@ public sealed record ИтогОбновленияКурсов(int Провере
 
     /// <summary>Сводит одинаковые беды разных единиц в одну строку: «USD, EUR: нет связи».</summary>
     public static IEnumerable<string> СвестиБеды(IReadOnlyList<string> беды) =>
-        беды.Select(б => б.IndexOf(": ", StringComparison.Ordinal) is var м and > 0 ? (Код: б[..м], Текст: б[(м + 2)..]) : ("", б))
+        беды.Select(б => б.IndexOf(": ", StringComparison.Ordinal) is var м and > 0 ? (Код: б[..м], Текст: б[(м + 2)..]) : (Код: "", Текст: б))
             .GroupBy(б => б.Текст)
             .Select(г => г.Key.Length > 0 && г.All(б => б.Код.Length > 0)
                 ? string.Join(", ", г.Select(б => б.Код)) + ": " + г.Key

@@ -35,6 +35,9 @@ public static partial class СлужбаОбмена
         набор.IgnoreQueryFilters().AsNoTracking().Where(x => x.УдаленоUtc != null).AsEnumerable()
             .Select(x => (описать?.Invoke(x) ?? new УдалениеП(x.Ид, default)) with { Когда = x.УдаленоUtc!.Value }).ToList();
 
+    /// <summary>Пустой список не едет: null говорит «нечего», а не «не знаю».</summary>
+    private static List<T>? НеПусто<T>(List<T> список) => список.Count > 0 ? список : null;
+
     /// <summary>Идентификаторы записей набора: что уже известно этой базе.</summary>
     private static List<Guid> Иды<T>(DbSet<T> набор) where T : Запись => набор.AsNoTracking().Select(x => x.Ид).ToList();
 

@@ -82,6 +82,19 @@ public static class ПечатьОчереди
         return ((ВидВходящего)данные[4], тело);
     }
 
+    /// <summary>Вид запечатанного файла по его шапке, не открывая; null — файл не запечатан или не читается.</summary>
+    public static ВидВходящего? ВидИзШапки(string путь)
+    {
+        try
+        {
+            using var поток = File.OpenRead(путь);
+            var шапка = new byte[5];
+            return поток.Read(шапка, 0, 5) == 5 && шапка.AsSpan(0, 4).SequenceEqual(Знак) ? (ВидВходящего)шапка[4] : null;
+        }
+        catch (IOException) { return null; }
+        catch (UnauthorizedAccessException) { return null; }
+    }
+
     /// <summary>Проверяет длину файла и знак в шапке.</summary>
     public static bool ЭтоПечать(ReadOnlySpan<byte> данные) =>
         данные.Length >= Шапка + ДлинаМетки && данные[..4].SequenceEqual(Знак);

@@ -1,8 +1,5 @@
 using CybeRio.Core;
 using CybeRio.Core.Сущности;
-using CybeRio.Data.Бюджет;
-using CybeRio.Data.Поедено;
-using CybeRio.Data.Справочники;
 using Microsoft.EntityFrameworkCore;
 
 namespace CybeRio.Data.Спутник;

@@ -1,6 +1,5 @@
 using Microsoft.EntityFrameworkCore;
 
-using CybeRio.Core.Перечисления;
 using CybeRio.Core.Сущности;
 
 namespace CybeRio.Data.Выгрузка;

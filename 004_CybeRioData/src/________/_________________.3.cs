@@ -3,7 +3,6 @@ using System.Security.Cryptography;
 using System.Text;
 using CybeRio.Core;
 using CybeRio.Core.Сущности;
-using CybeRio.Data.Квартира;
 using CybeRio.Data.Настройки;
 using CybeRio.Data.Повторения;
 using Microsoft.EntityFrameworkCore;
