@@ -3,7 +3,7 @@ using CybeRio.Core;
 namespace CybeRio.Data;
 
 /// <summary>Остатки по счетам: здесь — место проводки в дне для прогона остатков.</summary>
-public static partial class СлужбаОстатков
+public sealed partial class СлужбаОстатков
 {
     /// <summary>Место проводки в дне: по времени (без времени — в начале дня), затем по порядку в дне.
     /// Вид места не меняет.</summary>
