@@ -403,14 +403,3 @@ namespace CybeRio.Data.Засев.Глубина
     }
 }
 
-namespace CybeRio.Data.ИмпортЧеков
-{
-    /// <summary>Вид документа: чек, квитанция или счёт к оплате.</summary>
-    [JsonConverter(typeof(JsonStringEnumConverter))]
-    public enum ВидДокумента
-    {
-        Чек,
-        Квитанция,
-        СчётКОплате
-    }
-}
