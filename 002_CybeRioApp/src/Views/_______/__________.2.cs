@@ -6,7 +6,8 @@ using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Threading;
-using CybeRio.App.Тема;
+using CybeRio.Головоломка;
+using Path = Avalonia.Controls.Shapes.Path;
 
 namespace CybeRio.App.Views.КотДома;
 
@@ -27,6 +28,8 @@ public sealed class ЭкранЗамка : Экран
     private readonly Барабан[] _барабаны;
     private readonly StackPanel _ряд;
     private readonly TextBlock _сообщение;
+    private readonly List<Button> _кнопки;
+    private readonly Button _подсказка;
     private readonly Path _дужка;
     private readonly Canvas _замок;
     private bool _открыт;

@@ -36,6 +36,37 @@ public sealed class ПолеКонтрол : Panel
 
     public event Action<int, int>? Свайп;
 
+    /// <summary>Поле на листе: сетка, пятно «я» (видно ночью), рельсы и предметы в начальном положении.</summary>
+    public ПолеКонтрол(Поле поле, Палитра палитра, double клетка)
+    {
+        Поле = поле;
+        Палитра = палитра;
+        Focusable = true;
+        ClipToBounds = true;
+        Background = Brushes.Transparent;
+        HorizontalAlignment = HorizontalAlignment.Left;
+        VerticalAlignment = VerticalAlignment.Top;
+        _пятноПозиция = new TranslateTransform();
+        _переходыПятна = [new DoubleTransition { Property = TranslateTransform.XProperty, Duration = Облик.Шаг },
+            new DoubleTransition { Property = TranslateTransform.YProperty, Duration = Облик.Шаг }];
+        _пятно = new Ellipse
+        {
+            HorizontalAlignment = HorizontalAlignment.Left, VerticalAlignment = VerticalAlignment.Top,
+            IsHitTestVisible = false, IsVisible = палитра.Ночь, RenderTransform = _пятноПозиция,
+            Fill = new RadialGradientBrush { GradientStops = { new(Color.FromArgb(48, 255, 236, 170), 0), new(Colors.Transparent, 1) } },
+        };
+        _рельсы = new РельсыКонтрол(this);
+        Children.Add(_пятно);
+        Children.Add(new СеткаКонтрол(this));
+        Children.Add(_рельсы);
+        _таймерПозы = new DispatcherTimer();
+        _таймерПозы.Tick += ТаймерПозыИстёк;
+        PointerPressed += ПриНажатии;
+        PointerReleased += ПриОтпускании;
+        ЗадатьКлетку(клетка);
+        Обновить(null, начало: true);
+    }
+
     public void ЗадатьПалитру(Палитра п)
     {
         Палитра = п;
@@ -78,7 +109,7 @@ public sealed class ПолеКонтрол : Panel
     }
 
     /// <summary>Обновляет предметы после сдвига или отмены; null — начальное состояние.</summary>
-    public void Обновить(Событие? ev, bool начало = false)
+    public void Обновить(Событие? ev = null, bool начало = false)
     {
         var k = Клетка;
         var пФразы = Поле.Правила.СловаВоФразах();

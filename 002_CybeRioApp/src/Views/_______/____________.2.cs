@@ -23,6 +23,7 @@ public sealed partial class ЭкранКомнаты : Экран
     private readonly WrapPanel _чипы;
     private readonly TextBlock _сообщение;
     private readonly TextBlock _подсказка;
+    private readonly Button _отменить;
     private readonly КотЗначок _котСообщения;
     private readonly StackPanel _победа;
     private readonly StackPanel _подПолем;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using CybeRio.Головоломка;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Input;
@@ -21,6 +22,7 @@ public abstract class ЭкранМагазина : Экран
     private WrapPanel _чипы;
     private TextBlock _сообщение;
     private TextBlock _подсказка;
+    private Button _отменить;
     private КотЗначок _котСообщения;
     private StackPanel _победа;
     private StackPanel _подПолем;

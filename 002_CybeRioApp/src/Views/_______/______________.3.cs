@@ -24,6 +24,7 @@ public sealed class ЭкранХранилища : Экран
     private readonly ЗданиеБанка? _здание;
     private readonly WrapPanel _чипы;
     private readonly TextBlock _сообщение, _подсказка;
+    private readonly Button _отменить;
     private readonly КотЗначок _котСообщения;          // маленький кот у сообщения
     private readonly StackPanel _победа, _подПолем;    // победа; строки под полем
     private readonly ЗвёздыПобеды _звёзды;

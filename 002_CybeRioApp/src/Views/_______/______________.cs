@@ -319,8 +319,8 @@ public sealed partial class ГоловоломкаВид : UserControl
         // mode, the window's actual variant is used, then the application's.
         return Оформление.Прочитать() switch
         {
-            ВидОформления.Тёмный => true,
-            ВидОформления.Светлый => false,
+            ВидОформления.Тёмное => true,
+            ВидОформления.Светлое => false,
             _ => ((_верх as StyledElement)?.ActualThemeVariant
                   ?? Application.Current?.ActualThemeVariant) == ThemeVariant.Dark,
         };
