@@ -1,0 +1,125 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text.Json;
+
+namespace CybeRio.Data.Настройки;
+
+/// <summary>Как оформлены окна.</summary>
+public enum ВидОформления
+{
+    КакВСистеме,
+    Светлое,
+    Тёмное,
+}
+
+/// <summary>Цветовая гамма программы.</summary>
+public enum ЦветоваяСхема
+{
+    Фирменная,
+    Тёплая,
+    Серая,
+    Синяя,
+    Сиреневая,
+    Яркая,
+    Своя,
+}
+
+/// <summary>
+/// Оформление программы — общее для компьютера и всех баз: читается до открытия базы,
+/// поэтому лежит не в базе, а в файле «оформление.json» в профиле пользователя.
+/// </summary>
+public static class Оформление
+{
+    /// <summary>Файл настроек; переменная CYBERIO_OFORMLENIE указывает другой (для проверок).</summary>
+    public static string Файл => Environment.GetEnvironmentVariable("CYBERIO_OFORMLENIE") is { Length: > 0 } свой
+        ? свой
+        : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Домашние финансы", "оформление.json");
+
+    private static readonly object Замок = new();
+
+    private static Dictionary<string, string> Все()
+    {
+        try
+        {
+            return File.Exists(Файл)
+                ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(Файл)) ?? []
+                : [];
+        }
+        catch (Exception ошибка) when (ошибка is IOException or UnauthorizedAccessException or JsonException)
+        {
+            // Нечитаемый файл — оформление по умолчанию.
+            return [];
+        }
+    }
+
+    private static string? Значение(string ключ)
+    {
+        lock (Замок) return Все().TryGetValue(ключ, out var з) ? з : null;
+    }
+
+    private static void Записать(string ключ, string значение)
+    {
+        lock (Замок)
+        {
+            var все = Все();
+            все[ключ] = значение;
+            Directory.CreateDirectory(Path.GetDirectoryName(Файл)!);
+            File.WriteAllText(Файл, JsonSerializer.Serialize(все));
+        }
+    }
+
+    private static bool Флаг(string ключ, bool умолчание) => bool.TryParse(Значение(ключ), out var з) ? з : умолчание;
+
+    private static T Вид<T>(string ключ, T умолчание) where T : struct, Enum =>
+        Enum.TryParse<T>(Значение(ключ), out var з) && Enum.IsDefined(з) ? з : умолчание;
+
+    public static ВидОформления Прочитать() => Вид("вид", ВидОформления.КакВСистеме);
+    public static void Записать(ВидОформления вид) => Записать("вид", вид.ToString());
+
+    public static ЦветоваяСхема ПрочитатьСхему() => Вид("схема", ЦветоваяСхема.Фирменная);
+    public static void ЗаписатьСхему(ЦветоваяСхема схема) => Записать("схема", схема.ToString());
+
+    /// <summary>Чёткое оформление: шрифт без сглаживания оттенками.</summary>
+    public static bool ПрочитатьЧётко() => Флаг("чётко", false);
+    public static void ЗаписатьЧётко(bool чётко) => Записать("чётко", чётко.ToString());
+
+    /// <summary>Полосы прокрутки видны всегда, а не только под указателем.</summary>
+    public static bool ПрочитатьПолосыВсегда() => Флаг("полосыВсегда", false);
+    public static void ЗаписатьПолосыВсегда(bool всегда) => Записать("полосыВсегда", всегда.ToString());
+
+    public static bool ПрочитатьАнимацию() => Флаг("анимация", true);
+    public static void ЗаписатьАнимацию(bool включена) => Записать("анимация", включена.ToString());
+
+    /// <summary>Несколько копий программы — каждая со своей базой.</summary>
+    public static bool ПрочитатьНесколькоОкон() => Флаг("несколькоОкон", false);
+    public static void ЗаписатьНесколькоОкон(bool можно) => Записать("несколькоОкон", можно.ToString());
+
+    /// <summary>Отрисовка: списки и подсказки внутри окна; рисовать без видеокарты.</summary>
+    public static (bool ВстроеннаяОтрисовка, bool ПрограммнаяКартинка) ПрочитатьОтрисовку() =>
+        (Флаг("встроеннаяОтрисовка", false), Флаг("программнаяКартинка", false));
+
+    public static void ЗаписатьОтрисовку(bool встроенная, bool программная)
+    {
+        Записать("встроеннаяОтрисовка", встроенная.ToString());
+        Записать("программнаяКартинка", программная.ToString());
+    }
+
+    public static string Подписью(ВидОформления вид) => вид switch
+    {
+        ВидОформления.Светлое => "светлое",
+        ВидОформления.Тёмное => "тёмное",
+        _ => "как в системе",
+    };
+
+    public static string Подписью(ЦветоваяСхема схема) => схема switch
+    {
+        ЦветоваяСхема.Тёплая => "тёплая",
+        ЦветоваяСхема.Серая => "серая",
+        ЦветоваяСхема.Синяя => "синяя",
+        ЦветоваяСхема.Сиреневая => "сиреневая",
+        ЦветоваяСхема.Яркая => "яркая",
+        ЦветоваяСхема.Своя => "своя",
+        _ => "фирменная",
+    };
+}
