@@ -23,6 +23,8 @@ public sealed partial class ПлашкаЗанятости : Border, IПоказ
     private readonly TextBlock _текст;
     private readonly TextBlock _напоминание;
     private readonly ProgressBar _полоса;
+    private readonly Button _отмена;
+    private readonly Button _понятно;
     private TaskCompletionSource? _понял;
 
     private ПлашкаЗанятости(OverlayLayer слой, string что, Action? отменить)

@@ -22,15 +22,6 @@ public partial class App
     /// <summary>Чёткое оформление: шрифт окон без «Variable».</summary>
     public static bool Чётко { get; private set; }
 
-    /// <summary>
-    /// Файл базы из командной строки: первый аргумент, который не ключ. Нет такого — null.
-    /// </summary>
-    public static string? ФайлИзКоманднойСтроки(string[]? аргументы)
-    {
-        var файл = аргументы?.FirstOrDefault(а => !string.IsNullOrWhiteSpace(а) && !а.StartsWith('-'));
-        return файл is null ? null : Path.GetFullPath(файл);
-    }
-
     /// <summary>Открыть базу без выбора: из командной строки или ту, что открывается при запуске.</summary>
     private static void ОткрытьСразу(IClassicDesktopStyleApplicationLifetime рабочийСтол, string путь, bool изКоманднойСтроки)
         => _ = ОткрытьИЛИЗапуститьВыбор(рабочийСтол, путь, изКоманднойСтроки);

@@ -1,0 +1,16 @@
+using CybeRio.Data.Открытие;
+
+namespace CybeRio.App.ViewModels;
+
+public sealed partial class МастерНовойБазы
+{
+    /// <summary>Справочники новой базы — из образца.</summary>
+    partial void Засеять(СессияБазы новая, string образец)
+    {
+        Avalonia.Threading.Dispatcher.UIThread.Post(() => Ход = "Переносятся справочники из образца…");
+        var (сессияОбразца, _) = CybeRio.Data.Унификация.БазаПоОбразцу.ОткрытьОбразец(образец);
+        if (сессияОбразца is null) return;
+        using (сессияОбразца)
+            CybeRio.Data.Унификация.БазаПоОбразцу.Засеять(новая, сессияОбразца);
+    }
+}
