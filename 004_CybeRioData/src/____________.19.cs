@@ -67,13 +67,13 @@ public sealed class СлужбаСверки
                 // 200 on the 10th, so no divergence. One movement on the 11th gives после = 1.
                 long все = дни.Where(д => д.Дата <= сверка.Дата).Sum(д => д.Сумма);
                 int после = дни.Where(д => д.Дата > сверка.Дата).Sum(д => д.Записей);
-                итог[ид] = new ОбзорСверки(сверка.Дата, все != сверка.Остаток, после, ЕстьСвежие: false);
+                итог[ид] = new ОбзорСверки(сверка.Дата, все != сверка.Остаток, после, ДвижениеНедавно: false);
             }
             else
             {
                 // Fresh means dated within the last ДнейДвижения days up to today, both ends
                 // included. Movements dated after today do not count.
-                итог[ид] = new ОбзорСверки(null, Расходится: false, 0, дни.Any(д => д.Дата >= порог && д.Дата <= сегодня));
+                итог[ид] = new ОбзорСверки(null, Нарушена: false, 0, дни.Any(д => д.Дата >= порог && д.Дата <= сегодня));
             }
         }
         return итог;

@@ -19,4 +19,8 @@ public sealed record КредитВСписке(Guid Ид, string Названи
 /// </summary>
 public sealed record ВпередиКредита(
     long Долг, long ДолгПоДоговору, DateOnly ДолгНа, int Прошло, IReadOnlyList<СтрокаГрафика> Впереди,
-    ГрафикКредита? Пересчитан, string? Отказ);
+    ГрафикКредита? Пересчитан, string? Отказ)
+{
+    /// <summary>Всего платежей по договору: прошедшие и впереди.</summary>
+    public int Всего => Прошло + Впереди.Count;
+}
