@@ -104,7 +104,7 @@ public static class ВыгрузкаКалендаря
         {
             // For income the largest movement comes first. For anything else the most negative one
             // comes first. That movement's account supplies the currency and decimal places.
-            var движение = о.Движения.OrderBy(д => о.Вид == ВидОперации.Поступление ? -д.Сумма : д.Сумма).FirstOrDefault();
+            var движение = о.Движения.OrderBy(д => о.Вид == ВидОперации.Доход ? -д.Сумма : д.Сумма).FirstOrDefault();
             var счёт = движение is null ? null : счета.GetValueOrDefault(движение.СчётИд);
             // With no movement or account, the amount is shown with 2 decimals and no unit.
             var знаков = счёт?.Единица?.ЗнаковПослеЗапятой ?? 2;
@@ -316,7 +316,7 @@ public static class ВыгрузкаКалендаря
 
     private static string Действие(ВидОперации вид, bool сценарий) => сценарий ? "По сценарию" : вид switch
     {
-        ВидОперации.Поступление => "Поступление",
+        ВидОперации.Доход => "Поступление",
         ВидОперации.Перевод => "Перевод",
         _ => "Оплатить",
     };

@@ -24,7 +24,7 @@ public static class ПодборДляБота
             .ToDictionary(с => с.Ид);
         // A category of type ОбаНаправления is offered for both income and expense.
         bool доступна(Guid ид) => живые.TryGetValue(ид, out var с)
-                                  && (с.Тип == тип || с.Тип == ТипСтатьи.ОбаНаправления);
+                                  && (с.Тип == тип || с.Тип == ТипСтатьи.Обе);
 
         // 1–2. Свои правила и память спорных отнесений.
         var правила = Настройки.ПравилаСтатей.Прочитать(база).Where(п => доступна(п.СтатьяИд)).ToList();
@@ -88,7 +88,7 @@ public static class ПодборДляБота
             .GroupBy(x => x.р.СтатьяИд).Select(g => new { ИД = g.Key, Раз = g.Count() })
             .ToDictionary(х => х.ИД, х => х.Раз);
         var живые = база.Статьи.AsNoTracking()
-            .Where(х => !х.Архивная && (х.Тип == тип || х.Тип == ТипСтатьи.ОбаНаправления)).ToList();
+            .Where(х => !х.Архивная && (х.Тип == тип || х.Тип == ТипСтатьи.Обе)).ToList();
         var папки = живые.Where(х => х.РодительИд is not null)
             .Select(х => х.РодительИд!.Value).ToHashSet();
         // Parent categories are never offered as buttons. Categories unused in the window still
@@ -138,5 +138,5 @@ public static class ПодборДляБота
     /// <summary>Счета и карты — кошельки и банки в бот не суются.</summary>
     private static List<Счёт> Деньги(КонтекстБазы база) => база.Счета.AsNoTracking()
         .Where(х => !х.Архивный && !х.ЭтоГруппа
-            && (х.Вид == ВидСчёта.Счёт || х.Вид == ВидСчёта.Карта)).ToList();
+            && х.Вид == ВидСчёта.Деньги).ToList();
 }

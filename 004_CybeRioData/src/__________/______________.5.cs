@@ -404,7 +404,7 @@ public sealed class КаналВКонтакте : IКаналБота
                     if (адресСнимка is null) break;
                     // Photo names use local time and the photo id, so two photos of one message
                     // get different names.
-                    итог.Add(new ВложениеБота($"Снимок чека {когда.ToLocalTime():yyyy-MM-dd HH-mm-ss} {Строкой(снимок["id"])}.jpg", адресСнимка, 0, Фото: true));
+                    итог.Add(new ВложениеБота($"Снимок чека {когда.ToLocalTime():yyyy-MM-dd HH-mm-ss} {Строкой(снимок["id"])}.jpg", адресСнимка, 0, Снимок: true));
                     break;
             }
         }

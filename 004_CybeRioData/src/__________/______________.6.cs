@@ -142,7 +142,7 @@ public sealed class ОбработчикБота {
         if (вид != ВидЗаписиБота.Перевод) {
             // The comparison runs in memory after AsEnumerable. Only non-archived categories of
             // the record's type, or of both types, qualify.
-            if (статья.Length > 0 && база.Статьи.AsNoTracking().Where(х => !х.Архивная && (х.Тип == тип || х.Тип == ТипСтатьи.ДоходИРасход))
+            if (статья.Length > 0 && база.Статьи.AsNoTracking().Where(х => !х.Архивная && (х.Тип == тип || х.Тип == ТипСтатьи.Обе))
                 .AsEnumerable().FirstOrDefault(х => string.Equals(х.Название, статья, StringComparison.OrdinalIgnoreCase)) is Статья точно) {
                 статьяИмя = точно.Название;
             } else if (ПодборДляБота.Статья(база, статья.Length > 0 ? статья + " " + поле("п") : поле("п"),
