@@ -41,7 +41,7 @@ public sealed class СтендTelegram(string ключ, string имяБота = 
 
     protected override async Task<(int, byte[], string)> Ответить(HttpListenerRequest запрос, string тело)
     {
-        string[] части = запрос.Url!.AbsolutePath.Trim('/').Split('/');
+        string[] части = Uri.UnescapeDataString(запрос.Url!.AbsolutePath).Trim('/').Split('/');
         bool файл = части[0] == "file";
         string бот = части[файл ? 1 : 0];
         if (бот != "bot" + ключ)
