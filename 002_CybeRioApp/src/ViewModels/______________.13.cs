@@ -8,11 +8,13 @@ using Microsoft.EntityFrameworkCore;
 
 namespace CybeRio.App.ViewModels;
 
+#if ПОВТОР // собранная копия — в ViewModels/________.3.cs (СтрокаСрока), ViewModels/______________.12.cs (СтрокаВеса)
 /// <summary>Срок, строкой включения в справке (а не виджетом).</summary>
 public sealed record СтрокаСрока(Guid Ид, string Название, string Значок, string Детали, string Когда, ТонСрока Тон, bool Архивный);
 
 /// <summary>Строка истории: дата — вес.</summary>
 public sealed record СтрокаВеса(Guid Ид, string Когда, string Значение, string Разница);
+#endif
 
 /// <summary>Справка о питомце — всё, что показывает карточка (из базы).</summary>
 public sealed record СправкаПитомца

@@ -232,8 +232,10 @@ public sealed class НапоминаниеПлатежаМодель : Observabl
     }
 }
 
+#if ПОВТОР // собранная копия — в ViewModels/______________ViewModel.cs
 /// <summary>Пункт «как часто» — повтор через столько-то месяцев или дней; без обоих — один раз.</summary>
 public sealed record ПунктПовтораПлатежа(int? Месяцев, string? Название, int? Дней = null);
 
 /// <summary>Пункт «за сколько дней напомнить» до даты платежа.</summary>
 public sealed record ПунктЗаранееПлатежа(int Дней, string Название);
+#endif
