@@ -1,6 +1,7 @@
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
+using System.Runtime.CompilerServices;
 
 namespace CybeRio.App.ViewModels;
 
@@ -17,6 +18,13 @@ public interface IПунктДерева
     bool Ветка => false;
     /// <summary>Имя с путём: «Еда · Молочное · Сыр».</summary>
     string Полное => Путь.Length == 0 ? Название : Путь + " · " + Название;
+    /// <summary>Ветка свёрнута в подборе; помнится за самим пунктом, без оповещения.</summary>
+    bool Свёрнута
+    {
+        get => _свёрнутые.TryGetValue(this, out _);
+        set { if (value) _свёрнутые.AddOrUpdate(this, this); else _свёрнутые.Remove(this); }
+    }
+    private static readonly ConditionalWeakTable<IПунктДерева, object> _свёрнутые = new();
 }
 
 /// <summary>Куда ляжет перетаскиваемый узел относительно того, над которым он висит.</summary>
