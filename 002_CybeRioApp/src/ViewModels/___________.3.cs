@@ -30,7 +30,7 @@ public sealed record СтрокаТратМашины(string Название, s
 /// <summary>Раздел «Автомобиль» — список машин и справка по выбранной.</summary>
 public sealed class ГаражМодель : ObservableObject
 {
-    private readonly Data.Открытие.СессияБазы _сессия;
+    private readonly Открытие.СессияБазы _сессия;
     public ObservableCollection<СтрокаМашины> Строки { get; } = new();
     public bool Картинки { get; private set; } = true;
     private СтрокаМашины? _выбранная;
@@ -38,7 +38,7 @@ public sealed class ГаражМодель : ObservableObject
     private bool _показыватьАрхивные;
     private int _отрезок = 1;
 
-    public ГаражМодель(Data.Открытие.СессияБазы сессия) => _сессия = сессия;
+    public ГаражМодель(Открытие.СессияБазы сессия) => _сессия = сессия;
 
     public СтрокаМашины? Выбранная
     {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Avalonia.Media.Imaging;
 using CommunityToolkit.Mvvm.ComponentModel;
+using CybeRio.Core;
 using CybeRio.Core.Сущности;
 using CybeRio.Data;
 using Microsoft.EntityFrameworkCore;
@@ -56,7 +57,7 @@ public sealed class КарточкаМашины : ObservableObject
             // The "не указан" item always sits at index 0, so Счета[0] is a valid fallback and
             // Skip(1) skips it when guessing a default.
             Счета = [безСчёта, .. база.Счета.AsNoTracking()
-                .Where(с => !с.ЭтоГруппа && с.Вид == ВидСчёта.Обычный && (!с.Архивный || с.Ид == свойСчёт))
+                .Where(с => !с.ЭтоГруппа && с.Вид == ВидСчёта.Деньги && (!с.Архивный || с.Ид == свойСчёт))
                 .OrderBy(с => с.Путь).Select(с => new ПунктСвязи(с.Ид, с.Название)).ToList()];
             ПунктСвязи безПроекта = new(null, "не указан");
             Проекты = [безПроекта, .. база.Проекты.AsNoTracking()

@@ -3,7 +3,7 @@ using Avalonia.Controls;
 using Avalonia.Data;
 using Avalonia.Layout;
 using Avalonia.Media;
-using CybeRio.App.ViewModels.Значки;
+using static CybeRio.App.ViewModels.Значки;
 
 namespace CybeRio.App.Views;
 
