@@ -29,7 +29,7 @@ public sealed class ОкноВыбораБазы : Window
         _менеджер = менеджер;
         DataContext = менеджер;
         Title = "Домашние финансы — выбор базы";
-        Width = 640;
+        Width = 760;
         Height = 520;
         MinWidth = 480;
         MinHeight = 360;
