@@ -43,7 +43,7 @@ public sealed partial class СлужбаСемьи
         var контакт = dbContext.Контакты.AsNoTracking().AsEnumerable().FirstOrDefault(к =>
             string.Equals(к.Название, кто, StringComparison.OrdinalIgnoreCase));
         var ктоИд = контакт?.Ид
-            ?? службаСправочников.СоздатьКонтакт(кто, ВидКонтакта.Люди).Запись;
+            ?? службаСправочников.СоздатьКонтакт(кто, ВидКонтакта.Человек).Запись;
         if (СтатьяВзносов() is not { } статья) return ИтогЗаписи.Плохо
             (new Возражение("ид", "Статью «Взносы родственников» завести не вышло."));
         return new СлужбаОпераций(dbContext).ЗаписатьДоход(дата, котёл,
@@ -60,10 +60,10 @@ public sealed partial class СлужбаСемьи
         // Exact name match that skips Двойной and archived categories. Otherwise a new category is
         // created.
         if (dbContext.Статьи.AsNoTracking().FirstOrDefault(с => с.Название == "Взносы родственников"
-                                                          && с.Тип != ТипСтатьи.Двойной
+                                                          && с.Тип != ТипСтатьи.Обе
                                                           && !с.Архивная) is { } уже) return уже.Ид;
         var итог = new СлужбаСтатей(dbContext).Создать("Взносы родственников",
-            ТипСтатьи.Доходная, null, null, "family");
+            ТипСтатьи.Доход, null, null, "family");
         // Null tells the caller to refuse the contribution.
         return итог.Удалось ? итог.Запись : null;
     }
