@@ -1,0 +1,80 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless;
+using Avalonia.Interactivity;
+using Avalonia.LogicalTree;
+using CybeRio.App.ViewModels;
+using CybeRio.App.Views;
+using CybeRio.Data.Настройки;
+using CybeRio.Data.Открытие;
+using Xunit;
+
+namespace CybeRio.Tests.Программа;
+
+public class ЗапускТесты
+{
+    private static string Папка() => Directory.CreateTempSubdirectory("cyberio-").FullName;
+
+    private static СессияБазы НоваяБаза(string путь) =>
+        new ОткрывательБазы().Открыть(путь, new ПараметрыОткрытия { СоздатьЕслиНет = true }).Сессия!;
+
+    [Fact]
+    public async Task ВыборОткрываетБазуСозданнуюМастером()
+    {
+        using var сеанс = HeadlessUnitTestSession.StartNew(typeof(Application));
+        var папка = Папка();
+        await сеанс.Dispatch(async () =>
+        {
+            var список = new СписокБаз(Path.Combine(папка, "базы.json"));
+            var мастер = new МастерНовойБазы(папка) { Имя = "Семья" };
+            Assert.True(мастер.Далее());
+            await мастер.СоздатьПоШагам();
+            Assert.Equal(ШагМастера.Готово, мастер.Шаг);
+            мастер.Сессия!.Dispose();
+            // С созданной базой мастер назад не ходит.
+            Assert.False(мастер.Назад());
+
+            var окно = new ОкноВыбораБазы(new МенеджерБаз(список));
+            окно.Show();
+            Assert.True(await окно.Открыть(мастер.Путь));
+            using var сессия = окно.Выбранная!;
+            Assert.Equal(мастер.Путь, сессия.Путь);
+            Assert.Contains(список.Прочитать(), б => б.Путь == мастер.Путь);
+        }, CancellationToken.None);
+    }
+
+    [Fact]
+    public async Task ОкноПароляОткрываетЗашифрованнуюБазу()
+    {
+        using var сеанс = HeadlessUnitTestSession.StartNew(typeof(Application));
+        var путь = Path.Combine(Папка(), "Тайная.дф");
+        НоваяБаза(путь).Dispose();
+        ШифрБазы.Зашифровать(путь, "тайна");
+        await сеанс.Dispatch(async () =>
+        {
+            // Окно пароля получает пароль, как только откроется.
+            Window.WindowOpenedEvent.AddClassHandler<ОкноПароля>((окно, _) =>
+            {
+                окно.GetLogicalDescendants().OfType<TextBox>().Single().Text = "тайна";
+                окно.GetLogicalDescendants().OfType<Button>().First(к => к.Name == "Открыть")
+                    .RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+            });
+            var менеджер = new МенеджерБаз(new СписокБаз(Path.Combine(Path.GetDirectoryName(путь)!, "базы.json")));
+            Assert.True(await ОкноПароля.ОткрытьСквозьШифр(менеджер, путь, null, null));
+            using var сессия = менеджер.Открыта!;
+            Assert.True(сессия.Зашифрована);
+        }, CancellationToken.None);
+    }
+
+    [Fact]
+    public void ПарольВходаПодходитТолькоВерный()
+    {
+        using var сессия = НоваяБаза(Path.Combine(Папка(), "Замок.дф"));
+        using var база = сессия.СоздатьКонтекст();
+        Assert.True(ПарольБазы.Проверить(база, "что угодно"));
+        ПарольБазы.Поставить(база, "ключ");
+        Assert.True(ПарольБазы.Установлен(база));
+        Assert.False(ПарольБазы.Проверить(база, "ключ2"));
+        Assert.True(ПарольБазы.Проверить(база, "ключ"));
+    }
+}
