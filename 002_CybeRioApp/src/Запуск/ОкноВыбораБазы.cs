@@ -90,8 +90,9 @@ public sealed class ОкноВыбораБазы : Window
         низ.Children.Add(беда);
         низ.Children.Add(совет);
         низ.Children.Add(весть);
-        низ.Children.Add(new WrapPanel
+        низ.Children.Add(new StackPanel
         {
+            Orientation = Orientation.Horizontal,
             HorizontalAlignment = HorizontalAlignment.Right,
             Children = { найти, забыть, файл, новая, открыть },
         });
