@@ -29,7 +29,7 @@ public sealed class ОкноВыбораБазы : Window
         _менеджер = менеджер;
         DataContext = менеджер;
         Title = "Домашние финансы — выбор базы";
-        Width = 640;
+        Width = 760;
         Height = 520;
         MinWidth = 480;
         MinHeight = 360;
@@ -90,8 +90,9 @@ public sealed class ОкноВыбораБазы : Window
         низ.Children.Add(беда);
         низ.Children.Add(совет);
         низ.Children.Add(весть);
-        низ.Children.Add(new WrapPanel
+        низ.Children.Add(new StackPanel
         {
+            Orientation = Orientation.Horizontal,
             HorizontalAlignment = HorizontalAlignment.Right,
             Children = { найти, забыть, файл, новая, открыть },
         });
