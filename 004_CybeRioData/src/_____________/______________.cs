@@ -132,6 +132,34 @@ public static class ЖурналЗагрузок
         }
     }
 
+    /// <summary>Записывает загрузку в журнал; хранятся <see cref="Хранить"/> последних.
+    /// null — записывать нечего: ни записей, ни заведённых счетов.</summary>
+    public static ЗагрузкаИмпорта? Записать(КонтекстБазы база, string что, string откуда,
+        IReadOnlyCollection<Guid> записи, DateTime началоUtc, IReadOnlyCollection<Guid>? счета = null)
+    {
+        if (записи.Count == 0 && (счета is null || счета.Count == 0)) return null;
+        var загрузка = new ЗагрузкаИмпорта(Guid.NewGuid(), началоUtc, что, откуда, записи.ToList(),
+            Счета: счета is { Count: > 0 } ? счета.ToList() : null);
+        var лишние = Прочитать(база).OrderByDescending(з => з.КогдаUtc).Skip(Хранить - 1)
+            .Select(з => Приставка + з.Ид.ToString("N")).ToList();
+        база.Настройки.RemoveRange(база.Настройки.Where(н => лишние.Contains(н.Ключ)));
+        база.Настройки.Add(new Настройка { Ключ = Приставка + загрузка.Ид.ToString("N"), Значение = JsonSerializer.Serialize(загрузка) });
+        база.SaveChanges();
+        return загрузка;
+    }
+
+    /// <summary>Неотменённые загрузки, новые первыми: сколько их записей осталось, сколько из них
+    /// правили после загрузки, сколько пришло из чеков и какие заведённые ею счета ещё есть.</summary>
+    public static List<СостояниеЗагрузки> Список(КонтекстБазы база) =>
+        Прочитать(база).Where(з => з.ОтмененаUtc is null).OrderByDescending(з => з.КогдаUtc).Select(з =>
+        {
+            var записи = база.Операции.AsNoTracking().Where(о => з.Записи.Contains(о.Ид))
+                .Select(о => new { о.СозданоUtc, о.РевизияUtc, о.ОтпечатокЧека, о.ОтпечатокИмпорта }).ToList();
+            var счета = з.Счета is { } ид ? база.Счета.AsNoTracking().Where(с => ид.Contains(с.Ид)).Select(с => с.Название).ToList() : [];
+            return new СостояниеЗагрузки(з, записи.Count, записи.Count(о => о.РевизияUtc > о.СозданоUtc.AddSeconds(1)), счета,
+                записи.Count(о => о.ОтпечатокЧека != null || о.ОтпечатокИмпорта?.StartsWith(СлужбаИмпортаВыписок.ПрефиксЧека) == true));
+        }).ToList();
+
     private static List<ЗагрузкаИмпорта> Прочитать(КонтекстБазы база) =>
         база.Настройки.AsNoTracking()
             .Where(н => н.Ключ.StartsWith(Приставка)).Select(н => н.Значение).ToList()
