@@ -154,10 +154,10 @@ public static class ЖурналЗагрузок
         Прочитать(база).Where(з => з.ОтмененаUtc is null).OrderByDescending(з => з.КогдаUtc).Select(з =>
         {
             var записи = база.Операции.AsNoTracking().Where(о => з.Записи.Contains(о.Ид))
-                .Select(о => new { о.СозданоUtc, о.РевизияUtc, о.ОтпечатокЧека, о.ОтпечатокИмпорта }).ToList();
+                .Select(о => new { о.СозданоUtc, о.РевизияUtc, о.ОтпечатокЧека }).ToList();
             var счета = з.Счета is { } ид ? база.Счета.AsNoTracking().Where(с => ид.Contains(с.Ид)).Select(с => с.Название).ToList() : [];
             return new СостояниеЗагрузки(з, записи.Count, записи.Count(о => о.РевизияUtc > о.СозданоUtc.AddSeconds(1)), счета,
-                записи.Count(о => о.ОтпечатокЧека != null || о.ОтпечатокИмпорта?.StartsWith(СлужбаИмпортаВыписок.ПрефиксЧека) == true));
+                записи.Count(о => о.ОтпечатокЧека != null));
         }).ToList();
 
     private static List<ЗагрузкаИмпорта> Прочитать(КонтекстБазы база) =>
