@@ -27,10 +27,10 @@ namespace CybeRio.App.Обновления;
 public static class ПроверкаОбновлений
 {
     /// <summary>Описание последней версии.</summary>
-    public const string АдресВерсии = "https://updates.example/cyberio/version.json";
+    public static string АдресВерсии => НастройкиОбновлений.Выкладка + ПодписьВыпуска.ИмяОписания;
 
     /// <summary>Подпись описания последней версии.</summary>
-    public const string АдресПодписи = "https://updates.example/cyberio/version.json.sig";
+    public static string АдресПодписи => НастройкиОбновлений.Выкладка + ПодписьВыпуска.ИмяПодписи;
 
     /// <summary>Сайт программы — чтобы ссылка, пришедшая из сети, не повела в чужое место.</summary>
     public const string Страница = "https://updates.example/cyberio/";

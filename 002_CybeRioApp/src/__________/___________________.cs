@@ -5,6 +5,12 @@ namespace CybeRio.App.Обновления;
 /// </summary>
 public sealed class НастройкиОбновлений
 {
+    /// <summary>Переменная окружения, переносящая выкладку (описание версии и подпись) на другой адрес, например на замену сервера на этой машине.</summary>
+    public const string ПеременнаяВыкладки = "CYBERIO_UPDATES_URL";
+
+    /// <summary>Папка выкладки с косой чертой на конце: из <see cref="ПеременнаяВыкладки"/>, иначе сайт программы.</summary>
+    public static string Выкладка => Environment.GetEnvironmentVariable(ПеременнаяВыкладки) is { Length: > 0 } адрес ? адрес : ПроверкаОбновлений.Страница;
+
     /// <summary>Версия, от которой пользователь отказался — больше не спрашиваем.</summary>
     public string? ПропущеннаяВерсия { get; set; }
 
