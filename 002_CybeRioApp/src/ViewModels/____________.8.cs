@@ -20,7 +20,7 @@ public static class КнигаСправки
     public const int ВерсийВКниге = 5;
 
     /// <summary>Порядок разделов в книге и их якоря.</summary>
-    public static readonly (Раздел, string Якорь)[] Порядок =
+    public static readonly (Раздел Раздел, string Якорь)[] Порядок =
     [
         (Раздел.Главная, "главная"),
         (Раздел.Реестр, "реестр"),

@@ -173,7 +173,7 @@ public static class КнигаДляПечати
 
         кн.Append("\n<h1 id=\"вопросы\">Вопросы по темам</h1>\n\n");
         var все = КнигаСправки.Порядок.SelectMany(п => Путеводитель.Для(п.Раздел).Вопросы
-            .Select(в => (Раздел: Путеводитель.Для(п.Раздел).Название, в.Вопрос, в.Ответ, в.Тема, в.Ссылка))).ToList();
+            .Select(в => (Раздел: Путеводитель.Для(п.Раздел).Название, в.Вопрос, в.Ответ, в.Тема, Ссылка: в.Якорь))).ToList();
         // Themes follow enum declaration order, and within a theme questions follow
         // КнигаСправки.Порядок. A theme with no questions gets no section, which matches the
         // contents filter above, so every contents link has a target.

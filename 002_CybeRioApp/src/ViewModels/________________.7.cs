@@ -15,21 +15,21 @@ public sealed record КартаРаздела(
     string Просто,
     string[] ЧтоДелать,
     string СЧегоНачать,
-    (string Тезис, string ПочемуПереход)[] Слова,
-    (string Вопрос, string Почему, ТемаВопроса Тема, string Указание)[] Вопросы,
+    (string Слово, string Значение)[] Слова,
+    (string Вопрос, string Ответ, ТемаВопроса Тема, string Якорь)[] Вопросы,
     string НеЗдесь)
 {
     /// <summary>
     /// Computed on every read, so each access builds a new list; a null Слова throws from Select.
     /// </summary>
     public IReadOnlyList<ПараСлов> СловаСписок =>
-        Слова.Select(с => new ПараСлов(с.Тезис, с.ПочемуПереход)).ToList();
+        Слова.Select(с => new ПараСлов(с.Слово, с.Значение)).ToList();
 
     /// <summary>
-    /// Only the question and its reason go into the pair; Тема and Указание are left out.
+    /// Only the question and its answer go into the pair; Тема and Якорь are left out.
     /// </summary>
     public IReadOnlyList<ПараСлов> ВопросыСписок =>
-        Вопросы.Select(в => new ПараСлов(в.Вопрос, в.Почему)).ToList();
+        Вопросы.Select(в => new ПараСлов(в.Вопрос, в.Ответ)).ToList();
 }
 
 /// <summary>Пара «что встречается в карте + подпись».</summary>
