@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Interactivity;
 using Avalonia.Media;
 using CybeRio.App.Обновления;
 using CybeRio.Core;
@@ -16,6 +17,9 @@ namespace CybeRio.App.Views;
 public partial class MainWindow : Window
 {
     #region Обновление программы
+
+    /// <summary>Кнопка «Проверить обновления»: проверка идёт только по просьбе человека.</summary>
+    private void ПроверитьОбновления(object? о, RoutedEventArgs а) => ПроверитьОбновление();
 
     /// <summary>
     /// Проверяет обновление в фоне и, если новая версия есть, предлагает её
