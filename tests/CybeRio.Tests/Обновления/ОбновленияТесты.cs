@@ -45,6 +45,20 @@ public class ОбновленияТесты
     }
 
     [Fact]
+    public void После_замены_ярлык_Linux_ведёт_на_новую_папку_а_чужой_не_трогается()
+    {
+        var корень = Directory.CreateTempSubdirectory().FullName;
+        var дом = Directory.CreateTempSubdirectory().FullName;
+        var ярлык = Path.Combine(дом, ".local", "share", "applications", "domashnie-finansy.desktop");
+        Directory.CreateDirectory(Path.GetDirectoryName(ярлык)!);
+        File.WriteAllText(Path.Combine(корень, "domashnie-finansy.desktop"), "Exec=__EXE__\nIcon=__ICON__");
+        File.WriteAllText(ярлык, "Exec=/другая/CybeRio.App");
+        Assert.False(ПроверкаОбновлений.ОбновитьЯрлыкLinux(корень, дом, толькоСвой: true));
+        Assert.True(ПроверкаОбновлений.ОбновитьЯрлыкLinux(корень, дом));
+        Assert.Equal($"Exec={корень}/CybeRio.App\nIcon=domashnie-finansy", File.ReadAllText(ярлык));
+    }
+
+    [Fact]
     public void Новая_копия_узнаёт_прежнюю_по_ключу_запуска()
     {
         var запуск = ПроверкаОбновлений.ЗапускПослеОбновления("/tmp/CybeRio", мак: false);
