@@ -9,7 +9,7 @@ public sealed class НастройкиОбновлений
     public const string ПеременнаяВыкладки = "CYBERIO_UPDATES_URL";
 
     /// <summary>Папка выкладки с косой чертой на конце: из <see cref="ПеременнаяВыкладки"/>, иначе сайт программы.</summary>
-    public static string Выкладка => Environment.GetEnvironmentVariable(ПеременнаяВыкладки) is { Length: > 0 } адрес ? адрес : ПроверкаОбновлений.Страница;
+    public static string Выкладка => Environment.GetEnvironmentVariable(ПеременнаяВыкладки) is { Length: > 0 } адрес ? адрес : ПодписьВыпуска.Страница;
 
     /// <summary>Версия, от которой пользователь отказался — больше не спрашиваем.</summary>
     public string? ПропущеннаяВерсия { get; set; }
