@@ -6,6 +6,7 @@ using CybeRio.Data.Кредиты;
 using CybeRio.Data.Настройки;
 using CybeRio.Data.Открытие;
 using CybeRio.Data.Повторения;
+using CybeRio.Data.Сценарии;
 using Xunit;
 
 namespace CybeRio.Tests.Службы;
@@ -140,5 +141,16 @@ public sealed class СлужбыТесты : IDisposable
         Assert.Equal(1, Возврат.ЗнакРасхода(ВидОперации.Расход, Guid.Empty, расходные));
         Assert.Equal(-1, Возврат.ЗнакРасхода(ВидОперации.Доход, Guid.Empty, расходные));
         Assert.Equal(0, Возврат.ЗнакРасхода(ВидОперации.Доход, Guid.NewGuid(), расходные));
+    }
+
+    [Fact]
+    public void Формула_сценария_считает_сумму_по_ответам()
+    {
+        var ответы = new Dictionary<string, decimal> { ["ночей"] = 4, ["цена"] = 1500.5m };
+        Assert.Equal(6002m, Формула.Посчитать("ночей * цена", ответы, out _));
+        Assert.Equal(660.22m, Формула.Посчитать("ночей * цена * 11%", ответы, out _));
+        Assert.Equal(1234.5m, Формула.Посчитать("1 234,5", ответы, out _));
+        Assert.Null(Формула.Посчитать("ночей * скидка", ответы, out var почему));
+        Assert.Contains("скидка", почему);
     }
 }
