@@ -72,7 +72,7 @@ public static class ДолгиПоКошельку
 	{
 		var долги = new Dictionary<DateOnly, (long, long)>();
 		var будущие = сроки.Where(с => с.Вид == ВидОперации.Расход
-			&& с.Состояние == Повторения.СостояниеСрока.НеЗаведено && с.Сумма > 0).ToList();
+			&& с.Состояние == СостояниеСрока.НеЗаведено && с.Сумма > 0).ToList();
 		// Returns early so no accounts or repeats are loaded.
 		if (будущие.Count == 0) return долги;
 
