@@ -24,7 +24,7 @@ public sealed partial class СлужбаОтчётаКуда
 	/// null — отбора нет, фильтра нет вовсе.
 	/// </summary>
 	private HashSet<Guid>? ВзятыеЗаписи(Отрезок отрезок) =>
-		ЕстьОтбор ? СтрокиОтрезка(отрезок).Записи.Select(с => с.Ид).ToHashSet() : null;
+		ЕстьОтбор ? СтрокиОтрезка(отрезок).Item1.Select(с => с.Ид).ToHashSet() : null;
 
 	private КонтекстБазы dbContext;
 	private readonly СлужбаКапитала _капитал;
@@ -202,13 +202,13 @@ public sealed partial class СлужбаОтчётаКуда
 		void BuildRows(Guid? корень, int глубина)
 		{
 			foreach (var с in статьи.Where(с => с.РодительИд == корень)
-				.OrderByDescending(с => свои.TryGetValue(с.Ид, out long? значение) ? (long?)Math.Abs(значение.Value) : null)
+				.OrderByDescending(с => свои.TryGetValue(с.Ид, out decimal значение) ? (long?)Math.Abs(Core.Деньги.ДоМинорной(значение)) : null)
 				.ThenBy(с => с.Название, StringComparer.CurrentCulture))
 			{
 				BuildRows(с.Ид, глубина + 1);
 			}
 
-			long итог = свои.TryGetValue(корень ?? Guid.Empty, out long? собственное) ? собственное.Value : 0;
+			long итог = свои.TryGetValue(корень ?? Guid.Empty, out decimal собственное) ? Core.Деньги.ДоМинорной(собственное) : 0;
 
 			if (!статьи.Any(с => с.РодительИд == корень))
 			{
@@ -216,9 +216,9 @@ public sealed partial class СлужбаОтчётаКуда
 					Статья: статьи.FirstOrDefault(с => с.Ид == корень),
 					Глубина: глубина,
 					Минор: итог,
-					Бонус: бонусы.TryGetValue(корень ?? Guid.Empty, out long? раздача) ? раздача.Value : 0,
+					Бонус: бонусы.TryGetValue(корень ?? Guid.Empty, out decimal раздача) ? Core.Деньги.ДоМинорной(раздача) : 0,
 					Записей: записей.TryGetValue(корень ?? Guid.Empty, out var штуки) ? штуки.Count : 0,
-					Прошлый: тогда.TryGetValue(корень ?? Guid.Empty, out long? прошлый) ? прошлый.Value : null));
+					Прошлый: тогда.TryGetValue(корень ?? Guid.Empty, out decimal прошлый) ? Core.Деньги.ДоМинорной(прошлый) : null));
 			}
 			else if (итог != 0)
 			{
@@ -228,7 +228,7 @@ public sealed partial class СлужбаОтчётаКуда
 					Минор: итог,
 					Бонус: 0,
 					Записей: записей.TryGetValue(корень ?? Guid.Empty, out var штуки) ? штуки.Count : 0,
-					Прошлый: тогда.TryGetValue(корень ?? Guid.Empty, out long? прошлый) ? прошлый.Value : null,
+					Прошлый: тогда.TryGetValue(корень ?? Guid.Empty, out decimal прошлый) ? Core.Деньги.ДоМинорной(прошлый) : null,
 					НаЛисток: true));
 			}
 		}

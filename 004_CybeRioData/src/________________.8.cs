@@ -19,19 +19,18 @@ public sealed partial class СлужбаОтчётаКуда
         var идиВзятых = ВзятыеЗаписи(отрезок);
         if (отбор is not null && !отбор.Пусто) {
             var отсчёты = отбор.ЗаписиСчетов(dbContext, отрезок.С, отрезок.По);
-            записи = записи.Where(с => отсчёты.Contains(с.СчётИд)).ToList();
+            записи = записи.Where(с => отсчёты == null || отсчёты.Contains(с.Ид)).ToList();
             // Taken ids are rebuilt from the filtered rows, so the non-money amounts below cover
             // only operations that passed the filter.
             идиВзятых = записи.Select(с => с.Ид).ToHashSet();
         }
         var расходные = Расходные;
-        var суммы = СложитьПоСтатьям(записи, идиСтатей, с => расходные.Contains(с.Вид) ? -1 : 1);
+        var суммы = СложитьПоСтатьям(записи, идиСтатей, с => Возврат.ЗнакРасхода(с.Вид, с.СтатьяИд, расходные));
         foreach (var (запись, сумма) in НеДеньгами(отрезок, идиВзятых)) {
             суммы[запись] = суммы.GetValueOrDefault(запись) - сумма;
         }
-        var знаковые = СложитьПоСтатьям(записи, идиСтатей, с => с.Знак);
+        var знаковые = СложитьПоСтатьям(записи, идиСтатей, с => с.Вид == ВидОперации.Доход ? 1 : -1);
         var статьи = dbContext.Статьи.AsNoTracking().ToList();
-        long возвраты = 0;
         var счета = dbContext.Счета.AsNoTracking().ToDictionary(с => с.Ид);
         var входящие = dbContext.Движения.AsNoTracking()
             .Join(dbContext.Операции.AsNoTracking(), д => д.ОперацияИд, о => о.Ид,
@@ -49,7 +48,7 @@ public sealed partial class СлужбаОтчётаКуда
             }
             var прошли = входящие
                 .GroupBy(д => д.Ид)
-                .Where(г => г.Any(д => MatchesParticipantAndAccount(отбА, д.УчастникИд, д.СчётИд)))
+                .Where(г => г.Any(д => отбА.ПоКто(д.УчастникИд) && отбА.ПоСчёту(д.СчётИд)))
                 .Select(г => г.Key)
                 .ToHashSet();
             входящие = входящие.Where(д => прошли.Contains(д.Ид)).ToList();
@@ -57,7 +56,7 @@ public sealed partial class СлужбаОтчётаКуда
         var обмениСчетам = new Dictionary<Guid, decimal>();
         foreach (var г in входящие.GroupBy(д => д.Ид)) {
             // Operations with no movement on a Производная account add nothing.
-            if (!г.Any(д => Производная(д.СчётИд, счета))) {
+            if (!г.Any(д => счета.TryGetValue(д.СчётИд, out var сч) && сч.Вид != ВидСчёта.Деньги)) {
                 continue;
             }
             foreach (var д in г) {
@@ -70,13 +69,14 @@ public sealed partial class СлужбаОтчётаКуда
             }
         }
         // Accounts that net to zero are dropped. The largest absolute amounts come first.
+        var калькулятор = new FlowSignCalculator { Owner = this, отрезок = отрезок, статьи = статьи, счета = счета, отбор = отбор ?? Отбор };
         var переводы = обмениСчетам
-            .Select(p => new ПереводПотока(p.Key, счета[p.Key], p.Value))
+            .Select(калькулятор.ToTransferItem)
             .Where(п => п.Сумма != 0)
             .OrderByDescending(п => Math.Abs(п.Сумма))
             .ToList();
-        var расходы = BuildFlow(ТипСтатьи.Расход, суммы, true);
-        var приходы = BuildFlow(ТипСтатьи.Доход, знаковые, false);
-        return new ПотокПоСтатьям(приходы, расходы, переводы, возвраты);
+        var расходы = калькулятор.BuildFlow(ТипСтатьи.Расход, суммы, true);
+        var приходы = калькулятор.BuildFlow(ТипСтатьи.Доход, знаковые, false);
+        return new ПотокПоСтатьям(приходы, расходы, переводы, калькулятор.возвраты);
     }
 }

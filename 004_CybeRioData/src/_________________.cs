@@ -70,7 +70,7 @@ public static partial class ДеревоСправочника
     }
 
     public static bool ЕстьГруппы<T>(IEnumerable<T> все) where T : CybeRio.Core.Сущности.IВложенный =>
-        все.Any(к => к.Родительский);
+        все.Any(к => к.РодительИд != null);
 
     /// <summary>Примечание вида «хвост · папка: путь/до/папки» → (путь, поясняющий текст без маркера) либо null, если папка не задана.</summary>
     public static (string Путь, string? Текст)? ПапкаИзПримечания(string? примечание)
