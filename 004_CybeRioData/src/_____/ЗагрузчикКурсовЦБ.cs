@@ -16,6 +16,9 @@ public sealed class ЗагрузчикКурсовЦБ
 
     private static readonly HttpClient Сеть = КорниСайтаЦБ.Сеть(TimeSpan.FromSeconds(30));
 
+    // Сайт ЦБ отвечает в windows-1251: XDocument берёт кодировку из объявления XML.
+    static ЗагрузчикКурсовЦБ() => System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
+
     /// <summary>Коды металлов на сайте ЦБ; цена — рублей за грамм.</summary>
     private static readonly Dictionary<string, int> Металлы = new(StringComparer.OrdinalIgnoreCase)
     {
@@ -95,8 +98,6 @@ public sealed class ЗагрузчикКурсовЦБ
         using HttpResponseMessage ответ = await Сеть.GetAsync(Сайт + путь, отмена);
         ответ.EnsureSuccessStatusCode();
         await using Stream поток = await ответ.Content.ReadAsStreamAsync(отмена);
-        // Сайт ЦБ отвечает в windows-1251: XDocument берёт кодировку из объявления XML.
-        System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
         return XDocument.Load(поток);
     }
 

@@ -134,7 +134,7 @@ public static class СлужбаСпутника
         var курсы = new СлужбаКурсов(база);
         var остатки = new СлужбаОстатков(база);
         var базовая = курсы.Базовая;
-        var счета = база.Счета.AsNoTracking().Where(с => !с.Архивный && !с.ЭтоГруппа && с.Вид == ВидСчёта.Счёт)
+        var счета = база.Счета.AsNoTracking().Where(с => !с.Архивный && !с.ЭтоГруппа && с.Вид == ВидСчёта.Деньги)
             .OrderBy(с => с.Название).ToList();
         var показанные = new List<СчётСводки>();
         decimal южно = 0;
@@ -167,7 +167,7 @@ public static class СлужбаСпутника
         // Only the ten latest confirmed spends, charges and transfers, newest date and latest in
         // the day first.
         var operations = база.Операции.AsNoTracking()
-            .Where(о => о.Подтверждена && (о.Вид == ВидОперации.Списание || о.Вид == ВидОперации.Взысание || о.Вид == ВидОперации.Перевод))
+            .Where(о => о.Подтверждена && (о.Вид == ВидОперации.Расход || о.Вид == ВидОперации.Перевод))
             .OrderByDescending(о => о.Дата).ThenByDescending(о => о.ПорядокВДне).Take(10)
             .Select(o => new { o.Ид, o.Дата, o.Вид, o.МагазинИд }).ToList();
         var иды = operations.Select(o => o.Ид).ToList();
@@ -187,7 +187,7 @@ public static class СлужбаСпутника
                 ? $"{статьи.GetValueOrDefault(о.Ид, "—")}{(о.МагазинИд is { } лавка && магазины.TryGetValue(лавка, out var название) ? $" · {название}" : "")}"
                 : "Перевод";
             записи.Add(new ЗаписьСводки(о.Дата.ToString("dd.MM"), что,
-                FormatMoney(Math.Abs(м.Сумма), курсы.Единица(м.ЕдиницаИд)), м.Сумма < 0 && о.Вид == ВидОперации.Списание));
+                FormatMoney(Math.Abs(м.Сумма), курсы.Единица(м.ЕдиницаИд)), м.Сумма < 0 && о.Вид == ВидОперации.Расход));
         }
 
         string FormatOverspend(long можно) => (можно < 0 ? "перерасход " : "") + FormatMoney(Math.Abs(можно), базовая);
