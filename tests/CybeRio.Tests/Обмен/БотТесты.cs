@@ -67,6 +67,25 @@ public class БотТесты : IDisposable
     }
 
     [Fact]
+    public async Task ВКонтакте_отдаёт_сообщение_из_long_poll_и_отмечает_прочитанным()
+    {
+        using var стенд = new СтендВКонтакте("ключ-сообщества");
+        Environment.SetEnvironmentVariable("CYBERIO_VK_URL", стенд.Адрес);
+        var канал = new КаналВКонтакте("ключ-сообщества", _сеть) { Ждать = 0 };
+        Assert.Equal("Сообщество стенда", await канал.Проверить(default));
+        Assert.Equal("https://vk.me/club7", канал.Ссылка);
+
+        стенд.Написать(5, "Оля", "кофе 250");
+        var с = Assert.Single(await канал.Получить(default));
+        Assert.Equal(("5", "Оля", "кофе 250"), (с.ОтКого, с.Имя, с.Текст));
+        await канал.Ответить(new ОтветБота("5", "Записал"), default);
+        await канал.Прочитано(с, default);
+        Assert.Equal(("5", "Записал"), Assert.Single(стенд.Отправлено));
+        Assert.Equal(("5", с.ИдСообщения), Assert.Single(стенд.Прочитано));
+        Assert.Empty(await канал.Получить(default));
+    }
+
+    [Fact]
     public async Task Чужой_ключ_не_принят_и_не_повторяется()
     {
         var беда = await Assert.ThrowsAsync<БедаМессенджера>(() => new КаналTelegram("999:чужой", _сеть).Проверить(default));
