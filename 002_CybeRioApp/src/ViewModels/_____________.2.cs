@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using CybeRio.Core;
 
 using Avalonia.Media.Imaging;
 
