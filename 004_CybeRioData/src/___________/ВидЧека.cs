@@ -4,6 +4,7 @@ namespace CybeRio.Data.ИмпортЧеков;
 public enum ВидЧека { Непонятно, Приход, ВозвратПрихода, Расход, ВозвратРасхода }
 
 /// <summary>Что за бумага: чек продажи, квитанция за услуги или счёт, который ещё нужно оплатить.</summary>
+[System.Text.Json.Serialization.JsonConverter(typeof(System.Text.Json.Serialization.JsonStringEnumConverter))]
 public enum ВидДокумента { Чек, Квитанция, СчётКОплате }
 
 /// <summary>Что решили с разобранным чеком.</summary>
