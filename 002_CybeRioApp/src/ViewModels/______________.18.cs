@@ -59,7 +59,7 @@ public sealed class ВводПереоценки : ObservableObject, IПолеС
     public string СейчасЗаписано => (ДатаЗаписи == DateOnly.FromDateTime(DateTime.Today)
             ? "Сейчас записано: "
             : $"На {ДатаЗаписи:dd.MM.yyyy} записано: ")
-        + Деньги.Показать(_сейчас, Знаков, разделять: false) + " " + Символ;
+        + Деньги.Показать(_сейчас, Знаков) + " " + Символ;
 
     public DateTimeOffset Когда
     {
@@ -117,7 +117,7 @@ public sealed class ВводПереоценки : ObservableObject, IПолеС
             var d = стало - _сейчас;
             if (d == 0) return "Стоимость не изменилась";
             return (d > 0 ? "Дороже на " : "Дешевле на ")
-                 + Деньги.Показать(Math.Abs(d), Знаков, разделять: false) + " " + Символ;
+                 + Деньги.Показать(Math.Abs(d), Знаков) + " " + Символ;
         }
     }
 
@@ -133,7 +133,7 @@ public sealed class ВводПереоценки : ObservableObject, IПолеС
         // formatting is not rewritten.
         if (!Калькулятор.ЭтоВыражение(Сколько) ||
             !Калькулятор.Вычислить(Сколько, Знаков, out var сумма)) return false;
-        Сколько = Деньги.Показать(сумма, Знаков, разделять: true);
+        Сколько = Деньги.ДляПравки(сумма, Знаков);
         return true;
     }
 
