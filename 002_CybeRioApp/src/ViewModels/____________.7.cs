@@ -10,7 +10,6 @@ using CommunityToolkit.Mvvm.Input;
 
 using CybeRio.Core;
 using CybeRio.Data;
-using CybeRio.Data.Entities;
 
 using Microsoft.EntityFrameworkCore;
 

@@ -111,7 +111,7 @@ public sealed class ПроведениеСценария : ObservableObject
             // Answers are evaluated in display order, and each result is added before the next, so
             // a formula can refer only to keys of earlier questions. Key lookup ignores case, and
             // a repeated key overwrites the earlier value.
-            var число = Формула.Посчитать(ответ.Значение, словарь, ref ошибка);
+            var число = Формула.Посчитать(ответ.Значение, словарь, out ошибка);
             if (число is null)
             {
                 беда = $"«{ответ.Подпись}»: {ошибка}";

@@ -56,7 +56,7 @@ public sealed class СтрокаПоискаМодель : ObservableObject
     public string Метка => С.Метка;
     public bool ЕстьМетка => С.Метка.Length > 0;
 
-    public string СуммаТекст => _окно.Сумма(С.Сумма, знак: true);
+    public string СуммаТекст => _окно.Сумма(С.Сумма, сЗнаком: true);
     public bool Минус => С.Сумма < 0;
 
     public bool Отмечена
@@ -127,7 +127,7 @@ public sealed class ДеньПоиска : ObservableObject
                 >= 11 and <= 14 => "записей",
                 _ => (число % 10) switch { 1 => "запись", 2 or 3 or 4 => "записи", _ => "записей" },
             };
-            return $"{_окно.Сумма(сумма, знак: true)} · {число} {слово}";
+            return $"{_окно.Сумма(сумма, сЗнаком: true)} · {число} {слово}";
         }
     }
 

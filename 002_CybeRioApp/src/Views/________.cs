@@ -91,7 +91,7 @@ public sealed class Столбики : Control
             // passes to В. Changing one without the other mixes up the bars. Items are matched by
             // their label, so a renamed category animates from 0.
             _было = ХодАнимации.Снимок(изменение.OldValue as IReadOnlyList<Столбик>, с => с.Подпись,
-                с => new[] { с.Сейчас, с.Тогда ?? 0, с.План, с.ПланТогда }, _было, _ход);
+                с => new[] { (double)с.Сейчас, с.Тогда ?? 0, с.План, с.ПланТогда }, _было, _ход);
             _ход.Пуск();
         }
         base.OnPropertyChanged(изменение);
