@@ -4,7 +4,6 @@ using CybeRio.Core.Сущности;
 using CybeRio.Data;
 using CybeRio.Data.Настройки;
 using Microsoft.EntityFrameworkCore;
-using Настройки = CybeRio.Data.Настройки;
 
 namespace CybeRio.App.ViewModels;
 
