@@ -1,0 +1,76 @@
+using CybeRio.Data.Мессенджер;
+using CybeRio.Data.Спутник;
+using CybeRio.Стенды;
+using Xunit;
+
+namespace CybeRio.Tests.Обмен;
+
+/// <summary>Канал Telegram против стенда Bot API на этой машине.</summary>
+[Collection("Стенды")]
+public class БотТесты : IDisposable
+{
+    private readonly СтендTelegram _стенд = new("123:ключ");
+    private readonly HttpClient _сеть = new();
+
+    public БотТесты() => Environment.SetEnvironmentVariable("CYBERIO_TELEGRAM_URL", _стенд.Адрес);
+
+    public void Dispose()
+    {
+        _стенд.Dispose();
+        _сеть.Dispose();
+    }
+
+    [Fact]
+    public async Task Сообщение_приходит_ответ_уходит_прочитанное_не_возвращается()
+    {
+        var канал = new КаналTelegram("123:ключ", _сеть) { Ждать = 0 };
+        Assert.Equal("Бот стенда", await канал.Проверить(default));
+        Assert.Equal("https://t.me/stand_bot", канал.Ссылка);
+
+        _стенд.Написать(42, "Аня", "кофе 250");
+        var сообщение = Assert.Single(await канал.Получить(default));
+        Assert.Equal(("42", "Аня", "кофе 250"), (сообщение.ОтКого, сообщение.Имя, сообщение.Текст));
+        await канал.Ответить(new ОтветБота("42", "Записал"), default);
+        Assert.Equal(("42", "Записал"), Assert.Single(_стенд.Отправлено));
+        Assert.Single(await канал.Получить(default));
+        await канал.Прочитано(сообщение, default);
+        Assert.Empty(await канал.Получить(default));
+    }
+
+    [Fact]
+    public async Task Сообщение_бота_становится_черновиком_во_входящих()
+    {
+        var корень = Directory.CreateTempSubdirectory("cyberio-бот-").FullName;
+        var канал = new КаналTelegram("123:ключ", _сеть) { Ждать = 0 };
+        _стенд.Написать(42, "Аня", "вчера такси 430");
+        var с = Assert.Single(await канал.Получить(default));
+        var сегодня = new DateOnly(2026, 3, 2);
+        var понято = РазборСообщения.Разобрать(с.Текст, сегодня, 2, out _)!;
+        var черновики = new ЧерновикиБота(new ОчередьСпутника("база", корень));
+        var черновик = черновики.Положить(new ЧерновикБота(ЧерновикиБота.НовыйИд(), канал.Мессенджер, с.ОтКого, с.Имя, понято.Вид,
+            понято.Сумма, понято.Дата, null, понято.Текст, "Такси", "Карта", null, "", DateTime.UtcNow), 2);
+
+        Assert.Equal(СудьбаЧерновика.ВоВходящих, черновики.Судьба(черновик));
+        Assert.Equal("01.03.2026;-430,00;Такси;такси;;Карта;;;Аня;", File.ReadAllLines(черновик.Файл)[1]);
+        Directory.Delete(корень, true);
+    }
+
+    [Theory]
+    [InlineData("+85000 зарплата", ВидЗаписиБота.Доход, 8500000, null)]
+    [InlineData("перевод 5000 карта наличные", ВидЗаписиБота.Перевод, 500000, "наличные")]
+    public void Вид_и_сумма_сообщения(string текст, ВидЗаписиБота вид, long сумма, string? куда)
+    {
+        var понято = РазборСообщения.Разобрать(текст, new DateOnly(2026, 3, 2), 2, out _)!;
+        Assert.Equal((вид, сумма, куда), (понято.Вид, понято.Сумма, понято.Куда));
+        Assert.Null(РазборСообщения.Разобрать("кофе", new DateOnly(2026, 3, 2), 2, out var почему));
+        Assert.NotNull(почему);
+    }
+
+    [Fact]
+    public async Task Чужой_ключ_не_принят_и_не_повторяется()
+    {
+        var беда = await Assert.ThrowsAsync<БедаМессенджера>(() => new КаналTelegram("999:чужой", _сеть).Проверить(default));
+        Assert.StartsWith("Ключ не подходит", беда.Message);
+        Assert.False(беда.Повторить);
+    }
+}
