@@ -8,7 +8,7 @@ using Avalonia.Layout;
 using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using Avalonia.Threading;
-using CybeRio.App.ViewModels.Значки;
+using static CybeRio.App.ViewModels.Значки;
 
 namespace CybeRio.App.Views;
 
