@@ -6,7 +6,6 @@ using CybeRio.Core.Сущности;
 using CybeRio.Data;
 using CybeRio.Data.Открытие;
 using CybeRio.Data.Сценарии;
-using Настройки = CybeRio.Data.Настройки;
 using Microsoft.EntityFrameworkCore;
 
 namespace CybeRio.App.ViewModels;

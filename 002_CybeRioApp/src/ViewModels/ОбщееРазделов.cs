@@ -1,5 +1,3 @@
-// Разделы пишут настройки как «Настройки.СчётВвода», «Настройки.СвёрнутыеВетки»: это пространство имён Data.
-global using Настройки = CybeRio.Data.Настройки;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
