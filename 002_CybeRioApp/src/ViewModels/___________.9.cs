@@ -127,7 +127,7 @@ public sealed class ОтборОтчётаМодель : ObservableObject
 			var кто = укладка.Count == 0
 				? []
 				: укладка.Select(у => (у.Запись.Ид, у.Запись.Название, у.Уровень))
-					.Append((Guid.Empty, "— без участника —", 0)).ToList();
+					.Append((Ид: Guid.Empty, Название: "— без участника —", Уровень: 0)).ToList();
 			var родителиКто = всеУчастники.ToDictionary(у => у.Ид, у => у.РодительИд);
 			var группы = кто.Select(к => родителиКто.GetValueOrDefault(к.Ид)).ToList();
 			// Parents are compared too, because a move inside the tree changes the nested items
