@@ -11,7 +11,7 @@ public partial class РазделГаража : UserControl
 {
     public РазделГаража()
     {
-        InitializeComponent();
+        AvaloniaXamlLoader.Load(this);
     }
 
     // Плитка одной техники/машины в сетке раздела «Гараж»: силуэт техники или фото,
