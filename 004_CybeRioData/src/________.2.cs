@@ -71,8 +71,8 @@ public static class ЦелиБазы
         var кссы = new СлужбаКурсов(база);
         // An account with no unit, no base currency or the base unit itself returns the balance as
         // is.
-        if (ед is null || кссы.Базовая is null || ед == кссы.Базовая.Ид) return дробь;
-        var руб = кссы.ВБазовой(дробь, ед.Value, сегодня);
+        if (ед == Guid.Empty || кссы.Базовая is null || ед == кссы.Базовая.Ид) return дробь;
+        var руб = кссы.ВБазовой(дробь, ед, сегодня);
         return руб is null ? null : (long)Math.Round(руб.Value, MidpointRounding.AwayFromZero);
     }
 }

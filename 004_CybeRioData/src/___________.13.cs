@@ -58,7 +58,7 @@ public sealed partial class СлужбаСемьи
             if (плательщикИд != null && !dbContext.Контакты.Any(х => х.Ид == плательщикИд)) плательщикИд = null;
             // If the student is not found, the default note ends in " — " with nothing after it.
             return new СлужбаОпераций(dbContext).ЗаписатьДоход(дата, счётИд, [new СтрокаВвода(статьяИд.Value, сумма)],
-                сторонаКонтактИд: плательщикИд, проектИд: проектИд, примечание: Чисто(примечание) ?? занятие.Название + " — " + ученик);
+                контактИд: плательщикИд, проектИд: проектИд, примечание: Чисто(примечание) ?? занятие.Название + " — " + ученик);
         }
         // Same rule for the place and the supplier: ids that no longer exist become null.
         var местоИд = занятие.МестоИд != null && dbContext.Магазины.Any(х => х.Ид == занятие.МестоИд) ? (Guid?)занятие.МестоИд : null;

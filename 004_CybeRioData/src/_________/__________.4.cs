@@ -84,7 +84,7 @@ public static class СтатьиДела
             if (статья != null) return статья.Ид;
             // If no leaf has this exact name, the service's merged-item lookup is tried before
             // moving on to the next name.
-            var найденная = служба.ЦельСлитойПоИмени(имя, тип, запись: false);
+            var найденная = служба.ЦельСлитойПоИмени(имя, тип, толькоКорневые: false);
             if (найденная != null) return найденная;
         }
         return null;

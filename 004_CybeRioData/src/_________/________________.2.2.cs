@@ -1,3 +1,4 @@
+using Microsoft.EntityFrameworkCore;
 using CybeRio.Core.Сущности;
 
 namespace CybeRio.Data.Настройки;

@@ -1,3 +1,4 @@
+using CybeRio.Core;
 using System.Text.Encodings.Web;
 using System.Text.Json;
 
@@ -24,7 +25,7 @@ public static class ОсновнойСчётРасхода
                 .FirstOrDefault(н => н.Ключ == Ключ)?.Значение, out var ид)
             || !база.Счета.Any(с => с.Ид == ид && !с.Архивный
                                                 && !с.ЭтоГруппа
-                                                && с.Вид != ВидСчёта.Доходный))
+                                                && с.Вид != ВидСчёта.Долг))
         {
             return null;
         }
