@@ -25,7 +25,7 @@ public sealed class СлужбаГода
             .Select(о => (DateOnly?)о.Дата).FirstOrDefault();
 
         var кошельки = контекст.Счета.AsNoTracking().Where(с => !с.ЭтоГруппа && с.Вид == ВидСчёта.Деньги).Select(с => с.Ид).ToHashSet();
-        var ограничение = кошельки.Count > 0 ? new ОтборОтчёта(кошельки) : null;
+        var ограничение = кошельки.Count > 0 ? new ОтборОтчёта(кошельки, null) : null;
 
         // Actuals exist only when the window starts on or before today. They run up to today or to
         // the window end, whichever is earlier.
@@ -38,8 +38,8 @@ public sealed class СлужбаГода
 
         // Debt is split at today: confirmed movements up to today, and from the current month's
         // first day (or the window start, if later) onward.
-        var долгДоСегодня = ДолгиПоКошельку.ПоМесяцам(контекст, первыйМесяц, сегодня < конецОкна ? сегодня : конецОкна, долгом: true);
-        var долгПотом = ДолгиПоКошельку.ПоМесяцам(контекст, первый > первыйМесяц ? первый : первыйМесяц, конецОкна, долгом: false);
+        var долгДоСегодня = ДолгиПоКошельку.ПоМесяцам(контекст, первыйМесяц, сегодня < конецОкна ? сегодня : конецОкна, подтверждённые: true);
+        var долгПотом = ДолгиПоКошельку.ПоМесяцам(контекст, первый > первыйМесяц ? первый : первыйМесяц, конецОкна, подтверждённые: false);
 
         var сроков = 0;
         var легло = new List<(DateOnly месяц, Guid статья, long пришло, long ушло)>();
@@ -113,7 +113,7 @@ public sealed class СлужбаГода
                 if (вБазовой is not { } сумма) continue;
 
                 var месяц = new DateOnly(р.Дата.Year, р.Дата.Month, 1);
-                var минорных = сумма.ДоМинорной();
+                var минорных = Деньги.ДоМинорной(сумма);
                 bool воЗнакРасхода = Возврат.Это(р.Вид, р.СтатьяИд, расходныеСтатьи);
                 // A refund is keyed on the spending side (false) so that it nets against that
                 // root's spending.
