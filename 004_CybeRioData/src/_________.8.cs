@@ -5,7 +5,7 @@ namespace CybeRio.Data;
 /// и разбор одного тега — статьи трат и доходов, места, участники, помесячный график, другие теги
 /// рядом с ним и крупные операции.
 /// </summary>
-public sealed class СрезТегов {
+public sealed partial class СрезТегов {
   private readonly List<Строка> _строки;
   private readonly List<(Guid Оп, IReadOnlyList<string> Теги)> _безКурса;
 
