@@ -17,6 +17,22 @@ public enum НапоминаниеКалендаря
 
 public sealed partial class СлужбаВыгрузки
 {
+    /// <summary>Пути групп товаров по всем товарам базы, архивным тоже.</summary>
+    private sealed class GoodsLookup
+    {
+        public Dictionary<Guid, ProductNode<Guid, string, Guid?>> всеТовары = new();
+
+        /// <summary>Группа товара от корня: «Еда / Крупы»; без группы — пусто.</summary>
+        internal string BuildProductPath(СтрокаТовара т)
+        {
+            var части = new List<string>();
+            var видели = new HashSet<Guid>();
+            for (Guid? ид = т.РодительИд; ид is { } г && видели.Add(г) && всеТовары.TryGetValue(г, out var группа); ид = группа.РодительИд)
+                части.Insert(0, группа.Название);
+            return string.Join(" / ", части);
+        }
+    }
+
     /// <summary>Лист, в который пишутся строки статей.</summary>
     private struct SheetHandle
     {
