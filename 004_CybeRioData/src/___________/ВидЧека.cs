@@ -1,6 +1,6 @@
 namespace CybeRio.Data.ИмпортЧеков;
 
-/// <summary>Вид документа: чек, квитанция или счёт к оплате.</summary>
+/// <summary>Что за бумага: чек продажи, квитанция за услуги или счёт, который ещё нужно оплатить.</summary>
 [System.Text.Json.Serialization.JsonConverter(typeof(System.Text.Json.Serialization.JsonStringEnumConverter))]
 public enum ВидДокумента { Чек, Квитанция, СчётКОплате }
 
