@@ -244,7 +244,7 @@ public sealed class ВиджетМодель : ObservableObject
         // selected.
         if (статьяИд is { } ид)
         {
-            выбор.ВстатьНа(ид, вОбзор: false);
+            выбор.ВстатьНа(ид);
         }
         else
         {

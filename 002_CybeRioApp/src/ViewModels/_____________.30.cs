@@ -268,7 +268,7 @@ public sealed partial class МастерВыписки : ObservableObject
         // Rows count as loaded when their current or any previous fingerprint is already in the
         // database.
         var загруженные = служба.УжеЗагруженные(_выписка.Операции.SelectMany(о => о.ПрежниеОтпечатки.Prepend(о.Отпечаток)));
-        var статьи = б.Статьи.AsNoTrackingList();
+        var статьи = б.Статьи.AsNoTracking().ToList();
         var статьиПоИду = статьи.ToDictionary(с => с.Ид);
         var памятьСтатьи = служба.ПамятьНаФайл();
         var живые = статьи.Where(с => !с.Архивная).ToDictionary(с => с.Ид);
@@ -572,7 +572,7 @@ public sealed partial class МастерВыписки : ObservableObject
         var заведённые = new Dictionary<string, Guid>();
         foreach (var соответствие in СчетаФайла.Where(с => !с.НеГрузить && с.Счёт.Выбранная is null))
         {
-            var итог = служба.Создать(соответствие.Предложение, единица.Ид, ВидСчёта.Обычный, деньги?.Ид, 0, null, null, false, null);
+            var итог = служба.Создать(соответствие.Предложение, единица.Ид, ВидСчёта.Деньги, деньги?.Ид, 0, null, null, false, null);
             // Stops at the first failure. Accounts already created stay listed for
             // УбратьПустыеЗаведённые.
             if (!итог.Удалось) return Беды(итог);
@@ -911,7 +911,7 @@ public sealed partial class МастерВыписки : ObservableObject
         var единица = б.Единицы.FirstOrDefault(е => е.Базовая);
         if (единица is null) return "В базе нет основной единицы учёта — заведите счёт в разделе «Счета».";
         var деньги = б.Счета.FirstOrDefault(с => с.ЭтоГруппа && с.РодительИд == null && с.Название == "Деньги");
-        var итог = new СлужбаСчетов(б).Создать(название, единица.Ид, ВидСчёта.Обычный, деньги?.Ид, 0, null, null, false, null);
+        var итог = new СлужбаСчетов(б).Создать(название, единица.Ид, ВидСчёта.Деньги, деньги?.Ид, 0, null, null, false, null);
         if (!итог.Удалось) return Беды(итог);
         _заведённыеСчета.Add(итог.Запись.Value);
         // New pickers are built so the new account is listed. The handler must be attached again,
