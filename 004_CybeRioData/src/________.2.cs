@@ -67,7 +67,7 @@ public static class ЦелиБазы
     public static long? Отложено(КонтекстБазы база, ОписаниеЦели цель, DateOnly сегодня)
     {
         var дробь = new СлужбаОстатков(база).НаДату(цель.СчётИд, сегодня);
-        var ед = база.Счета.AsNoTracking().Where(с => с.Ид == цель.СчётИд).Select(с => (Guid?)с.ЕдиницаИд).FirstOrDefault();
+        var ед = база.Счета.AsNoTracking().Where(с => с.Ид == цель.СчётИд).Select(с => с.ЕдиницаИд).FirstOrDefault();
         var кссы = new СлужбаКурсов(база);
         // An account with no unit, no base currency or the base unit itself returns the balance as
         // is.
