@@ -20,7 +20,7 @@ public sealed record СтолбикСводки(string Подпись, string З
     string Подсказка, bool Главный);
 
 /// <summary>Фраза сводки и то, куда она ведёт: null — просто текст.</summary>
-public sealed record ФразаРитма(string Текст, Отрезок? Куда)
+public sealed record ФразаРитма(string Текст, Отрезок? Куда = null)
 {
     /// <summary>
     /// Computed from Куда on every read, so a copy made with a new Куда can never keep a stale
