@@ -219,8 +219,10 @@ public sealed partial class ГлавнаяМодель : ObservableObject
     public static string ПодсказкаПовтораВМеню { get; } = OperatingSystem.IsMacOS()
         ? "Сделать снова то, что отменено последним; Cmd+Z снова отменит" : "Сделать снова то, что отменено последним; Ctrl+Z снова отменит";
 
+#if ПОВТОР // построено: _кисти в _____________.______.cs
     // Кисти строк реестра по #RRGGBB цвета — один объект на цвет на всё приложение.
     private static readonly Dictionary<string, IBrush> _кисти = [];
+#endif
 
     /// <summary>
     /// The two extremes of DateOnly serve as sentinel days; real dates never reach them.
@@ -321,12 +323,15 @@ public sealed partial class ГлавнаяМодель : ObservableObject
     private void ПриВыбореЕдиницы(Guid? ид)
         => Отчёт.ВЧём = Отчёт.Единицы.FirstOrDefault(е => е.Ид == ид) ?? Отчёт.ВЧём;
 
+#if ПОВТОР // построено: ПриСменеОтчёта в _____________.15.cs
     private void ПриСменеОтчёта(object? отправитель, PropertyChangedEventArgs е)
     {
         // The report name and section caption depend on the step, so both are refreshed when it
         // changes.
         if (е.PropertyName == nameof(ОтчётМодель.Шаг)) { OnPropertyChanged(nameof(ИмяОтчёта)); OnPropertyChanged(nameof(ПодписьРаздела)); }
     }
+
+#endif
 
     private void ПоказатьСтатьюИзРядом(Guid статья, ТипСтатьи тип, Отрезок отрезок)
     {

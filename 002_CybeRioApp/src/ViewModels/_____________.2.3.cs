@@ -103,7 +103,9 @@ public sealed partial class ГлавнаяМодель : ObservableObject
     private DateOnly _деньЗаведения;
     private bool _перечитатьОтложено;
     private int _перечитано;
+#if ПОВТОР // построено: _лентаПрочитана в _____________.______.cs
     private (long Кол, DateOnly Макс)? _лентаПрочитана;
+#endif
     private ДанныеПоиска? _данныеПоиска;
     private readonly HashSet<DateOnly> _свёрнутыеДни = [];
     private bool _вперёдСвёрнуто;
@@ -133,8 +135,10 @@ public sealed partial class ГлавнаяМодель : ObservableObject
     private string _подписьПоискаПанели;
     private string _символПанели;
     private string _переходНеНашёл;
+#if ПОВТОР // построено: _боты, _состояния в _____________.6.2.cs
     private readonly Dictionary<string, ПриёмБота> _боты = [];
     private readonly Dictionary<string, string> _состояния = [];
+#endif
     private string _состояниеБота;
     private string _входящиеПодпись;
     private List<Guid> _показанныеИды;
