@@ -293,6 +293,7 @@ public partial class MainWindow : Window
         событие.Handled = true;
     }
 
+#if ПОВТОР // построено: та же подписка лямбдами в конструкторе MainWindow.axaml.cs
     private void ТегНажат(object? отправитель, ТегНажатАргументы е) => Модель?.ОткрытьТег(е.Тег);
 
     /// <summary>Низкому окну шапка раздела не нужна.</summary>
@@ -355,4 +356,5 @@ public partial class MainWindow : Window
         finally { _копияПриЗакрытииИдёт = false; }
         Close();
     }
+#endif
 }
