@@ -86,7 +86,7 @@ public static class Сбой
     /// <summary>
     /// Единственная дверь для всех источников сбоя.
     /// </summary>
-    public static void Записать(Exception? беда, string откуда)
+    public static void Записать(Exception? беда, string откуда = "сбой")
     {
         // A null ExceptionObject, which the cast above gives for non-Exception throws, is dropped
         // silently.
