@@ -16,6 +16,10 @@ public sealed partial class СлужбаСемьи
         // today inclusive.
         DateOnly год = сегодня.AddYears(-1).AddDays(1);
         bool ученик = РольЧеловека(з.ЧеловекИд) == РольВСемье.Ученик;
+        // Внесено за дни: ученику — доход по проекту занятия, своему — траты по нему.
+        long CalculateCost(DateOnly с, DateOnly по) => ученик
+            ? ТратыПроектов.Получено(dbContext, проекты, с, по)
+            : ТратыПроектов.ПоСтатьям(dbContext, проекты, с, по).Sum(т => т.Сумма);
 
         long всего = CalculateCost(DateOnly.MinValue, сегодня);
         long заГод = CalculateCost(год, сегодня);
@@ -129,6 +133,7 @@ public sealed partial class СлужбаСемьи
         беда = null;
         List<(DayOfWeek День, TimeOnly? Время)> итог = [];
         List<DayOfWeek> ждут = [];
+        var а = new ParseState { ждут = ждут, итог = итог };
         ПрежнееСлово прежнее = ПрежнееСлово.Иное;
         DayOfWeek? прежнийДень = null;
         bool диапазон = false, диапазонВремени = false;
@@ -163,7 +168,7 @@ public sealed partial class СлужбаСемьи
                         + "«вт, чт 16:00», «пн-пт 9:00» или «пн 17:00, ср 18:30».";
                     return null;
                 }
-                if (!TryAddTimes(часы, минуты, х, out беда)) return null;
+                if (!TryAddTimes(часы, минуты, х, out беда, ref а)) return null;
                 прежнее = ПрежнееСлово.Время;
                 continue;
             }

@@ -12,7 +12,7 @@ public sealed partial class СлужбаСемьи
     public СводкаУчениковСемьи Ученики(DateOnly сегодня)
     {
         IQueryable<ЧеловекСемьи> ребята = dbContext.ЛюдиСемьи.AsNoTracking().
-            Where(ч => ч.Роль == ЧленСемьи.Ученик);
+            Where(ч => ч.Роль == РольВСемье.Ученик);
         var ид = ребята.Select(ч => new { ч.Ид, ч.Архивный }).ToList();
         var активные = ид.Where(ч => !ч.Архивный).Select(ч => ч.Ид).ToList();
         var проекты = ПроектыУчеников();
@@ -80,7 +80,7 @@ public sealed partial class СлужбаСемьи
         if (оплаты.Count == 0)
             return [];
         IQueryable<ЧеловекСемьи> ребята = dbContext.ЛюдиСемьи.AsNoTracking().
-            Where(ч => ч.Роль == ЧленСемьи.Ученик);
+            Where(ч => ч.Роль == РольВСемье.Ученик);
         var люди = ребята.Select(ч => new { ч.Ид, ч.Название, ч.ПроектИд }).ToList();
         // Maps every project in a pupil's branch to that pupil; TryAdd keeps the first pupil when
         // branches overlap, so a shared project is credited to whichever pupil came first in the
@@ -157,7 +157,7 @@ public sealed partial class СлужбаСемьи
             Where(с => !с.ЭтоГруппа && !с.Архивный && с.Вид == ВидСчёта.Деньги).
             OrderBy(с => с.Название == "Наличные" ? 0 : 1).ThenBy(с => с.Порядок).FirstOrDefault();
         Guid? валюта = ВалютаДеньгРодителей()
-            ?? (Guid?)основа?.ВалютаИд;
+            ?? (Guid?)основа?.ЕдиницаИд;
         if (валюта == null)
             return ИтогЗаписи.Плохо([new Возражение("ид",
                 "В базе нет основной валюты — счёт не завести.")]);

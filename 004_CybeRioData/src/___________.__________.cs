@@ -48,7 +48,7 @@ public sealed partial class СлужбаСемьи
         if (ПроверитьЛекарство(д, человекИд, null) is { } ошибка)
             return ошибка;
 
-        var л = new ЛекарствоСемьи { ЧеловекИд = человекИд };
+        var л = new ЛекарствоСемьи { ЧеловекИд = человекИд, ВДень = 0, ВУпаковке = 0, Остаток = 0, ОстатокНа = сегодня };
         ПеренестиЛекарство(д, л, сегодня);
         // The first medicine of a person gets 1. Closed medicines count too, so a new one goes
         // after them.
