@@ -7,7 +7,7 @@ using Microsoft.EntityFrameworkCore;
 namespace CybeRio.Data;
 
 /// <summary>Питомцы и прочая живность: карточка, роль, хроника веса, фото, клиника, сроки и проект в папке своей роли.</summary>
-public sealed class СлужбаПитомцев
+public sealed partial class СлужбаПитомцев
 {
     /// <summary>Предельный вес в граммах — три тонны: защита от описки.</summary>
     public const long НаибольшийВес = 3000000;
@@ -141,7 +141,7 @@ public sealed class СлужбаПитомцев
         // An animal already in the list is a successful no-op.
         if (питомец.Выбытие == ВыбытиеПитомца.Нет)
             return ИтогЗаписи.Хорошо(ид);
-        foreach (var с in _база.Сроки.Where(x => x.ПитомецИд == ид && x.Архивный && x.РевизияUtc == питомец.РевизияУtcЗаглушка()).ToList())
+        foreach (var с in _база.Сроки.Where(x => x.ПитомецИд == ид && x.Архивный && x.РевизияUtc == питомец.РевизияUtc).ToList())
             с.Архивный = false;
         питомец.Выбытие = ВыбытиеПитомца.Нет;
         питомец.ДатаВыбытия = null;
