@@ -1,6 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using CybeRio.App.Resources;
 using CybeRio.Core;
 namespace CybeRio.App.ViewModels;
 /// <summary>Вид единицы в списке.</summary>
