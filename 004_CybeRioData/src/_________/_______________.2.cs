@@ -28,6 +28,18 @@ public static class ЗанятияПитомцев
             .Select(с => int.TryParse(с, out int р) ? (РольПитомца?)р : null)
             .Where(р => р.HasValue && Возможные.Contains(р.Value)).Select(р => р!.Value).ToHashSet();
 
+    /// <summary>Записывает отмеченные занятия.</summary>
+    public static void Записать(КонтекстБазы база, IEnumerable<РольПитомца> роли)
+    {
+        var значение = string.Join(",", роли.Distinct().Select(р => ((int)р).ToString()));
+        var запись = база.Настройки.FirstOrDefault(н => н.Ключ == Ключ);
+        if (запись is null)
+            база.Настройки.Add(new Настройка { Ключ = Ключ, Значение = значение });
+        else
+            запись.Значение = значение;
+        база.SaveChanges();
+    }
+
     /// <summary>Вкладка, в которую занятие попадает.</summary>
     public static string Вкладка(РольПитомца роль) => роль switch
     {
