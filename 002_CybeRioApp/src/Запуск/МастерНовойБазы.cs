@@ -197,6 +197,8 @@ public sealed partial class МастерНовойБазы : ObservableObject
                 });
                 if (открыта.Сессия is { } новая && образец is not null)
                     Засеять(новая, образец);
+                else if (открыта.Сессия is { } пустая)
+                    new CybeRio.Data.Засев.Засеиватель().ЗасеятьНовуюБазу(пустая, new CybeRio.Data.Засев.ОтветыМастера());
                 return открыта;
             });
             if (итог.Сессия is null)
