@@ -1,3 +1,4 @@
+using CybeRio.Core;
 using CybeRio.Core.Сущности;
 using CybeRio.Data.ИмпортЧеков;
 using CybeRio.Data.Настройки;
@@ -75,7 +76,7 @@ public static class ПокупкиПитомцам
                 р => р.ОперацияИд,
                 о => о.Ид,
                 (р, о) => new { р, о })
-            .Where(х => х.о.Подтверждена && х.о.Вид == ВидОперации.Обычная && х.о.Дата >= с && х.о.Дата <= по
+            .Where(х => х.о.Подтверждена && х.о.Вид == ВидОперации.Расход && х.о.Дата >= с && х.о.Дата <= по
                 && х.р.ПроектИд == null && х.о.ПроектИд == null && х.р.ТоварИд == null)
             .OrderByDescending(х => х.о.Дата)
             .ThenBy(х => х.о.ПорядокВДне)
@@ -279,7 +280,7 @@ public static class ПокупкиПитомцам
         Guid? проектИд)
     {
         var многоПитомцев = база.Питомцы.AsNoTracking()
-            .Count(п => п.Выбытие == ПричинаВыбытия.Жив && п.ПроектИд != null) > 1;
+            .Count(п => п.Выбытие == ВыбытиеПитомца.Жив && п.ПроектИд != null) > 1;
         // This list repeats the ДляКого words plus «корм». A word added to ДляКого is treated as
         // general only if it is added here too.
         var общие = ПравилаСтатей.Слова(

@@ -41,7 +41,7 @@ public static class РасчётСтоимостиПитомца
             // This count includes the pet itself if it is alive, so more than one means the branch
             // cannot be attributed.
             var живых = база.Питомцы.AsNoTracking()
-                .Count(п => п.Выбытие == ПричинаВыбытия.Жив);
+                .Count(п => п.Выбытие == ВыбытиеПитомца.Жив);
             if (ветка is null)
                 причина = "Укажите питомцу проект в его карточке — по нему из ленты "
                           + "соберутся его траты.";
