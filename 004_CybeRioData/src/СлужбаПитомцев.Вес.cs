@@ -33,6 +33,11 @@ public sealed partial class СлужбаПитомцев
         _база.ВесПитомцев.AsNoTracking().Where(в => в.ПитомецИд == питомецИд)
             .OrderByDescending(в => в.Дата).ToList();
 
+    /// <summary>Последний вес не позже <c>на</c>; нет — null.</summary>
+    public ВесПитомца? ПоследнийВес(Guid питомецИд, DateOnly на) =>
+        _база.ВесПитомцев.AsNoTracking().Where(в => в.ПитомецИд == питомецИд && в.Дата <= на)
+            .OrderByDescending(в => в.Дата).FirstOrDefault();
+
     /// <summary>Вес на дату; прежний вес той же даты заменяется.</summary>
     public ИтогЗаписи ЗаписатьВес(Guid питомецИд, DateOnly дата, long граммы, string? примечание = null)
     {
