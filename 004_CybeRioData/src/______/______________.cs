@@ -162,6 +162,9 @@ public sealed class ДействиеОтмены
     /// <summary>Сколько записей изменено.</summary>
     public int Изменено { get; }
 
+    /// <summary>Ид строки справочника типа <typeparamref name="T"/>, что задело действие (первой); не задело — null.</summary>
+    public Guid? ИдыСправочника<T>() => Строки.FirstOrDefault(с => с.Тип == typeof(T))?.Ид;
+
     /// <summary>Предмет действия, если есть.</summary>
     public ПредметОтмены? Предмет { get; init; }
 
