@@ -33,6 +33,11 @@ public sealed partial class СлужбаПитомцев
         _база.ВесПитомцев.AsNoTracking().Where(в => в.ПитомецИд == питомецИд)
             .OrderByDescending(в => в.Дата).ToList();
 
+    /// <summary>Последний вес не позже <c>на</c>; нет — null.</summary>
+    public ВесПитомца? ПоследнийВес(Guid питомецИд, DateOnly на) =>
+        _база.ВесПитомцев.AsNoTracking().Where(в => в.ПитомецИд == питомецИд && в.Дата <= на)
+            .OrderByDescending(в => в.Дата).FirstOrDefault();
+
     /// <summary>Вес на дату; прежний вес той же даты заменяется.</summary>
     public ИтогЗаписи ЗаписатьВес(Guid питомецИд, DateOnly дата, long граммы, string? примечание = null)
     {
@@ -79,21 +84,37 @@ public sealed partial class СлужбаПитомцев
 
     private static string? Чисто(string? с) => string.IsNullOrWhiteSpace(с) ? null : с.Trim();
 
+    /// <summary>Папка проектов роли (верхний проект с этим именем); <c>создать</c> — заводится при нужде.</summary>
+    public ИтогЗаписи ПапкаРоли(string имяПапки, bool создать)
+    {
+        var есть = _база.Проекты.AsNoTracking().Where(п => п.Название == имяПапки && п.РодительИд == null)
+            .Select(п => (Guid?)п.Ид).FirstOrDefault();
+        if (есть is { } ид) return ИтогЗаписи.Хорошо(ид);
+        return создать ? new СлужбаПроектов(_база).Создать(имяПапки, null, null, null, "pet")
+            : ИтогЗаписи.Плохо(new Возражение("имяПапки", "Папки пока нет."));
+    }
+
+    /// <summary>Свой проект питомца — заводится в папке его роли, если его нет; null — питомца нет или проект не завёлся.</summary>
+    public Guid? СвойПроект(Guid питомецИд)
+    {
+        var п = _база.Питомцы.FirstOrDefault(x => x.Ид == питомецИд);
+        if (п is null) return null;
+        if (п.ПроектИд is { } есть && _база.Проекты.Any(x => x.Ид == есть)) return есть;
+        var заведён = ЗавестиПроект(п.Название, Папка(п.Роль));
+        if (!заведён.Удалось) return null;
+        п.ПроектИд = заведён.Запись;
+        _база.SaveChanges();
+        return п.ПроектИд;
+    }
+
     /// <summary>Заводит проект питомца в папке его роли (папка заводится при нужде) под незанятым рядом именем.</summary>
     private ИтогЗаписи ЗавестиПроект(string имя, string имяПапки)
     {
-        var службаПроектов = new СлужбаПроектов(_база);
-        Guid? папка = _база.Проекты.AsNoTracking().Where(п => п.Название == имяПапки && п.РодительИд == null)
-            .Select(п => (Guid?)п.Ид).FirstOrDefault();
-        if (папка is null)
-        {
-            var заведена = службаПроектов.Создать(имяПапки, null, null, null, "pet");
-            if (!заведена.Удалось) return заведена;
-            папка = заведена.Запись;
-        }
-        var заняты = _база.Проекты.AsNoTracking().Where(п => п.РодительИд == папка).Select(п => п.Название).ToHashSet();
+        var папка = ПапкаРоли(имяПапки, true);
+        if (!папка.Удалось) return папка;
+        var заняты = _база.Проекты.AsNoTracking().Where(п => п.РодительИд == папка.Запись).Select(п => п.Название).ToHashSet();
         var род = имя;
         for (var n = 2; заняты.Contains(род); n++) род = $"{имя} {n}";
-        return службаПроектов.Создать(род, папка, null, null, "pet");
+        return new СлужбаПроектов(_база).Создать(род, папка.Запись, null, null, "pet");
     }
 }
