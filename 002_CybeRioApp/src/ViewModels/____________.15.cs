@@ -126,7 +126,7 @@ public sealed class УзелСчёта : ObservableObject, IУзелДерева
     /// The balance is formatted with its sign, whitespace is stripped and the typographic minus is
     /// turned into '-', so that what a user types as a plain digit string can match.
     /// </summary>
-    private string Цифрами(long сумма) => new([.. Деньги.Показать(сумма, ЗнаковПослеЗапятой, true).Where(з => !char.IsWhiteSpace(з))]).Replace('−', '-');
+    private string Цифрами(long сумма) => new string([.. Деньги.Показать(сумма, ЗнаковПослеЗапятой, true).Where(з => !char.IsWhiteSpace(з))]).Replace('−', '-');
 
     public string? ПодсказкаОстатка { get; private set; }
 
@@ -272,7 +272,7 @@ public sealed class УзелСчёта : ObservableObject, IУзелДерева
         {
             var детиСтроки = счета
                 .Where(с => с.РодительИд == родитель && !вне.ContainsKey(с.Ид))
-                .OrderBy(с => с.Порядок).ThenByDescending(с => с.Вид == ВидСчёта.Группа).ThenBy(с => с.Название)
+                .OrderBy(с => с.Порядок).ThenByDescending(с => с.ЭтоГруппа).ThenBy(с => с.Название)
                 .ToList();
 
             // Guard against runaway nesting: more than 64 levels deep, or more children than there
@@ -298,26 +298,26 @@ public sealed class УзелСчёта : ObservableObject, IУзелДерева
         УзелСчёта из(Счёт с, int уровень)
         {
             var остаток = остатки.GetValueOrDefault(с.Ид);
-            единицы.TryGetValue(с.ЕдиницаУчётаИд, out var единица);
+            единицы.TryGetValue(с.ЕдиницаИд, out var единица);
             return new УзелСчёта
             {
                 Ид = с.Ид,
                 РодительИд = с.РодительИд,
                 Название = с.Название,
                 Группа = с.ЭтоГруппа,
-                Избранное = с.ПоказыватьВБорде,
-                Кредитная = с.Кредитная,
+                Избранное = с.Избранное,
+                Кредитная = с.КредитныйЛимит is not null,
                 КредитныйЛимит = с.КредитныйЛимит,
-                КакВБанке = с.КакВБанке,
+                КакВБанке = с.ОстатокКакВБанке,
                 Портфель = с.Портфель,
                 ВнеДерева = вне.GetValueOrDefault(с.Ид),
                 ВнеИтогов = с.ВнеИтогов,
                 Архивный = с.Архивный,
                 Вид = с.Вид,
-                ЕдиницаИд = с.ЕдиницаУчётаИд,
+                ЕдиницаИд = с.ЕдиницаИд,
                 ЕдиницаКод = единица?.Код ?? string.Empty,
-                Цвет = с.Цвет ?? единица?.Цвет ?? "#9CA3AF",
-                КодЗначка = с.КодЗначка,
+                Цвет = с.Цвет ?? "#9CA3AF",
+                КодЗначка = с.Значок,
                 Уровень = уровень,
                 Развёрнут = свёрнутые is null || !свёрнутые.Contains(с.Ид),
                 Остаток = остаток,
@@ -435,5 +435,5 @@ public sealed class УзелСчёта : ObservableObject, IУзелДерева
     public УзелСчёта() { }
 
     internal static string Имя(ЕдиницаУчёта? е) => е?.Символ is { Length: > 0 } с ? с : е?.Код ?? string.Empty;
-    internal static bool ВХранилище(ЕдиницаУчёта? е) => е?.Вид is ВидЕдиницы.Драгметалл or ВидЕдиницы.Акция;
+    internal static bool ВХранилище(ЕдиницаУчёта? е) => е?.Вид is ВидЕдиницы.Металл or ВидЕдиницы.ЦеннаяБумага;
 }
