@@ -243,7 +243,7 @@ public sealed class ПитомцыМодель : ObservableObject
         // Photos are looked up only when pictures are on. Otherwise no row gets an image.
         var сФото = Картинки ? службаПитомцев.СФото() : [];
         // Only deadlines tied to a pet and not in the Ровно tone can mark a row.
-        var скоро = new СлужбаСроков(база).Список(сегодня, включаяСделанные: false)
+        var скоро = new СлужбаСроков(база).Список(сегодня, сАрхивными: false)
             .Where(с => с.Срок.ПитомецИд is not null && с.Тон != ТонСрока.Ровно).ToList();
         var питомцы = база.Питомцы.AsNoTracking()
             .Where(п => п.Роль == роль && (_показыватьАрхив || п.Выбытие == ВыбытиеПитомца.Дома))
