@@ -16,10 +16,10 @@ public sealed record СтрокаЧеловека(
     Avalonia.Media.Imaging.Bitmap? Фото = null)
 {
     /// <summary>Срок подошёл.</summary>
-    public bool Пора => Тон == Data.ТонСрока.Заметный;
+    public bool Пора => Тон == Data.ТонСрока.Пора;
 
     /// <summary>Срок скоро.</summary>
-    public bool Скоро => Тон == Data.ТонСрока.Растущий;
+    public bool Скоро => Тон == Data.ТонСрока.Скоро;
 
     /// <summary>У человека есть срок.</summary>
     public bool ЕстьСрок => Срок.Length > 0;

@@ -3,7 +3,7 @@ using CybeRio.Data;
 namespace CybeRio.App.ViewModels;
 
 /// <summary>Строка на полоске «Ежедневные заботы»: одна таблетка или один уход.</summary>
-public sealed record СтрокаЛекарства(Guid Ид, string Название, string Сколько, string Когда, ТонСрока Тон, bool Закрыто)
+public sealed record СтрокаЛекарства(Guid Ид, string Название, string Сколько, string Когда, ТонСрока Тон, bool Закрыто = false)
 {
     /// <summary>Настало время.</summary>
     public bool Пора => Тон == ТонСрока.Пора;

@@ -3,6 +3,7 @@ using System.Linq;
 using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using Microsoft.EntityFrameworkCore;
+using CybeRio.Core;
 using CybeRio.Core.Сущности;
 using CybeRio.Data;
 
@@ -231,7 +232,7 @@ public sealed record СправкаЧеловека
     if (родитель && служба.Котёл(ид, new DateOnly(сегодня.Year, 1, 1), сегодня) is { } касса)
     {
       var вложили = касса.Вложили.Count == 0 ? "пока никто не вносил"
-          : "вложили: " + string.Join(" · ", касса.Вложили.Select(x => $"{x.Имя} {р(x.Сумма)}"));
+          : "вложили: " + string.Join(" · ", касса.Вложили.Select(x => $"{x.Кто} {р(x.Сумма)}"));
       котёл = $"«{касса.Котёл}» · за {сегодня.Year} год {вложили}; ушло {р(касса.Ушло)} · в котле {р(касса.ВКотле)}";
     }
 
