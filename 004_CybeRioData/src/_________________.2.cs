@@ -45,7 +45,7 @@ public sealed partial class ДоходностьВкладов
         счета = fep.Счета.AsNoTracking().ToList()
                          .Where(х => !х.ЭтоГруппа && !х.ВнеИтогов
                                      && !х.Портфель
-                                     && х.Вид is ВидСчёта.ВкладНаСчету or ВидСчёта.СберегательныйСчёт)
+                                     && х.Вид is ВидСчёта.Деньги)
                          .ToDictionary(х => х.Ид);
         var правила = fep.Повторения.AsNoTracking()         // начисления идут по правилу
             .Where(п => п.СтавкаСчётаИд != null)
@@ -290,6 +290,10 @@ public sealed partial class ДоходностьВкладов
     || проценты.ContainsKey(с́чёт.Ид)
     || ожидается.ContainsKey(с́чёт.Ид);
     }
+
+    /// <summary>У вклада есть ставка: своя или в названии.</summary>
+    private static bool ЕстьСтавка(Счёт? с́чёт) =>
+        с́чёт is not null && (с́чёт.СтавкаСотых is > 0 || ОбзорВкладов.СтавкаИзТекста(с́чёт.Название) != null);
 
     private void Запиши(Guid счётИд, DateOnly дата, long сумма, DateOnly? пришли = null)
     {

@@ -192,7 +192,7 @@ public sealed class ВкладыМодель : ObservableObject
         string ПодписьМесяца(int год, int месяц) => $"{Русская.DateTimeFormat.MonthNames[месяц - 1]} {год}";
 
         // A single flag for all rows, so rate columns are shown or hidden for the whole table.
-        var ставки = д.Вклады.Any(в => в.СтавкаСотых != null || в.Ключевая != null);
+        var ставки = д.Вклады.Any(в => в.СтавкаСотых != null || д.Ключевая != null);
         ЕстьСтавкиДоходности = ставки;
         // A partial month is labelled with the day the period ends.
         МесяцыДоходности = [.. д.Месяцы.Select(м => new СтрокаМесяцаДоходности(
