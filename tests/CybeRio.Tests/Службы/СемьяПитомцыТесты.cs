@@ -6,27 +6,8 @@ using Xunit;
 
 namespace CybeRio.Tests.Службы;
 
-public sealed class СемьяПитомцыТесты : IDisposable
+public sealed class СемьяПитомцыТесты : БазаСНабором
 {
-    private static readonly DateOnly День = new(2026, 12, 1);
-    private readonly string _папка = Directory.CreateTempSubdirectory("семья-").FullName;
-    private readonly СессияБазы _сессия;
-
-    public СемьяПитомцыТесты()
-    {
-        _сессия = new ОткрывательБазы().Открыть(Path.Combine(_папка, "Дом.дф"),
-            new ПараметрыОткрытия { СоздатьЕслиНет = true }).Сессия!;
-        using var база = _сессия.СоздатьКонтекст();
-        new БазовыйНабор().Засеять(new КонтекстЗасева(база, День));
-        база.SaveChanges();
-    }
-
-    public void Dispose()
-    {
-        _сессия.Dispose();
-        Directory.Delete(_папка, true);
-    }
-
     private static Guid Наличные(КонтекстБазы база) => база.Счета.Single(с => с.Название == "Наличные").Ид;
 
     [Fact]

@@ -11,28 +11,8 @@ using Xunit;
 
 namespace CybeRio.Tests.Службы;
 
-public sealed class СлужбыТесты : IDisposable
+public sealed class СлужбыТесты : БазаСНабором
 {
-    private static readonly DateOnly День = new(2026, 12, 1);
-    private readonly string _папка = Directory.CreateTempSubdirectory("службы-").FullName;
-    private readonly СессияБазы _сессия;
-
-    /// <summary>Новая база с базовым набором, как её засевает мастер.</summary>
-    public СлужбыТесты()
-    {
-        _сессия = new ОткрывательБазы().Открыть(Path.Combine(_папка, "Дом.дф"),
-            new ПараметрыОткрытия { СоздатьЕслиНет = true }).Сессия!;
-        using var база = _сессия.СоздатьКонтекст();
-        new БазовыйНабор().Засеять(new КонтекстЗасева(база, День));
-        база.SaveChanges();
-    }
-
-    public void Dispose()
-    {
-        _сессия.Dispose();
-        Directory.Delete(_папка, true);
-    }
-
     private static Guid Счёт(КонтекстБазы база, string имя) => база.Счета.Single(с => с.Название == имя).Ид;
     private static Guid Статья(КонтекстБазы база, string имя) => база.Статьи.First(с => с.Название == имя).Ид;
 
