@@ -17,7 +17,6 @@ using CybeRio.Core.Сущности;
 using CybeRio.Data;
 using CybeRio.Data.Настройки;
 using CybeRio.Data.Открытие;
-using CybeRio.Data.Отчёты;
 using CybeRio.Data.Повторения;
 
 namespace CybeRio.App.ViewModels;

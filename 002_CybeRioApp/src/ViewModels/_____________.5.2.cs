@@ -1,7 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CybeRio.Core;
 using CybeRio.Core.Сущности;
-using CybeRio.App.Services;
 using CybeRio.Data;
 using CybeRio.Data.Настройки;
 using CybeRio.Data.Открытие;

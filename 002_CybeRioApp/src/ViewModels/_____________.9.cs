@@ -4,6 +4,9 @@ using CybeRio.Data;
 
 namespace CybeRio.App.ViewModels;
 
+/// <summary>Часть капитала на Главной, по порядку строк на панели.</summary>
+public enum ЧтоВКапитале { Деньги, Вложения, Имущество, Товар, Долги }
+
 /// <summary>Часть капитала на Главной: строка с суммой и переключателем, входит ли она в капитал.</summary>
 public sealed class ЧастьКапитала(ГлавнаяМодель модель, ЧтоВКапитале что,
     Значок значок, string название) : CommunityToolkit.Mvvm.ComponentModel.ObservableObject

@@ -281,7 +281,7 @@ public sealed partial class ГлавнаяМодель
              имущество = счётДня.ПоВиду(ВидСчёта.Имущество), долги = счётДня.ПоВиду(ВидСчёта.Долг),
              товар = счётДня.Запас;
         ПрочитатьСоставКапитала(ctx);
-        СоставКапитала состав = _составКапитала;
+        СоставКапитала.Части состав = _составКапитала;
         // Index 3 is the goods part, shown only with _своёДело.
         ЧастиКапитала[3].Видна = _своёДело;
         // With everything included, the snapshot's own total is used rather than a sum of the
