@@ -141,19 +141,15 @@ public sealed partial class ГлавнаяМодель : ObservableObject
                 }
                 else
                 {
-                    // Articles without their own unit fall back to the project unit. The rate
-                    // suffix appears only when a rate was applied.
-                    var (вБазовой, курс, дата) = курсыСтатей.ВБазовой(новаяСумма: сумма.Value,
-                        единицаИд: статья.ЕдиницаИд ?? _сессия!.Проект.ПроектнаяЕдиницаИд!.Value);
-                    суммаТекст = вБазовой.Кратко()
-                                 + (курс is null ? string.Empty : $" · курс {курс} ({дата:dd.MM.yyyy})");
+                    // A branch without foreign entries holds amounts in the base unit.
+                    суммаТекст = Деньги.Показать(сумма.Value, курсыСтатей.Базовая?.ЗнаковПослеЗапятой ?? 2);
                 }
 
-                строки.Add(new СтрокаОтбораСтатьи(статья.Ид, статья.Путь, ДанныеСправочников.ПунктСправочника(статья),
+                строки.Add(new СтрокаОтбораСтатьи(статья.Ид, статья.Путь, статья.Название,
                     new Avalonia.Thickness(глубина * 12, 0, 0, 0),
                     false, суммаТекст,
                     Кисть(цветаПанели?.GetValueOrDefault(статья.Ид)),
-                    ПиктограммаСчёта(статья.ПиктограммаИд, null),
+                    Значки.Найти(Значки.Статьи, статья.Значок),
                     статья.Архивная, путьОтбора == статья.Путь, статья.Тип));
                 // Depth-first recursion keeps each child directly under its parent.
                 добавить(статья.Ид);

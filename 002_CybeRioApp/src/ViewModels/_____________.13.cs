@@ -39,7 +39,7 @@ public sealed partial class ГлавнаяМодель : ObservableObject
 		// Проект и магазин - текст, по которому тоже ищут (благодаря #272): сперва их идентификаторы.
 		var проектыСовпавшие = проекты.Where(п => п.Value.Contains(искомое, StringComparison.CurrentCultureIgnoreCase)).Select(п => п.Key).ToHashSet();
 		var магазиныСовпавшие = магазины.Where(м => м.Value.Contains(искомое, StringComparison.CurrentCultureIgnoreCase)).Select(м => м.Key).ToHashSet();
-		var папкиПодходящихСчетов = счета.Where(с => Подходит(с.Папка)).Select(с => с.Ид).ToHashSet();
+		var папкиПодходящихСчетов = счета.Where(с => Подходит(с.Путь)).Select(с => с.Ид).ToHashSet();
 
 		// A query containing any letter is never treated as an amount.
 		var суммой = !искомое.Any(char.IsLetter);
@@ -49,7 +49,7 @@ public sealed partial class ГлавнаяМодель : ObservableObject
 
 		bool Подходит(string? текст) => текст?.Contains(искомое, StringComparison.CurrentCultureIgnoreCase) == true;
 		// Math.Abs ignores the sign, so "-55", "−55" and "55" all match an amount of 55 or −55.
-		bool СуммаСовпала(decimal сумма) => суммой && цифры.Equals(Math.Abs(сумма).Вид(null));
+		bool СуммаСовпала(decimal сумма) => суммой && цифры.Length > 0 && данные.Знаков.Any(з => Math.Abs(сумма) % Деньги.Множитель(з) == 0 && цифры == (Math.Abs(сумма) / Деньги.Множитель(з)).ToString(System.Globalization.CultureInfo.InvariantCulture));
 
 		var найденные = new HashSet<Guid>();
 		foreach (var о in данные.Записи)
@@ -96,7 +96,7 @@ public sealed partial class ГлавнаяМодель : ObservableObject
 	{
 		// Only entry rows are exported. Rows taken out by collapsing a day in place are not in
 		// Реестр, so they are not exported either.
-		var строки = Реестр.Where(с => с.Вид != ВидСтроки.День && с.Вид != ВидСтроки.Свернутое).ToList();
+		var строки = Реестр.Where(с => с.ЭтоЗапись).ToList();
 		// A single foreign row adds the unit and base-currency columns to the whole sheet.
 		var чужаяВалюта = строки.Any(ЧужаяВалюта);
 		var лист = книга.ДобавитьЛист("Лента")
@@ -164,6 +164,9 @@ public sealed partial class ГлавнаяМодель : ObservableObject
 	}
 
 	// ── Команды выделенной строки ────────────
+
+	/// <summary>Метка плашки словами для выгрузки: «ДВА СЧЁТА» — «Два счёта».</summary>
+	private static string МеткаСловами(string метка) => метка[..1] + метка[1..].ToLowerInvariant();
 
 	public bool МожноПодтвердить => Выбранная?.МожноПодтвердить == true;
 	public bool МожноПропустить => Выбранная?.МожноПропустить == true;

@@ -258,9 +258,11 @@ public sealed partial class ГлавнаяМодель : ObservableObject
     private void ЗаписьИзСценария(Guid сценарийИд)
     {
         using var с = Сессия.СоздатьКонтекст();
-        var итог = new СлужбаПовторений(с).ИзСценария(сценарийИд, DateOnly.FromDateTime(DateTime.Today));
+        var служба = new CybeRio.Data.Сценарии.СлужбаСценариев(с);
+        if (служба.Прочитать(сценарийИд) is not { } сценарий) return;
+        var итог = служба.Провести(сценарийИд, служба.Умолчания(сценарий), DateOnly.FromDateTime(DateTime.Today), false);
         if (!итог.Удалось) return;
-        Календарь.Перечитать(итог.Запись);
+        Календарь.Перечитать(итог.Записи.FirstOrDefault());
         Открыть(Раздел.Календарь);
     }
 

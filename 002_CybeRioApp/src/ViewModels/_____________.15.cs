@@ -24,7 +24,7 @@ public sealed partial class ГлавнаяМодель : ObservableObject
     }
 
     private void ПоказатьСтатьюЗаСрок(Guid статья, DateOnly с, DateOnly по)
-        => ПоказатьВРеестре(статья, default, new Отрезок(с, по, ВидОтрезка.Дальняя));
+        => ПоказатьВРеестре(статья, default, new Отрезок(с, по, ВидОтрезка.Свой));
 
     private void ПерейтиВРаздел(Раздел раздел)
     {
@@ -194,5 +194,5 @@ public sealed partial class ГлавнаяМодель : ObservableObject
     internal static string СПрописной(string т)
         => т.Length == 0 ? т : char.ToUpper(т[0]) + т[1..].ToLowerInvariant();
 
-    private sealed record ДанныеПоиска(long Версия, List<(Guid статья, string артикул, Guid? носитель, Guid? долг)> Записи, List<(Guid проводка, Guid счёт, Guid? долг, string примечание, long сумма)> Строки, List<(Guid долг, Guid проводка, long сумма)> Движения, int[] Знаков);
+    private sealed record ДанныеПоиска(long Версия, List<(Guid Ид, string Примечание, Guid? МагазинИд, Guid? ПроектИд)> Записи, List<(Guid ОперацияИд, Guid СтатьяИд, Guid? ПроектИд, string Примечание, long Сумма)> Строки, List<(Guid ОперацияИд, Guid СчётИд, long Сумма)> Движения, int[] Знаков);
 }

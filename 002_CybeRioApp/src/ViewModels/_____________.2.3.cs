@@ -46,7 +46,7 @@ public sealed partial class ГлавнаяМодель : ObservableObject
     private ПунктГруппы? _группаПанели;
     private bool _собираемГруппыПанели;
     private bool _поискПанелиОткрыт;
-    private Отрезок _отборДат = Отрезок.ВсегоПоСегодня();
+    private Отрезок _отборДат = Отрезок.Месяц(DateOnly.FromDateTime(DateTime.Today));
     private bool _всёВремя;
     private bool _помнитьПериод;
     private string _выборПериода = "этот месяц";
@@ -450,7 +450,7 @@ public sealed partial class ГлавнаяМодель : ObservableObject
         ОповеститьОтчёты();
     }
     public void ПоказатьТегВЛенте(string ключ, Отрезок отрезок) =>
-        ВРеестрИзОтчёта(Guid.Empty, default, отрезок, null, null, компактно: false, ВоронкаТегов, ключ, CybeRio.Core.ВидЗаписей.Все);
+        ВРеестрИзОтчёта(Guid.Empty, default, отрезок, null, null, толькоСама: false, ВоронкаТегов, ключ, CybeRio.Core.ВидЗаписей.Все);
     public bool ЭтоОтчётВкладов { get => _отчёт == ВкладкаВкладов; set { if (value && _отчёт != ВкладкаВкладов) { _отчёт = ВкладкаВкладов; ОповеститьОтчёты(); } } }
     public bool ЭтоОтчётПокупок { get => _отчёт == 10; set { if (value && _отчёт != 10) { _отчёт = 10; ОповеститьОтчёты(); } } }
     public bool ЭтоОтчётПотока { get => _отчёт == 11; set { if (value && _отчёт != 11) { _отчёт = 11; ОповеститьОтчёты(); } } }
@@ -482,9 +482,9 @@ public sealed partial class ГлавнаяМодель : ObservableObject
     {
         // Months have a direct jump. Quarters and years switch the report step first, then walk
         // back from where it stands.
-        if (шаг == ШагОтчёта.Месяц) { Отчёт.ПоказатьМесяц(начало); return; }
+        if (шаг == ШагОтчёта.Месяцы) { Отчёт.ПоказатьМесяц(начало); return; }
         var период = CybeRio.Core.ПериодыШага.НачалоПериода(шаг, начало);
-        if (шаг == ШагОтчёта.Квартал) Отчёт.ЭтоКвартал = true; else Отчёт.ЭтоГод = true;
+        if (шаг == ШагОтчёта.Кварталы) Отчёт.ЭтоКвартал = true; else Отчёт.ЭтоГод = true;
         // Steps the report back one period at a time until its start reaches the target period.
         // The 40000-step cap stops an endless loop if Назад never moves the start past it.
         for (var шагов = 0; Отчёт.Отрезок.С > период && шагов < 40000; шагов++)

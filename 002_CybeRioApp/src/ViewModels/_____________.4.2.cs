@@ -405,6 +405,13 @@ public sealed partial class ГлавнаяМодель : ObservableObject
         return ПоказатьИВстать(операцияИд, true);
     }
 
+    /// <summary>Лента по счёту и встать на его запись.</summary>
+    private bool ПоказатьЗаписьСчёта(Guid счётИд, Guid операцияИд)
+    {
+        ПоказатьСчётВРеестре(счётИд);
+        return ПоказатьЗапись(операцияИд);
+    }
+
     /// <summary>Просьба к окну подвести ленту к показанной записи.</summary>
     public event Action? ПросьбаПодвести;
 
