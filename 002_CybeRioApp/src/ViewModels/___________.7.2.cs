@@ -46,7 +46,7 @@ public sealed partial class ДоскаМодель : ObservableObject
             // A rate service is not passed here. Any account flagged with a missing rate marks the
             // total as approximate with "≈ ".
             var срез = new СлужбаКапитала(ctx, (СлужбаКурсов?)null).НаДату(сегодня);
-            var смеш = срез.Счета.Any(s => s.Курс is { НетКурса: true });
+            var смеш = срез.Счета.Any(s => s.БезЦены);
             КапиталРубли = (смеш ? "≈ " : "") + Деньги.ПоказатьЦелую(срез.Всего, Знаков);
             КапиталКопейки = Деньги.ПоказатьДробную(срез.Всего, Знаков) + " " + Символ;
 
@@ -64,10 +64,8 @@ public sealed partial class ДоскаМодель : ObservableObject
                 ЛинияКапитала = ЛинияКапитала
                     .Select(т =>
                     {
-                        if (!запас.ПоДатам.TryGetValue(т.Дата, out var зп) || зп.Пусто) return т;
-                        return new ТочкаЛинии(т.ДеньИндекс, т.Дата,
-                            т.Капитал + зп.ПередПоСебестоимости + зп.ВПродаже,
-                            ВозрастЛиста: зп.Возраст);
+                        if (!запас.TryGetValue(т.Дата, out var зп) || зп == 0) return т;
+                        return т with { Значение = т.Значение + зп / (decimal)Math.Pow(10, Знаков) };
                     })
                     .ToList();
             }
@@ -128,7 +126,7 @@ public sealed partial class ДоскаМодель : ObservableObject
             // Only cash and card accounts that count in totals feed the balance trend.
             var сыроНадёжно = ctx.Счета.AsNoTracking()
                 .Where(x => !x.Архивный && !x.ЭтоГруппа && !x.ВнеИтогов
-                    && (x.Вид == ВидСчёта.Наличные || x.Вид == ВидСчёта.Карта))
+                    && (x.Вид == ВидСчёта.Деньги))
                 .Select(x => x.Ид).ToList();
             ЛинияОстатков = Линия(службаОстатков, сыроНадёжно, деф, сегодня);
         }
@@ -142,7 +140,7 @@ public sealed partial class ДоскаМодель : ObservableObject
             // and then order within the day, at most 6.
             var только6Последних = ctx.Операции.AsNoTracking()
                 .Where(o => o.Подтверждена
-                    && (o.Вид == ВидОперации.Расход || o.Вид == ВидОперации.Приход
+                    && (o.Вид == ВидОперации.Расход || o.Вид == ВидОперации.Доход
                         || o.Вид == ВидОперации.Перевод))
                 .OrderByDescending(o => o.Дата).ThenByDescending(o => o.ПорядокВДне)
                 .Select(o => new { o.Ид, o.Дата, o.Вид })
@@ -174,7 +172,7 @@ public sealed partial class ДоскаМодель : ObservableObject
                     x.Вид == ВидОперации.Перевод
                         ? "⇄"
                         : ПоказатьСумму(сумма, доски.TryGetValue(x.Ид, out var ед) ? ед : default(Guid?)),
-                    x.Вид == ВидОперации.Расход, x.Вид == ВидОперации.Приход);
+                    x.Вид == ВидОперации.Расход, x.Вид == ВидОперации.Доход);
                 Последние.Add(плитка);
             }
             ПустоПоследние = Последние.Count == 0;
@@ -225,7 +223,7 @@ public sealed partial class ДоскаМодель : ObservableObject
                 var знак = x.Вид switch
                 {
                     ВидОперации.Расход => "− ",
-                    ВидОперации.Приход => "+ ",
+                    ВидОперации.Доход => "+ ",
                     _ => "⇄ ",
                 };
                 // A transfer with no outflow row shows 0.
@@ -235,7 +233,7 @@ public sealed partial class ДоскаМодель : ObservableObject
                 var ты = new СтрокаПлитки(x.Дата.ToString("d MMM", Русская).Replace(".", ""),
                     описание,
                     знак + ПоказатьСумму(сумма, единицы.TryGetValue(x.Ид, out var ед) ? ед : default(Guid?)),
-                    x.Вид == ВидОперации.Расход, x.Вид == ВидОперации.Приход);
+                    x.Вид == ВидОперации.Расход, x.Вид == ВидОперации.Доход);
                 Ближайшие.Add(ты);
             }
             ПустоБлижайшие = Ближайшие.Count == 0;
@@ -319,7 +317,7 @@ public sealed partial class ДоскаМодель : ObservableObject
                 var и = СвоиВиджеты.Посчитать(ctx, оп, сегодня, Знаков, Символ);
                 Свои.Add(new СвояПлитка(оп.Ид, оп.Название, и.Значение, и.Подпись,
                     и.Минус, и.Дельта, и.ДельтаХорошо, и.ДельтаПлохо,
-                    и.Искра.Select(т => new ТочкаЛинии(0, т.Дата, т.Сумма)).ToList(),
+                    и.Искра.Select(т => new ТочкаЛинии(т.Дата, т.Итог)).ToList(),
                     СвояПлитка.Кисть(оп.Цвет), оп.Вид,
                     и.Доля, оп.Показ == ПоказВиджета.ПроцентОтВторого));
             }
