@@ -379,7 +379,7 @@ public sealed class КредитыМодель : ObservableObject
             if (о.СчётОплаты is { } оплата) пункты.Add(new("Платежи с", оплата));
             // A contract may have no events list.
             foreach (var событие in д.События ?? [])
-                пункты.Add(new(событие.Дата.ToString("dd.MM.yyyy", Ру), событие.Что, Количество: true));
+                пункты.Add(new(событие.Дата.ToString("dd.MM.yyyy", Ру), событие.Что, Деньги: true));
             Договор = пункты;
             БезДоговора = string.Empty;
         }

@@ -294,7 +294,7 @@ public static class ДиалогИзмененияКредита
                 // Recalculation passes no repayment amount and no new rate. Only the date, the
                 // shorten-term choice and the optional bank debt and payment go through.
                 return new ИзменениеКредита(день, 0, null, корочеСрок.IsChecked == true, null,
-                    ПересчитатьПоПлатежу: true, ДолгБанка: долг, ПлатёжБанка: новыйПлатёж);
+                    ТолькоПересчитать: true, ДолгПоБанку: долг, ПлатёжПоБанку: новыйПлатёж);
             }
 
             // A rate change always passes false for shortening the term, so the term stays. For
@@ -329,7 +329,7 @@ public static class ДиалогИзмененияКредита
             // This asks for the checkbox choice to be remembered. The dialog's starting state
             // comes from ПараметрыКредитов.
             return new ИзменениеКредита(день, досрочно, null, корочеСрок.IsChecked == true,
-                ПлатёжБанка: банковскийПлатёж, РаньшеСрока: раньше.IsChecked == true, ПроцентыБанка: банковскиеПроценты)
+                ПлатёжПоБанку: банковскийПлатёж, РаньшеСрока: раньше.IsChecked == true, ПроцентыПоБанку: банковскиеПроценты)
             { ЗапомнитьРаньшеСрока = true };
         }
 
