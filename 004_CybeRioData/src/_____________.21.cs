@@ -172,7 +172,7 @@ namespace CybeRio.Data
 			else запасы = 0;
 
 			// Sums stay decimal until here and are rounded to whole units only on output.
-			return new(ОткудаНамерение.Бюджет,
+			return new НамерениеСмыслов(ОткудаНамерение.Бюджет,
 				     смыслы.Select(о => new ДоляСмысла(о.Ид, о.Название, о.Цвет, о.Значок, (long)Math.Round(суммы[о.Ид]))).ToList(),
 				     (long)Math.Round(unmapped), (long)Math.Round(расход), (long)Math.Round(доход), спешка,
 				     (long)Math.Round(запасы), зап, периоды.OrderBy(п => п.ДатаС).Select(п => п.Название).ToList(), строк) with
@@ -260,7 +260,7 @@ namespace CybeRio.Data
 
 				// A negative saved amount counts as zero, so the remainder is at most the goal
 				// sum.
-				var взнос = ЦелиБазы.КСроку(цель.Сумма - Math.Max(0, отложено), срок, сегодня).Взнос;
+				var взнос = ЦелиБазы.КСроку(цель.Сумма - Math.Max(0, отложено), срок, сегодня).НаМесяц;
 				результат.Add(new(цель.Название, срок, взнос,
 					(long)Math.Round(взнос * месяцев), смысл, null));
 			}

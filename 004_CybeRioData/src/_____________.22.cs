@@ -64,7 +64,7 @@ public sealed partial class СлужбаСмыслов
     /// </summary>
     private static ЦельВНамерении CreateGoalTarget(string почему, ref TargetHolder holder) => new(holder.цель.Название, holder.цель.Срок, 0, 0, null, почему);
 
-    private sealed record Подсчёт(ДолиСмыслов Доли, Dictionary<Guid, decimal> Статьи, Dictionary<Guid, decimal> Поправки, Dictionary<Guid, decimal> Притоки, Dictionary<(Guid Смысл, Guid? Статья), decimal> СтатьиПоСмыслам, decimal Доход);
+    private sealed record Подсчёт(ДолиСмыслов Доли, Dictionary<Guid, decimal> Статьи, Dictionary<Guid, decimal> Поправки, Dictionary<Guid, decimal> Притоки, Dictionary<(Guid Статья, Guid? Смысл), decimal> СтатьиПоСмыслам, decimal Доход);
 
     private sealed record ОсноваПодсчёта(
         СлужбаКурсов Курсы,
