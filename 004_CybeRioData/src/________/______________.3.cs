@@ -60,9 +60,9 @@ public sealed partial class СлужбаВыгрузки
       var итогМесяцев = new decimal[13];
       void ветвь(Guid? родитель, int глубина)
       {
-        foreach (var с in статьи.Where(с => с.Тип == вид && с.РодительИд == родитель).OrderBy(ОбщийПорядок))
+        foreach (var с in статьи.Where(с => с.Тип == вид && с.РодительИд == родитель).OrderBy(с => с.Порядок))
         {
-          var ячейки = new List<object?> { Отступ(глубина) + с.Код };
+          var ячейки = new List<object?> { new string(' ', глубина * 3) + с.Название };
           for (var м = 0; м < 12; м++)
           {
             // A row shows only its category's own sums, and each category is visited once, so the

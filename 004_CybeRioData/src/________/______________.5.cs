@@ -105,7 +105,7 @@ public sealed partial class СлужбаВыгрузки
             object[] значенияСтроки =
             {
                 р.УчастникИд is { } у ? участники.GetValueOrDefault(у, "—") : "Не указан",
-                FindTopArticle(статья).Название,
+                new ExportFilter { статьи = статьи }.FindTopArticle(статья).Название,
                 ПутьСтатьи(р.СтатьяИд, статьи),
                 р.Дата.Year.ToString(CultureInfo.InvariantCulture),
                 р.Дата.ToString("yyyy-MM", CultureInfo.InvariantCulture),

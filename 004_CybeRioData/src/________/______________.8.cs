@@ -66,6 +66,7 @@ public sealed partial class СлужбаВыгрузки
         ILookup<Guid?, Статья> поРодителю = все.ToLookup(с => с.РодительИд);
         Dictionary<Guid, Статья> поИд = все.ToDictionary(с => с.Ид);
 
+        var состояние = new ExportState { годы = годы, суммы = суммы, записи = записи, последняя = последняя, поРодителю = поРодителю, поИд = поИд, знаков = знаков };
         ТипСтатьи[] типы = [ТипСтатьи.Расход, ТипСтатьи.Доход];
         for (int ix = 0; ix < типы.Length; ix++)
         {
@@ -81,13 +82,14 @@ public sealed partial class СлужбаВыгрузки
             шапка.AddRange(годы.Select(г => (object)г.ToString()));
             шапка.AddRange(["Всего", "Записей", "Последняя запись", "Архивная"]);
             лист.Строка(true, [.. шапка]);
+            var писатель = new ArticleRowWriter { тип = тип, State = состояние }; var ручка = new SheetHandle { лист = лист };
 
             decimal[] итоги = new decimal[годы.Length];
             // Only root categories are added to the totals, because the note says a folder's
             // figures already include nested categories.
             foreach (Статья корень in поРодителю[null].Where(с => с.Тип == тип).OrderBy(х => х.Порядок).ThenBy(х => х.Название))
             {
-                decimal[] поГодам = BuildArticleRows(корень, 0, лист).Item1;
+                decimal[] поГодам = писатель.BuildArticleRows(корень, 0, ref ручка).Item1;
                 for (int k = 0; k < годы.Length; k++) { итоги[k] += поГодам[k]; }
             }
 

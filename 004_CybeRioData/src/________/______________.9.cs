@@ -8,6 +8,8 @@ public sealed partial class СлужбаВыгрузки
     /// <summary>Shared field selectors of the export's sheets.</summary>
     private sealed partial class ArticleSelectors
     {
+        internal static readonly ArticleSelectors Shared = new();
+
         internal Guid ArticleId(Статья х) => х.Ид;
 
         internal Guid MemberId(Участник у) => у.Ид;
