@@ -22,16 +22,11 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Win32;
 using CybeRio.App.ViewModels;
 using CybeRio.Data;
-using CybeRio.Data.Classify;
-using CybeRio.Data.Классификация;
-using CybeRio.Data.Консоль;
 using CybeRio.Data.Мессенджер;
-using CybeRio.Data.Моя;
 using CybeRio.Data.Настройки;
 using CybeRio.Data.Обмен;
 using CybeRio.Data.Открытие;
 using CybeRio.Data.Спутник;
-using CybeRio.Data.УмныйВвод;
 using FluentAvalonia.UI.Controls;
 
 namespace CybeRio.App.Views;

@@ -6,8 +6,7 @@ using FluentAvalonia.UI.Controls;
 using CybeRio.Data.Открытие;
 using CybeRio.Data.Унификация;
 using CybeRio.App.ViewModels;
-using CybeRio.App.ViewModels.Значки;
-using CybeRio.App.ValueConverters;
+using static CybeRio.App.ViewModels.Значки;
 
 namespace CybeRio.App.Views;
 
