@@ -310,7 +310,7 @@ public sealed partial class ГлавнаяМодель : ObservableObject
     public bool ПузыриТегов
     {
         get { using var контекст = Сессия.СоздатьКонтекст(); return CybeRio.Data.Настройки.ПузыриТегов.Включены(контекст); }
-        set { using (var контекст = Сессия.СоздатьКонтекст()) CybeRio.Data.Настройки.ПузыриТегов.Записать(контекст, value); OnPropertyChanged(nameof(ПузыриТегов)); Отчёт.ВключитьПузыри(value); }
+        set { using (var контекст = Сессия.СоздатьКонтекст()) CybeRio.Data.Настройки.ПузыриТегов.Записать(контекст, value); OnPropertyChanged(nameof(ПузыриТегов)); Отчёт.Перечитать(); }
     }
 
     private double _масштаб = 1;

@@ -447,8 +447,8 @@ public sealed partial class ГлавнаяМодель : ObservableObject
             if (_группаПанели?.Ид is not { } гид
                 || _всеСчета.FirstOrDefault(с => с.Ид == гид) is not { } группа)
                 return string.Empty;
-            var счета = _всеСчета.Where(с => с.Вид != ВидСтрокиСчёта.Статья).ToList();
-            var видно = счета.Count(с => с.НоваяСвязь != false);
+            var счета = _всеСчета.Where(с => !с.Группа && Путь.ВходитВ(с.Путь, группа.Путь)).ToList();
+            var видно = счета.Count(с => !с.Архивный);
             return $"видно счетов: {видно} из {счета.Count}";
         }
     }
@@ -461,7 +461,7 @@ public sealed partial class ГлавнаяМодель : ObservableObject
         {
             if (!SetProperty(ref _поискПанелиОткрыт, value)) return;
             using var база = Сессия.СоздатьКонтекст();
-            НастройкиПанели.Записать(база, "", value);
+            НастройкиПанели.Записать(база, "интерфейс.панель.поиск", value);
             if (!value && _поискПанели.Length > 0)
                 ПоискПанели = string.Empty;
         }

@@ -64,7 +64,7 @@ public sealed partial class ГлавнаяМодель : ObservableObject
         // Пункт «Ждут сверки» — если такие счета есть.
         if (_всеСчета.Any(с => _ждутСверки.Contains(с.Ид!.Value))) список.Add(new(null, "Ждут сверки", 0, true));
         // Группы — только узлы.
-        список.AddRange(_всеСчета.Where(с => с.Группа).Select(с => new ПунктГруппы(с.Ид, с.Путь, с.Уровень)));
+        список.AddRange(_всеСчета.Where(с => с.Группа).Select(с => new ПунктГруппы(с.Ид, с.Название, Путь.Уровень(с.Путь) - 1)));
         // The flag is raised only while the collection is reconciled in place. finally lowers it
         // even if reconciling throws.
         _собираемГруппыПанели = true;
@@ -72,11 +72,11 @@ public sealed partial class ГлавнаяМодель : ObservableObject
         {
             // All four fields are compared, so an item whose path or level changed is replaced
             // rather than kept.
-            СписокНаМесте.Привести(ГруппыПанели, список, (а, б) => а.Ид == б.Ид && а.Ждуща == б.Ждуща
-                && а.Путь == б.Путь && а.Уровень == б.Уровень);
+            СписокНаМесте.Привести(ГруппыПанели, список, (а, б) => а.Ид == б.Ид && а.ЖдутСверки == б.ЖдутСверки
+                && а.Название == б.Название && а.Уровень == б.Уровень);
             // Fall back to the first item ("Все счета"), which is always in the list. The field is
             // set directly, and notifications follow only after the flag is lowered.
-            _группаПанели = ГруппыПанели.FirstOrDefault(п => п.Ид == была && п.Ждуща == былиЖдущие) ?? ГруппыПанели[0];
+            _группаПанели = ГруппыПанели.FirstOrDefault(п => п.Ид == была && п.ЖдутСверки == былиЖдущие) ?? ГруппыПанели[0];
         }
         finally
         {

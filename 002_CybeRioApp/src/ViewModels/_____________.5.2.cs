@@ -113,7 +113,7 @@ public sealed partial class ГлавнаяМодель : ObservableObject
 
 	private object КлючКонтакта(Guid? ид) => КлючГруппы<Контакт>(ид, б => [.. б.Контакты.AsNoTracking()]);
 
-	private object КлючМеста(Guid? ид) => КлючГруппы<Магазин>(ид, б => [.. б.Магазины.AsNoTracking()]);
+	private object КлючМеста(Guid? ид) => КлючГруппы<CybeRio.Core.Сущности.Магазин>(ид, б => [.. б.Магазины.AsNoTracking()]);
 
 	private object КлючУчастника(Guid? ид) => КлючГруппы<Участник>(ид, б => [.. б.Участники.AsNoTracking()]);
 

@@ -416,7 +416,7 @@ public sealed partial class ГлавнаяМодель : ObservableObject
     private void ПодписатьсяНаОтмену()
     {
         ПунктОтмены = new ПунктОтмены(this);
-        Сессия.Отмена.Изменился += () => НаПотокеОкна(() =>
+        Сессия.Отмена.Изменился += () => ВыполнитьВОкне(() =>
         {
             // Cached action names are dropped, so labels are rebuilt from the new undo state.
             _названо = null;
@@ -442,7 +442,7 @@ public sealed partial class ГлавнаяМодель : ObservableObject
             // The section is stored with the action as soon as it is recorded, before switching to
             // the window thread.
             _разделыДействий.AddOrUpdate(действие, new StrongBox<Раздел>(_раздел));
-            НаПотокеОкна(() =>
+            ВыполнитьВОкне(() =>
             {
                 if (НужнаПлашка(действие))
                     ПоказатьПлашкуОтмены(Заглавной(Назвать(действие)), действие, true, false);

@@ -308,7 +308,7 @@ public sealed partial class ГлавнаяМодель : ObservableObject
         using (var контекст = Сессия.СоздатьКонтекст())
         {
             // Only the first record is described, one lookup whatever the size of the action.
-            if (ПоследниеЗаписи.Описать(контекст, [действие.Операции[0]], DateTime.Now).TryGetValue(действие.Операции[0], out var запись))
+            if (CybeRio.App.ViewModels.ПоследниеЗаписи.Описать(контекст, [действие.Операции[0]], DateTime.Now).TryGetValue(действие.Операции[0], out var запись))
                 первое = запись.Что;
         }
 
