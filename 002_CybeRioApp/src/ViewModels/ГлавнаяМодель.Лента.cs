@@ -2,8 +2,12 @@ using System.Collections.ObjectModel;
 using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using CommunityToolkit.Mvvm.ComponentModel;
+using Avalonia;
 using CybeRio.Core;
+using CybeRio.Core.Сущности;
+using CybeRio.Data;
 using CybeRio.Data.Настройки;
+using Microsoft.EntityFrameworkCore;
 
 namespace CybeRio.App.ViewModels;
 
@@ -72,6 +76,58 @@ public sealed partial class ГлавнаяМодель : ObservableObject
     public bool РежимПитомцев { get => _режимПитомцев; set => SetProperty(ref _режимПитомцев, value); }
     public bool РежимСемьи { get => _режимСемьи; set => SetProperty(ref _режимСемьи, value); }
     public bool РежимГлубины { get => _режимГлубины; set => SetProperty(ref _режимГлубины, value); }
+
+    /// <summary>
+    /// Дерево проектов панели: у каждого — доходы минус расходы его ветви за отрезок ленты в базовой
+    /// единице; записи в чужой единице по курсу дня, и итог такой ветви приблизительный.
+    /// </summary>
+    private List<СтрокаОтбораПроекта> ПостроитьПроекты(КонтекстБазы база, СлужбаКурсов курсы)
+    {
+        var граница = НижняяГраница;
+        var верх = ГруппаВперёд ? DateOnly.FromDateTime(DateTime.Today) : (ОтборДат?.По ?? DateOnly.MaxValue);
+        var проекты = база.Проекты.AsNoTracking().ToList();
+        var цветаПанели = CybeRio.Data.Настройки.ПодкраскаСтрок.Включена(база) ? CybeRio.Data.Настройки.ПодкраскаСтрок.ЦветаПроектов(проекты) : null;
+        var путьОтбора = ОтборПроекта is { Всё: false } отбор ? проекты.FirstOrDefault(п => п.Ид == отбор.Ид)?.Путь : null;
+        var базовая = курсы.Базовая?.Ид;
+        var записи = база.Разбиения.AsNoTracking()
+            .Join(база.Операции.AsNoTracking(), р => р.ОперацияИд, о => о.Ид,
+                (р, о) => new { ПроектИд = р.ПроектИд ?? о.ПроектИд, р.Сумма, о.Ид, о.Дата, о.Вид, о.Подтверждена })
+            .Where(з => з.ПроектИд != null && з.Подтверждена && з.Дата >= граница && з.Дата <= верх
+                        && (з.Вид == ВидОперации.Доход || з.Вид == ВидОперации.Расход))
+            .ToList();
+        var единицаЗаписи = базовая is null ? [] : база.Движения.AsNoTracking().Where(д => д.ЕдиницаИд != базовая)
+            .Select(д => new { д.ОперацияИд, д.ЕдиницаИд }).ToList()
+            .GroupBy(д => д.ОперацияИд).ToDictionary(г => г.Key, г => г.First().ЕдиницаИд);
+        long вБазовой(Guid ид, long сумма, DateOnly дата) => !единицаЗаписи.TryGetValue(ид, out var единица) ? сумма
+            : курсы.ВБазовой(сумма, единица, дата) is { } к ? (long)Math.Round(к, MidpointRounding.AwayFromZero) : 0;
+        var своё = записи.GroupBy(з => з.ПроектИд!.Value).ToDictionary(г => г.Key,
+            г => г.Sum(з => з.Вид == ВидОперации.Доход ? вБазовой(з.Ид, з.Сумма, з.Дата) : -вБазовой(з.Ид, з.Сумма, з.Дата)));
+        var сЧужим = записи.Where(з => единицаЗаписи.ContainsKey(з.Ид)).Select(з => з.ПроектИд!.Value).ToHashSet();
+        var дети = проекты.Where(п => п.Открыт || путьОтбора != null && Путь.ВходитВ(путьОтбора, п.Путь)).ToLookup(п => п.РодительИд);
+        var знаков = курсы.Базовая?.ЗнаковПослеЗапятой ?? 2;
+        var строки = new List<СтрокаОтбораПроекта>();
+        Обойти(null);
+        return строки;
+
+        void Обойти(Guid? родитель)
+        {
+            foreach (var проект in дети[родитель].OrderBy(п => п.Порядок))
+            {
+                var ветвь = дети[проект.Ид].Any();
+                var ветвьИды = проекты.Where(п => Путь.ВходитВ(п.Путь, проект.Путь)).Select(п => п.Ид).ToHashSet();
+                var есть = ветвьИды.Any(своё.ContainsKey);
+                var итог = ветвьИды.Sum(своё.GetValueOrDefault);
+                var сумма = !есть ? string.Empty
+                    : (итог != 0 && ветвьИды.Overlaps(сЧужим) ? "≈ " : string.Empty) + (итог > 0 ? "+" : string.Empty) + Деньги.Показать(итог, знаков, true);
+                строки.Add(new СтрокаОтбораПроекта(проект.Ид, проект.Путь, проект.Название,
+                    new Thickness((Путь.Уровень(проект.Путь) - 1) * 14, 0, 0, 0), ветвь, сумма, Кисть(проект.Цвет), false, !проект.Открыт)
+                {
+                    ЗаливкаСтроки = Подкраска.Кисть(цветаПанели?.GetValueOrDefault(проект.Ид), ветвь ? (byte)80 : (byte)52),
+                });
+                Обойти(проект.Ид);
+            }
+        }
+    }
 
     /// <summary>Ключи тегов в тексте примечания.</summary>
     private static IEnumerable<string> ПрочитатьТеги(string текст) => Хештеги.Разобрать(текст).Select(Хештеги.Ключ);
