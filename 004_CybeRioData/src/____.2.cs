@@ -24,4 +24,7 @@ public sealed record ИтогВещи(
     public long ВМесяц => Месяцев > 0 ? (Потрачено - Принесла) / Месяцев : 0;
 
     public bool БезЦены => Стоит is null;
+
+    /// <summary>Вещи назначен проект — её расходы и доходы считаются по нему.</summary>
+    public bool ЕстьПроект => ПроектИд is not null;
 }

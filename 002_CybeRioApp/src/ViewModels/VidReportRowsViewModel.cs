@@ -8,9 +8,9 @@ namespace CybeRio.App.ViewModels
     public sealed record СтрокаОтчёта(
         string Подпись,
         string Сумма,
-        string Пояснение,
-        bool Минус,
-        bool Плюс,
+        string Пояснение = "",
+        bool Минус = false,
+        bool Плюс = false,
         bool Жирная = false,
         bool Приблизительно = false)
     {

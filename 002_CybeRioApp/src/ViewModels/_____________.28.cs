@@ -37,7 +37,7 @@ public sealed class КарточкаСчёта : ObservableObject, IПолеСу
         _служба = new СлужбаСчетов(база);
         _правим = правим;
         Вложения = new СписокВложений(база, КЧемуВложение.Счёт, правим?.Ид);
-        СчётПроцентов = new ВыборСчёта(база, показатьГруппы: true, показатьВерхушку: false);
+        СчётПроцентов = new ВыборСчёта(база);
         if (правим is not null) СчётПроцентов.ВстатьНаДругой(правим.Ид);
 
         // Read without tracking, so unit lookups never add entities to the context that is saved
@@ -119,7 +119,7 @@ public sealed class КарточкаСчёта : ObservableObject, IПолеСу
         if (правим.СчётНачисленияИд is { } назад)
         {
             _процентыНаДругой = true;
-            СчётПроцентов.ВстатьНа(назад, выключить: false);
+            СчётПроцентов.ВстатьНа(назад);
             // Счёт, на который приходили проценты, в выборе не нашёлся — он в архиве.
             if (СчётПроцентов.Счёт?.Ид != назад)
             {
@@ -862,7 +862,7 @@ public sealed class КарточкаСчёта : ObservableObject, IПолеСу
         var итог = _правим is not null
             ? Применить(единицаИд)
             : _служба.Создать(Название, единицаИд, ВыбранныйВид, Родитель?.Ид,
-                ЭтоГруппа ? 0 : суммаСтарта, Цвет, ярлык: ЭтоГруппа, значок: ЭтоГруппа ? null : _значок);
+                ЭтоГруппа ? 0 : суммаСтарта, Цвет, этоГруппа: ЭтоГруппа, значок: ЭтоГруппа ? null : _значок);
         // A project is kept only for Вложение or Имущество accounts. If the project field is
         // hidden now (group, or another kind) but one was set before, it is cleared. New records
         // have no previous project, so nothing is cleared for them.

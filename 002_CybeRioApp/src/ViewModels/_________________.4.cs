@@ -10,7 +10,7 @@ namespace CybeRio.App.ViewModels;
 /// не равна исходной строке.</summary>
 // positional record: деконструкция (Ид, Название, ...)
 public sealed record СтрокаСправочника(Guid Ид, string Название, string Пояснение,
-    string Справа, bool Архивная, bool Особая, IBrush? Метка = null,
+    string Справа = "", bool Архивная = false, bool Особая = false, IBrush? Метка = null,
     Значок? ЗначокСтроки = null, bool ЕстьАватар = false, int Уровень = 0) : IУзелДерева, INotifyPropertyChanged
 {
     /// <summary>Отступ по уровню вложенности: 22 единицы на уровень.</summary>

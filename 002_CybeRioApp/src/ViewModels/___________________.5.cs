@@ -23,6 +23,8 @@ public sealed partial class КарточкаСправочника : ObservableO
     private readonly КонтекстБазы _база;
     private readonly ВидСправочника _вид;
     private readonly Guid? _правим;
+    /// <summary>Карточка открыта на готовой записи, а не на новой.</summary>
+    private bool ЭтоПравка => _правим is not null;
 
     private string _название = string.Empty;
     private string _обозначение = string.Empty;
@@ -32,7 +34,7 @@ public sealed partial class КарточкаСправочника : ObservableO
     private ЦветМетки _цвет = null!;
     private ПунктКаталога _изКаталога = null!;
     private bool _своя;
-    private ВидЕдиницы _видЕдиницы = ВидЕдиницы.Счётная;
+    private ВидЕдиницы _видЕдиницы = ВидЕдиницы.Штука;
     private string _код = string.Empty;
     private string? _беда;
     private string? _значок;
@@ -226,11 +228,11 @@ public sealed partial class КарточкаСправочника : ObservableO
 
     public ObservableCollection<ПунктВидаЕдиницы> ВидыЕдиниц { get; } =
     [
-        new(ВидЕдиницы.ФиатнаяВалюта, "Валюта"),
+        new(ВидЕдиницы.Валюта, "Валюта"),
         new(ВидЕдиницы.Металл, "Металл"),
         new(ВидЕдиницы.ЦеннаяБумага, "Ценная бумага"),
         new(ВидЕдиницы.Криптовалюта, "Криптовалюта"),
-        new(ВидЕдиницы.Счётная, "Счётная единица")
+        new(ВидЕдиницы.Штука, "Счётная единица")
     ];
 
     public ПунктВидаЕдиницы ВыбранныйВидЕдиницы
@@ -470,7 +472,7 @@ public sealed partial class КарточкаСправочника : ObservableO
         if (старая is not null) Цены.Remove(старая);
         // порядок — убывание даты, как на форме: новая цена встаёт на своё место
         var место = Цены.TakeWhile(ц => ц.Дата > дата).Count();
-        Цены.Insert(место, new СтрокаЦены(дата, цена, ИсточникЦены.Руками, _знаковБазовой));
+        Цены.Insert(место, new СтрокаЦены(дата, цена, ИсточникЦены.Вручную, _знаковБазовой));
         НоваяЦена = string.Empty;
         ПересобратьТочки();
         return true;
@@ -522,7 +524,7 @@ public sealed partial class КарточкаСправочника : ObservableO
         // аватар — отдельная запись таблицы, и только у участника; у «Убрать» картинка == null,
         // без неё квадрат вернулся бы с первым же открытием формы
         if (итог.Удалось && _вид == ВидСправочника.Участники && (_аватарМенялся || _правим is null && _аватар is not null))
-            итог = службаУчастников.ПоставитьАватар(итог.Запись!.Value, _аватар);
+            итог = службаУчастников.ПоставитьАватар(итог.Запись!.Value, _аватар, _аватар is null ? null : "image/jpeg");
         if (!итог.Удалось)
         {
             // All objections are shown together, joined by spaces.

@@ -69,8 +69,8 @@ public static class ДиалогПрименитьПравила
             // missing rules never leaves stale changes that could still be applied.
             строки.Clear();
             Показать(список, строки);
-            var a = с.SelectedDate?.DateTime;
-            var b = по.SelectedDate?.DateTime;
+            var a = с.SelectedDate;
+            var b = по.SelectedDate;
             // A range with either end unset or reversed gets no lookup; equal dates are allowed
             // and give a one-day range.
             if (a == null || b == null || a > b)
