@@ -24,12 +24,6 @@ public sealed partial class СлужбаОстатков(КонтекстБаз�
     public Dictionary<Guid, long> ВперёдПоСчетам(DateOnly сегодня) =>
         Суммы(база.Движения.AsNoTracking().Where(д => !д.Операция!.Подтверждена && д.Операция.Дата >= сегодня));
 
-    /// <summary>Остатки счёта на конец каждого из <paramref name="месяцев"/> последних месяцев, текущий — на сегодня; от старых к новым.</summary>
-    public List<ТочкаОстатка> ПоМесяцам(Guid счётИд, DateOnly сегодня, int месяцев) =>
-        Enumerable.Range(0, месяцев).Reverse()
-            .Select(н => н == 0 ? сегодня : new DateOnly(сегодня.Year, сегодня.Month, 1).AddMonths(1 - н).AddDays(-1))
-            .Select(д => new ТочкаОстатка(д, НаДату(счётИд, д))).ToList();
-
     /// <summary>Отрезок не длиннее месяца показывается по дням.</summary>
     public static bool ПоДням(DateOnly с, DateOnly по) => с != DateOnly.MinValue && с.AddMonths(1) > по;
 

@@ -57,7 +57,7 @@ public static class ЦелиНакоплений
     {
         var служба = new СлужбаОстатков(база);
         var курсы = new СлужбаКурсов(база);
-        var единицаСчёта = база.Счета.AsNoTracking().Where(с => с.Ид == цель.СчётИд).Select(с => (Guid?)с.ЕдиницаИд).FirstOrDefault();
+        var единицаСчёта = база.Счета.AsNoTracking().Where(с => с.Ид == цель.СчётИд).Select(с => с.ЕдиницаИд).FirstOrDefault();
         // The account counts as foreign only when its unit and the base currency are both known
         // and differ. A missing account leaves amounts unconverted.
         bool валютная = единицаСчёта is { } я && курсы.Базовая is { } базовая && я != базовая.Ид;
@@ -68,7 +68,7 @@ public static class ЦелиНакоплений
                 return сумма;
             // Null when there is no rate for that date. Otherwise the converted amount is rounded
             // half away from zero.
-            return курсы.ВБазовой(сумма, единицаСчёта!.Value, сегодня) is { } вБазовой
+            return курсы.ВБазовой(сумма, единицаСчёта, сегодня) is { } вБазовой
                 ? (long)Math.Round(вБазовой, MidpointRounding.AwayFromZero)
                 : null;
         }
@@ -77,7 +77,7 @@ public static class ЦелиНакоплений
         // This can be null only for a foreign account, so the unit id is present here.
         if (собрано is null)
         {
-            var единица = курсы.Единица(единицаСчёта!.Value);
+            var единица = курсы.Единица(единицаСчёта);
             string код = единица?.Код ?? "валюты копилки";
             return new ИтогЦели(
                 Прогресс: $"{Деньги.Показать(Math.Max(0, служба.НаДату(цель.СчётИд, сегодня)), единица?.ЗнаковПослеЗапятой ?? знаков)} {код} из {Деньги.Показать(цель.Сумма, знаков)} — курса {код} нет",
@@ -97,7 +97,7 @@ public static class ЦелиНакоплений
             return new ИтогЦели(прогресс, 1, "Цель достигнута — можно тратить!", Достигнута: true, ПрогнозТревожный: false);
 
         long осталось = цель.Сумма - собранаяСумма;
-        var месяцы = служба.ПоМесяцам(цель.СчётИд, сегодня, 7);                     // текущий + 6 назад
+        var месяцы = Enumerable.Range(0, 7).Select(н => new { Остаток = служба.НаДату(цель.СчётИд, н == 6 ? сегодня : new DateOnly(сегодня.Year, сегодня.Month, 1).AddMonths(н - 5).AddDays(-1)) }).ToList();                     // текущий + 6 назад
         // Average monthly growth, taken from the first to the last of up to seven month balances.
         // Example: 10 000 to 16 000 over 7 entries gives 6000 / 6 = 1000. A failed conversion or
         // fewer than two entries gives 0.
