@@ -14,7 +14,7 @@ namespace CybeRio.App.ViewModels;
 /// <summary>Одна часть чека: сколько легло на неё, разнесённое по кусочкам.</summary>
 public sealed class ЧастьЧека : ObservableObject
 {
-    private string _сколько;
+    private string _сколько = string.Empty;
     private int _знаков;
 
     public КонтекстБазы База { get; }
@@ -271,7 +271,7 @@ public sealed class ЧастьЧека : ObservableObject
 
     public ObservableCollection<ПунктМеры> Меры { get; }
 
-    private string _количествоВвод;
+    private string _количествоВвод = string.Empty;
     /// <summary>Количество строкой, можно и выражением.</summary>
     public string КоличествоВвод
     {
@@ -335,7 +335,7 @@ public sealed class ЧастьЧека : ObservableObject
         }
     }
 
-    private string _ценаВвод;
+    private string _ценаВвод = string.Empty;
     private bool _ценаГлавная;
     private bool _пересчёт;
     private ПунктМеры _мераТовара;
@@ -411,7 +411,7 @@ public sealed class ЧастьЧека : ObservableObject
         _пересчёт = true;
         try
         {
-            Сколько = Деньги.Показать(сумма, _знаков, повторять: false);
+            Сколько = Деньги.Показать(сумма, _знаков);
         }
         finally
         {
@@ -498,11 +498,11 @@ public sealed class ЧастьЧека : ObservableObject
             // With a discount the result is always marked "≈".
             if (доля < 1m && РазобратьСкидку(out int? сотых) && сотых is { } с)
             {
-                return $"{количество.ToString("0.###", культура)}{мера} × {цена} − {(с / 100m).ToString("0.##", культура)} % ≈ {Деньги.Показать(СуммаЧислом, _знаков, повторять: false)}";
+                return $"{количество.ToString("0.###", культура)}{мера} × {цена} − {(с / 100m).ToString("0.##", культура)} % ≈ {Деньги.Показать(СуммаЧислом, _знаков)}";
             }
 
             string знак = влезла ? "=" : "≈";
-            return $"{количество.ToString("0.###", культура)}{мера} × {цена} {знак} {Деньги.Показать(СуммаЧислом, _знаков, повторять: false)}";
+            return $"{количество.ToString("0.###", культура)}{мера} × {цена} {знак} {Деньги.Показать(СуммаЧислом, _знаков)}";
         }
     }
 
@@ -548,7 +548,7 @@ public sealed class ЧастьЧека : ObservableObject
         {
             ПунктМеры товара = _мераТовара;
             return товара is not null && СвояМера is { } своя && своя.Ид != товара.Ид
-                && !РодствоМер.Переводится(своя.Обозначение, товара.Обозначение);
+                && РодствоМер.Множитель(своя.Обозначение, товара.Обозначение) is null;
         }
     }
 
@@ -559,7 +559,7 @@ public sealed class ЧастьЧека : ObservableObject
         {
             ПунктМеры товара = _мераТовара;
             return товара is not null && СвояМера is { } своя && своя.Ид != товара.Ид
-                && РодствоМер.Переводится(своя.Обозначение, товара.Обозначение);
+                && РодствоМер.Множитель(своя.Обозначение, товара.Обозначение) is not null;
         }
     }
 
@@ -638,7 +638,7 @@ public sealed class ЧастьЧека : ObservableObject
     }
 
 
-    private string _примечание;
+    private string _примечание = string.Empty;
 
     /// <summary>Примечание строки.</summary>
     public string Примечание
@@ -707,7 +707,7 @@ public sealed class ЧастьЧека : ObservableObject
     /// <summary>Скидку вписали руками.</summary>
     public bool СкидкаВписана { get; private set; }
 
-    private string _скидка;
+    private string _скидка = string.Empty;
     public string Скидка
     {
         get => _скидка;
@@ -833,5 +833,5 @@ public sealed class ЧастьЧека : ObservableObject
             : Деньги.Разобрать(_сколько, _знаков, out _));
 
     /// <summary>Кладём сумму, посчитанную программой; ноль и меньше — пустая строка.</summary>
-    public void Взять(long сумма) => Сколько = сумма <= 0 ? string.Empty : Деньги.Показать(сумма, _знаков, повторять: false);
+    public void Взять(long сумма) => Сколько = сумма <= 0 ? string.Empty : Деньги.Показать(сумма, _знаков);
 }

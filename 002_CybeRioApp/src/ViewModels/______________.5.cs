@@ -34,7 +34,7 @@ public sealed record СнимокОперации(
         // Ид breaks ties in Порядок, so lines with equal positions always come back in the same
         // order.
         List<СтрокаРазбиения> строки = база.Разбиения.AsNoTracking().Where(р => р.ОперацияИд == операцияИд).OrderBy(р => р.Порядок).ThenBy(р => р.Ид).ToList();
-        bool двухсчётная = о.Вид is Перевод or Возврат;
+        bool двухсчётная = о.Вид is Перевод or Обмен;
         // For other kinds, the largest absolute amount gives the main account and the next gives
         // the second account. Any further movements become extra payments.
         List<ДвижениеПоСчёту> большее = движения.OrderByDescending(д => Math.Abs(д.Сумма)).ToList();
