@@ -69,12 +69,12 @@ public sealed class ЦельМодель : ObservableObject
         // A new goal gets its id now, so the preview and Собрать use the same id before anything
         // is saved.
         _ид = существующая?.Ид ?? Guid.CreateVersion7();
-        Счёт = new ВыборСчёта(база, false) { Надпись = "Счёт-копилка", ПоказатьЗаметку = false };
+        Счёт = new ВыборСчёта(база, false) { СвоёПриглашение = "Счёт-копилка" };
         if (существующая is not null)
         {
             _название = существующая.Название;
             _сумма = Деньги.ДляПравки(существующая.Сумма, _знаков);
-            Счёт.ВстатьНа(существующая.СчётИд, оповестить: false);
+            Счёт.ВстатьНа(существующая.СчётИд);
             if (существующая.Срок is { } срок)
             {
                 _естьСрок = true;
@@ -206,7 +206,7 @@ public sealed class ЦельМодель : ObservableObject
             && с.Название == "Накопления")
             ?? _база.Счета.FirstOrDefault(с => с.ЭтоГруппа && с.РодительИд == null
                 && с.Название == "Деньги");
-        var заведён = new СлужбаСчетов(_база).Создать(название, базовая.Ид, ВидСчёта.Накопления,
+        var заведён = new СлужбаСчетов(_база).Создать(название, базовая.Ид, ВидСчёта.Вложение,
             родительКопилок?.Ид);
         if (!заведён.Удалось)
         {
@@ -216,10 +216,10 @@ public sealed class ЦельМодель : ObservableObject
         // A fresh selector is built so its list includes the new account. The old one is unhooked
         // first so it no longer triggers recalculation.
         Счёт.PropertyChanged -= СчётСменился;
-        Счёт = new ВыборСчёта(_база, false) { Надпись = "Счёт-копилка", ПоказатьЗаметку = false };
+        Счёт = new ВыборСчёта(_база, false) { СвоёПриглашение = "Счёт-копилка" };
         Счёт.PropertyChanged += СчётСменился;
         OnPropertyChanged(nameof(Счёт));
-        Счёт.ВстатьНа(заведён.Запись!.Value, оповестить: false);
+        Счёт.ВстатьНа(заведён.Запись!.Value);
         return string.Empty;
     }
 
