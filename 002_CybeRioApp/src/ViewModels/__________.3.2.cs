@@ -1,5 +1,4 @@
 using System.Collections.ObjectModel;
-using CybeRio.App.Services;
 using CybeRio.Core;
 using CybeRio.Core.Сущности;
 using CybeRio.Data;
@@ -302,10 +301,9 @@ public sealed class ДелоМодель : ObservableObject
         _единицыТоваров = _строки.ToDictionary(х => х.ТоварИд, х => х.Единица);
         Места = службаТоваров.Места(false);
         _видМест.Clear();
-        foreach (var место in службаТоваров.Места(true).Where(м => м.Вид == Ядро.ВидМеста.Место))
+        foreach (var место in службаТоваров.Места(true).Where(м => м.Ид is not null))
         {
             var вид = Значки.Найти(Значки.Контакты, место.Значок);
-            // Every place of this kind must carry an Ид; a null one throws here.
             _видМест[место.Ид!.Value] = (вид, место.ЕстьКартинка
                 ? ФотоМашины.Открыть(место.Ид.Value, службаТоваров.КартинкаМеста(место.Ид.Value), ШиринаЗначка) : null);
         }
