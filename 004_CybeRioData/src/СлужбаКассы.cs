@@ -177,10 +177,11 @@ public sealed class СлужбаКассы(КонтекстБазы база)
     private static bool Есть(string? название, params string[] слова) =>
         слова.Any(с => (название ?? string.Empty).Contains(с, StringComparison.CurrentCultureIgnoreCase));
 
-    /// <summary>Значок сбора: заданный его проекту, иначе по названию.</summary>
+    /// <summary>Значок сбора: заданный его проекту (кроме «school», с которым проект сбора заводится), иначе по названию.</summary>
     public string ЗначокСбораИз(СборКассы сбор) =>
-        база.Проекты.AsNoTracking().Where(п => п.Ид == сбор.ПроектИд).Select(п => п.Значок).FirstOrDefault()
-        ?? ЗначокСбора(сбор.Название);
+        база.Проекты.AsNoTracking().Where(п => п.Ид == сбор.ПроектИд).Select(п => п.Значок).FirstOrDefault() is { } з && з != "school"
+            ? з
+            : ЗначокСбора(сбор.Название);
 
     /// <summary>Сколько денег в кассе — остаток её счёта.</summary>
     public long ВКассе(Guid кассаИд) =>
