@@ -6,7 +6,7 @@ using CybeRio.Data;
 using Avalonia.Media;
 using Avalonia.Media.Immutable;
 using Microsoft.EntityFrameworkCore;
-using ЗначкиГлубины = CybeRio.App.Значки.ГлубинаЗначки;
+using ЗначкиГлубины = CybeRio.App.ViewModels.Значки.ГлубинаЗначки;
 
 namespace CybeRio.App.ViewModels;
 
@@ -96,7 +96,7 @@ public sealed partial class ГлубинаМодель : ObservableObject
 	/// </summary>
 	public void НажатьПлитку(ПлиткаСмысла плитка) => Кисть = Кисть == плитка.Ид ? null : плитка.Ид;
 
-	private Dictionary<Guid, (string Название, Color Цвет, Значок Значок)> _смыслы = [];
+	private Dictionary<Guid, (string Имя, Color Цвет, Значок Значок)> _смыслы = [];
 
 	// --- статьи и кучки ---
 
@@ -293,6 +293,7 @@ public sealed partial class ГлубинаМодель : ObservableObject
 	private bool _мераСВложениями;
 	private long? _мераЗапасСвой;
 	private long _мераДобавка;
+	private long _мераЗапасНаибольший, _мераЗапасШаг = 1, _мераДобавкаНаибольший, _мераДобавкаШаг = 1;
 	private bool _мераТихо;
 	private КартинаМеры? _мераКартина;
 	public ObservableCollection<ПлиткаМеры> МераПлитки { get; } = [];

@@ -21,7 +21,7 @@ public sealed partial class ГлубинаМодель : ObservableObject
     /// none.
     /// </summary>
     private ПлашкаГлубины Сделать(Guid ид, ВидПлашкиГлубины вид, string имя, string путь, long сумма,
-        Guid? свой, Guid? смысл, string отКого, ПодсказкаСмысла подсказка, bool куча, long сПоправкой)
+        Guid? свой, Guid? смысл, string? отКого = null, ПодсказкаСмысла? подсказка = null, bool куча = false, long сПоправкой = 0)
     {
         IBrush? заливка = null;
         IBrush? обвод = null;
@@ -417,11 +417,10 @@ public sealed partial class ГлубинаМодель : ObservableObject
             if (спад is not null)
                 текст += $" Дно спада: от {спад.МесяцВершины:00}.{спад.ГодВершины} — −{Math.Round(спад.Доля * 100)} % в ценах"
                     + (спад.ДолгБольше ? ", на дне долг больше запаса." : ".");
-            // An epoch counts if it is active on the month's last day. When several match, the
-            // last one wins.
+            // An epoch counts if it has begun by the month's last day; the latest such wins.
             var конецМесяца = new DateOnly(м.Год, м.Месяц, 1).AddMonths(1).AddDays(-1);
             if (_климат?.Эпохи.LastOrDefault(
-                    э => э.ДатаС <= конецМесяца && (э.ДатаПо == null || э.ДатаПо >= конецМесяца)) is { } эп)
+                    э => э.Начало <= конецМесяца) is { } эп)
                 текст += " Эпоха «" + эп.Название + "».";
             if (_мир)
             {

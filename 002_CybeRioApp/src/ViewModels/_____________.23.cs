@@ -154,6 +154,9 @@ public sealed partial class ГлубинаМодель : ObservableObject
 
     public string МераЗапасТекст => Целыми(ЗапасМеры);
 
+    /// <summary>Запас меры задан рукой, а не взят из записей.</summary>
+    public bool МераЗапасИзменён => _мераЗапасСвой is not null;
+
     /// <summary>Добавка — «если бы ещё сверху» к ежемесячному платежу: не меньше нуля, с шагом ползунка.</summary>
     public double МераДобавкаПолзунок
     {

@@ -20,7 +20,7 @@ public sealed partial class ГлубинаМодель : ObservableObject
         };
         // The reserve is named only if its purpose is known. Otherwise the surplus is reported as
         // not counted, in the last branch below.
-        var этаОтрасль = (Guid?)н.СмыслЗапаса is { } з && _смыслы.TryGetValue(з, out var инфо) ? инфо.Название : null;
+        var этаОтрасль = (Guid?)н.СмыслЗапаса is { } з && _смыслы.TryGetValue(з, out var инфо) ? инфо.Имя : null;
         var целей = н.ЦелиЗаОтрезок > 0;
         if (н.Запас > 0 && этаОтрасль is { })
             слова.Add($"Остаток дохода сверх плана{(целей ? " и целей" : string.Empty)} — {Кратко(н.Запас)} — задуманный запас, в «{этаОтрасль}».");
@@ -49,7 +49,7 @@ public sealed partial class ГлубинаМодель : ObservableObject
             слова.Add((в.Count == 1 ? "Цель накопления — как просит сегодня: " : "Цели накоплений — как просят сегодня: ")
                 + string.Join("; ", в.Select(ц =>
                     $"«{ц.Название}» — по {Кратко(ц.ВМесяц)} в месяц к {МесяцыДат[ц.Срок!.Value.Month - 1]} {ц.Срок!.Value.Year}, " +
-                    $"за отрезок {Кратко(ц.ЗаОтрезок)}" + ((Guid?)ц.Смысл is { } с && _смыслы.TryGetValue(с, out var и) ? $", в «{и.Название}»" : string.Empty)))
+                    $"за отрезок {Кратко(ц.ЗаОтрезок)}" + ((Guid?)ц.Смысл is { } с && _смыслы.TryGetValue(с, out var и) ? $", в «{и.Имя}»" : string.Empty)))
                 + ".");
         var не = н.Цели.Where(ц => !ц.ВСчёте).ToList();
         if (не.Count > 0)
@@ -253,6 +253,9 @@ public sealed partial class ГлубинаМодель : ObservableObject
         OnPropertyChanged(nameof(ПодписьКалендаря));
         OnPropertyChanged(nameof(КалендарьСтатьи));
     }
+
+    /// <summary>Календарь погоды — одной статьи, а не всех трат.</summary>
+    public bool КалендарьСтатьи => _статьяКалендаря is not null;
 
     public void КалендарьВсехТрат()
     {

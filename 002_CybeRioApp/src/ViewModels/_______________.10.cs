@@ -2,12 +2,9 @@ using System.Collections.Concurrent;
 using System.Globalization;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using CybeRio.Core.База;
-using CybeRio.Core.Кодировка;
 using CybeRio.Core.Сущности;
 using CybeRio.Головоломка;
 using CybeRio.Data;
-using CybeRio.Data.Репозитории;
 using Microsoft.EntityFrameworkCore;
 
 namespace CybeRio.App.ViewModels;
@@ -41,8 +38,8 @@ public sealed partial class ГлубинаМодель : ObservableObject
         var строки = new List<string>();
         // Months that coincide with the last month are skipped so one month is not named twice.
         // The last month is always reported as «сейчас».
-        if (лучший.Ключ != конец.Ключ) строки.Add(ОбычныхМесяцев(лучший.ОбычныхМесяцев!.Value) + " в " + лучший.Подпись);
-        if (больше.Ключ != лучший.Ключ && больше.Ключ != конец.Ключ) строки.Add("больше всего " + ОбычныхМесяцев(больше.ОбычныхМесяцев!.Value) + " в " + больше.Подпись);
+        if (лучший.Ключ != конец.Ключ) строки.Add(ОбычныхМесяцев(лучший.ОбычныхМесяцев!.Value) + " в " + ДатаМесяца(лучший));
+        if (больше.Ключ != лучший.Ключ && больше.Ключ != конец.Ключ) строки.Add("больше всего " + ОбычныхМесяцев(больше.ОбычныхМесяцев!.Value) + " в " + ДатаМесяца(больше));
         if (конец.ОбычныхМесяцев is { } нф) строки.Add("сейчас " + ОбычныхМесяцев(нф));
         else if (конец.Остаток > 0) строки.Add("сейчас не посчитать — мало записей трат за полгода");
         var текст = "В обычных месяцах трат того времени: " + string.Join(", ", строки) + ".";
@@ -59,11 +56,11 @@ public sealed partial class ГлубинаМодель : ObservableObject
         var части = new List<string>();
         for (int и = 0; и < эпохи.Count; и++)
         {
-            // Epoch starts are cut to the first of their month to compare with month keys. For
-            // example, 17.03 becomes 01.03. The next epoch's start is this epoch's end, so epochs
+            // Epoch starts are cut to their month key to compare with month keys. For
+            // example, 17.03 becomes 03. The next epoch's start is this epoch's end, so epochs
             // are taken in the order given.
-            var начало = new DateOnly(эпохи[и].Начало.Year, эпохи[и].Начало.Month, 1);
-            var конец = и + 1 < эпохи.Count ? new DateOnly(эпохи[и + 1].Начало.Year, эпохи[и + 1].Начало.Month, 1) : (DateOnly?)null;
+            var начало = эпохи[и].Начало.Year * 12 + эпохи[и].Начало.Month - 1;
+            var конец = и + 1 < эпохи.Count ? эпохи[и + 1].Начало.Year * 12 + эпохи[и + 1].Начало.Month - 1 : (int?)null;
             var прежде = з.Месяцы.LastOrDefault(м => м.Ключ < начало);
             var внутри = з.Месяцы.LastOrDefault(м => м.Ключ >= начало && (конец is null || м.Ключ < конец));
             // Epochs with no months are left out of the sentence.

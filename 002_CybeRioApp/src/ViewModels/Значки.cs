@@ -142,6 +142,13 @@ public static class Значки
     /// <summary>Значки смыслов.</summary>
     public static IReadOnlyList<Значок> ДляСмыслов { get; } = Статьи;
 
+    /// <summary>Значки «Глубины».</summary>
+    public static class ГлубинаЗначки
+    {
+        /// <summary>Значок смысла по коду; неизвестный код — пустой значок с этим кодом.</summary>
+        public static Значок Смысла(string? код) => ДляСмыслов.Найти(код) ?? new Значок(код ?? string.Empty, код ?? string.Empty);
+    }
+
     /// <summary>Значок набора по коду; нет такого — null.</summary>
     public static Значок? Найти(this IReadOnlyList<Значок> набор, string? код) =>
         код is null ? null : набор.FirstOrDefault(з => з.Код == код);
