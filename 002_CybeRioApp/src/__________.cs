@@ -91,7 +91,7 @@ public static class ВыводГаммы
             : грань < -40 ? 330 : h;
     }
 
-    public static (double тон, double насыщ, double светл) Hsl(Color c)
+    public static (double Тон, double Насыщ, double Светл) Hsl(Color c)
     {
         var hsl = c.ToHsl();
         return (hsl.H, hsl.S, hsl.L);
