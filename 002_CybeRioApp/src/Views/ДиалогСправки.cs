@@ -1,0 +1,45 @@
+using Avalonia.Controls;
+using Avalonia.Media;
+using FluentAvalonia.UI.Controls;
+using CybeRio.App.ViewModels;
+
+namespace CybeRio.App.Views;
+
+/// <summary>«Что здесь делать»: карта раздела из путеводителя — зачем он, что в нём сделать, слова и вопросы.</summary>
+public static class ДиалогСправки
+{
+    public static Task Показать(КартаРаздела карта, Раздел раздел) => new FAContentDialog
+    {
+        Title = карта.Название,
+        Content = new ScrollViewer { MaxHeight = 560, Content = Содержимое(карта) },
+        CloseButtonText = "Понятно",
+    }.ShowAsync();
+
+    /// <summary>Карта раздела текстом: по абзацу на часть, пустые части не показываются.</summary>
+    public static StackPanel Содержимое(КартаРаздела карта)
+    {
+        var панель = new StackPanel { Spacing = 8, Width = 560 };
+        void Абзац(string текст, bool заголовок = false) => панель.Children.Add(new SelectableTextBlock
+        {
+            Text = текст, TextWrapping = TextWrapping.Wrap, FontSize = заголовок ? 13.5 : 12.5,
+            FontWeight = заголовок ? FontWeight.SemiBold : FontWeight.Normal,
+        });
+        Абзац(карта.Зачем);
+        Абзац(карта.Просто);
+        Абзац("Что можно сделать", true);
+        Абзац(string.Join(Environment.NewLine, карта.ЧтоДелать.Select(п => "• " + п)));
+        if (карта.Слова.Length > 0)
+        {
+            Абзац("Слова раздела", true);
+            Абзац(string.Join(Environment.NewLine, карта.Слова.Select(с => $"{с.Слово} — {с.Значение}")));
+        }
+        foreach (var в in карта.Вопросы)
+        {
+            Абзац(в.Вопрос, true);
+            Абзац(в.Ответ);
+        }
+        Абзац("С чего начать: " + карта.СЧегоНачать);
+        Абзац(карта.НеЗдесь);
+        return панель;
+    }
+}
