@@ -71,3 +71,33 @@ public class ОбслуживаниеБазыТесты : БазаСНаборо
         Assert.Single(вернулась.Операции.Where(о => о.Примечание == "до копии"));
     }
 }
+
+/// <summary>Принесённые файлы: свой путь — как есть, поток — копией, беда — в список.</summary>
+public class ПринесённыеФайлыТесты
+{
+    [Fact]
+    public async Task ФайлыБезПутиКопируютсяАБедыСобираются()
+    {
+        var корень = Directory.CreateTempSubdirectory("принесённое-").FullName;
+        var свой = Path.Combine(корень, "свой.csv");
+        File.WriteAllText(свой, "1");
+        var файлы = new[]
+        {
+            new App.Views.ВыбранныйФайл("свой.csv", свой, () => throw new InvalidOperationException()),
+            new App.Views.ВыбранныйФайл("../выписка:1.csv", null, () => Task.FromResult<Stream>(new MemoryStream([50]))),
+            new App.Views.ВыбранныйФайл("пропал.csv", null, () => throw new FileNotFoundException("нет файла")),
+        };
+        string копия;
+        using (var принесённые = await App.Views.ПринесённыеФайлы.Принять(файлы, корень))
+        {
+            Assert.Equal(2, принесённые.Пути.Count);
+            Assert.Equal(свой, принесённые.Пути[0]);
+            копия = принесённые.Пути[1];
+            Assert.StartsWith(корень, копия);
+            Assert.Equal("2", File.ReadAllText(копия));
+            Assert.Contains("пропал.csv", Assert.Single(принесённые.Беды));
+        }
+        Assert.False(File.Exists(копия));
+        Assert.True(File.Exists(свой));
+    }
+}
