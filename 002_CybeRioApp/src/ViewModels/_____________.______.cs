@@ -237,7 +237,7 @@ public sealed partial class ГлавнаяМодель
         СлужбаКапитала служба = new(ctx, курсы);
         // одно чтение остатков на весь перерисов
         IReadOnlyDictionary<Guid, long> остаткиНаДату = служба.ОстаткиНаДату(день);
-        _вперёд = new CybeRio.Data.СлужбаОстатков(ctx).ЗаписаноПоСчетам(день);
+        _вперёд = new CybeRio.Data.СлужбаОстатков(ctx).ВперёдПоСчетам(день);
 
         Guid? стоялиНаСчёте = ОтборСчёта?.Ид;
         // Set before the three filter fields are reassigned and cleared only after all of them
