@@ -77,7 +77,8 @@ public sealed partial class ГлавнаяМодель : ObservableObject
         _скрытыеРазделы.UnionWith(убраны);
         _основныеОтчёты = основныеОтчёты;
         OnPropertyChanged(nameof(ВсеОтчёты));
-        OnPropertyChanged(nameof(РазделЕсть));
+        OnPropertyChanged(nameof(ПолныйВид));
+        OnPropertyChanged(nameof(ВидПросто));
     }
 
     public bool ТолькоКвартира { get => _толькоКвартира; set => SetProperty(ref _толькоКвартира, value); }
