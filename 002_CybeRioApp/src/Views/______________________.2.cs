@@ -172,7 +172,7 @@ public static class ДиалогПрименитьПравила
         // window's busy state.
         сессия ??= Занятость.СессияОкна(верх);
         // If the backup fails or is declined, nothing is written.
-        if (!await Занятость.КопияПеред(верх, "применением правил", сессия: сессия))
+        if (!await Занятость.КопияПеред(верх, "применением правил", база: сессия))
         {
             return false;
         }
