@@ -20,9 +20,12 @@ public sealed partial class СлужбаОстатков(КонтекстБаз�
     public Dictionary<Guid, long> ВсеНаДату(DateOnly дата) =>
         Суммы(база.Движения.AsNoTracking().Where(д => д.Операция!.Подтверждена && д.Операция.Дата <= дата));
 
-    /// <summary>Что ещё впереди по счетам: суммы запланированных записей с даты <paramref name="сегодня"/>.</summary>
-    public Dictionary<Guid, long> ВперёдПоСчетам(DateOnly сегодня) =>
-        Суммы(база.Движения.AsNoTracking().Where(д => !д.Операция!.Подтверждена && д.Операция.Дата >= сегодня));
+    /// <summary>Что записано по счетам на даты после <paramref name="сегодня"/>: в остаток войдёт в свой день.</summary>
+    public Dictionary<Guid, ЗаписаноВперёд> ВперёдПоСчетам(DateOnly сегодня) =>
+        база.Движения.AsNoTracking().Where(д => д.Операция!.Подтверждена && д.Операция.Дата > сегодня)
+            .Select(д => new { д.СчётИд, д.Сумма, д.Операция!.Дата }).ToList()
+            .GroupBy(д => д.СчётИд)
+            .ToDictionary(г => г.Key, г => new ЗаписаноВперёд(г.Sum(д => д.Сумма), г.Min(д => д.Дата), г.Max(д => д.Дата), г.Count()));
 
     /// <summary>Отрезок не длиннее месяца показывается по дням.</summary>
     public static bool ПоДням(DateOnly с, DateOnly по) => с != DateOnly.MinValue && с.AddMonths(1) > по;
