@@ -44,7 +44,8 @@ public abstract class ВводОперации : ObservableObject, IПолеСу
     protected abstract void ВернутьСтатьюИзЧасти(ЧастьЧека? часть);
     protected abstract bool СохранитьЗапись();
     public virtual ПунктСчёта? СчётСуммы => null;
-    protected virtual Guid? СчётДляПамяти => СчётСуммы?.Ид;
+    /// <summary>Счёт, который запоминается для следующей новой записи.</summary>
+    protected virtual Guid? СчётДляПамяти => null;
     protected virtual Guid? ТоварСтроки => null;
     protected virtual ВыборСтатьи? ПолеСтатьи => null;
     protected virtual void ВзятьТоварСтроки(СтрокаСнимка строка) { }
@@ -92,6 +93,9 @@ public abstract class ВводОперации : ObservableObject, IПолеСу
 
     // --- дата, время, отметки ---
 
+    public void ДатаСегодня() => Когда = new DateTimeOffset(DateTime.Today);
+    public void ВремяСейчас() => ВоСколько = DateTime.Now.ToString(ФорматВремени);
+
     private DateTimeOffset _когда = new(DateTime.Today);
     public DateTimeOffset Когда { get => _когда; set => SetProperty(ref _когда, value); }
 
@@ -116,7 +120,7 @@ public abstract class ВводОперации : ObservableObject, IПолеСу
     // --- правка и копия ---
 
     /// <summary>Запись, которую правят; null — новая.</summary>
-    protected Guid? Правимая { get; set; }
+    public Guid? Правимая { get; protected set; }
     public bool ЭтоПравка => Правимая is not null;
     /// <summary>Запись, по которой открыта копия или возврат.</summary>
     public Guid? Основание { get; private set; }
@@ -124,7 +128,7 @@ public abstract class ВводОперации : ObservableObject, IПолеСу
     /// <summary>Копия ложится той же датой, что и запись, с которой снята; иначе — сегодняшней.</summary>
     public bool КопияТойЖеДатой { get; set; }
     /// <summary>Запись правят в карточке другого вида: расход становится доходом или переводом.</summary>
-    protected bool СменаВида { get; set; }
+    public bool СменаВида { get; protected set; }
     /// <summary>Записанная запись — после удачного «Записать».</summary>
     public Guid? Записана { get; private set; }
 
@@ -234,6 +238,13 @@ public abstract class ВводОперации : ObservableObject, IПолеСу
     // --- строка записи: количество, мера, цена, скидка ---
 
     public ObservableCollection<ПунктМеры> Меры { get; }
+
+    /// <summary>Заведённая из списка мера — в списки записи и всех её частей.</summary>
+    public void РаздатьМеру(ПунктМеры мера)
+    {
+        НоваяМера.Добавить(Меры, мера);
+        foreach (var часть in Части) НоваяМера.Добавить(часть.Меры, мера);
+    }
 
     private bool _сКоличеством;
     public bool СКоличеством { get => _сКоличеством; set { if (SetProperty(ref _сКоличеством, value)) OnPropertyChanged(nameof(ПодсказкаЦены)); } }
@@ -415,11 +426,27 @@ public abstract class ВводОперации : ObservableObject, IПолеСу
         ВыбраннаяЧасть = Части[1];
     }
 
-    public void ДобавитьЧасть()
+    public ЧастьЧека ДобавитьЧасть()
     {
         var часть = НоваяЧасть();
         Части.Add(часть);
         ВыбраннаяЧасть = часть;
+        return часть;
+    }
+
+    /// <summary>Кнопка «=»: части отдаётся всё, что осталось от набранной суммы записи.</summary>
+    public void ОтдатьОстаток(ЧастьЧека часть)
+    {
+        if (!РазобратьСумму(out var всего)) return;
+        var остаток = всего - Части.Where(ч => ч != часть).Sum(ч => ч.СуммаЧислом);
+        if (остаток > 0) часть.Взять(остаток);
+    }
+
+    /// <summary>Общая статья — всем частям, у которых статьи ещё нет.</summary>
+    public void СтатьюВсемПустым()
+    {
+        if (ОбщаяСтатья?.Статья is not { } статья) return;
+        foreach (var часть in Части.Where(ч => ч.Статья.Статья is null)) часть.Статья.ВстатьНа(статья.Ид);
     }
 
     public void УбратьЧасть(ЧастьЧека часть)
@@ -530,8 +557,26 @@ public abstract class ВводОперации : ObservableObject, IПолеСу
     public string ВтораяСумма { get => _втораяСумма; set => SetProperty(ref _втораяСумма, value ?? string.Empty); }
 
     /// <summary>Оплаты ещё с других счетов — сверх второй.</summary>
-    public ObservableCollection<ОплатаЕщё> ЕщёОплаты { get; } = new();
-    public void ДобавитьОплату() => ЕщёОплаты.Add(new ОплатаЕщё(СоздатьВыборОплаты()));
+    public ObservableCollection<ДопОплата> ЕщёОплаты { get; } = new();
+    public void ДобавитьОплату() => ЕщёОплаты.Add(НоваяОплата());
+    private ДопОплата НоваяОплата() => new(СоздатьВыборОплаты(), ЕщёОплаты.Count + 3, () => OnPropertyChanged(nameof(ЕщёОплаты)));
+
+    /// <summary>Убирает оплату; оставшиеся нумеруются заново с третьего счёта.</summary>
+    public void УбратьОплату(ДопОплата оплата)
+    {
+        ЕщёОплаты.Remove(оплата);
+        for (var i = 0; i < ЕщёОплаты.Count; i++) ЕщёОплаты[i].Номер = i + 3;
+    }
+    public void РаскрытьНеДеньгами() => ПоказатьНеДеньгами = true;
+    public void РаскрытьВторойСчёт() => ПоказатьВторойСчёт = true;
+
+    /// <summary>Прячет вторую оплату вместе с её суммой и оплатами сверх неё.</summary>
+    public void УбратьВторойСчёт()
+    {
+        ВтораяСумма = string.Empty;
+        ЕщёОплаты.Clear();
+        ПоказатьВторойСчёт = false;
+    }
 
     /// <summary>Часть записи, которая прошла не деньгами: строки больше движения денег.</summary>
     protected void ЗагрузитьНеДеньгами(long всего, long движение)
@@ -554,7 +599,8 @@ public abstract class ВводОперации : ObservableObject, IПолеСу
         ЕщёОплаты.Clear();
         foreach (var (счёт, сумма) in оплаты ?? [])
         {
-            var оплата = new ОплатаЕщё(СоздатьВыборОплаты()) { Сумма = Деньги.Показать(сумма, Знаков) };
+            var оплата = НоваяОплата();
+            оплата.Сумма = Деньги.Показать(сумма, Знаков);
             СчётЗаписи(оплата.Счёт, счёт);
             ЕщёОплаты.Add(оплата);
         }
@@ -712,7 +758,10 @@ public abstract class ВводОперации : ObservableObject, IПолеСу
         ПодсказкаЧека = $"Из чека: позиций {чек.Позиции.Count} на {Деньги.Показать(чек.Итог, Знаков)}.";
     }
 
-    /// <summary>«Записать»: запись, её отметка «запланировано», время и общая статья чека.</summary>
+    /// <summary>Сколько записей карточка записала подряд.</summary>
+    public int ЗаписаноПодряд { get; private set; }
+
+    /// <summary>«Записать»: запись, её отметка «запланировано», время и общая статья чека; счёт запоминается для следующей.</summary>
     public bool Сохранить()
     {
         Беда = null;
@@ -723,7 +772,36 @@ public abstract class ВводОперации : ObservableObject, IПолеСу
             Служба.ПоставитьВремя(ид, РазобранноеВремя);
             if (Составной) Служба.ПоставитьОбщуюСтатью(ид, ОбщаяСтатья?.Статья?.Ид);
         }
+        if (СчётДляПамяти is { } счёт) CybeRio.Data.Настройки.СчётВвода.Записать(База, счёт);
+        ЗаписаноПодряд++;
         return true;
+    }
+
+    /// <summary>Счёт карточки — основной для новых записей этого вида.</summary>
+    public void СделатьУмолчанием()
+    {
+        if (СчётСуммы is not { } счёт) return;
+        if (ВидКарточки == ВидОперации.Расход) CybeRio.Data.Настройки.ОсновнойСчётРасхода.Записать(База, счёт.Ид);
+        else CybeRio.Data.Настройки.СчётВвода.Записать(База, счёт.Ид);
+        Подсказка = $"«{счёт.Название}» теперь подставляется в новые записи.";
+    }
+
+    /// <summary>Первое «Удалить…» только спрашивает: карточка говорит, что запись удалится насовсем.</summary>
+    public void СпроситьОбУдалении() =>
+        Беда = $"Запись {НазваниеРодительный} удалится насовсем. Нажмите «Да, удалить насовсем», если это так.";
+
+    /// <summary>Примечания, которые уже встречались у записей этого вида (с набранным текстом внутри), —
+    /// с тем, сколько раз и когда последний.</summary>
+    public IReadOnlyList<(string Текст, string Как)> ВариантыПримечания()
+    {
+        var набрано = Примечание.Trim();
+        return База.Операции.AsNoTracking()
+            .Where(о => о.Вид == ВидКарточки && о.Примечание != null && о.Примечание != "" && о.Примечание.Contains(набрано))
+            .GroupBy(о => о.Примечание!)
+            .Select(г => new { Текст = г.Key, Раз = г.Count(), Последний = г.Max(о => о.Дата) })
+            .OrderByDescending(г => г.Последний).Take(12).AsEnumerable()
+            .Select(г => (г.Текст, $"{Название.ToLowerInvariant()}, раз: {г.Раз}, последний {г.Последний:dd.MM.yyyy}"))
+            .ToList();
     }
 
     /// <summary>База мер той карточки, что стоит за <paramref name="контекст"/> — для заведения меры из списка.</summary>
@@ -733,14 +811,6 @@ public abstract class ВводОперации : ObservableObject, IПолеСу
         ЧастьЧека часть => часть.База,
         _ => null,
     };
-}
-
-/// <summary>Ещё одна оплата записи: счёт и сумма.</summary>
-public sealed class ОплатаЕщё(ВыборСчёта счёт) : ObservableObject
-{
-    public ВыборСчёта Счёт { get; } = счёт;
-    private string _сумма = string.Empty;
-    public string Сумма { get => _сумма; set => SetProperty(ref _сумма, value ?? string.Empty); }
 }
 
 /// <summary>Строка снимка записи: статья, сумма и подробности одной строки разбиения.</summary>
