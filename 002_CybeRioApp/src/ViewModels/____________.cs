@@ -83,7 +83,7 @@ public sealed class ВиджетМодель : ObservableObject
             // A colour that matches no mark makes FindIndex return -1, which is clamped to 0, the
             // default mark.
             _цвет = Math.Max(0, Array.FindIndex(
-                СвояПлитка.Отметки, о => о.Цвет == (существующий.Цвет ?? string.Empty)));
+                СвояПлитка.Отметки, о => о.Имя == (существующий.Цвет ?? string.Empty)));
             _вид = (int)существующий.Вид;
         }
 
@@ -301,7 +301,7 @@ public sealed class ВиджетМодель : ObservableObject
             Доля: доля,
             Сравнение: Сравнение,
             Искра: Искра,
-            Цвет: Цвет > 0 ? СвояПлитка.Отметки[Цвет].Цвет : null,
+            Цвет: Цвет > 0 ? СвояПлитка.Отметки[Цвет].Имя : null,
             Вид: (ВидПлитки)Вид);
     }
 
