@@ -60,7 +60,7 @@ public sealed partial class ГлубинаМодель : ObservableObject
     /// <summary>Доли смыслов в целых пунктах для правки рукой: из заявленного, если оно есть, иначе из картины.
     /// Остаток округления добавляется к одной доле, чтобы в сумме получилось 100%.</summary>
     /// <returns>Смысл и его доля в пунктах.</returns>
-    public IReadOnlyList<(Guid Ид, string Название, int Пункты)> ДолиДляРуки()
+    public IReadOnlyList<(Guid Смысл, string Имя, int Доля)> ДолиДляРуки()
     {
         // Until the picture has been built there is nothing to split, so the list is empty.
         if (_картина is not { } картина) return [];

@@ -24,5 +24,8 @@ public sealed record ЭпохаСпирали(DateOnly Начало, Color Цв�
 /// <summary>Год на лестницах лет: ступени смыслов (доля и цвет) и неразнесённая доля.</summary>
 public sealed record ЛестницаГода(int Год, bool Неполный, IReadOnlyList<(double Высота, Color Цвет)> Ступени, double Неразнесено);
 
-/// <summary>Плитка «Меры»: что, число, в чём, подпись и подробное пояснение.</summary>
-public sealed record ПлиткаМеры(string Название, string Число, string Единица, string Подпись, string Подробно);
+/// <summary>Плитка «Меры»: что, число, в чём, подпись и подробное пояснение (шаблон <c>РазделГлубины.ШаблонМеры</c>).</summary>
+public sealed record ПлиткаМеры(string Заголовок, string Число, string Единица, string Подпись, string Пояснение)
+{
+    public bool ЕстьЕдиница => Единица.Length > 0;
+}

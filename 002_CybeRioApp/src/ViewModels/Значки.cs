@@ -9,6 +9,11 @@ namespace CybeRio.App.ViewModels;
 public sealed record Значок(string Код, string Название, string Знак = "")
 {
     public override string ToString() => Название;
+
+    private static readonly Avalonia.Media.StreamGeometry Пусто = new();
+
+    /// <summary>Контур значка для рисования; рисунков нет — пустой контур.</summary>
+    public Avalonia.Media.Geometry Рисунок => Пусто;
 }
 
 /// <summary>Все значки программы: наборы для выбора (по коду) и именованные значки разделов и действий.</summary>
@@ -146,7 +151,10 @@ public static class Значки
     public static class ГлубинаЗначки
     {
         /// <summary>Значок смысла по коду; неизвестный код — пустой значок с этим кодом.</summary>
-        public static Значок Смысла(string? код) => ДляСмыслов.Найти(код) ?? new Значок(код ?? string.Empty, код ?? string.Empty);
+        public static Значок Смысла(string? код) => Значки.ДляСмыслов.Найти(код) ?? new Значок(код ?? string.Empty, код ?? string.Empty);
+
+        /// <summary>Коды значков смыслов — по кругу для нового смысла.</summary>
+        public static IReadOnlyList<string> ДляСмыслов { get; } = [.. Значки.ДляСмыслов.Select(з => з.Код)];
     }
 
     /// <summary>Значок набора по коду; нет такого — null.</summary>

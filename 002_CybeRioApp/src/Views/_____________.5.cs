@@ -5,7 +5,7 @@ using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Threading;
 using CybeRio.App.ViewModels;
-using CybeRio.App.ViewModels.Значки;
+using static CybeRio.App.ViewModels.Значки;
 using CybeRio.Core.Сущности;
 using CybeRio.Data;
 using FluentAvalonia.UI.Controls;
@@ -29,7 +29,7 @@ public static class ДиалогСмыслов
         return значок;
     }
 
-    public static async Task Показать(ГлубинаМодель модель, TopLevel? над, bool сразуНовый = false)
+    public static async Task Показать(ГлубинаМодель модель, TopLevel? над, bool удержание = false)
     {
         var беда = new TextBlock
         {
@@ -223,8 +223,8 @@ public static class ДиалогСмыслов
                 к.Handled = true;
             };
 
-            var вверх = Кнопка(new("chevron-up", "Выше", "M0 0 m18 15-6-6-6 6", false, 24, 0, 0), "Ниже по ступеням — выше в списке", можно: i > 0, -1);
-            var вниз = Кнопка(new("chevron-down", "Ниже", "M0 0 m6 9 6 6 6-6", false, 24, 0, 0), "Выше по ступеням — ниже в списке", можно: i < смыслы.Count - 1, 1);
+            var вверх = Кнопка(new("chevron-up", "Выше", "▴"), "Ниже по ступеням — выше в списке", можно: i > 0, -1);
+            var вниз = Кнопка(new("chevron-down", "Ниже", "▾"), "Выше по ступеням — ниже в списке", можно: i < смыслы.Count - 1, 1);
 
             var удалить = new Button
             {
@@ -313,7 +313,7 @@ public static class ДиалогСмыслов
             CloseButtonText = "Готово",
             DefaultButton = FAContentDialogButton.Close,
         };
-        if (сразуНовый)
+        if (удержание)
             диалог.Opened += (_, _) => новое!.Focus();
         if (над != null) await диалог.ShowAsync(над);
         else          await диалог.ShowAsync();
