@@ -326,7 +326,7 @@ public sealed class РомбСмыслов : Control
     }
 
     /// <summary>Штриховка области: полупрозрачная заливка и наклонные штрихи.</summary>
-    internal static void Штрих(DrawingContext холст, Rect место, IBrush? кисть, double радиус)
+    internal static void Штрих(DrawingContext холст, Rect место, IBrush? кисть, double радиус = 0)
     {
         var цвет = ЦветКисти(кисть, Colors.Gray);
         холст.DrawRectangle(new SolidColorBrush(Color.FromArgb(48, цвет.R, цвет.G, цвет.B)), null, место, радиус, радиус);
