@@ -11,6 +11,8 @@ using Xunit;
 
 namespace CybeRio.Tests.Программа;
 
+/// <summary>Окна Avalonia — по одному сеансу за раз.</summary>
+[Collection("Окна")]
 public class ЗапускТесты
 {
     private static string Папка() => Directory.CreateTempSubdirectory("cyberio-").FullName;

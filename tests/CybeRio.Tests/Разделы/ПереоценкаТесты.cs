@@ -12,6 +12,8 @@ using Xunit;
 
 namespace CybeRio.Tests.Разделы;
 
+/// <summary>Окна Avalonia — по одному сеансу за раз.</summary>
+[Collection("Окна")]
 public sealed class ПереоценкаТесты : БазаСНабором
 {
     /// <summary>Переоценка через карточку: набранная стоимость даёт разницу и пишется; непонятная — отказ.</summary>
