@@ -153,6 +153,10 @@ public static class Значки
         /// <summary>Значок смысла по коду; неизвестный код — пустой значок с этим кодом.</summary>
         public static Значок Смысла(string? код) => Значки.ДляСмыслов.Найти(код) ?? new Значок(код ?? string.Empty, код ?? string.Empty);
 
+        public static Значок Сосуд { get; } = З("Сосуд");
+        public static Значок Камнепад { get; } = З("Камнепад");
+        public static Значок Фонтан { get; } = З("Фонтан");
+
         /// <summary>Коды значков смыслов — по кругу для нового смысла.</summary>
         public static IReadOnlyList<string> ДляСмыслов { get; } = [.. Значки.ДляСмыслов.Select(з => з.Код)];
     }

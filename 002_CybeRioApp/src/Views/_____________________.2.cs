@@ -3,7 +3,7 @@ using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.Media;
 using CybeRio.App.ViewModels;
-using CybeRio.App.ViewModels.Значки;
+using static CybeRio.App.ViewModels.Значки;
 using CybeRio.Data;
 
 namespace CybeRio.App.Views;
@@ -313,7 +313,7 @@ public sealed class ТреугольникРежимовВид : Control
             return место.TopLeft;
         }
 
-        void РисоватьЗначок(Значок значок, double x, double y, double размер, Color цвет)
+        void РисоватьЗначок(ViewModels.Значок значок, double x, double y, double размер, Color цвет)
         {
             // Icons are drawn in a 24-unit box, so scaling by size/24 fits them to the requested
             // size.
@@ -328,7 +328,7 @@ public sealed class ТреугольникРежимовВид : Control
         }
 
         // Название и смысл угла; сторонаТекста: 0 — по центру, 1 — вправо, -1 — влево.
-        void Угол((double X, double Y) в, string имя, string смысл, Color цвет, int сторонаТекста, Значок значок)
+        void Угол((double X, double Y) в, string имя, string смысл, Color цвет, int сторонаТекста, ViewModels.Значок значок)
         {
             // This is the unzoomed position, so it matches the triangle Render draws when лупа is
             // 1.
@@ -380,7 +380,7 @@ public sealed class ТреугольникРежимовВид : Control
         }
 
         // Стрелка к углу, оставшемуся за краем увеличенного обзора.
-        void Стрелка((double X, double Y) в, string имя, Color цвет, Значок значок)
+        void Стрелка((double X, double Y) в, string имя, Color цвет, ViewModels.Значок значок)
         {
             var dx = в.X - фокус.X;
             var dy = в.Y - фокус.Y;
