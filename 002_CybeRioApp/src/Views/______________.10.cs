@@ -12,7 +12,6 @@ using Avalonia.Platform.Storage;
 using Avalonia.Threading;
 using CybeRio.App.ViewModels;
 using CybeRio.Core;
-using CybeRio.Core.Models;
 using CybeRio.Data;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Win32;

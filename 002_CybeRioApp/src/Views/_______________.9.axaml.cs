@@ -133,7 +133,7 @@ public partial class РазделСценариев : UserControl
             RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(UserControl) },
         };
 
-    private static Button МиниКнопка(string подсказка, Значки что)
+    private static Button МиниКнопка(string подсказка, object что)
     {
         var кнопка = new Button();
         кнопка.Classes.Add("мини");

@@ -43,6 +43,7 @@ public sealed partial class РядДействий : Panel
 
     private const string КлассСпрятанного = "спрятанВРяду";
     private readonly MenuFlyout _меню;
+    private readonly Button _ещё;
     // Спрятанные по категориям узлы.
     private readonly HashSet<Control> _спрятаны = new();
     // Лишние черты — не рисуемые, хотя и видимые.

@@ -136,7 +136,7 @@ public static class ДиалогВыгрузкиКалендаря
             // The writer is declared after the stream, so it is disposed first and flushes its
             // buffer into the still-open stream.
             await using Stream поток = await файл.OpenWriteAsync();
-            string текст = ВыгрузкаКалендаря.СоздатьICS(события, $"CybeRio — {имяБазы}");
+            string текст = ВыгрузкаКалендаря.Ics(события, $"CybeRio — {имяБазы}", DateTimeOffset.Now);
             // Encoding.UTF8 writes a byte order mark at the start of the file.
             await using StreamWriter писака = new(поток, Encoding.UTF8);
             await писака.WriteAsync(текст);
