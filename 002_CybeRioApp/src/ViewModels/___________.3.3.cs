@@ -38,7 +38,7 @@ public sealed class ВкладМодель : ObservableObject
         // default "12" in _месяцев.
         _открыт = new DateTimeOffset(_сегодня.ToDateTime(TimeOnly.MinValue));
         _окончание = _открыт.AddMonths(12);
-        Источник = new ВыборСчёта(база, соСчётомНаборов: true, подписиПриИзменении: false)
+        Источник = new ВыборСчёта(база)
         {
             СвоёПриглашение = "с какого счёта кладёте",
         };
@@ -52,12 +52,12 @@ public sealed class ВкладМодель : ObservableObject
                 Пересчитать();
             }
         };
-        Статья = new ВыборСтатьи(база, ТипСтатьи.Доходы);
+        Статья = new ВыборСтатьи(база, ТипСтатьи.Доход);
         var процент = new СлужбаНачислений(база).СтатьяПроцентов();
         if (процент is { } гид)
         {
             // Preselects the interest category only when one already exists.
-            Статья.ВстатьНа(гид, срезать: true);
+            Статья.ВстатьНа(гид);
         }
 
         Пересчитать();

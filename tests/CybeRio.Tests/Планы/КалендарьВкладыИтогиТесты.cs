@@ -1,0 +1,76 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless;
+using Avalonia.LogicalTree;
+using CybeRio.App.ViewModels;
+using CybeRio.App.Views;
+using CybeRio.Core;
+using CybeRio.Core.Сущности;
+using CybeRio.Data;
+using CybeRio.Data.Выгрузка;
+using CybeRio.Tests.Службы;
+using Xunit;
+
+namespace CybeRio.Tests.Планы;
+
+/// <summary>Календарь и .ics (работа 32), итоги месяца (33), вклады (29).</summary>
+public sealed class КалендарьВкладыИтогиТесты : БазаСНабором
+{
+    private static Guid Счёт(КонтекстБазы база, string имя) => база.Счета.Single(с => с.Название == имя).Ид;
+    private static Guid Статья(КонтекстБазы база, string имя) => база.Статьи.First(с => с.Название == имя).Ид;
+
+    [Fact]
+    public void Регулярный_платёж_выгружается_в_ics_событием_на_каждую_дату()
+    {
+        using var база = _сессия.СоздатьКонтекст();
+        база.Повторения.Add(new Повторение
+        {
+            Название = "Аренда", Вид = ВидОперации.Расход, Расписание = ВидРасписания.Ежемесячно, ДеньМесяца = 5,
+            ДатаНачала = new DateOnly(2027, 1, 1), СчётИд = Счёт(база, "Карта"), СтатьяИд = Статья(база, "Аренда"), Сумма = 40000,
+        });
+        база.SaveChanges();
+        var события = ВыгрузкаКалендаря.Собрать(база, new ПараметрыКалендаря { С = new DateOnly(2027, 1, 1), По = new DateOnly(2027, 3, 31), Планы = true });
+        var текст = ВыгрузкаКалендаря.Ics(события, "CybeRio — Дом", DateTimeOffset.Now);
+        Assert.Equal(3, текст.Split("BEGIN:VEVENT").Length - 1);
+        Assert.Contains("DTSTART;VALUE=DATE:20270205", текст);
+        Assert.Contains("Аренда", текст);
+    }
+
+    [Fact]
+    public void Итоги_месяца_считают_приход_и_расход_месяца()
+    {
+        using (var база = _сессия.СоздатьКонтекст())
+        {
+            var операции = new СлужбаОпераций(база);
+            операции.ЗаписатьДоход(День.AddDays(2), Счёт(база, "Карта"), [new СтрокаВвода(Статья(база, "Зарплата"), 100000)]);
+            операции.ЗаписатьРасход(День.AddDays(3), Счёт(база, "Карта"), [new СтрокаВвода(Статья(база, "Продукты"), 130000)]);
+        }
+        var итоги = new ИтогиМесяцаМодель(_сессия, День.AddDays(10), День.AddMonths(1));
+        Assert.Equal(("1\u00a0000 ₽", "1\u00a0300 ₽", "−300 ₽"), (итоги.Пришло, итоги.Ушло, итоги.Осталось));
+        Assert.True(итоги.ОсталосьМинус);
+    }
+
+    [Fact]
+    public async Task Открытый_вклад_виден_в_разделе_а_нулевая_сумма_не_открывает()
+    {
+        using var сеанс = HeadlessUnitTestSession.StartNew(typeof(Application));
+        await сеанс.Dispatch(() =>
+        {
+            using (var база = _сессия.СоздатьКонтекст())
+            {
+                var вклад = new ВкладМодель(база, День) { Название = "Вклад Сбер", Сумма = "0", Месяцев = "6", Ставка = "16" };
+                вклад.Источник.ВстатьНаЗаписанный(Счёт(база, "Карта"));
+                Assert.Null(вклад.Открыть());
+                Assert.StartsWith("Сколько кладёте", вклад.Беда);
+                вклад.Сумма = "300000";
+                Assert.NotNull(вклад.Открыть());
+            }
+            var модель = new ВкладыМодель(_сессия, () => День);
+            модель.Перечитать();
+            var раздел = new РазделВкладов { DataContext = модель };
+            new Window { Content = раздел }.Show();
+            var таблица = раздел.GetLogicalDescendants().OfType<ListBox>().Single(с => с.Name == "ТаблицаВкладов");
+            Assert.Equal("Вклад Сбер", Assert.IsType<СтрокаВклада>(Assert.Single(таблица.Items)).Название);
+        }, CancellationToken.None);
+    }
+}
