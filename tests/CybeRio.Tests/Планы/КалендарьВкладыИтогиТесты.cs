@@ -14,6 +14,7 @@ using Xunit;
 namespace CybeRio.Tests.Планы;
 
 /// <summary>Календарь и .ics (работа 32), итоги месяца (33), вклады (29).</summary>
+[Collection("Окна")]
 public sealed class КалендарьВкладыИтогиТесты : БазаСНабором
 {
     private static Guid Счёт(КонтекстБазы база, string имя) => база.Счета.Single(с => с.Название == имя).Ид;
