@@ -34,6 +34,12 @@ public sealed class КалендарьМодель : ObservableObject
         _сессия = сессия;
     }
 
+    /// <summary>Новый контекст базы раздела (для выгрузки календаря).</summary>
+    public КонтекстБазы СоздатьКонтекст() => _сессия.СоздатьКонтекст();
+
+    /// <summary>Имя базы — по имени её файла.</summary>
+    public string ИмяБазы => System.IO.Path.GetFileNameWithoutExtension(_сессия.Путь);
+
     /// <summary>Спросить, можно ли бросить несохранённую карточку; без него карточка не бросается.</summary>
     public Func<Task<bool>>? Страж { get; set; }
 

@@ -21,20 +21,32 @@ public sealed class КалендарьВкладыИтогиТесты : Баз�
     private static Guid Статья(КонтекстБазы база, string имя) => база.Статьи.First(с => с.Название == имя).Ид;
 
     [Fact]
-    public void Регулярный_платёж_выгружается_в_ics_событием_на_каждую_дату()
+    public async Task Регулярный_платёж_виден_в_разделе_и_выгружается_в_ics_событием_на_каждую_дату()
     {
-        using var база = _сессия.СоздатьКонтекст();
-        база.Повторения.Add(new Повторение
+        using (var база = _сессия.СоздатьКонтекст())
         {
-            Название = "Аренда", Вид = ВидОперации.Расход, Расписание = ВидРасписания.Ежемесячно, ДеньМесяца = 5,
-            ДатаНачала = new DateOnly(2027, 1, 1), СчётИд = Счёт(база, "Карта"), СтатьяИд = Статья(база, "Аренда"), Сумма = 40000,
-        });
-        база.SaveChanges();
-        var события = ВыгрузкаКалендаря.Собрать(база, new ПараметрыКалендаря { С = new DateOnly(2027, 1, 1), По = new DateOnly(2027, 3, 31), Планы = true });
-        var текст = ВыгрузкаКалендаря.Ics(события, "CybeRio — Дом", DateTimeOffset.Now);
-        Assert.Equal(3, текст.Split("BEGIN:VEVENT").Length - 1);
-        Assert.Contains("DTSTART;VALUE=DATE:20270205", текст);
-        Assert.Contains("Аренда", текст);
+            база.Повторения.Add(new Повторение
+            {
+                Название = "Аренда", Вид = ВидОперации.Расход, Расписание = ВидРасписания.Ежемесячно, ДеньМесяца = 5,
+                ДатаНачала = new DateOnly(2027, 1, 1), СчётИд = Счёт(база, "Карта"), СтатьяИд = Статья(база, "Аренда"), Сумма = 40000,
+            });
+            база.SaveChanges();
+            var события = ВыгрузкаКалендаря.Собрать(база, new ПараметрыКалендаря { С = new DateOnly(2027, 1, 1), По = new DateOnly(2027, 3, 31), Планы = true });
+            var текст = ВыгрузкаКалендаря.Ics(события, "CybeRio — Дом", DateTimeOffset.Now);
+            Assert.Equal(3, текст.Split("BEGIN:VEVENT").Length - 1);
+            Assert.Contains("DTSTART;VALUE=DATE:20270205", текст);
+            Assert.Contains("Аренда", текст);
+        }
+        using var сеанс = HeadlessUnitTestSession.StartNew(typeof(Application));
+        await сеанс.Dispatch(() =>
+        {
+            var модель = new КалендарьМодель(_сессия);
+            модель.Перечитать();
+            var раздел = new РазделКалендаря { DataContext = модель };
+            new Window { Content = раздел }.Show();
+            var список = раздел.GetLogicalDescendants().OfType<ListBox>().Single(с => с.Name == "СписокПравил");
+            Assert.Equal("Аренда", Assert.IsType<Повторение>(Assert.Single(список.Items)).Название);
+        }, CancellationToken.None);
     }
 
     [Fact]
