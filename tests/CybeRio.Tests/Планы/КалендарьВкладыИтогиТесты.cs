@@ -75,6 +75,9 @@ public sealed class КалендарьВкладыИтогиТесты : Баз�
                 вклад.Источник.ВстатьНаЗаписанный(Счёт(база, "Карта"));
                 Assert.Null(вклад.Открыть());
                 Assert.StartsWith("Сколько кладёте", вклад.Беда);
+                var диалог = new ДиалогВклада { DataContext = вклад };
+                new Window { Content = диалог }.Show();
+                Assert.Contains(диалог.GetLogicalDescendants().OfType<TextBlock>(), т => т.Text == вклад.Беда && т.IsVisible);
                 вклад.Сумма = "300000";
                 Assert.NotNull(вклад.Открыть());
             }
