@@ -1,0 +1,46 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless;
+using Avalonia.Interactivity;
+using Avalonia.LogicalTree;
+using CybeRio.App.ViewModels;
+using CybeRio.App.Views;
+using CybeRio.Data;
+using CybeRio.Tests.Обмен;
+using Xunit;
+
+namespace CybeRio.Tests.Дом;
+
+public class РазделДелаТесты
+{
+    /// <summary>Раздел «Дело» показывает товары базы строками; кнопка архива убирает выбранный из списка.</summary>
+    [Fact]
+    public async Task Раздел_показывает_товары_и_убирает_в_архив()
+    {
+        using var т = new БазаДляТеста();
+        using (var база = т.Сессия.СоздатьКонтекст())
+        {
+            new СлужбаТоваров(база).Создать("Мыло");
+            new СлужбаТоваров(база).Создать("Сода");
+        }
+        using var сеанс = HeadlessUnitTestSession.StartNew(typeof(Application));
+        await сеанс.Dispatch(() =>
+        {
+            var модель = new ДелоМодель(т.Сессия);
+            модель.Перечитать();
+            // Без темы у списка нет шаблона, и строки не строятся.
+            var окно = new Window { Styles = { new FluentAvalonia.Styling.FluentAvaloniaTheme() }, Content = new РазделДела { DataContext = модель } };
+            окно.Show();
+            var список = окно.GetLogicalDescendants().OfType<ListBox>().Single(с => с.Name == "Товары");
+            string[] Названия() => список.GetLogicalDescendants().OfType<TextBlock>().Select(т => т.Text ?? "")
+                .Where(н => н is "Мыло" or "Сода").ToArray();
+            Assert.Equal(["Мыло", "Сода"], Названия());
+
+            модель.Выбранный = модель.Строки.Single(у => у.Название == "Мыло");
+            окно.GetLogicalDescendants().OfType<Button>().Single(к => Equals(к.Content, "В архив"))
+                .RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+            окно.UpdateLayout();
+            Assert.Equal(["Сода"], Названия());
+        }, CancellationToken.None);
+    }
+}
