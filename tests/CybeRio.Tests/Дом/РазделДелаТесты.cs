@@ -11,6 +11,7 @@ using Xunit;
 
 namespace CybeRio.Tests.Дом;
 
+[Collection("Окна")]
 public class РазделДелаТесты
 {
     /// <summary>Раздел «Дело» показывает товары базы строками; кнопка архива убирает выбранный из списка.</summary>
