@@ -1,10 +1,15 @@
 using Avalonia.Controls;
 using Avalonia.Markup.Xaml;
+using CybeRio.App.ViewModels;
 
 namespace CybeRio.App.Views;
 
-/// <summary>Карточка расхода (<see cref="ViewModels.ВводРасхода"/>): кнопки карточки — команды её модели.</summary>
+/// <summary>Карточка расхода (<see cref="ВводРасхода"/>): кнопки карточки — команды её модели.</summary>
 public partial class ДиалогРасхода : UserControl
 {
     public ДиалогРасхода() => AvaloniaXamlLoader.Load(this);
+
+    /// <summary>Слово части запоминается для питомца, только если оно есть и питомец выбран.</summary>
+    private static bool МожноЗапомнить((ЧастьЧека, CheckBox, string, Guid?) строка) =>
+        строка.Item3.Trim().Length > 0 && строка.Item4 is not null;
 }
