@@ -13,7 +13,7 @@ using Xunit;
 
 namespace CybeRio.Tests.Планы;
 
-/// <summary>Календарь и .ics (работа 32), итоги месяца (33), вклады (29).</summary>
+/// <summary>Календарь и .ics (работа 32), итоги месяца (33), вклады (29), сценарии (31).</summary>
 [Collection("Окна")]
 public sealed class КалендарьВкладыИтогиТесты : БазаСНабором
 {
@@ -87,6 +87,22 @@ public sealed class КалендарьВкладыИтогиТесты : Баз�
             new Window { Content = раздел }.Show();
             var таблица = раздел.GetLogicalDescendants().OfType<ListBox>().Single(с => с.Name == "ТаблицаВкладов");
             Assert.Equal("Вклад Сбер", Assert.IsType<СтрокаВклада>(Assert.Single(таблица.Items)).Название);
+        }, CancellationToken.None);
+    }
+
+    [Fact]
+    public async Task Сценарий_без_названия_не_пишется_и_раздел_говорит_почему()
+    {
+        using var сеанс = HeadlessUnitTestSession.StartNew(typeof(Application));
+        await сеанс.Dispatch(() =>
+        {
+            var модель = new СценарииМодель(_сессия);
+            var раздел = new РазделСценариев { DataContext = модель };
+            new Window { Content = раздел }.Show();
+            модель.Новый();
+            модель.Название = "";
+            Assert.False(модель.Сохранить());
+            Assert.Contains(раздел.GetLogicalDescendants().OfType<TextBlock>(), т => т.Text == модель.Беда && т.IsVisible && модель.Беда.Length > 0);
         }, CancellationToken.None);
     }
 }
