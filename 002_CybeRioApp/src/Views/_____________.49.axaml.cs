@@ -13,16 +13,12 @@ using Avalonia.Media;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 
-using CybeRio.App.Helpers;
 
 using CybeRio.App.ViewModels;
 using CybeRio.Core;
 using CybeRio.Data;
-using CybeRio.Data.Календарь;
 using CybeRio.Data.Настройки;
-using CybeRio.Data.Планирование;
 using CybeRio.Data.Сценарии;
-using CybeRio.Инструменты.Excel;
 
 namespace CybeRio.App.Views;
 
@@ -292,6 +288,9 @@ public partial class РазделРеестра : UserControl
 
     private ГлавнаяМодель? _модельЛенты;
     private bool _раскладкаЗаказана;
+
+    /// <summary>Раздел реестра: лента записей с шапкой, поиском и кнопками записи.</summary>
+    public РазделРеестра() => InitializeComponent();
 
     private void InitializeComponent() => AvaloniaXamlLoader.Load(this);
 
