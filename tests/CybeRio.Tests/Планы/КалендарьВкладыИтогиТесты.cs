@@ -13,7 +13,7 @@ using Xunit;
 
 namespace CybeRio.Tests.Планы;
 
-/// <summary>Календарь и .ics (работа 32), итоги месяца (33), вклады (29).</summary>
+/// <summary>Календарь и .ics (работа 32), итоги месяца (33), вклады (29), сценарии (31).</summary>
 [Collection("Окна")]
 public sealed class КалендарьВкладыИтогиТесты : БазаСНабором
 {
@@ -21,20 +21,32 @@ public sealed class КалендарьВкладыИтогиТесты : Баз�
     private static Guid Статья(КонтекстБазы база, string имя) => база.Статьи.First(с => с.Название == имя).Ид;
 
     [Fact]
-    public void Регулярный_платёж_выгружается_в_ics_событием_на_каждую_дату()
+    public async Task Регулярный_платёж_виден_в_разделе_и_выгружается_в_ics_событием_на_каждую_дату()
     {
-        using var база = _сессия.СоздатьКонтекст();
-        база.Повторения.Add(new Повторение
+        using (var база = _сессия.СоздатьКонтекст())
         {
-            Название = "Аренда", Вид = ВидОперации.Расход, Расписание = ВидРасписания.Ежемесячно, ДеньМесяца = 5,
-            ДатаНачала = new DateOnly(2027, 1, 1), СчётИд = Счёт(база, "Карта"), СтатьяИд = Статья(база, "Аренда"), Сумма = 40000,
-        });
-        база.SaveChanges();
-        var события = ВыгрузкаКалендаря.Собрать(база, new ПараметрыКалендаря { С = new DateOnly(2027, 1, 1), По = new DateOnly(2027, 3, 31), Планы = true });
-        var текст = ВыгрузкаКалендаря.Ics(события, "CybeRio — Дом", DateTimeOffset.Now);
-        Assert.Equal(3, текст.Split("BEGIN:VEVENT").Length - 1);
-        Assert.Contains("DTSTART;VALUE=DATE:20270205", текст);
-        Assert.Contains("Аренда", текст);
+            база.Повторения.Add(new Повторение
+            {
+                Название = "Аренда", Вид = ВидОперации.Расход, Расписание = ВидРасписания.Ежемесячно, ДеньМесяца = 5,
+                ДатаНачала = new DateOnly(2027, 1, 1), СчётИд = Счёт(база, "Карта"), СтатьяИд = Статья(база, "Аренда"), Сумма = 40000,
+            });
+            база.SaveChanges();
+            var события = ВыгрузкаКалендаря.Собрать(база, new ПараметрыКалендаря { С = new DateOnly(2027, 1, 1), По = new DateOnly(2027, 3, 31), Планы = true });
+            var текст = ВыгрузкаКалендаря.Ics(события, "CybeRio — Дом", DateTimeOffset.Now);
+            Assert.Equal(3, текст.Split("BEGIN:VEVENT").Length - 1);
+            Assert.Contains("DTSTART;VALUE=DATE:20270205", текст);
+            Assert.Contains("Аренда", текст);
+        }
+        using var сеанс = HeadlessUnitTestSession.StartNew(typeof(Application));
+        await сеанс.Dispatch(() =>
+        {
+            var модель = new КалендарьМодель(_сессия);
+            модель.Перечитать();
+            var раздел = new РазделКалендаря { DataContext = модель };
+            new Window { Content = раздел }.Show();
+            var список = раздел.GetLogicalDescendants().OfType<ListBox>().Single(с => с.Name == "СписокПравил");
+            Assert.Equal("Аренда", Assert.IsType<Повторение>(Assert.Single(список.Items)).Название);
+        }, CancellationToken.None);
     }
 
     [Fact]
@@ -63,6 +75,9 @@ public sealed class КалендарьВкладыИтогиТесты : Баз�
                 вклад.Источник.ВстатьНаЗаписанный(Счёт(база, "Карта"));
                 Assert.Null(вклад.Открыть());
                 Assert.StartsWith("Сколько кладёте", вклад.Беда);
+                var диалог = new ДиалогВклада { DataContext = вклад };
+                new Window { Content = диалог }.Show();
+                Assert.Contains(диалог.GetLogicalDescendants().OfType<TextBlock>(), т => т.Text == вклад.Беда && т.IsVisible);
                 вклад.Сумма = "300000";
                 Assert.NotNull(вклад.Открыть());
             }
@@ -72,6 +87,22 @@ public sealed class КалендарьВкладыИтогиТесты : Баз�
             new Window { Content = раздел }.Show();
             var таблица = раздел.GetLogicalDescendants().OfType<ListBox>().Single(с => с.Name == "ТаблицаВкладов");
             Assert.Equal("Вклад Сбер", Assert.IsType<СтрокаВклада>(Assert.Single(таблица.Items)).Название);
+        }, CancellationToken.None);
+    }
+
+    [Fact]
+    public async Task Сценарий_без_названия_не_пишется_и_раздел_говорит_почему()
+    {
+        using var сеанс = HeadlessUnitTestSession.StartNew(typeof(Application));
+        await сеанс.Dispatch(() =>
+        {
+            var модель = new СценарииМодель(_сессия);
+            var раздел = new РазделСценариев { DataContext = модель };
+            new Window { Content = раздел }.Show();
+            модель.Новый();
+            модель.Название = "";
+            Assert.False(модель.Сохранить());
+            Assert.Contains(раздел.GetLogicalDescendants().OfType<TextBlock>(), т => т.Text == модель.Беда && т.IsVisible && модель.Беда.Length > 0);
         }, CancellationToken.None);
     }
 }
