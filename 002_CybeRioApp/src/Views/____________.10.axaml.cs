@@ -78,14 +78,14 @@ public partial class РазделГаража : UserControl
             FontSize = 11,
             VerticalAlignment = VerticalAlignment.Center,
         };
-        пометка.Bind(TextBlock.TextProperty, new Binding("Пометка"));
+        пометка.Bind(TextBlock.TextProperty, new Binding("Госномер"));
         пометка.Classes.Add("тускло");
         заголовок.Children.Add(пометка);
         сетка.Children.Add(заголовок);
 
         var сумма = new TextBlock();
         Grid.SetColumn(сумма, 2);
-        сумма.Bind(TextBlock.TextProperty, new Binding("Сумма"));
+        сумма.Bind(TextBlock.TextProperty, new Binding("Пробег"));
         сумма.Classes.Add("число");
         сетка.Children.Add(сумма);
 

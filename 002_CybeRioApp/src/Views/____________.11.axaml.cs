@@ -11,7 +11,7 @@ namespace CybeRio.App.Views;
 public partial class РазделГаража
 {
     /// <summary>
-    /// Bindings are by property name, so any row item exposing Название, Сумма and Пояснение can
+    /// Bindings are by property name, so any row item exposing Название, Сумма and Доля can
     /// use this template.
     /// </summary>
     private static IDataTemplate ШаблонСтрокиСписка() =>
@@ -46,7 +46,7 @@ public partial class РазделГаража
                 VerticalAlignment = VerticalAlignment.Center,
             };
             Grid.SetColumn(пояснение, 2);
-            пояснение.Bind(TextBlock.TextProperty, new Binding("Пояснение"));
+            пояснение.Bind(TextBlock.TextProperty, new Binding("Доля"));
             пояснение.Classes.Add("тускло");
             сетка.Children.Add(пояснение);
 
@@ -82,7 +82,7 @@ public partial class РазделГаража
                 HorizontalAlignment = HorizontalAlignment.Left,
             };
             Grid.SetColumn(пробег, 1);
-            пробег.Bind(TextBlock.TextProperty, new Binding("Пробег"));
+            пробег.Bind(TextBlock.TextProperty, new Binding("Км"));
             пробег.Classes.Add("число");
             сетка.Children.Add(пробег);
 
@@ -92,7 +92,7 @@ public partial class РазделГаража
                 VerticalAlignment = VerticalAlignment.Center,
             };
             Grid.SetColumn(пояснение, 2);
-            пояснение.Bind(TextBlock.TextProperty, new Binding("Пояснение"));
+            пояснение.Bind(TextBlock.TextProperty, new Binding("Проехала"));
             пояснение.Classes.Add("тускло");
             сетка.Children.Add(пояснение);
 

@@ -18,7 +18,7 @@ public partial class РазделГаража : UserControl
     private static readonly FuncTemplate<Panel?> ПанельРяда =
         new(() => new WrapPanel { Orientation = Orientation.Horizontal });
 
-    private async void УбратьПробег(object? о)
+    private async void УбратьПробег(object? о, Avalonia.Interactivity.RoutedEventArgs а)
     {
         if ((о as Button)?.Tag is not СтрокаПробега строка || Модель is not { } модель)
         {

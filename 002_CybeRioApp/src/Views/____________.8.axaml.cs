@@ -43,8 +43,8 @@ public partial class РазделГаража : UserControl
 
     /// <summary>
     /// The view is built in code, so names are registered by hand in one NameScope. The scope is
-    /// attached and completed only after the whole tree exists. The ElementName binding from the
-    /// resize handle to "Панель" depends on that scope.
+    /// attached and completed only after the whole tree exists. The resize handle is given "Панель"
+    /// directly: an ElementName binding made before the scope is attached finds no scope.
     /// </summary>
     void InitializeComponent()
     {
@@ -195,11 +195,11 @@ public partial class РазделГаража : UserControl
         var плашки = new ListBox
         {
             Classes = { "плашки" },
-            [!ItemsControl.ItemsSourceProperty] = Связь("Машины"),
-            [!SelectingItemsControl.SelectedItemProperty] = Связь("ВыбраннаяМашина", BindingMode.TwoWay),
-            [!Visual.IsVisibleProperty] = Связь("ВидПлашками"),
-            ItemsPanel = new FuncTemplate<Panel?>(ПанельПлашек),
-            ItemTemplate = new FuncDataTemplate<СтрокаМашины>(ШаблонПлашки),
+            [!ItemsControl.ItemsSourceProperty] = Связь("Строки"),
+            [!SelectingItemsControl.SelectedItemProperty] = Связь("Выбранная", BindingMode.TwoWay),
+            [!Visual.IsVisibleProperty] = Связь("Картинки"),
+            ItemsPanel = ПанельРяда,
+            ItemTemplate = new FuncDataTemplate<СтрокаМашины>((_, _) => ПостроитьПлитку()),
         };
         плашки.DoubleTapped += СписокДвойнойЩелчок;
 
@@ -207,10 +207,10 @@ public partial class РазделГаража : UserControl
         {
             Name = "Список",
             Classes = { "список" },
-            [!ItemsControl.ItemsSourceProperty] = Связь("Машины"),
-            [!SelectingItemsControl.SelectedItemProperty] = Связь("ВыбраннаяМашина", BindingMode.TwoWay),
-            [!Visual.IsVisibleProperty] = Связь("ВидСписком"),
-            ItemTemplate = new FuncDataTemplate<СтрокаМашины>(ШаблонСтроки),
+            [!ItemsControl.ItemsSourceProperty] = Связь("Строки"),
+            [!SelectingItemsControl.SelectedItemProperty] = Связь("Выбранная", BindingMode.TwoWay),
+            [!Visual.IsVisibleProperty] = Связь("Списком"),
+            ItemTemplate = new FuncDataTemplate<СтрокаМашины>((_, _) => ПостроитьСтроку()),
         };
         имена.Register("Список", список);
         список.DoubleTapped += СписокДвойнойЩелчок;
@@ -259,7 +259,7 @@ public partial class РазделГаража : UserControl
                 new РучкаШирины
                 {
                     [Grid.ColumnProperty] = 0,
-                    [!РучкаШирины.ЦельProperty] = new Binding { ElementName = "Панель" },
+                    Цель = панель,
                     Слева = true,
                     Наименьшая = 360,
                     Наибольшая = 900,
@@ -335,22 +335,22 @@ public partial class РазделГаража : UserControl
         var образ = new Panel
         {
             Height = 170,
-            [!Visual.IsVisibleProperty] = Связь("ЕстьОбраз"),
+            [!Visual.IsVisibleProperty] = Связь("Картинки"),
             Children =
             {
                 new СилуэтТехники
                 {
                     // The silhouette takes its kind and colour from the card, so it stands in for
                     // a photo that has not been added yet.
-                    [!СилуэтТехники.ВидProperty] = Связь("ВидТехники"),
-                    [!СилуэтТехники.ЦветProperty] = Связь("ЦветТехники"),
-                    [!Visual.IsVisibleProperty] = Связь("БезФото"),
+                    [!СилуэтТехники.ВидProperty] = Связь("Кузов"),
+                    [!СилуэтТехники.ЦветProperty] = Связь("Цвет"),
+                    [!Visual.IsVisibleProperty] = Связь("ПоказатьРисунок"),
                 },
                 new Border
                 {
                     CornerRadius = new CornerRadius(10),
                     ClipToBounds = true,
-                    [!Visual.IsVisibleProperty] = Связь("ЕстьФото"),
+                    [!Visual.IsVisibleProperty] = Связь("ПоказатьФото"),
                     Child = new Image
                     {
                         [!Image.SourceProperty] = Связь("Фото"),
@@ -368,14 +368,14 @@ public partial class РазделГаража : UserControl
                 {
                     // The title wraps instead of being cut, because the panel width can be changed
                     // between 360 and 900 pixels.
-                    [!TextBlock.TextProperty] = Связь("Название"),
+                    [!TextBlock.TextProperty] = Связь("Заголовок"),
                     FontSize = 16,
                     FontWeight = FontWeight.SemiBold,
                     TextWrapping = TextWrapping.Wrap,
                 },
                 new TextBlock
                 {
-                    [!TextBlock.TextProperty] = Связь("Описание"),
+                    [!TextBlock.TextProperty] = Связь("Подзаголовок"),
                     FontSize = 11.5,
                     Classes = { "тускло" },
                     TextWrapping = TextWrapping.Wrap,
@@ -391,21 +391,21 @@ public partial class РазделГаража : UserControl
                 {
                     // The odometer uses the monospace font so the width of the number does not
                     // jump as digits change.
-                    [!TextBlock.TextProperty] = Связь("ПробегТекст"),
+                    [!TextBlock.TextProperty] = Связь("Пробег"),
                     FontSize = 24,
                     FontWeight = FontWeight.SemiBold,
                     FontFamily = Моно,
                 },
                 new TextBlock
                 {
-                    [!TextBlock.TextProperty] = Связь("ПробегДата"),
+                    [!TextBlock.TextProperty] = Связь("ДатаПробега"),
                     FontSize = 12,
                     Classes = { "тускло" },
                 },
                 new TextBlock
                 {
-                    [!TextBlock.TextProperty] = Связь("Расход"),
-                    [!Visual.IsVisibleProperty] = Связь("ЕстьРасход"),
+                    [!TextBlock.TextProperty] = Связь("ВСреднем"),
+                    [!Visual.IsVisibleProperty] = Связь("ЕстьВСреднем"),
                     FontSize = 12,
                     Margin = new Thickness(0, 4, 0, 0),
                 },
@@ -424,7 +424,7 @@ public partial class РазделГаража : UserControl
                 {
                     [!ItemsControl.ItemsSourceProperty] = Связь("Сроки"),
                     [!Visual.IsVisibleProperty] = Связь("ЕстьСроки"),
-                    ItemTemplate = new FuncDataTemplate<СтрокаСрока>(ШаблонСрока),
+                    ItemTemplate = new FuncDataTemplate<СтрокаСрока>((_, _) => СтрокаСрока()),
                 },
                 срок,
             },
@@ -444,7 +444,7 @@ public partial class РазделГаража : UserControl
                     {
                         new TextBlock
                         {
-                            [!TextBlock.TextProperty] = Связь("ЗаголовокТрат"),
+                            [!TextBlock.TextProperty] = Связь("ЗаголовокСтоимости"),
                             Classes = { "заголовокБлока" },
                             VerticalAlignment = VerticalAlignment.Center,
                         },
@@ -456,7 +456,7 @@ public partial class РазделГаража : UserControl
                             MinHeight = 26,
                             Padding = new Thickness(8, 2),
                             [!Visual.IsVisibleProperty] = Связь("!ТратНет"),
-                            [!SelectingItemsControl.SelectedIndexProperty] = СвязьРаздела("ОтрезокТрат", BindingMode.TwoWay),
+                            [!SelectingItemsControl.SelectedIndexProperty] = СвязьРаздела("Отрезок", BindingMode.TwoWay),
                         },
                     },
                 },
@@ -496,7 +496,7 @@ public partial class РазделГаража : UserControl
                     [!ItemsControl.ItemsSourceProperty] = Связь("Траты"),
                     [!Visual.IsVisibleProperty] = Связь("ЕстьТраты"),
                     Margin = new Thickness(0, 6, 0, 0),
-                    ItemTemplate = new FuncDataTemplate<СтрокаТратМашины>(ШаблонТраты),
+                    ItemTemplate = ШаблонСтрокиСписка(),
                 },
                 new TextBlock
                 {
@@ -537,14 +537,14 @@ public partial class РазделГаража : UserControl
         // readings.
         var пробеги = new StackPanel
         {
-            [!Visual.IsVisibleProperty] = Связь("ЕстьПробеги"),
+            [!Visual.IsVisibleProperty] = Связь("ЕстьИстория"),
             Children =
             {
                 new TextBlock { Text = "ПРОБЕГ", Classes = { "заголовокБлока" } },
                 new ItemsControl
                 {
-                    [!ItemsControl.ItemsSourceProperty] = Связь("Пробеги"),
-                    ItemTemplate = new FuncDataTemplate<СтрокаПробега>(ШаблонПробега),
+                    [!ItemsControl.ItemsSourceProperty] = Связь("История"),
+                    ItemTemplate = ШаблонСтрокиПробега(),
                 },
             },
         };
@@ -556,8 +556,8 @@ public partial class РазделГаража : UserControl
         {
             [Grid.ColumnProperty] = 1,
             HorizontalScrollBarVisibility = ScrollBarVisibility.Disabled,
-            [!StyledElement.DataContextProperty] = Связь("Карточка"),
-            [!Visual.IsVisibleProperty] = СвязьРаздела("ЕстьКарточка"),
+            [!StyledElement.DataContextProperty] = Связь("Справка"),
+            [!Visual.IsVisibleProperty] = СвязьРаздела("ЕстьСправка"),
             Content = new StackPanel
             {
                 Margin = new Thickness(18, 16, 18, 20),

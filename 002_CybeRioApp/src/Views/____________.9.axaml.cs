@@ -11,7 +11,7 @@ public partial class РазделГаража : UserControl
 {
     public РазделГаража()
     {
-        AvaloniaXamlLoader.Load(this);
+        InitializeComponent();
     }
 
     // Плитка одной техники/машины в сетке раздела «Гараж»: силуэт техники или фото,
@@ -33,7 +33,7 @@ public partial class РазделГаража : UserControl
         стопка.Children.Add(картинка);
 
         var силуэт = new СилуэтТехники { Margin = new Thickness(0, 4, 0, 0) };
-        силуэт.Bind(СилуэтТехники.ВидProperty, new Binding("Вид"));
+        силуэт.Bind(СилуэтТехники.ВидProperty, new Binding("Кузов"));
         силуэт.Bind(СилуэтТехники.ЦветProperty, new Binding("Цвет"));
         силуэт.Bind(Visual.IsVisibleProperty, new Binding("БезФото"));
         картинка.Children.Add(силуэт);
@@ -65,9 +65,9 @@ public partial class РазделГаража : UserControl
         var номер = new Border { Margin = new Thickness(8, 0, 0, 0) };
         Grid.SetColumn(номер, 1);
         номер.Classes.Add("номер");
-        номер.Bind(Visual.IsVisibleProperty, new Binding("ЕстьНомер"));
+        номер.Bind(Visual.IsVisibleProperty, new Binding("ЕстьГосномер"));
         var текстНомера = new TextBlock();
-        текстНомера.Bind(TextBlock.TextProperty, new Binding("Номер"));
+        текстНомера.Bind(TextBlock.TextProperty, new Binding("Госномер"));
         номер.Child = текстНомера;
         шапка.Children.Add(номер);
 
@@ -77,14 +77,14 @@ public partial class РазделГаража : UserControl
             FontSize = 12
         };
         подробности.Classes.Add("тускло");
-        подробности.Bind(TextBlock.TextProperty, new Binding("Подробности"));
+        подробности.Bind(TextBlock.TextProperty, new Binding("Пробег"));
         стопка.Children.Add(подробности);
 
         // Wrapping is capped at two lines so the status never makes the tile taller than that.
         var состояние = new TextBlock { TextWrapping = TextWrapping.Wrap, MaxLines = 2 };
         состояние.Classes.Add("когда");
-        состояние.Bind(TextBlock.TextProperty, new Binding("Состояние"));
-        состояние.Bind(Visual.IsVisibleProperty, new Binding("ЕстьСостояние"));
+        состояние.Bind(TextBlock.TextProperty, new Binding("Срок"));
+        состояние.Bind(Visual.IsVisibleProperty, new Binding("ЕстьСрок"));
         состояние.BindClass("скоро", new Binding("Скоро"), null);
         состояние.BindClass("пора", new Binding("Пора"), null);
         стопка.Children.Add(состояние);

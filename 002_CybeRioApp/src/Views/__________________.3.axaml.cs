@@ -20,7 +20,7 @@ public partial class РазделГаража : UserControl
         };
         // Handlers read the deadline from Tag, so the row, the button and every menu item each
         // bind Tag to the same Срок.
-        строка.Bind(Control.TagProperty, new Binding("Срок"));
+        строка.Bind(Control.TagProperty, new Binding("Ид"));
         строка.DoubleTapped += СрокДвойнойЩелчок;
         ToolTip.SetTip(строка, "Двойной щелчок — карточка срока");
 
@@ -60,7 +60,7 @@ public partial class РазделГаража : UserControl
         };
         Grid.SetColumn(сделано, 2);
         сделано.Click += ОтметитьСрок;
-        сделано.Bind(Control.TagProperty, new Binding("Срок"));
+        сделано.Bind(Control.TagProperty, new Binding("Ид"));
         ToolTip.SetTip(сделано, "Сделали ТО, продлили полис — срок сдвинется на следующий");
         строка.Children.Add(сделано);
 
@@ -97,7 +97,7 @@ public partial class РазделГаража : UserControl
         пункт.Click += обработчик;
         // Each item binds its own Tag, so the shared handlers can tell which row's deadline was
         // picked.
-        пункт.Bind(Control.TagProperty, new Binding("Срок"));
+        пункт.Bind(Control.TagProperty, new Binding("Ид"));
         var значок = new Значок { Размер = 14, Что = что };
         значок.Bind(Значок.КистьProperty, значок.GetResourceObservable(кисть));
         пункт.Icon = значок;

@@ -1,0 +1,54 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless;
+using Avalonia.Interactivity;
+using Avalonia.LogicalTree;
+using CybeRio.App.ViewModels;
+using CybeRio.App.Views;
+using CybeRio.Data;
+using CybeRio.Tests.Обмен;
+using Xunit;
+
+namespace CybeRio.Tests.Дом;
+
+[Collection("Окна")]
+public class РазделыГаражаИКвартирыТесты
+{
+    /// <summary>Окно с темой (без неё у списков нет шаблонов) и названия из данного набора, что видны в разделе.</summary>
+    private static string[] Видно(Window окно, params string[] названия) =>
+        окно.GetLogicalDescendants().OfType<TextBlock>().Where(т => т.IsEffectivelyVisible)
+            .Select(т => т.Text ?? "").Where(названия.Contains).Distinct().Order().ToArray();
+
+    private static Window Показать(Control раздел)
+    {
+        var окно = new Window { Styles = { new FluentAvalonia.Styling.FluentAvaloniaTheme() }, Content = раздел };
+        окно.Show();
+        return окно;
+    }
+
+    /// <summary>Гараж показывает машины базы; «В архив» убирает выбранную из списка.</summary>
+    [Fact]
+    public async Task Гараж_показывает_машины_и_убирает_в_архив()
+    {
+        using var т = new БазаДляТеста();
+        using (var база = т.Сессия.СоздатьКонтекст())
+        {
+            new СлужбаГаража(база).Создать(new ДанныеМашины("Лада"));
+            new СлужбаГаража(база).Создать(new ДанныеМашины("Газель"));
+        }
+        using var сеанс = HeadlessUnitTestSession.StartNew(typeof(Application));
+        await сеанс.Dispatch(() =>
+        {
+            var модель = new ГаражМодель(т.Сессия);
+            модель.Перечитать();
+            var окно = Показать(new РазделГаража { DataContext = модель });
+            Assert.Equal(["Газель", "Лада"], Видно(окно, "Газель", "Лада"));
+
+            модель.Выбранная = модель.Строки.Single(м => м.Название == "Лада");
+            окно.GetLogicalDescendants().OfType<Button>().Single(к => Equals(к.Content, "В архив"))
+                .RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+            окно.UpdateLayout();
+            Assert.Equal(["Газель"], Видно(окно, "Газель", "Лада"));
+        }, CancellationToken.None);
+    }
+}
