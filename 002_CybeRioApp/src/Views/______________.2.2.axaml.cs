@@ -187,7 +187,7 @@ public partial class РазделКвартиры : UserControl
         var кнопкаАрхив = new Button { Classes = { "шапка" } };
         кнопкаАрхив.Click += Архив;
         кнопкаАрхив.Bind(InputElement.IsEnabledProperty, new Binding("ЕстьВыбор"));
-        кнопкаАрхив.Bind(ContentControl.ContentProperty, new Binding("ТекстАрхива"));
+        кнопкаАрхив.Bind(ContentControl.ContentProperty, new Binding("ПодписьАрхива"));
         РядДействий.SetПрятать(кнопкаАрхив, 4);
         ToolTip.SetTip(кнопкаАрхив, "Снятый счётчик (заменили, съехали) уходит из списка; его показания и расход остаются");
 
@@ -270,7 +270,7 @@ public partial class РазделКвартиры : UserControl
         шапка.Bind(Border.BorderBrushProperty, Ресурс("Черта"));
 
         var сообщение = new TextBlock { TextWrapping = TextWrapping.Wrap, FontSize = 12.5 };
-        сообщение.Bind(TextBlock.TextProperty, new Binding("Сообщение"));
+        сообщение.Bind(TextBlock.TextProperty, new Binding("Напоминание"));
 
         var полоса = new Border
         {
@@ -279,20 +279,20 @@ public partial class РазделКвартиры : UserControl
             Padding = new Thickness(14, 8, 14, 8),
             Child = сообщение,
         };
-        полоса.Bind(Visual.IsVisibleProperty, new Binding("ЕстьСообщение"));
+        полоса.Bind(Visual.IsVisibleProperty, new Binding("ЕстьНапоминание"));
         полоса.Bind(Border.BackgroundProperty, Ресурс("ФонГруппы"));
         полоса.Bind(Border.BorderBrushProperty, Ресурс("Черта"));
 
         var плашки = new ListBox
         {
             Classes = { "плашки" },
-            ItemsPanel = new FuncTemplate<Panel>(() => ПанельПлашек()),
+            ItemsPanel = ПанельПереноса,
             ItemTemplate = new FuncDataTemplate<СтрокаСчётчика>((_, _) => ВидПлашки()),
         };
-        плашки.Bind(ItemsControl.ItemsSourceProperty, new Binding("Счётчики"));
+        плашки.Bind(ItemsControl.ItemsSourceProperty, new Binding("Строки"));
         плашки.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("Выбранный") { Mode = BindingMode.TwoWay });
         плашки.DoubleTapped += СписокДвойнойЩелчок;
-        плашки.Bind(Visual.IsVisibleProperty, new Binding("ВидПлашками"));
+        плашки.Bind(Visual.IsVisibleProperty, new Binding("Картинки"));
 
         Список = new ListBox
         {
@@ -301,10 +301,10 @@ public partial class РазделКвартиры : UserControl
             ItemTemplate = new FuncDataTemplate<СтрокаСчётчика>((_, _) => ВидСтроки()),
         };
         имена.Register("Список", Список);
-        Список.Bind(ItemsControl.ItemsSourceProperty, new Binding("Счётчики"));
+        Список.Bind(ItemsControl.ItemsSourceProperty, new Binding("Строки"));
         Список.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("Выбранный") { Mode = BindingMode.TwoWay });
         Список.DoubleTapped += СписокДвойнойЩелчок;
-        Список.Bind(Visual.IsVisibleProperty, new Binding("ВидСписком"));
+        Список.Bind(Visual.IsVisibleProperty, new Binding("Списком"));
 
         var пусто = new StackPanel
         {
@@ -339,9 +339,9 @@ public partial class РазделКвартиры : UserControl
         };
 
         var название = new TextBlock { FontSize = 16, FontWeight = FontWeight.SemiBold, TextWrapping = TextWrapping.Wrap };
-        название.Bind(TextBlock.TextProperty, new Binding("Название"));
+        название.Bind(TextBlock.TextProperty, new Binding("Заголовок"));
         var описание = new TextBlock { FontSize = 11.5, Classes = { "тускло" } };
-        описание.Bind(TextBlock.TextProperty, new Binding("Описание"));
+        описание.Bind(TextBlock.TextProperty, new Binding("Подзаголовок"));
 
         var последнее = new TextBlock
         {
@@ -357,14 +357,14 @@ public partial class РазделКвартиры : UserControl
         предупреждение.Bind(Visual.IsVisibleProperty, new Binding("ЕстьПредупреждение"));
 
         var расход = new TextBlock { TextWrapping = TextWrapping.Wrap, FontSize = 12.5 };
-        расход.Bind(TextBlock.TextProperty, new Binding("Расход"));
-        расход.Bind(Visual.IsVisibleProperty, new Binding("ЕстьРасход"));
+        расход.Bind(TextBlock.TextProperty, new Binding("Средний"));
+        расход.Bind(Visual.IsVisibleProperty, new Binding("ЕстьСредний"));
         расход.BindClass("минус", new Binding("РасходМинус"), null);
 
         var поверка = new TextBlock { TextWrapping = TextWrapping.Wrap, FontSize = 12.5 };
         поверка.Bind(TextBlock.TextProperty, new Binding("Поверка"));
         поверка.Bind(Visual.IsVisibleProperty, new Binding("ЕстьПоверка"));
-        поверка.BindClass("минус", new Binding("ПоверкаПросрочена"), null);
+        поверка.BindClass("минус", new Binding("ПоверкаТревога"), null);
 
         var кнопкаПоказание = new Button
         {
@@ -382,9 +382,9 @@ public partial class РазделКвартиры : UserControl
             ПодписьСейчас = "По счётчику",
             ПодписьТогда = "в квитанции следующего месяца",
         };
-        столбики.Bind(Столбики.ДанныеProperty, new Binding("РасходПоМесяцам"));
+        столбики.Bind(Столбики.ДанныеProperty, new Binding("Столбики"));
         столбики.Bind(Столбики.ЗнаковProperty, new Binding("Знаков"));
-        столбики.Bind(Столбики.ЗнакЕдиницыProperty, new Binding("Единица"));
+        столбики.Bind(Столбики.ЗнакЕдиницыProperty, new Binding("Мера"));
         столбики.Bind(Столбики.КистьСейчасProperty, Ресурс("Акцент"));
         столбики.Bind(Столбики.КистьТогдаProperty, Ресурс("Черта"));
         столбики.Bind(Столбики.КистьТекстаProperty, Ресурс("ТекстТусклый"));
@@ -398,7 +398,7 @@ public partial class РазделКвартиры : UserControl
                 столбики,
             }
         };
-        блокГрафика.Bind(Visual.IsVisibleProperty, new Binding("ЕстьГрафик"));
+        блокГрафика.Bind(Visual.IsVisibleProperty, new Binding("ЕстьСтолбики"));
 
         var пояснениеСверки = new TextBlock { TextWrapping = TextWrapping.Wrap, FontSize = 11.5, Classes = { "тускло" } };
         пояснениеСверки.Bind(TextBlock.TextProperty, new Binding("ТекстСверки"));
@@ -472,8 +472,8 @@ public partial class РазделКвартиры : UserControl
             HorizontalScrollBarVisibility = ScrollBarVisibility.Disabled,
             Content = карточка,
         };
-        подробно.Bind(StyledElement.DataContextProperty, new Binding("Карточка"));
-        подробно.Bind(Visual.IsVisibleProperty, new Binding("DataContext.ЕстьКарточка")
+        подробно.Bind(StyledElement.DataContextProperty, new Binding("Справка"));
+        подробно.Bind(Visual.IsVisibleProperty, new Binding("DataContext.ЕстьСправка")
         {
             RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(UserControl) },
         });

@@ -95,12 +95,12 @@ public partial class РазделКвартиры : UserControl
                     // Values are kept only when every zone parsed; the save loop uses this to pick
                     // meters.
                     введено[счётчик.Key] = значения;
-                    if (зоны.All(п => РавноПрошлому(п, значения)))
+                    if (зоны.All(п => БезИзменений(п, день, значения)))
                     {
                         нулевые.Add(зоны.Count > 1 ? БезЗоны(зоны[0].подпись) : зоны[0].подпись);
                     }
 
-                    var свой = счётчики.First(с => ТотСчётчик(с, счётчик.Key));
+                    var свой = счётчики.First(с => СвояСтрока(с, счётчик.Key));
                     // A meter with a stored digit count, or one marked as new, is never checked
                     // for a rollover here.
                     if (свой.разрядность.HasValue || зоны[0].новый.IsChecked.GetValueOrDefault())
@@ -109,7 +109,7 @@ public partial class РазделКвартиры : UserControl
                     }
 
                     var прежние = зоны.Select(п => ПрежнееПоказание(п, день)).ToList();
-                    var меньше = зоны.Where(п => МеньшеПрошлого(п, значения, прежние)).ToList();
+                    var меньше = зоны.Where(п => МеньшеПрежнего(п, прежние, значения)).ToList();
                     if (меньше.Count == 0)
                     {
                         continue;
@@ -117,13 +117,13 @@ public partial class РазделКвартиры : UserControl
 
                     // The widest integer part among the lowered zones becomes the meter's digit
                     // count.
-                    var разрядов = меньше.Max(п => РазрядовДоЗапятой(п, прежние));
+                    var разрядов = меньше.Max(п => РазрядовПрежнего(п, прежние));
                     // A rollover is offered only when every lowered zone fits it; otherwise
                     // nothing is queued and the save is left to the service.
-                    if (меньше.All(п => ПереходЧерезНоль(п, значения, прежние, разрядов)))
+                    if (меньше.All(п => ПереходЧерезНоль(п, прежние, значения, разрядов)))
                     {
                         переходы.Add((счётчик.Key, разрядов,
-                            $"«{свой.подпись}»: {string.Join(", ", меньше.Select(п => ОписаниеПерехода(п, значения, прежние)))}"));
+                            $"«{свой.подпись}»: {string.Join(", ", меньше.Select(п => ПрежнееИНовое(п, прежние, значения, свой.Item3)))}"));
                     }
                 }
 

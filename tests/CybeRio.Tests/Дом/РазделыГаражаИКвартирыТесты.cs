@@ -5,6 +5,7 @@ using Avalonia.Interactivity;
 using Avalonia.LogicalTree;
 using CybeRio.App.ViewModels;
 using CybeRio.App.Views;
+using CybeRio.Core.Сущности;
 using CybeRio.Data;
 using CybeRio.Tests.Обмен;
 using Xunit;
@@ -49,6 +50,32 @@ public class РазделыГаражаИКвартирыТесты
                 .RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
             окно.UpdateLayout();
             Assert.Equal(["Газель"], Видно(окно, "Газель", "Лада"));
+        }, CancellationToken.None);
+    }
+
+    /// <summary>Квартира показывает счётчики базы; «В архив» убирает выбранный из списка.</summary>
+    [Fact]
+    public async Task Квартира_показывает_счётчики_и_убирает_в_архив()
+    {
+        using var т = new БазаДляТеста();
+        using (var база = т.Сессия.СоздатьКонтекст())
+        {
+            new СлужбаСчётчиков(база).Создать(new ДанныеСчётчика("Вода", ВидСчётчика.ХолоднаяВода));
+            new СлужбаСчётчиков(база).Создать(new ДанныеСчётчика("Свет", ВидСчётчика.Электричество));
+        }
+        using var сеанс = HeadlessUnitTestSession.StartNew(typeof(Application));
+        await сеанс.Dispatch(() =>
+        {
+            var модель = new КвартираМодель(т.Сессия);
+            модель.Перечитать();
+            var окно = Показать(new РазделКвартиры { DataContext = модель });
+            Assert.Equal(["Вода", "Свет"], Видно(окно, "Вода", "Свет"));
+
+            модель.Выбранный = модель.Строки.Single(с => с.Название == "Вода");
+            окно.GetLogicalDescendants().OfType<Button>().Single(к => Equals(к.Content, "В архив"))
+                .RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+            окно.UpdateLayout();
+            Assert.Equal(["Свет"], Видно(окно, "Вода", "Свет"));
         }, CancellationToken.None);
     }
 }
