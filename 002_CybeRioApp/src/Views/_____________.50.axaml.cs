@@ -22,6 +22,7 @@ namespace CybeRio.App.Views;
 
 public partial class РазделРеестра : UserControl
 {
+#if ПОВТОР // другая версия: зовёт имена, которых нет в дереве (или такой член); строится то, что подходит к ГлавнаяМодель
     private async void ПовторятьЗапись(object? отправитель, RoutedEventArgs аргументы)
     {
         if (DataContext is not ГлавнаяМодель модель) return;
@@ -59,6 +60,7 @@ public partial class РазделРеестра : UserControl
         модель.Календарь.Перечитать(итог.Запись);
         модель.Открыть(Раздел.Календарь);
     }
+#endif
 
     private void СценарийИзЗаписи(object? отправитель, RoutedEventArgs аргументы)
     {
@@ -130,11 +132,14 @@ public partial class РазделРеестра : UserControl
                       + $"в левом верхнем углу — «Принять пакет обмена…».");
     }
 
+#if ПОВТОР // другая версия: зовёт имена, которых нет в дереве (или такой член); строится то, что подходит к ГлавнаяМодель
     private void Выгрузить(object? отправитель, RoutedEventArgs аргументы)
     {
         if (отправитель is MenuItem { Tag: string что }) _ = ВыгрузитьВExcel(что);
     }
+#endif
 
+#if ПОВТОР // другая версия: зовёт имена, которых нет в дереве (или такой член); строится то, что подходит к ГлавнаяМодель
     private async Task ВыгрузитьВExcel(string что)
     {
         if (DataContext is not ГлавнаяМодель модель) return;
@@ -220,6 +225,7 @@ public partial class РазделРеестра : UserControl
         }
         await ГотоваяКнига.ПредложитьОткрыть(файл);
     }
+#endif
 
     private void Период(object? отправитель, RoutedEventArgs аргументы)
     {
@@ -253,6 +259,7 @@ public partial class РазделРеестра : UserControl
         if (DataContext is ГлавнаяМодель модель) модель.ЗадатьПоказПланов(какой);
     }
 
+#if ПОВТОР // другая версия: зовёт имена, которых нет в дереве (или такой член); строится то, что подходит к ГлавнаяМодель
     private async void СвойПериод(object? отправитель, RoutedEventArgs аргументы)
     {
         if (DataContext is not ГлавнаяМодель модель) return;
@@ -292,6 +299,7 @@ public partial class РазделРеестра : UserControl
 
         модель.ОтобратьСвой(DateOnly.FromDateTime(нач), DateOnly.FromDateTime(кон));
     }
+#endif
 
     private void СнятьОтборДат(object? отправитель, RoutedEventArgs аргументы)
     {
@@ -349,6 +357,7 @@ public partial class РазделРеестра : UserControl
         ВсёВремяПодПлашкой(модель, модель.ПоказатьВсёВремя);
     }
 
+#if ПОВТОР // другая версия: зовёт имена, которых нет в дереве (или такой член); строится то, что подходит к ГлавнаяМодель
     private void СортироватьПоСтолбцу(object? отправитель, RoutedEventArgs аргументы)
     {
         if (DataContext is not ГлавнаяМодель модель) return;
@@ -369,12 +378,16 @@ public partial class РазделРеестра : UserControl
         };
         модель.СортироватьПо(поле);
     }
+#endif
 
+#if ПОВТОР // другая версия: зовёт имена, которых нет в дереве (или такой член); строится то, что подходит к ГлавнаяМодель
     private void НастроитьКолонки(object? отправитель, RoutedEventArgs аргументы)
     {
         if (DataContext is ГлавнаяМодель модель) ПорядокКолонок.Показать(this, модель, УжатьКолонкиДоЗаголовков);
     }
+#endif
 
+#if ПОВТОР // другая версия: зовёт имена, которых нет в дереве (или такой член); строится то, что подходит к ГлавнаяМодель
     public void УжатьКолонкиДоЗаголовков()
     {
         if (DataContext is not ГлавнаяМодель модель || this.FindControl<Grid>("СеткаШапки") is not { } сетка)
@@ -397,11 +410,13 @@ public partial class РазделРеестра : UserControl
             модель.ЗадатьШиринуКолонки(колонка, Math.Max(60, Math.Ceiling(ширина) + 6), true);
         }
     }
+#endif
 
     private static bool ТекстоваяКолонка(КолонкаЛенты колонка) =>
         колонка is КолонкаЛенты.Статья or КолонкаЛенты.Проект or КолонкаЛенты.Примечание
             or КолонкаЛенты.Объяснения or КолонкаЛенты.УчётнаяЗапись;
 
+#if ПОВТОР // другая версия: зовёт имена, которых нет в дереве (или такой член); строится то, что подходит к ГлавнаяМодель
     private void ПрименитьСтолбцы(Grid сетка)
     {
         if (DataContext is not ГлавнаяМодель модель || сетка.ColumnDefinitions.Count < 7) return;
@@ -425,7 +440,9 @@ public partial class РазделРеестра : UserControl
 
         ПоставитьПролётШапки(сетка, модель);
     }
+#endif
 
+#if ПОВТОР // другая версия: зовёт имена, которых нет в дереве (или такой член); строится то, что подходит к ГлавнаяМодель
     private void ПоставитьПролётШапки(Grid сетка, ГлавнаяМодель модель)
     {
         var раскладка  = модель.РаскладкаКолонок;
@@ -442,6 +459,7 @@ public partial class РазделРеестра : UserControl
             в.HorizontalAlignment = группаПовтора ? HorizontalAlignment.Left : HorizontalAlignment.Stretch;
         }
     }
+#endif
 
     public static double ШиринаШапкиПланов(double ширинаВида) =>
         double.IsFinite(ширинаВида) && ширинаВида > 0

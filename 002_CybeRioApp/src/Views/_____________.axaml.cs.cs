@@ -18,6 +18,7 @@ namespace CybeRio.App.Views;
 
 public partial class РазделРеестра : UserControl
 {
+#if ПОВТОР // другая версия: зовёт имена, которых нет в дереве (или такой член); строится то, что подходит к ГлавнаяМодель
     private async void КоличествоИзПримечания(object? отправитель, RoutedEventArgs аргументы)
     {
         if (DataContext is not ГлавнаяМодель модель || TopLevel.GetTopLevel(this) is not { } верх) return;
@@ -66,7 +67,9 @@ public partial class РазделРеестра : UserControl
         };
         await диалог.ShowAsync(верх);
     }
+#endif
 
+#if ПОВТОР // другая версия: зовёт имена, которых нет в дереве (или такой член); строится то, что подходит к ГлавнаяМодель
     /// <summary>
     /// Собирает отмеченные записи в одну составную: сперва показывает план сборки с его оговорками.
     /// </summary>
@@ -131,6 +134,7 @@ public partial class РазделРеестра : UserControl
         ГрупповойПодсчёт(false);
         модель.ПеречитатьИВыбрать(итог.Запись);
     }
+#endif
 
     private void ПоказатьДавние(object? отправитель, RoutedEventArgs аргументы) => (DataContext as ГлавнаяМодель)?.ПоказатьДавние(true);
 
@@ -156,6 +160,7 @@ public partial class РазделРеестра : UserControl
         Пожаловаться(модель.ДавниеРазом(false));
     }
 
+#if ПОВТОР // другая версия: зовёт имена, которых нет в дереве (или такой член); строится то, что подходит к ГлавнаяМодель
     private async void УдалитьОтмеченные(object? отправитель, RoutedEventArgs аргументы)
     {
         if (DataContext is not ГлавнаяМодель модель || TopLevel.GetTopLevel(this) is not { } верх) return;
@@ -208,6 +213,7 @@ public partial class РазделРеестра : UserControl
 
         await Сказать("Готово", $"Удалено записей: {записи.Значение}.");
     }
+#endif
 
     /// <summary>Отмечает в реестре записи с тегом <paramref name="ключ"/> и возвращает, сколько строк отмечено.</summary>
     public int ОтметитьПоТегу(string ключ)
@@ -261,6 +267,7 @@ public partial class РазделРеестра : UserControl
             ГрупповойПодсчёт(true, true);
     }
 
+#if ПОВТОР // другая версия: зовёт имена, которых нет в дереве (или такой член); строится то, что подходит к ГлавнаяМодель
     private async void Загрузить(object? отправитель, RoutedEventArgs аргументы)
     {
         if (DataContext is not ГлавнаяМодель модель || TopLevel.GetTopLevel(this) is not { } верх) return;
@@ -295,6 +302,7 @@ public partial class РазделРеестра : UserControl
 
         if (модель.Выбранная?.ОперацияИд is { } ид && ид != стояли) ПодвестиКВыбранной();
     }
+#endif
 
     private void ПодвестиПоПросьбе()
     {
