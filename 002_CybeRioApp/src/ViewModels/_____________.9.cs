@@ -47,9 +47,6 @@ public sealed class ЧастьКапитала(ГлавнаяМодель мод
     /// <summary>Обратное к <see cref="Включён"/> — для разметки.</summary>
     public bool Выключен => !_включён;
 
-    /// <summary>Видна ли строка части на панели: «Товар» — только при «Своём деле».</summary>
-    public bool Видна { get => _видна; set => SetProperty(ref _видна, value); }
-
     /// <summary>Сумма части для показа.</summary>
     public string? Сумма
     {

@@ -152,4 +152,10 @@ public sealed partial class ГлавнаяМодель : ObservableObject
         using var поток = new MemoryStream(байты);
         return new ImageBrush(new Bitmap(поток)) { Stretch = Stretch.UniformToFill };
     }
+
+    /// <summary>Настройки питомцев сменились: раздел перечитывается.</summary>
+    public void ПитомцыИзменились() => Питомцы.Перечитать();
+
+    /// <summary>Вкладки семьи сменились: раздел перечитывается.</summary>
+    public void СемьяИзменилась() => Семья.Перечитать();
 }

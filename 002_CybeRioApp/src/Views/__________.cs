@@ -35,7 +35,7 @@ public static class Переоценка
 			var ответ = await диалог.ShowAsync();
 			// Primary returns only after a successful save, since a failed save cancels the close.
 			if (ответ != FAContentDialogResult.Primary) return false;
-			модель.Справочник.Перечитать(новыйВыбор: счётИд);
+			модель.Справочник.Перечитать(встатьНа: счётИд);
 			модель.ПеречитатьЕслиВидна();
 			return true;
 		}

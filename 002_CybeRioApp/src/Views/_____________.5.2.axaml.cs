@@ -9,5 +9,11 @@ public partial class МастерВыписки : UserControl
     public МастерВыписки()
     {
         AvaloniaXamlLoader.Load(this);
+        this.FindControl<ItemsControl>("СписокСчетов")!.ItemTemplate = ШаблонСчёта;
+        this.FindControl<ItemsControl>("СписокСверок")!.ItemTemplate = ШаблонСверки;
+        this.FindControl<ItemsControl>("СписокЗамечаний")!.ItemTemplate = ШаблонЗамечания;
     }
+
+    /// <summary>Курсор — в поле счёта, куда грузить.</summary>
+    public void ЗабратьФокус() => this.FindControl<ПолеВыбора>("ПолеСчёта")?.Focus();
 }

@@ -26,6 +26,7 @@ public sealed partial class НастройкиДиалог
     /// <summary>Подключение мессенджеров: какой канал включён и чем он заряжен.</summary>
     private StackPanel Мессенджеры(ГлавнаяМодель модель)
     {
+        var ид = модель.Сессия.ИдентификаторБазы;
         var люди = new StackPanel { Spacing = 5, Margin = new Thickness(0, 4, 0, 0) };
         Action обновитьЛюдей = null!;
         обновитьЛюдей = () =>

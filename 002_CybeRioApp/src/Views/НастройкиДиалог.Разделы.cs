@@ -49,4 +49,10 @@ public sealed partial class НастройкиДиалог
                 "Спутник получает пакет со всей базой и показывает записи без связи с компьютером.",
                 () => { using var к = модель.СоздатьКонтекст(); return СлужбаСпутника.ПакетВключён(к); },
                 в => { using var к = модель.СоздатьКонтекст(); СлужбаСпутника.ВключитьПакет(к, в); })));
+
+    /// <summary>Поле ввода с подсказкой внутри.</summary>
+    private static TextBox Ввод(string подсказка) => new() { Watermark = подсказка, MinWidth = 260, HorizontalAlignment = Avalonia.Layout.HorizontalAlignment.Left };
+
+    /// <summary>Имя бота, как его показывать в тексте: в кавычках; пустое — пусто.</summary>
+    private static string ИмяБотаДляПоказа(string? имя) => string.IsNullOrWhiteSpace(имя) ? string.Empty : $"«{имя}»";
 }

@@ -1,0 +1,97 @@
+using System;
+using System.Threading.Tasks;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Data;
+using Avalonia.Layout;
+using FluentAvalonia.UI.Controls;
+using CybeRio.App.ViewModels;
+using CybeRio.Data.ИмпортВыписок;
+
+namespace CybeRio.App.Views;
+
+/// <summary>Чем кончилась сверка счёта: <see cref="Итог"/> — остаток сверен и записан.</summary>
+public readonly record struct ИтогОкнаСверки(bool Итог);
+
+/// <summary>
+/// Сверка счёта с банком: окно с остатком по банку и сравнением с программой (<see cref="СверкаСчёта"/>),
+/// и сверка по файлу выписки (<see cref="ДиалогСверкиПоВыписке"/>).
+/// </summary>
+public static class ОкноСверки
+{
+    /// <summary>Открывает сверку счёта, не дожидаясь итога.</summary>
+    public static void Открыть(Visual откуда, Guid счётИд) => _ = ОткрытьСИтогом(откуда, счётИд);
+
+    /// <summary>Открывает сверку счёта; по «Записать» сверенный остаток ложится в базу.</summary>
+    public static async Task<ИтогОкнаСверки> ОткрытьСИтогом(Visual откуда, Guid счётИд)
+    {
+        if (ОтменаВОкне.Модель(откуда) is not { } модель || TopLevel.GetTopLevel(откуда) is not { } верх)
+            return new(false);
+        using var база = модель.СоздатьКонтекст();
+        var сверка = new СверкаСчёта(база, счётИд);
+        var диалог = new FAContentDialog
+        {
+            Title = "Сверка: " + сверка.Название,
+            Content = Содержимое(сверка),
+            PrimaryButtonText = "Записать",
+            CloseButtonText = "Отмена",
+            DefaultButton = FAContentDialogButton.Primary,
+            DataContext = сверка,
+        };
+        диалог.PrimaryButtonClick += (_, событие) => событие.Cancel = !сверка.Записать();
+        сверка.Закрыть = диалог.Hide;
+        await диалог.ShowAsync(верх);
+        if (сверка.Записано) модель.Перечитать();
+        return new(сверка.Записано);
+    }
+
+    /// <summary>Сверка по файлу выписки: строки банка против записей счёта.</summary>
+    public static async Task ПоВыписке(TopLevel верх, Guid счётИд, РазобраннаяВыписка выписка, string файл)
+    {
+        if (верх.DataContext is not ГлавнаяМодель модель) return;
+        using var база = модель.СоздатьКонтекст();
+        var счёт = new СверкаСчёта(база, счётИд);
+        var сверка = new СверкаПоВыпискеМодель(база, счётИд, счёт.Название, выписка, System.IO.Path.GetFileName(файл), счёт.Знаков, счёт.Символ);
+        await new FAContentDialog
+        {
+            Title = "Сверка по выписке: " + счёт.Название,
+            Content = new ДиалогСверкиПоВыписке { DataContext = сверка },
+            CloseButtonText = "Закрыть",
+        }.ShowAsync(верх);
+        модель.Перечитать();
+    }
+
+    /// <summary>Остаток по банку, сравнение с программой и беда — привязаны к <see cref="СверкаСчёта"/>.</summary>
+    private static Control Содержимое(СверкаСчёта сверка)
+    {
+        TextBlock Текст(string путь, string? класс = null)
+        {
+            var т = new TextBlock { TextWrapping = Avalonia.Media.TextWrapping.Wrap };
+            т.Bind(TextBlock.TextProperty, new Binding(путь));
+            if (класс is not null) т.Classes.Add(класс);
+            return т;
+        }
+        var остаток = new TextBox { Width = 200, HorizontalAlignment = HorizontalAlignment.Left, HorizontalContentAlignment = HorizontalAlignment.Right };
+        остаток.Bind(TextBox.TextProperty, new Binding(nameof(СверкаСчёта.ОстатокБанка)) { Mode = BindingMode.TwoWay });
+        var беда = Текст(nameof(СверкаСчёта.Беда), "беда");
+        беда.Bind(Visual.IsVisibleProperty, new Binding(nameof(СверкаСчёта.ЕстьБеда)));
+        var найти = new Button { Content = "Найти расхождение…" };
+        найти.Bind(Visual.IsVisibleProperty, new Binding(nameof(СверкаСчёта.Расхождение)));
+        найти.Click += (_, _) => сверка.НайтиРасхождение();
+        return new StackPanel
+        {
+            Spacing = 8,
+            Width = 460,
+            Children =
+            {
+                Текст(nameof(СверкаСчёта.Вступление)),
+                Текст(nameof(СверкаСчёта.ПодписьВвода), "подпись"),
+                остаток,
+                Текст(nameof(СверкаСчёта.Сравнение)),
+                Текст(nameof(СверкаСчёта.СоветРасхождения), "тускло"),
+                найти,
+                беда,
+            },
+        };
+    }
+}
