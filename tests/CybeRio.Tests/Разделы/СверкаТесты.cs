@@ -1,4 +1,9 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless;
+using Avalonia.VisualTree;
 using CybeRio.App.ViewModels;
+using CybeRio.App.Views;
 using CybeRio.Core;
 using CybeRio.Core.Сущности;
 using CybeRio.Data;
@@ -9,6 +14,7 @@ using Xunit;
 namespace CybeRio.Tests.Разделы;
 
 /// <summary>Сверка счёта с выпиской банка через окно сверки.</summary>
+[Collection("Окна")]
 public sealed class СверкаТесты : БазаСНабором
 {
     private Guid _карта;
@@ -25,18 +31,26 @@ public sealed class СверкаТесты : БазаСНабором
         return new СверкаПоВыпискеМодель(база, _карта, "Карта", выписка, "выписка.csv", 2, "₽");
     }
 
+    /// <summary>Окно сверки на экране: одна строка совпала, недостающая — в кучке «в банке есть».</summary>
     [Fact]
-    public void Выписка_сверяется_со_счётом()
+    public async Task Выписка_сверяется_со_счётом()
     {
-        using var база = _сессия.СоздатьКонтекст();
-        var окно = Окно(база, День, "01.12.2026;-500,00;Магазин\n02.12.2026;-300,00;Кафе\n");
+        using var сеанс = HeadlessUnitTestSession.StartNew(typeof(Application));
+        await сеанс.Dispatch(() =>
+        {
+            Application.Current!.Styles.Add(new FluentAvalonia.Styling.FluentAvaloniaTheme());
+            using var база = _сессия.СоздатьКонтекст();
+            var модель = Окно(база, День, "01.12.2026;-500,00;Магазин\n02.12.2026;-300,00;Кафе\n");
+            var окно = new Window { Height = 800, Content = new ДиалогСверкиПоВыписке { DataContext = модель } };
+            окно.Show();
+            var тексты = окно.GetVisualDescendants().OfType<TextBlock>().Select(т => т.Text).ToList();
 
-        Assert.Single(окно.Совпало);
-        var строка = Assert.Single(Assert.Single(окно.Кучки).Строки);
-        Assert.Equal("Кафе", строка.Имя);
-        Assert.True(строка.МожноЗаписать);
-        Assert.Equal(-30000, окно.Картина.Осталось);
-        Assert.False(окно.ЗаписатьСверку());
+            Assert.Single(модель.Совпало);
+            Assert.Contains("В банке есть, у вас нет", тексты);
+            Assert.Contains("Кафе", тексты);
+            Assert.Equal(-30000, модель.Картина.Осталось);
+            Assert.False(модель.ЗаписатьСверку());
+        }, CancellationToken.None);
     }
 
     /// <summary>Запись днём раньше банка — «похоже»; «Взять дату банка» сводит её, и сверка записывается.</summary>
