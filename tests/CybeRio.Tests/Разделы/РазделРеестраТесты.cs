@@ -1,0 +1,46 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless;
+using Avalonia.LogicalTree;
+using CybeRio.App.ViewModels;
+using CybeRio.App.Views;
+using CybeRio.Data;
+using CybeRio.Tests.Службы;
+using Xunit;
+
+namespace CybeRio.Tests.Разделы;
+
+[Collection("Окна")]
+public class РазделРеестраТесты : БазаСНабором
+{
+    /// <summary>Реестр показывает записи базы строками; поиск оставляет только найденную.</summary>
+    [Fact]
+    public async Task Реестр_показывает_записи_и_поиск_их_сужает()
+    {
+        using (var база = _сессия.СоздатьКонтекст())
+        {
+            var операции = new СлужбаОпераций(база);
+            var карта = база.Счета.Single(с => с.Название == "Карта").Ид;
+            var продукты = база.Статьи.First(с => с.Название == "Продукты").Ид;
+            операции.ЗаписатьРасход(День, карта, [new СтрокаВвода(продукты, 30000)], примечание: "молоко");
+            операции.ЗаписатьРасход(День, карта, [new СтрокаВвода(продукты, 5000)], примечание: "хлеб");
+        }
+        using var сеанс = HeadlessUnitTestSession.StartNew(typeof(Application));
+        await сеанс.Dispatch(() =>
+        {
+            var модель = new ГлавнаяМодель(_сессия);
+            модель.Перечитать();
+            var окно = new Window { Styles = { new FluentAvalonia.Styling.FluentAvaloniaTheme() }, Content = new РазделРеестра { DataContext = модель } };
+            окно.Show();
+            var список = окно.GetLogicalDescendants().OfType<ListBox>().Single(с => с.Name == "СписокРеестра");
+            string[] Примечания() => список.GetLogicalDescendants().OfType<TextBlock>().Select(т => т.Text ?? "")
+                .Where(н => н is "молоко" or "хлеб").Order().ToArray();
+            Assert.Equal(["молоко", "хлеб"], Примечания());
+
+            модель.Поиск = "молоко";
+            модель.Перечитать();
+            окно.UpdateLayout();
+            Assert.Equal(["молоко"], Примечания());
+        }, CancellationToken.None);
+    }
+}
