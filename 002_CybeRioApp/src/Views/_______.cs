@@ -31,13 +31,13 @@ public partial class ДиалогИтоговМесяца : UserControl
     /// <summary>Оболочка ставит сюда переход к делу, выбранному в листе.</summary>
     public Action<ДелоОкна>? Действие { get; set; }
 
-    private void Назад(object? отправитель, RoutedEventArgs аргументы)
+    private void Назад(object? отправитель, RoutedEventArgs а)
     {
         if (Модель is { МожноНазад: true } итоги)
             _ = Посчитать(this, итоги, итоги.Месяц.AddMonths(-1));
     }
 
-    private void Вперёд(object? отправитель, RoutedEventArgs аргументы)
+    private void Вперёд(object? отправитель, RoutedEventArgs а)
     {
         if (Модель is { МожноВперёд: true } итоги)
             _ = Посчитать(this, итоги, итоги.Месяц.AddMonths(1));
