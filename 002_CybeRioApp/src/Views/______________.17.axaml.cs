@@ -12,6 +12,7 @@ using Avalonia.Layout;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Media;
 using Avalonia.Styling;
+using Path = Avalonia.Controls.Shapes.Path;
 using CybeRio.App.ViewModels;
 
 namespace CybeRio.App.Views;
@@ -520,7 +521,7 @@ public partial class РазделПроектов : UserControl
         Дерево.DoubleTapped += ДвойнойЩелчок;
         Дерево.ContextFlyout = МенюДерева();
         // Every row is built by ПостроитьСтроку, and the template accepts only УзелПроекта items.
-        Дерево.ItemTemplate = new FuncDataTemplate<УзелПроекта>((_, _) => ПостроитьСтроку());
+        Дерево.ItemTemplate = new FuncDataTemplate<УзелПроекта>((_, _) => СоздатьСтрокуПроекта());
         СодержимоеСписка.Children.Add(Дерево);
 
         return ПрокруткаСписка;
