@@ -104,15 +104,14 @@ public partial class РазделПрогноза : UserControl
 
     private void ВыбратьСтатью(object? отправитель, TappedEventArgs ред)
     {
-        // Taps on total rows or on rows whose Tag is not a ВариантТекущейСтатьи fall through here
-        // and change nothing.
+        // Taps on rows whose Tag is not a СтрокаПрогнозаПоказ fall through here and change nothing.
         if (DataContext is not ПрогнозМодель модель ||
             отправитель is not Control кнопка ||
-            кнопка.Tag is not ВариантТекущейСтатьи вариант)
+            кнопка.Tag is not СтрокаПрогнозаПоказ строка)
         {
             return;
         }
 
-        модель.ВыбратьТекущуюСтатью(вариант.Статья);
+        модель.Выбрать(строка);
     }
 }
