@@ -1,4 +1,10 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless;
+using Avalonia.Input;
+using Avalonia.LogicalTree;
 using CybeRio.App.ViewModels;
+using CybeRio.App.Views;
 using CybeRio.Core;
 using CybeRio.Core.Сущности;
 using CybeRio.Data;
@@ -9,6 +15,7 @@ using Xunit;
 namespace CybeRio.Tests.Планы;
 
 /// <summary>Прогноз и примерка года (работа 25) на базе с тремя месяцами истории.</summary>
+[Collection("Окна")]
 public sealed class ПрогнозТесты : IDisposable
 {
     private static readonly DateOnly Сегодня = DateOnly.FromDateTime(DateTime.Today);
@@ -49,5 +56,24 @@ public sealed class ПрогнозТесты : IDisposable
         Assert.Equal(("Диван", true, false), (строка.Название, строка.Включена, строка.Тускло));
         Assert.True(строка.МожноСделатьНастоящим);
         Assert.StartsWith("С примерками за год останется", модель.ВыводПримерки);
+    }
+
+    /// <summary>Раздел прогноза показывает статьи строками; щелчок по строке кладёт статью под лупу.</summary>
+    [Fact]
+    public async Task Щелчок_по_статье_прогноза_открывает_разбор()
+    {
+        using var сеанс = HeadlessUnitTestSession.StartNew(typeof(Application));
+        await сеанс.Dispatch(() =>
+        {
+            var модель = new ПрогнозМодель(_сессия);
+            модель.Перечитать();
+            var окно = new Window { Width = 1200, Height = 900, Styles = { new FluentAvalonia.Styling.FluentAvaloniaTheme() }, Content = new РазделПрогноза { DataContext = модель } };
+            окно.Show();
+            var строка = окно.GetLogicalDescendants().OfType<Border>().First(б => б.Tag is СтрокаПрогнозаПоказ { Название: "Продукты" });
+            Point точка = строка.TranslatePoint(new Point(5, 5), окно)!.Value;
+            окно.MouseDown(точка, MouseButton.Left);
+            окно.MouseUp(точка, MouseButton.Left);
+            Assert.True(модель.ЕстьРазбор);
+        }, CancellationToken.None);
     }
 }

@@ -1,0 +1,42 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless;
+using Avalonia.Input;
+using Avalonia.LogicalTree;
+using CybeRio.App.ViewModels;
+using CybeRio.App.Views;
+using CybeRio.Core;
+using CybeRio.Core.Сущности;
+using CybeRio.Tests.Обмен;
+using Xunit;
+
+namespace CybeRio.Tests.Планы;
+
+[Collection("Окна")]
+public class РазделБюджетаТесты
+{
+    /// <summary>Бюджет показывает статью строкой; план, набранный в строке с Enter, записывается в базу.</summary>
+    [Fact]
+    public async Task План_в_строке_записывается_по_Enter()
+    {
+        using var т = new БазаДляТеста();
+        using (var база = т.Сессия.СоздатьКонтекст())
+        {
+            база.Add(new Статья { Ид = Guid.NewGuid(), Название = "Еда", Тип = ТипСтатьи.Расход });
+            база.SaveChanges();
+        }
+        using var сеанс = HeadlessUnitTestSession.StartNew(typeof(Application));
+        await сеанс.Dispatch(() =>
+        {
+            var модель = new БюджетМодель(т.Сессия);
+            модель.Перечитать();
+            var окно = new Window { Styles = { new FluentAvalonia.Styling.FluentAvaloniaTheme() }, Content = new РазделБюджета { DataContext = модель } };
+            окно.Show();
+            var поле = окно.GetLogicalDescendants().OfType<TextBox>().Single(п => п.Classes.Contains("план"));
+            поле.Text = "1000+500";
+            поле.RaiseEvent(new KeyEventArgs { RoutedEvent = InputElement.KeyDownEvent, Key = Key.Enter, Source = поле });
+            Assert.Equal("1 500,00", модель.Строки.Single(с => с.Название == "Еда").ЗаписанныйПлан.Replace('\u00a0', ' '));
+            Assert.True(модель.ЕстьПлан);
+        }, CancellationToken.None);
+    }
+}
