@@ -16,7 +16,7 @@ namespace CybeRio.Tests.Программа;
 [Collection("Окна")]
 public class ГлавноеОкноИНастройкиТесты
 {
-    /// <summary>Выбор базы отдаёт новую базу, и App открывает над ней главное окно с ГлавнаяМодель.</summary>
+    /// <summary>Выбор базы отдаёт новую базу, App открывает над ней главное окно с ГлавнаяМодель и предлагает вид.</summary>
     [Fact]
     public async Task Выбор_базы_открывает_главное_окно()
     {
@@ -36,6 +36,9 @@ public class ГлавноеОкноИНастройкиТесты
             var окно = Assert.IsType<MainWindow>(рабочийСтол.MainWindow);
             Assert.True(окно.IsVisible);
             Assert.Same(сессия, Assert.IsType<ГлавнаяМодель>(окно.DataContext).Сессия);
+            // Новой базе окно сразу предлагает выбрать вид программы.
+            Dispatcher.UIThread.RunJobs();
+            Assert.Single(окно.GetVisualDescendants().OfType<ПанельВида>());
         }, CancellationToken.None);
     }
 
