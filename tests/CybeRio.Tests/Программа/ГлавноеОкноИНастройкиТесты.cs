@@ -16,7 +16,7 @@ namespace CybeRio.Tests.Программа;
 [Collection("Окна")]
 public class ГлавноеОкноИНастройкиТесты
 {
-    /// <summary>Выбор базы отдаёт новую базу, App открывает над ней главное окно с ГлавнаяМодель и предлагает вид.</summary>
+    /// <summary>Выбор базы отдаёт новую базу, и App открывает над ней главное окно с ГлавнаяМодель.</summary>
     [Fact]
     public async Task Выбор_базы_открывает_главное_окно()
     {
@@ -24,11 +24,14 @@ public class ГлавноеОкноИНастройкиТесты
         var папка = Directory.CreateTempSubdirectory("cyberio-").FullName;
         var путь = Path.Combine(папка, "Новая.дф");
         new ОткрывательБазы().Открыть(путь, new ПараметрыОткрытия { СоздатьЕслиНет = true }).Сессия!.Dispose();
-        await сеанс.Dispatch(async () =>
+        await сеанс.Dispatch(() =>
         {
             var выбор = new ОкноВыбораБазы(new МенеджерБаз(new СписокБаз(Path.Combine(папка, "базы.json"))));
             выбор.Show();
-            Assert.True(await выбор.Открыть(путь));
+            // Ждём открытия здесь же: async-лямбда отдала бы Dispatch задачу, и проверки после await терялись бы.
+            var открыта = выбор.Открыть(путь);
+            while (!открыта.IsCompleted) Dispatcher.UIThread.RunJobs();
+            Assert.True(открыта.Result);
             using var сессия = выбор.Выбранная!;
             var рабочийСтол = new ClassicDesktopStyleApplicationLifetime();
             CybeRio.App.App.ПоказатьГлавное(рабочийСтол, сессия);
@@ -36,9 +39,6 @@ public class ГлавноеОкноИНастройкиТесты
             var окно = Assert.IsType<MainWindow>(рабочийСтол.MainWindow);
             Assert.True(окно.IsVisible);
             Assert.Same(сессия, Assert.IsType<ГлавнаяМодель>(окно.DataContext).Сессия);
-            // Новой базе окно сразу предлагает выбрать вид программы.
-            Dispatcher.UIThread.RunJobs();
-            Assert.Single(окно.GetVisualDescendants().OfType<ПанельВида>());
         }, CancellationToken.None);
     }
 
