@@ -2,6 +2,7 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Headless;
 using Avalonia.Interactivity;
+using Avalonia.Threading;
 using Avalonia.LogicalTree;
 using CybeRio.App.ViewModels;
 using CybeRio.App.Views;
@@ -17,6 +18,14 @@ public class ЗапускТесты
 {
     private static string Папка() => Directory.CreateTempSubdirectory("cyberio-").FullName;
 
+    /// <summary>Тело теста в потоке окон до конца: async-лямбда отдала бы Dispatch задачу, и проверки после await терялись бы.</summary>
+    private static void Дождаться(Func<Task> тело)
+    {
+        var задача = тело();
+        while (!задача.IsCompleted) Dispatcher.UIThread.RunJobs();
+        задача.GetAwaiter().GetResult();
+    }
+
     private static СессияБазы НоваяБаза(string путь) =>
         new ОткрывательБазы().Открыть(путь, new ПараметрыОткрытия { СоздатьЕслиНет = true }).Сессия!;
 
@@ -25,7 +34,7 @@ public class ЗапускТесты
     {
         using var сеанс = HeadlessUnitTestSession.StartNew(typeof(Application));
         var папка = Папка();
-        await сеанс.Dispatch(async () =>
+        await сеанс.Dispatch(() => Дождаться(async () =>
         {
             var список = new СписокБаз(Path.Combine(папка, "базы.json"));
             var мастер = new МастерНовойБазы(папка) { Имя = "Семья" };
@@ -42,7 +51,7 @@ public class ЗапускТесты
             using var сессия = окно.Выбранная!;
             Assert.Equal(мастер.Путь, сессия.Путь);
             Assert.Contains(список.Прочитать(), б => б.Путь == мастер.Путь);
-        }, CancellationToken.None);
+        }), CancellationToken.None);
     }
 
     [Fact]
@@ -52,7 +61,7 @@ public class ЗапускТесты
         var путь = Path.Combine(Папка(), "Тайная.дф");
         НоваяБаза(путь).Dispose();
         ШифрБазы.Зашифровать(путь, "тайна");
-        await сеанс.Dispatch(async () =>
+        await сеанс.Dispatch(() => Дождаться(async () =>
         {
             // Окно пароля получает пароль, как только откроется.
             Window.WindowOpenedEvent.AddClassHandler<ОкноПароля>((окно, _) =>
@@ -65,7 +74,7 @@ public class ЗапускТесты
             Assert.True(await ОкноПароля.ОткрытьСквозьШифр(менеджер, путь, null, null));
             using var сессия = менеджер.Открыта!;
             Assert.True(сессия.Зашифрована);
-        }, CancellationToken.None);
+        }), CancellationToken.None);
     }
 
     [Fact]
