@@ -1,4 +1,5 @@
 using Avalonia.Controls;
+using Avalonia.Data;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Media;
@@ -213,4 +214,15 @@ public partial class РазделСроков : UserControl
         Grid.SetColumn(поле, 1);
         return поле;
     }
+
+    /// <summary>Поле формы, связанное с путём модели в обе стороны.</summary>
+    internal static TextBox Поле(string путь) => new() { [!TextBox.TextProperty] = new Binding(путь) { Mode = BindingMode.TwoWay } };
+
+    /// <summary>Список формы: пункты и выбранный пункт — пути модели, показ по «Название».</summary>
+    internal static ComboBox Выбор(string список, string выбор) => new()
+    {
+        [!ItemsControl.ItemsSourceProperty] = new Binding(список),
+        [!ComboBox.SelectedItemProperty] = new Binding(выбор) { Mode = BindingMode.TwoWay },
+        DisplayMemberBinding = new Binding("Название"),
+    };
 }

@@ -14,7 +14,6 @@ public sealed class КарточкаСрока : UserControl
 {
     public КарточкаСрока()
     {
-        static TextBox Поле(string путь) => new() { [!TextBox.TextProperty] = new Binding(путь) { Mode = BindingMode.TwoWay } };
         static ComboBox Список(string список, string выбор) => new()
         {
             [!ItemsControl.ItemsSourceProperty] = new Binding(список),
@@ -23,7 +22,7 @@ public sealed class КарточкаСрока : UserControl
             HorizontalAlignment = Avalonia.Layout.HorizontalAlignment.Stretch,
         };
         var повтор = new Grid { ColumnDefinitions = new ColumnDefinitions("*,6,120") };
-        повтор.Children.Add(Поле(nameof(ViewModels.КарточкаСрока.КаждыеМесяцев)));
+        повтор.Children.Add(РазделСроков.Поле(nameof(ViewModels.КарточкаСрока.КаждыеМесяцев)));
         var единица = new ComboBox
         {
             ItemsSource = ViewModels.КарточкаСрока.ЕдиницыПовтора,
@@ -37,8 +36,8 @@ public sealed class КарточкаСрока : UserControl
             [!IsVisibleProperty] = new Binding(nameof(ViewModels.КарточкаСрока.ЕстьМашина)),
             Children =
             {
-                РазделСроков.ПодписанноеПоле("Повтор по пробегу, км", Поле(nameof(ViewModels.КарточкаСрока.КаждыеКм))),
-                РазделСроков.ПодписанноеПоле("Пора на пробеге, км", Поле(nameof(ViewModels.КарточкаСрока.СледующийКм))),
+                РазделСроков.ПодписанноеПоле("Повтор по пробегу, км", РазделСроков.Поле(nameof(ViewModels.КарточкаСрока.КаждыеКм))),
+                РазделСроков.ПодписанноеПоле("Пора на пробеге, км", РазделСроков.Поле(nameof(ViewModels.КарточкаСрока.СледующийКм))),
             },
         };
         Content = new StackPanel
@@ -47,7 +46,7 @@ public sealed class КарточкаСрока : UserControl
             MinWidth = 460,
             Children =
             {
-                РазделСроков.ПодписанноеПоле("Название", Поле(nameof(ViewModels.КарточкаСрока.Название))),
+                РазделСроков.ПодписанноеПоле("Название", РазделСроков.Поле(nameof(ViewModels.КарточкаСрока.Название))),
                 РазделСроков.ПодписанноеПоле("Вид", Список(nameof(ViewModels.КарточкаСрока.Виды), nameof(ViewModels.КарточкаСрока.ВидВыбор))),
                 РазделСроков.ПодписанноеПоле("Чей", Список(nameof(ViewModels.КарточкаСрока.Машины), nameof(ViewModels.КарточкаСрока.МашинаВыбор))),
                 РазделСроков.ПодписанноеПоле("Действует до", new CalendarDatePicker
@@ -56,8 +55,8 @@ public sealed class КарточкаСрока : UserControl
                 }),
                 РазделСроков.ПодписанноеПоле("Повторять каждые", повтор),
                 пробег,
-                РазделСроков.ПодписанноеПоле("Напоминать за, дней", Поле(nameof(ViewModels.КарточкаСрока.ЗаДней))),
-                РазделСроков.ПодписанноеПоле("Примечание", Поле(nameof(ViewModels.КарточкаСрока.Примечание))),
+                РазделСроков.ПодписанноеПоле("Напоминать за, дней", РазделСроков.Поле(nameof(ViewModels.КарточкаСрока.ЗаДней))),
+                РазделСроков.ПодписанноеПоле("Примечание", РазделСроков.Поле(nameof(ViewModels.КарточкаСрока.Примечание))),
                 new TextBlock
                 {
                     TextWrapping = Avalonia.Media.TextWrapping.Wrap,
