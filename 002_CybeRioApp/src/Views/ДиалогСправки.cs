@@ -18,7 +18,7 @@ public static class ДиалогСправки
     /// <summary>Карта раздела текстом: по абзацу на часть, пустые части не показываются.</summary>
     public static StackPanel Содержимое(КартаРаздела карта)
     {
-        var панель = new StackPanel { Spacing = 8, Width = 560 };
+        var панель = new StackPanel { Spacing = 8 };
         void Абзац(string текст, bool заголовок = false) => панель.Children.Add(new SelectableTextBlock
         {
             Text = текст, TextWrapping = TextWrapping.Wrap, FontSize = заголовок ? 13.5 : 12.5,
