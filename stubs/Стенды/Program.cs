@@ -1,0 +1,39 @@
+// Запуск стендов (stubs/) из командной строки — чтобы направить на них саму программу:
+//   dotnet run --project stubs/Стенды -- курсы USD=92,5 EUR=99,1 XAU=7500   курс каждой валюты на каждый из последних 400 дней
+//   dotnet run --project stubs/Стенды -- telegram КЛЮЧ                       каждая строка ввода — сообщение боту из чата 1
+using System.Globalization;
+using CybeRio.Стенды;
+
+СтендHttp стенд;
+if (args is ["курсы", .. var курсы])
+{
+    var ц = new СтендКурсов();
+    var сегодня = DateOnly.FromDateTime(DateTime.Today);
+    foreach (var пара in курсы)
+    {
+        var (код, значение) = (пара.Split('=')[0], decimal.Parse(пара.Split('=')[1], CultureInfo.GetCultureInfo("ru-RU")));
+        ц.Курсы[код] = new(Enumerable.Range(0, 400).ToDictionary(д => сегодня.AddDays(-д), _ => значение));
+    }
+    Console.WriteLine($"CYBERIO_CBR_URL={ц.Адрес}");
+    стенд = ц;
+}
+else if (args is ["telegram", var ключ])
+{
+    var т = new СтендTelegram(ключ);
+    Console.WriteLine($"CYBERIO_TELEGRAM_URL={т.Адрес}");
+    стенд = т;
+    for (string? строка; (строка = Console.ReadLine()) is not null;)
+    {
+        т.Написать(1, "Стенд", строка);
+        await Task.Delay(3000);
+        lock (т.Отправлено) foreach (var (кому, текст) in т.Отправлено) Console.WriteLine($"бот → {кому}: {текст}");
+        lock (т.Отправлено) т.Отправлено.Clear();
+    }
+    return;
+}
+else { Console.WriteLine("курсы КОД=значение … | telegram КЛЮЧ"); return; }
+Console.WriteLine("Остановить — Ctrl+C.");
+var конец = new TaskCompletionSource();
+Console.CancelKeyPress += (_, e) => { e.Cancel = true; конец.TrySetResult(); };
+await конец.Task;
+GC.KeepAlive(стенд);
