@@ -1,4 +1,5 @@
 using CybeRio.App.ViewModels;
+using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
@@ -29,8 +30,8 @@ public partial class РазделСтатей : UserControl
 			// Adds the "текущий" class while the item's Текущий is true, so styles can highlight
 			// the current level.
 			кнопка.BindClass("текущий", new Binding("Текущий"), null!);
-			кнопка.Bind(ContentControl.ContentProperty, new Binding("Имя"));
-			кнопка.Bind(Control.TagProperty, new Binding("Имя"));
+			кнопка.Bind(ContentControl.ContentProperty, new Binding("Номер"));
+			кнопка.Bind(Control.TagProperty, new Binding("Номер"));
 			кнопка.Click += КУровню;
 			кнопка.Bind(ToolTip.TipProperty, new Binding("Подсказка"));
 			return кнопка;

@@ -16,8 +16,8 @@ public partial class РазделСтатей : UserControl
         строка.Classes.Add("строка");
         // Every state class is bound to a property of the row's own item, so restyling a row needs
         // only a style on the class, not code here.
-        строка.BindClass("ветвь", new Binding("ЭтоВетвь"), null);
-        строка.BindClass("подкраска", new Binding("Подкраска"), null);
+        строка.BindClass("ветвь", new Binding("ЕстьДети"), null);
+        строка.BindClass("подкраска", new Binding("ЕстьПодкраска"), null);
         строка.BindClass("архивная", new Binding("Архивная"), null);
         строка.BindClass("бросокПеред", new Binding("БросокПеред"), null);
         строка.BindClass("бросокВнутрь", new Binding("БросокВнутрь"), null);
@@ -62,7 +62,7 @@ public partial class РазделСтатей : UserControl
         местоРаскрывалки.Children.Add(раскрывалка);
         раскрывалка.Classes.Add("раскрывалка");
         раскрывалка.Click += Переключить;
-        раскрывалка.Bind(Visual.IsVisibleProperty, new Binding("ЭтоВетвь"));
+        раскрывалка.Bind(Visual.IsVisibleProperty, new Binding("ЕстьДети"));
         // The item itself goes into Tag so the shared click handler knows which row was pressed;
         // the star relies on the same rule.
         раскрывалка.Bind(Control.TagProperty, new Binding());
@@ -70,7 +70,7 @@ public partial class РазделСтатей : UserControl
         var уголок = new Значок { Размер = 11 };
         раскрывалка.Content = уголок;
         уголок.Bind(Значок.КистьProperty, уголок.GetResourceObservable("ТекстТусклый"));
-        уголок.Bind(Значок.ЧтоProperty, new Binding("Раскрыта") { Converter = ViewModels.Уголок.Значок });
+        уголок.Bind(Значок.ЧтоProperty, new Binding("Развёрнут") { Converter = ViewModels.Уголок.Значок });
 
         var плашка = new Border
         {
@@ -90,14 +90,14 @@ public partial class РазделСтатей : UserControl
 
         var значок = new Значок { Размер = 14 };
         внутриПлашки.Children.Add(значок);
-        значок.Bind(Значок.КистьProperty, new Binding("Цвет"));
-        значок.Bind(Значок.ЧтоProperty, new Binding("Значок"));
+        значок.Bind(Значок.КистьProperty, new Binding("Кисть"));
+        значок.Bind(Значок.ЧтоProperty, new Binding("Метка"));
         значок.Bind(Visual.IsVisibleProperty, new Binding("ЕстьЗначок"));
 
         var точка = new Ellipse { Width = 9, Height = 9 };
         внутриПлашки.Children.Add(точка);
-        точка.Bind(Shape.FillProperty, new Binding("Цвет"));
-        точка.Bind(Visual.IsVisibleProperty, new Binding("НетЗначка"));
+        точка.Bind(Shape.FillProperty, new Binding("Кисть"));
+        точка.Bind(Visual.IsVisibleProperty, new Binding("БезЗначка"));
 
         var тексты = new StackPanel { VerticalAlignment = VerticalAlignment.Center };
         слева.Children.Add(тексты);
@@ -133,7 +133,7 @@ public partial class РазделСтатей : UserControl
         var звезда = new Button();
         заголовок.Children.Add(звезда);
         звезда.Classes.Add("звезда");
-        звезда.BindClass("вкл", new Binding("Избранная"), null);
+        звезда.BindClass("вкл", new Binding("Избранное"), null);
         звезда.Click += Звезда;
         звезда.Bind(Control.TagProperty, new Binding());
         ToolTip.SetTip(звезда, "Избранное: полоса быстрых действий в реестре и верх списков выбора");

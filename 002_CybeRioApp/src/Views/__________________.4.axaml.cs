@@ -1,6 +1,68 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
 using Avalonia.Controls;
+using Avalonia.Interactivity;
+using FluentAvalonia.UI.Controls;
+using CybeRio.App.ViewModels;
+using CybeRio.Data;
 
 namespace CybeRio.App.Views;
 
 public partial class РазделСправочников : UserControl {
+    public РазделСправочников() => InitializeComponent();
+
+    private СправочникиМодель? Модель => DataContext as СправочникиМодель;
+
+    private void Добавить(object? о, RoutedEventArgs а) => _ = Карточка(Модель, null);
+
+    private void Изменить(object? о, RoutedEventArgs а)
+    {
+        if (Модель?.Выбрана is { } строка)
+            _ = Карточка(Модель, строка.Ид);
+    }
+
+    /// <summary>Карточка записи открытого справочника, новой или по ид; ид записанной или null при отмене.</summary>
+    internal static async Task<Guid?> Карточка(СправочникиМодель? модель, Guid? ид)
+    {
+        if (модель is null) return null;
+        using КонтекстБазы база = модель.СоздатьКонтекст();
+        var карточка = ид is { } есть
+            ? ViewModels.КарточкаСправочника.Правка(база, модель.Открыт, есть)
+            : ViewModels.КарточкаСправочника.Новая(база, модель.Открыт);
+        var диалог = new FAContentDialog
+        {
+            Title = карточка.Заголовок,
+            Content = new КарточкаСправочника { DataContext = карточка },
+            PrimaryButtonText = "Сохранить",
+            CloseButtonText = "Отмена",
+            DefaultButton = FAContentDialogButton.Primary
+        };
+        // Неудавшееся сохранение оставляет диалог открытым: Беда в карточке говорит, что не так.
+        диалог.PrimaryButtonClick += (_, событие) => событие.Cancel = !карточка.Сохранить();
+        if (await диалог.ShowAsync() != FAContentDialogResult.Primary) return null;
+        модель.Перечитать(карточка.Записана);
+        return карточка.Записана;
+    }
+
+    private async void Архив(object? о, RoutedEventArgs а)
+    {
+        if (Модель?.Архивировать() is { Удалось: false } итог)
+            await РазделСроков.Сказать("", итог);
+    }
+
+    private async void Удалить(object? о, RoutedEventArgs а)
+    {
+        if (Модель is not { Выбрана: { } строка } модель
+            || !await РазделСроков.Спросить("Удалить?", $"«{строка.Название}» уйдёт из справочника.", "Удалить"))
+            return;
+        if (модель.Удалить() is { Удалось: false } итог)
+            await РазделСроков.Сказать("", итог);
+    }
+
+    private void ВыделениеСменилось(object? о, SelectionChangedEventArgs а)
+    {
+        if (Модель is { } модель)
+            модель.Выделены = список.SelectedItems?.OfType<СтрокаСправочника>().ToList() ?? [];
+    }
 }

@@ -1,0 +1,104 @@
+using System;
+using System.Threading.Tasks;
+using Avalonia.Controls;
+using Avalonia.Controls.Templates;
+using Avalonia.Interactivity;
+using FluentAvalonia.UI.Controls;
+using CybeRio.App.ViewModels;
+using CybeRio.Data;
+
+namespace CybeRio.App.Views;
+
+/// <summary>Раздел «Статьи»: дерево статей расходов и доходов, карточка статьи, правила разбора.</summary>
+public partial class РазделСтатей : UserControl
+{
+    public РазделСтатей()
+    {
+        InitializeComponent();
+        Дерево.ItemTemplate = new FuncDataTemplate<УзелСтатьи>((_, _) => ПостроитьСтроку());
+        Уровни.ItemsPanel = ПанельУровней();
+        Уровни.ItemTemplate = ШаблонУровня();
+        SizeChanged += ПриИзмененииРазмера;
+    }
+
+    private СтатьиМодель? Модель => DataContext as СтатьиМодель;
+
+    /// <summary>Поле поиска занимает четверть ширины раздела, но не уже 160 и не шире 320.</summary>
+    private void ПодогнатьПоиск() => ПолеПоиска.Width = Math.Clamp(Bounds.Width / 4, 160, 320);
+
+    private void Переключить(object? о, RoutedEventArgs а)
+    {
+        if ((о as Control)?.Tag is УзелСтатьи узел) Модель?.Переключить(узел);
+    }
+
+    private void Звезда(object? о, RoutedEventArgs а)
+    {
+        if ((о as Control)?.Tag is not УзелСтатьи узел || Модель is not { } модель) return;
+        using (var база = модель.СоздатьКонтекст())
+            new СлужбаСтатей(база).ПереключитьИзбранное(узел.Ид);
+        модель.Перечитать(узел.Ид);
+    }
+
+    private void КУровню(object? о, RoutedEventArgs а)
+    {
+        if ((о as Control)?.Tag is int уровень) Модель?.РаскрытьДоУровня(уровень);
+    }
+
+    private void Добавить(object? о, RoutedEventArgs а) => _ = Карточка(Модель, null);
+
+    private void Изменить(object? о, RoutedEventArgs а)
+    {
+        if (Модель?.Выбранная is { } узел) _ = Карточка(Модель, узел.Ид);
+    }
+
+    /// <summary>Карточка статьи: новая (под выбранной) или правка; ид записанной или null при отмене.</summary>
+    internal static async Task<Guid?> Карточка(СтатьиМодель? модель, Guid? ид)
+    {
+        if (модель is null) return null;
+        using КонтекстБазы база = модель.СоздатьКонтекст();
+        var карточка = ид is { } есть
+            ? ViewModels.КарточкаСтатьи.Правка(база, есть)
+            : ViewModels.КарточкаСтатьи.Новая(база, модель.Тип, модель.Выбранная?.Ид);
+        var диалог = new FAContentDialog
+        {
+            Title = карточка.Заголовок,
+            Content = new КарточкаСтатьи { DataContext = карточка },
+            PrimaryButtonText = "Сохранить",
+            CloseButtonText = "Отмена",
+            DefaultButton = FAContentDialogButton.Primary
+        };
+        // Неудавшееся сохранение оставляет диалог открытым: Беда в карточке говорит, что не так.
+        диалог.PrimaryButtonClick += (_, событие) => событие.Cancel = !карточка.Сохранить();
+        if (await диалог.ShowAsync() != FAContentDialogResult.Primary) return null;
+        модель.Перечитать(карточка.Записана);
+        return карточка.Записана;
+    }
+
+    private async void Архив(object? о, RoutedEventArgs а)
+    {
+        if (Модель?.Архивировать() is { Удалось: false } итог)
+            await РазделСроков.Сказать("", итог);
+    }
+
+    private async void Удалить(object? о, RoutedEventArgs а)
+    {
+        if (Модель is not { Выбранная: { } узел } модель
+            || !await РазделСроков.Спросить("Удалить статью?", $"«{узел.Название}» уйдёт из списка статей.", "Удалить"))
+            return;
+        if (модель.Удалить() is { Удалось: false } итог)
+            await РазделСроков.Сказать("", итог);
+    }
+
+    private async void Правила(object? о, RoutedEventArgs а)
+    {
+        if (Модель is not { } модель) return;
+        await ДиалогПравилСтатей.Показать(модель.СоздатьКонтекст, TopLevel.GetTopLevel(this));
+        модель.Перечитать();
+    }
+
+    private async void ПрименитьПравила(object? о, RoutedEventArgs а)
+    {
+        if (Модель is { } модель && await ДиалогПрименитьПравила.Показать(модель.СоздатьКонтекст, TopLevel.GetTopLevel(this)))
+            модель.Перечитать();
+    }
+}
