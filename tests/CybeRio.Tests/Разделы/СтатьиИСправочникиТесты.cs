@@ -1,0 +1,83 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless;
+using Avalonia.Interactivity;
+using Avalonia.LogicalTree;
+using CybeRio.App.ViewModels;
+using CybeRio.App.Views;
+using CybeRio.Core;
+using CybeRio.Tests.Обмен;
+using Xunit;
+
+namespace CybeRio.Tests.Разделы;
+
+[Collection("Окна")]
+public class СтатьиИСправочникиТесты
+{
+    private static Window Показать(Control раздел)
+    {
+        var окно = new Window { Styles = { new FluentAvalonia.Styling.FluentAvaloniaTheme() }, Content = раздел };
+        окно.Show();
+        return окно;
+    }
+
+    /// <summary>Статьи: карточка без названия не пишет, с названием — статья встаёт под выбранной; раскрывалка прячет её.</summary>
+    [Fact]
+    public async Task Раздел_статей_заводит_статью_под_выбранной_и_сворачивает_ветку()
+    {
+        using var т = new БазаДляТеста();
+        using var сеанс = HeadlessUnitTestSession.StartNew(typeof(Application));
+        await сеанс.Dispatch(() =>
+        {
+            var модель = new СтатьиМодель(т.Сессия);
+            var окно = Показать(new РазделСтатей { DataContext = модель });
+            string[] Названия() => окно.GetLogicalDescendants().OfType<ТекстСПоиском>().Select(т => т.Что ?? "").ToArray();
+            using (var база = модель.СоздатьКонтекст())
+            {
+                var карточка = App.ViewModels.КарточкаСтатьи.Новая(база, ТипСтатьи.Расход, null);
+                Assert.False(карточка.Сохранить());
+                карточка.Название = "Еда";
+                Assert.True(карточка.Сохранить());
+                модель.Перечитать(карточка.Записана);
+                карточка = App.ViewModels.КарточкаСтатьи.Новая(база, модель.Тип, модель.Выбранная!.Ид);
+                карточка.Название = "Сыр";
+                Assert.True(карточка.Сохранить());
+                модель.Перечитать(карточка.Записана);
+            }
+            окно.UpdateLayout();
+            Assert.Equal("Сыр", модель.Выбранная?.Название);
+            Assert.Contains("Сыр", Названия());
+
+            var еда = модель.Строки.Single(у => у.Название == "Еда");
+            окно.GetLogicalDescendants().OfType<Button>().Single(к => к.Classes.Contains("раскрывалка") && к.Tag == еда)
+                .RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+            окно.UpdateLayout();
+            Assert.DoesNotContain("Сыр", Названия());
+        }, CancellationToken.None);
+    }
+
+    /// <summary>Справочники: магазин без названия карточка не пишет и говорит почему; с названием он в списке и выбран.</summary>
+    [Fact]
+    public async Task Раздел_справочников_заводит_магазин_через_карточку()
+    {
+        using var т = new БазаДляТеста();
+        using var сеанс = HeadlessUnitTestSession.StartNew(typeof(Application));
+        await сеанс.Dispatch(() =>
+        {
+            var модель = new СправочникиМодель(т.Сессия) { Открыт = ВидСправочника.Магазины };
+            var окно = Показать(new РазделСправочников { DataContext = модель });
+            using (var база = модель.СоздатьКонтекст())
+            {
+                var карточка = App.ViewModels.КарточкаСправочника.Новая(база, модель.Открыт);
+                Assert.False(карточка.Сохранить());
+                Assert.True(карточка.ЕстьБеда);
+                карточка.Название = "Рынок";
+                Assert.True(карточка.Сохранить());
+                модель.Перечитать(карточка.Записана);
+            }
+            окно.UpdateLayout();
+            Assert.Equal("Рынок", модель.Выбрана?.Название);
+            Assert.Contains(окно.GetLogicalDescendants().OfType<TextBlock>(), т => т.Text == "Рынок");
+        }, CancellationToken.None);
+    }
+}
