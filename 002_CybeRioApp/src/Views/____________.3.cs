@@ -105,7 +105,7 @@ public sealed class ГрафикПотока : Control
         ToolTip.SetIsOpen(this, false);
         ToolTip.SetIsOpen(this, true);
         return;
-        string Показать(long с) => Деньги.Показать(с, Знаков, щепотка: true) + знак;
+        string Показать(long с) => Деньги.Показать(с, Знаков, нулиСкрыты: true) + знак;
     }
 
     protected override void OnPointerExited(PointerEventArgs событие)

@@ -25,7 +25,7 @@ public partial class ДиалогКредита: Avalonia.Controls.UserControl
     {
       DataContext = мастер,
     };
-    ОткрытыйКредит заведён = null;
+    var заведение = new ЗаведениеКредита { вид = вид, мастер = мастер };
     var диалог = new FAContentDialog
     {
       Title = "Кредит с графиком платежей",
@@ -38,6 +38,8 @@ public partial class ДиалогКредита: Avalonia.Controls.UserControl
         ["ContentDialogMaxWidth"] = (double)840,
       },
     };
+#if ПОВТОР // другая версия (Проверить/Открыть); в сборке — ЗаведениеКредита (_____________.2.4.axaml.cs)
+    ОткрытыйКредит заведён = null;
     // Clicking the primary button when the form fails validation sets Cancel, so the dialog stays
     // open for correction; no loan is created.
     диалог.PrimaryButtonClick += (отправитель, аргументы) =>
@@ -64,6 +66,9 @@ public partial class ДиалогКредита: Avalonia.Controls.UserControl
       }
     };
     диалог.Closing += (_, _) => ВыборВДереве.ЗакрытьРаскрытый();
+#endif
+    диалог.PrimaryButtonClick += заведение.Нажалось_подтвердить;
+    диалог.Closed += заведение.ПослеЗакрытия;
     диалог.Opened += async (_, _) =>
     {
       // Yielding lets the opened dialog finish its own focus handling first, so the amount field
@@ -72,7 +77,7 @@ public partial class ДиалогКредита: Avalonia.Controls.UserControl
       вид.ЗабратьФокус();
     };
     var ответ = await диалог.ShowAsync();
-    return ответ == FAContentDialogResult.Primary ? заведён : null;
+    return ответ == FAContentDialogResult.Primary ? заведение.заведён : null;
   }
 
   public void ЗабратьФокус() => this.FindControl<TextBox>("ПолеСуммыКредита")?.Focus();

@@ -145,9 +145,14 @@ public sealed partial class ДиаграммаПотока : Control
     }
 
     private IBrush Кисть(string ключ, IBrush запасная)
-        => TryFindResource(ключ, ActualThemeVariant, out var найдено) && найдено is IBrush кисть ? кисть : запасная;
+        => this.TryFindResource(ключ, ActualThemeVariant, out var найдено) && найдено is IBrush кисть ? кисть : запасная;
 
     private static readonly Typeface Шрифт = new(FontFamily.Default);
+
+    /// <summary>Надпись шрифтом диаграммы заданного размера, кисти и насыщенности.</summary>
+    private static FormattedText Текст(string текст, double размер, IBrush кисть, FontWeight насыщенность)
+        => new(текст, System.Globalization.CultureInfo.CurrentCulture, FlowDirection.LeftToRight,
+            new Typeface(Шрифт.FontFamily, FontStyle.Normal, насыщенность), размер, кисть);
     private const double Толщина = 11;
     private const double Зазор = 10;
     private const double Место = 30;
