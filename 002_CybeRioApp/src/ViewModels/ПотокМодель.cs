@@ -5,6 +5,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CybeRio.Core;
 using CybeRio.Data;
 using CybeRio.Data.Открытие;
+using CybeRio.App.Views;
 
 namespace CybeRio.App.ViewModels;
 
@@ -23,6 +24,11 @@ public sealed class ПотокМодель : ObservableObject
     private СтрокаПотока? _выбранная;
     private bool _потокВиден = true;
     private string _безКурса = string.Empty;
+    private IReadOnlyList<МесяцПотока> _периоды = [];
+    private IReadOnlyList<МесяцГрафика> _данныеГрафика = [];
+    private РаскладкаПотока? _раскладка;
+    private int _знаков = 2;
+    private string _знакЕдиницы = string.Empty;
 
     public ПотокМодель(СессияБазы сессия)
     {
@@ -43,7 +49,36 @@ public sealed class ПотокМодель : ObservableObject
     public IReadOnlyList<СтрокаПотока> Строки { get => _строки; private set => SetProperty(ref _строки, value); }
 
     /// <summary>Выбранная строка таблицы.</summary>
-    public СтрокаПотока? Выбранная { get => _выбранная; set => SetProperty(ref _выбранная, value); }
+    public СтрокаПотока? Выбранная
+    {
+        get => _выбранная;
+        set
+        {
+            if (!SetProperty(ref _выбранная, value)) return;
+            OnPropertyChanged(nameof(НомерВыбранного));
+            OnPropertyChanged(nameof(ЕстьВыбранный));
+            if (value is not null) ПотокВиден = true;
+            Разложить();
+        }
+    }
+
+    /// <summary>Номер столбика выбранной строки на графике (слева направо), −1 — ничего не выбрано.</summary>
+    public int НомерВыбранного => _выбранная is null ? -1 : _строки.Count - 1 - IndexOf(_выбранная);
+
+    /// <summary>Строка выбрана: под графиком виден её поток.</summary>
+    public bool ЕстьВыбранный => _выбранная is not null;
+
+    /// <summary>Столбики графика, от старых периодов к новым.</summary>
+    public IReadOnlyList<МесяцГрафика> ДанныеГрафика { get => _данныеГрафика; private set => SetProperty(ref _данныеГрафика, value); }
+
+    /// <summary>Поток выбранного периода: узлы и ленты диаграммы.</summary>
+    public РаскладкаПотока? Раскладка { get => _раскладка; private set => SetProperty(ref _раскладка, value); }
+
+    /// <summary>Знаков после запятой у основной единицы.</summary>
+    public int Знаков { get => _знаков; private set => SetProperty(ref _знаков, value); }
+
+    /// <summary>Символ основной единицы.</summary>
+    public string ЗнакЕдиницы { get => _знакЕдиницы; private set => SetProperty(ref _знакЕдиницы, value); }
 
     /// <summary>Диаграмма потока показана.</summary>
     public bool ПотокВиден { get => _потокВиден; private set => SetProperty(ref _потокВиден, value); }
@@ -64,6 +99,15 @@ public sealed class ПотокМодель : ObservableObject
     /// <summary>За какой срок показывать.</summary>
     public ОхватПотока Охват { get => _охват; set { if (SetProperty(ref _охват, value) && _активен) Перечитать(); } }
 
+    /// <summary>Переключатели охвата и шага для группы кнопок раздела.</summary>
+    public bool ПолгодаВыбрано { get => _охват == ОхватПотока.Полгода; set { if (value) Охват = ОхватПотока.Полгода; } }
+    public bool ГодВыбрано { get => _охват == ОхватПотока.Год; set { if (value) Охват = ОхватПотока.Год; } }
+    public bool ДваГодаВыбрано { get => _охват == ОхватПотока.ДваГода; set { if (value) Охват = ОхватПотока.ДваГода; } }
+    public bool ВсеВыбрано { get => _охват == ОхватПотока.ВсёВремя; set { if (value) Охват = ОхватПотока.ВсёВремя; } }
+    public bool ПоМесяцам { get => _шаг == ШагОтчёта.Месяцы; set { if (value) Шаг = ШагОтчёта.Месяцы; } }
+    public bool ПоКварталам { get => _шаг == ШагОтчёта.Кварталы; set { if (value) Шаг = ШагОтчёта.Кварталы; } }
+    public bool ПоГодам { get => _шаг == ШагОтчёта.Годы; set { if (value) Шаг = ШагОтчёта.Годы; } }
+
     /// <summary>В какой валюте показывать суммы.</summary>
     public void ВыбратьЕдиницуПоИд(Guid? ид)
     {
@@ -77,6 +121,9 @@ public sealed class ПотокМодель : ObservableObject
     {
         using var база = _сессия.СоздатьКонтекст();
         var служба = new СлужбаПотока(база);
+        var основная = new СлужбаКурсов(база).Базовая;
+        Знаков = основная?.ЗнаковПослеЗапятой ?? 2;
+        ЗнакЕдиницы = основная is null ? string.Empty : основная.Символ.Length > 0 ? основная.Символ : основная.Код;
         var по = DateOnly.FromDateTime(DateTime.Today);
         var с = _охват switch
         {
@@ -91,11 +138,34 @@ public sealed class ПотокМодель : ObservableObject
         if (_вЧём is Guid ид) (месяцы, безКурса) = служба.ВЕдинице(месяцы, ид);
         БезКурса = безКурса is DateOnly д ? "Нет курса валюты на " + д.ToString("dd.MM.yyyy") : string.Empty;
         var период = _шаг switch { ШагОтчёта.Кварталы => "квартал", ШагОтчёта.Годы => "год", _ => "месяц" };
-        Строки = СлужбаПотока.ПоПериодам(месяцы ?? [], _шаг).Reverse().Select(м => new СтрокаПотока(
+        _периоды = СлужбаПотока.ПоПериодам(месяцы ?? [], _шаг);
+        ДанныеГрафика = _периоды.Select(м => new МесяцГрафика(
+            _шаг == ШагОтчёта.Месяцы ? м.Начало.ToString("MMM", new System.Globalization.CultureInfo("ru-RU")) : Подпись(м.Начало),
+            м.Начало.Year.ToString(), Подпись(м.Начало), м.Доход, м.Расход, м.Конец >= по, период, м.Начало.Month == 1)).ToList();
+        _выбранная = null;
+        Строки = _периоды.Reverse().Select(м => new СтрокаПотока(
             м.Начало, Подпись(м.Начало), Деньги.Показать(м.Доход), Деньги.Показать(м.Расход),
             Деньги.Показать(м.Осталось), м.Осталось < 0,
             м.Доход > 0 ? Math.Round(100m * м.Осталось / м.Доход) + "%" : string.Empty,
             м.Конец >= по, string.Empty, период)).ToList();
+        Выбранная = _строки.FirstOrDefault();
+    }
+
+    private int IndexOf(СтрокаПотока строка)
+    {
+        for (var i = 0; i < _строки.Count; i++) if (ReferenceEquals(_строки[i], строка)) return i;
+        return -1;
+    }
+
+    /// <summary>Раскладывает поток по статьям за период выбранной строки.</summary>
+    private void Разложить()
+    {
+        var номер = НомерВыбранного;
+        if (номер < 0 || номер >= _периоды.Count) { Раскладка = null; return; }
+        var период = _периоды[номер];
+        using var база = _сессия.СоздатьКонтекст();
+        var поток = new СлужбаОтчётаКуда(база).ПотокПоСтатьям(new Отрезок(период.Начало, период.Конец, ВидОтрезка.Свой), Отбор.Отбор);
+        Раскладка = РаскладкаПотока.Разложить(поток, РаскрытыеВетви.Count > 0 ? РаскрытыеВетви.First() : null);
     }
 
     private string Подпись(DateOnly начало) => _шаг switch
@@ -129,8 +199,12 @@ public sealed class ПотокМодель : ObservableObject
     /// <summary>Раскрыть или свернуть ветвь диаграммы.</summary>
     public void ПереключитьВетку(Guid ветка)
     {
-        if (!РаскрытыеВетви.Remove(ветка)) РаскрытыеВетви.Add(ветка);
+        // Раскладка раскрывает одну ветку: щелчок по другой закрывает прежнюю.
+        var была = РаскрытыеВетви.Contains(ветка);
+        РаскрытыеВетви.Clear();
+        if (!была) РаскрытыеВетви.Add(ветка);
         OnPropertyChanged(nameof(РаскрытыеВетви));
+        Разложить();
     }
 
     /// <summary>Скрыть диаграмму потока.</summary>
