@@ -204,6 +204,13 @@ public sealed class ПитомцыМодель : ObservableObject
 
     public КонтекстБазы СоздатьКонтекст() => _сессия.СоздатьКонтекст();
 
+    /// <summary>Выполнить запись: удалась — текст <paramref name="готово"/>, нет — текст возражений.</summary>
+    public string Выполнить(string готово, Func<ИтогЗаписи> дело)
+    {
+        var итог = дело();
+        return итог.Удалось ? готово : string.Join(" ", итог.Возражения.Select(в => в.Текст));
+    }
+
     public ИтогЗаписи УдалитьСИсторией(Guid ид, bool копияСнята = false)
     {
         // The database copy is taken before deleting. If it fails, nothing is deleted and the

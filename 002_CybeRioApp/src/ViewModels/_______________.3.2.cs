@@ -329,7 +329,7 @@ public sealed partial class КарточкаПитомца : CommunityToolkit.Mv
     }
 
     /// <summary>Проект выбирают при правке или когда новый проект не заводится.</summary>
-    public bool ВыбиратьПроект => ЭтоПравка || !_завестиПроект;
+    public bool ВыбиратьПроект => !ЭтоНовая || !_завестиПроект;
 
     public ПунктСвязи ПроектВыбор { get => _проект; set { if (value != null) SetProperty(ref _проект, value); } }
     public string Вес { get => _вес; set => SetProperty(ref _вес, value); }

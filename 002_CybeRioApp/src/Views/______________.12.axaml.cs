@@ -3,6 +3,7 @@ using Avalonia.Controls;
 using Avalonia.Data;
 using Avalonia.Layout;
 using Avalonia.Media;
+using Microsoft.EntityFrameworkCore;
 
 namespace CybeRio.App.Views;
 
@@ -72,5 +73,14 @@ public partial class РазделПитомцев : UserControl
         строка.Children.Add(убрать);
 
         return строка;
+    }
+
+    /// <summary>Убрать запись веса, чья кнопка нажата.</summary>
+    private void УбратьВес(object? о, Avalonia.Interactivity.RoutedEventArgs а)
+    {
+        if ((о as Control)?.Tag is not CybeRio.App.ViewModels.СтрокаВеса вес || Модель is not { } модель) return;
+        using (var база = модель.СоздатьКонтекст())
+            база.ВесПитомцев.Where(в => в.Ид == вес.Ид).ExecuteDelete();
+        модель.Перечитать();
     }
 }

@@ -52,7 +52,7 @@ public partial class РазделПитомцев : UserControl
     {
         if (Модель?.Выбранная is { } строка)
         {
-            _ = Вес(строка.Ид, строка.Название);
+            _ = ВесЗаднимЧислом(строка.Ид, строка.Название);
         }
     }
 
@@ -361,9 +361,9 @@ public partial class РазделПитомцев : UserControl
 
     /// <summary>
     /// Сумма с поля: текст без валюты, как она введена, «1 250,50». Пусто — ошибка,
-    /// кроме <paramref name="можноПусто"/>, когда сумма необязательна.
+    /// кроме <paramref name="можноПусто"/>, когда сумма необязательна; ноль — ошибка без <paramref name="разрешитьНоль"/>.
     /// </summary>
-    private static string? Сумма(Avalonia.Controls.TextBox поле, int знаков, out long сумма, bool можноПусто = false)
+    private static string? Сумма(Avalonia.Controls.TextBox поле, int знаков, out long сумма, bool можноПусто = false, bool разрешитьНоль = true)
     {
         сумма = 0;
         string текст = поле.Text?.Trim() ?? string.Empty;
@@ -375,6 +375,11 @@ public partial class РазделПитомцев : UserControl
         if (!Деньги.Разобрать(текст, знаков, out сумма) || сумма < 0)
         {
             return $"«{текст}» — не сумма: «1500» или «1 250,50».";
+        }
+
+        if (!разрешитьНоль && сумма == 0)
+        {
+            return "Сумма — больше нуля.";
         }
 
         return null;
@@ -492,7 +497,7 @@ public partial class РазделПитомцев : UserControl
     {
         List<(Guid? Ид, string Название)> берущие = [(null, "на всех")];
         берущие.AddRange(база.Питомцы
-            .Where(п => п.Роль == РольПитомца.Подопечный && п.Выбытие == ИсходПитомца.Нет)
+            .Where(п => п.Роль == РольПитомца.Подопечный && п.Выбытие == ВыбытиеПитомца.Нет)
             .OrderBy(п => п.Порядок).ThenBy(п => п.Название)
             .Select(п => new { п.Ид, п.Название })
             .ToList()

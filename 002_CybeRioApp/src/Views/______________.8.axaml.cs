@@ -5,7 +5,6 @@ using Avalonia.Layout;
 using Avalonia.Media;
 using CybeRio.Core;
 using CybeRio.Data;
-using CybeRio.Data.Entities;
 using Microsoft.EntityFrameworkCore;
 
 namespace CybeRio.App.Views;

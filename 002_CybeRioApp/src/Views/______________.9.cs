@@ -9,10 +9,7 @@ using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Media.Immutable;
 using Avalonia.Platform.Storage;
-using CybeRio.App.Services;
 using CybeRio.App.ViewModels;
-using CybeRio.Data.Entities;
-using CybeRio.Data.Заявки;
 
 namespace CybeRio.App.Views;
 
@@ -65,7 +62,7 @@ public partial class РазделПитомцев : UserControl
         сводка.Children.Add(когда);
 
         var меню = new MenuFlyout { Placement = PlacementMode.BottomEdgeAlignedRight };
-        меню.Items.Add(ПунктСтатуса("Бронь…", Бронь, new Значок { Что = Значки.Замок }));
+        меню.Items.Add(ПунктСтатуса("Бронь…", Забронировать, new Значок { Что = Значки.Замок }));
         меню.Items.Add(ПунктСтатуса("Продан…", Продан, new Значок { Что = Значки.Дело.Продажа }));
         меню.Items.Add(ПунктСтатуса("Оставлен себе", Оставить, new Значок { Что = Значки.Рельса.Главная }));
         меню.Items.Add(ПунктСтатуса("Свободен", Освободить, new Значок { Что = Значки.Действия.Отменить }));

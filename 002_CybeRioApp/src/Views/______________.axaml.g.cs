@@ -5,8 +5,7 @@ namespace CybeRio.App.Views
     using global::Avalonia.Data;
     using global::Avalonia.Layout;
     using global::Avalonia.Media;
-    using global::CybeRio.App.ViewModels.Значки;
-    using global::CybeRio.App.Views.Значки.Модули;
+    using static global::CybeRio.App.ViewModels.Значки;
 
     public partial class РазделПитомцев : global::Avalonia.Controls.UserControl
     {
