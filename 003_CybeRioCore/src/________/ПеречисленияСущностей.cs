@@ -250,8 +250,8 @@ public enum ВыбытиеПитомца
     Пристроен = 1,
     /// <summary>Умер, нет с нами.</summary>
     Умер = 2,
-    /// <summary>Оставлен.</summary>
-    Оставлен = 3,
+    /// <summary>Другое имя <see cref="Нет"/>: оставлен дома, не выбыл.</summary>
+    Оставлен = Нет,
     /// <summary>Другое имя <see cref="Нет"/>.</summary>
     Дома = Нет,
     /// <summary>Другое имя <see cref="Нет"/>.</summary>
