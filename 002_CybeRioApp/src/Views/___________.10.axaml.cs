@@ -143,8 +143,8 @@ public partial class РазделСемьи : UserControl
         var полоска = new ItemsControl
         {
             Margin = new Thickness(0, 2, 0, 0),
-            ItemsPanel = new FuncTemplate<Panel?>(СоздатьПанельПолоски),
-            ItemTemplate = new FuncDataTemplate<ДеньНаПолоске>((_, _) => СоздатьДеньПолоски())
+            ItemsPanel = new FuncTemplate<Panel?>(() => (Panel)ПостроитьПанельДней()),
+            ItemTemplate = new FuncDataTemplate<ДеньНаПолоске>((_, _) => ПостроитьКнопкуДня())
         };
         полоска.Bind(ItemsControl.ItemsSourceProperty, new Binding("Полоска"));
         полоска.Bind(IsVisibleProperty, new Binding("ЕстьПолоска"));

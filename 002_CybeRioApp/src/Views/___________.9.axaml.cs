@@ -5,8 +5,8 @@ using Avalonia.Data;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Media;
-using CybeRio.App.ViewModels.Значки;
-using Значок = CybeRio.App.ViewModels.Значки.Значок;
+using static CybeRio.App.ViewModels.Значки;
+using Значок = CybeRio.App.Views.Значок;
 
 namespace CybeRio.App.Views;
 
@@ -106,7 +106,7 @@ public partial class РазделСемьи : UserControl
         return карточка;
     }
 
-    private static MenuItem ПунктМеню(string заголовок, EventHandler<RoutedEventArgs> обработчик, Enum что, string кисть)
+    private static MenuItem ПунктМеню(string заголовок, EventHandler<RoutedEventArgs> обработчик, object что, string кисть)
     {
         var пункт = new MenuItem { Header = заголовок };
         // Each item binds its own Tag, so a shared handler reads the entry from the sender rather
