@@ -50,6 +50,37 @@ public sealed class ГрупповаяПравка
         fcy = база;
     }
 
+    /// <summary>
+    /// Применяет заказ ко всем записям выборки: по проходу на каждую заполненную правку. Итог — строки отчёта:
+    /// сколько записей правка взяла и почему не взяла остальные.
+    /// </summary>
+    public IReadOnlyList<string> Применить(IReadOnlyList<Guid> иды, Заказ заказ, Action<string, double>? ход = null)
+    {
+        var с = new BulkEditState { иды = иды, Editor = this, ход = ход, строкиОтчёта = [], заказ = заказ, служба = new СлужбаОпераций(fcy) };
+        var цели = new EditTargets { State = с, кСтатье = заказ.СтатьяИд ?? Guid.Empty, кСчёту = заказ.СчётИд ?? Guid.Empty };
+        var теги = new TagEdit { хештеги = new СлужбаХештегов(fcy), Targets = цели };
+        с.шагов = new[] { заказ.СнятьТеги.Count > 0, заказ.ДобавитьТеги.Count > 0, заказ.СтатьяИд != null, заказ.СчётИд != null,
+            заказ.МенятьПроект, заказ.МенятьУчастника, заказ.МенятьКонтакта, заказ.МенятьМесто }.Count(д => д);
+        if (заказ.СнятьТеги.Count > 0) с.RunAndReport($"Сняты теги {заказ.ПодписьСнятых}", теги.RemoveTags);
+        if (заказ.ДобавитьТеги.Count > 0) с.RunAndReport($"Добавлены теги {string.Join(" ", заказ.ДобавитьТеги)}", теги.AddTags);
+        if (заказ.СтатьяИд != null) с.RunWithReasons($"Статья «{заказ.Статья}»", цели.ChangeArticle);
+        if (заказ.СчётИд != null) с.RunWithReasons($"Счёт «{заказ.Счёт}»", цели.ChangeAccount);
+        if (заказ.МенятьПроект)
+            с.RunWithReasons(заказ.ПроектИд == null ? "Проект снят" : $"Проект «{заказ.Проект}»", new ProjectEdit { кПроекту = заказ.ПроектИд, Targets = цели }.ChangeProject);
+        if (заказ.МенятьУчастника) с.RunWithReasons(заказ.УчастникИд == null ? "Участник снят" : $"Участник «{заказ.Участник}»", с.ChangeParticipant);
+        if (заказ.МенятьКонтакта)
+        {
+            (Guid Ид, string Имя)? к = string.IsNullOrWhiteSpace(заказ.ИмяКонтакта) ? null : НайтиИлиЗавестиКонтакт(заказ.ИмяКонтакта);
+            с.RunWithReasons(к == null ? "Контакт стёрт" : $"Контакт «{к.Value.Имя}»", new ContactEdit { кКонтакту = к?.Ид, Targets = цели }.ChangeContact);
+        }
+        if (заказ.МенятьМесто)
+        {
+            (Guid Ид, string Имя)? м = string.IsNullOrWhiteSpace(заказ.ИмяМеста) ? null : НайтиИлиЗавестиМесто(заказ.ИмяМеста);
+            с.RunWithReasons(м == null ? "Место стёрто" : $"Место «{м.Value.Имя}»", new PlaceEdit { кМесту = м?.Ид, Targets = цели }.ChangePlace);
+        }
+        return с.строкиОтчёта;
+    }
+
     private (Guid Ид, string Имя) НайтиИлиЗавестиКонтакт(string имя)
     {
         var все = fcy.Контакты.Where(к => !к.Архивный).ToList();

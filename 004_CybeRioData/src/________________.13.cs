@@ -1,3 +1,4 @@
+using CybeRio.Core;
 using CybeRio.Core.Сущности;
 using Microsoft.EntityFrameworkCore;
 
@@ -355,4 +356,10 @@ public sealed partial class СлужбаСборкиЧека
             return null;
         }
     }
+
+    /// <summary>Связана ли запись с другими в группу: комиссия банка, строка сценария, продажа с удержанием.</summary>
+    private static bool Связана(Операция запись) => запись.ГруппаИд != null;
+
+    /// <summary>Запись правила календаря (повторения).</summary>
+    private static bool ИзПравилаКалендаря(Операция запись) => запись.ПовторениеИд != null;
 }
