@@ -198,7 +198,7 @@ public sealed partial class ГлавнаяМодель : ObservableObject
             OnPropertyChanged(nameof(МасштабОбычный));
         }
 
-	    private static string Признак(Раздел раздел) => "Это" + раздел;
+	    private static string Признак(Раздел раздел) => раздел == Раздел.Реестр ? nameof(ЭтоРеестр) : "Это" + раздел;
 
 	    /// <summary>Перечитать только пришедший раздел; остальные откроются уже свежими(21.5).</summary>
 	    private void ПеречитатьРаздел(Раздел раздел)
