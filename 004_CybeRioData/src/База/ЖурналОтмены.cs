@@ -135,7 +135,7 @@ public sealed class ЖурналОтмены
         catch (Exception е) { return new ИтогОтмены(false, "Отменить не вышло: " + е.Message, д, е); }
         lock (_отмена) { _отмена.Remove(д); _повтор.Add(д); }
         Изменился?.Invoke();
-        return new ИтогОтмены(true, "Отменено: " + д.Название + ".", Последнее);
+        return new ИтогОтмены(true, string.Empty, д);
     }
 
     /// <summary>Повторяет отменённое.</summary>
@@ -159,7 +159,7 @@ public sealed class ЖурналОтмены
         catch (Exception е) { return new ИтогОтмены(false, "Повторить не вышло: " + е.Message, д, е); }
         lock (_отмена) { _повтор.Remove(д); _отмена.Add(д); }
         Изменился?.Invoke();
-        return new ИтогОтмены(true, "Повторено: " + д.Название + ".", Повторимое);
+        return new ИтогОтмены(true, string.Empty, д);
     }
 
     /// <summary>Приводит строку к значениям; без значений — удаляет (запись — мягко).</summary>
