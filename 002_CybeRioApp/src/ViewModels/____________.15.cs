@@ -45,6 +45,9 @@ public sealed class УзелСчёта : ObservableObject, IУзелДерева
     public required bool Архивный { get; init; }
     public bool Развёрнут { get => _развёрнут; set => SetProperty(ref _развёрнут, value); }
     private bool _развёрнут = true;
+    /// <summary>Строка выделена в дереве раздела.</summary>
+    public bool Выбран { get => _выбран; set => SetProperty(ref _выбран, value); }
+    private bool _выбран;
 
     public required ВидСчёта Вид { get; init; }
     public required Guid ЕдиницаИд { get; init; }

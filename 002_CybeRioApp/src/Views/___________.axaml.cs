@@ -68,7 +68,7 @@ public partial class ПанельСчёта : UserControl
     }
     private void ГрафикПлатежей(object? о, RoutedEventArgs а) { if (Справка is { } с) ((TopLevel.GetTopLevel(this)?.DataContext) as ГлавнаяМодель)?.ПоказатьКредитВОтчётах(с.СчётИд); }
     private void СверитьСБанком(object? о, RoutedEventArgs а) { if (Справка is { } с) ОкноСверки.Открыть(this, с.СчётИд); }
-    private void УбратьСверку(object? о, RoutedEventArgs а) { if (Справка is { } с) _ = СпроситьИУбрать(с); }
+    private void УбратьСверку(object? о, RoutedEventArgs а) { if (Справка is { } с) _ = ВыбратьПустоту(с); }
     private void СверитьСБрокером(object? о, RoutedEventArgs а) { if (Справка is { } с) Переоценка.Открыть(this, с.СчётИд, true); }
     private void Переоценить(object? о, RoutedEventArgs а) { if (Справка is { } с) Переоценка.Открыть(this, с.СчётИд, false); }
 

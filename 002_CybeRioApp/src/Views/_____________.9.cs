@@ -144,6 +144,34 @@ public static class БыстраяЗапись
         await ПоказатьКарточку(откуда, модель, ввод);
     }
 
+    /// <summary>Начальный остаток счёта: сколько было при начале учёта и на какой день. Заводит запись «начальный
+    /// остаток» или поправляет её; отказ службы остаётся в окне.</summary>
+    public static async Task НачальныйОстаток(Control откуда, Guid счётИд)
+    {
+        if (TopLevel.GetTopLevel(откуда)?.DataContext is not ГлавнаяМодель модель) return;
+        using var база = модель.СоздатьКонтекст();
+        var знаков = база.Счета.Where(с => с.Ид == счётИд).Select(с => с.Единица.ЗнаковПослеЗапятой).First();
+        var (сумма, день) = new СлужбаСчетов(база).НачальныйОстаток(счётИд) ?? (0, DateOnly.FromDateTime(DateTime.Today));
+        var поле = new TextBox { Text = Деньги.Показать(сумма, знаков), MinWidth = 200 };
+        var дата = new CalendarDatePicker { SelectedDate = день.ToDateTime(TimeOnly.MinValue) };
+        var беда = new TextBlock { TextWrapping = TextWrapping.Wrap, Foreground = Brushes.IndianRed };
+        var диалог = new FAContentDialog
+        {
+            Title = "Начальный остаток",
+            Content = new StackPanel { Spacing = 8, Children = { поле, дата, беда } },
+            PrimaryButtonText = "Записать", CloseButtonText = "Отмена", DefaultButton = FAContentDialogButton.Primary,
+        };
+        диалог.PrimaryButtonClick += (_, событие) =>
+        {
+            var итог = !Калькулятор.РазобратьИлиПосчитать(поле.Text, знаков, out var новая) || дата.SelectedDate is not { } выбран
+                ? ИтогЗаписи.Плохо(new Возражение(string.Empty, "Сумма или дата непонятны."))
+                : new СлужбаСчетов(база).ПоставитьНачальныйОстаток(счётИд, новая, DateOnly.FromDateTime(выбран));
+            беда.Text = string.Join(" ", итог.Возражения.Select(в => в.Текст));
+            событие.Cancel = !итог.Удалось;
+        };
+        if (await диалог.ShowAsync(TopLevel.GetTopLevel(откуда)) == FAContentDialogResult.Primary) модель.Перечитать();
+    }
+
     /// <summary>Начало обратного счёта: сумма и день начального остатка счёта (без него — ноль и день перед первой
     /// записью) и остаток счёта на сегодня за вычетом начального.</summary>
     public static (long суммаВалюты, DateOnly день, long остаток) НачалоОбратногоСчёта(КонтекстБазы б, Guid счётИд, DateOnly сегодня)

@@ -1,0 +1,98 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Avalonia.Controls;
+using Avalonia.Data;
+using Avalonia.Input;
+using Avalonia.Interactivity;
+using CybeRio.App.ViewModels;
+using CybeRio.Data;
+
+namespace CybeRio.App.Views;
+
+/// <summary>Раздел «Счета»: дерево счетов с остатками и панель выбранного счёта (фокус и удаление — в РазделСчетов.5).</summary>
+public partial class РазделСчетов : UserControl
+{
+    public РазделСчетов()
+    {
+        InitializeComponent();
+        Дерево.DoubleTapped += (_, _) => _ = ОткрытьКарточку(Модель?.Выбранный is { } у ? у.Ид : null, false);
+    }
+
+    private СчетаМодель? Модель => DataContext as СчетаМодель;
+
+    /// <summary>Возражение службы счетов — строкой над деревом; удача строку прячет.</summary>
+    private void Показать(ИтогЗаписи? итог)
+    {
+        Беда.Text = итог is { Удалось: false } ? string.Join(" ", итог.Возражения.Select(в => в.Текст)) : null;
+        Беда.IsVisible = итог is { Удалось: false };
+    }
+
+    private void Переключить(object? о, RoutedEventArgs а)
+    {
+        if (о is Control { Tag: УзелСчёта узел }) Модель?.Переключить(узел);
+    }
+
+    private void НовыйСчёт(object? о, RoutedEventArgs а) => _ = ОткрытьКарточку(null, false);
+    private void НоваяГруппа(object? о, RoutedEventArgs а) => _ = ОткрытьКарточку(null, true);
+    private void УдалитьСчёт(object? о, RoutedEventArgs а) => Удалить();
+    private void Поднять(object? о, RoutedEventArgs а) => Показать(Модель?.Сдвинуть(-1));
+    private void Опустить(object? о, RoutedEventArgs а) => Показать(Модель?.Сдвинуть(1));
+
+    /// <summary>В архив (или из архива) — после вопроса, где сказано про деньги на счёте.</summary>
+    private async void Архив(object? о, RoutedEventArgs а)
+    {
+        if (Модель is not { Выбранный: { } узел } м) return;
+        if (!узел.Архивный && await new ContentDialog
+            {
+                Title = м.ПодписьАрхива,
+                Content = new TextBlock { Text = СчетаМодель.ВопросАрхива(узел), TextWrapping = Avalonia.Media.TextWrapping.Wrap, MaxWidth = 460 },
+                PrimaryButtonText = м.ПодписьАрхива, CloseButtonText = "Отмена",
+            }.ShowAsync() != ContentDialogResult.Primary) return;
+        Показать(м.Архивировать());
+    }
+
+    /// <summary>
+    /// Карточка счёта или группы: новая (<paramref name="ид"/> пуст — внутри выбранной группы) или правка.
+    /// «Сохранить» не закрывает окно, пока карточка не записана: причина отказа видна в ней.
+    /// </summary>
+    private async Task ОткрытьКарточку(Guid? ид, bool группа)
+    {
+        if (Модель is not { } м) return;
+        using var база = м.СоздатьКонтекст();
+        Guid? родитель = м.Выбранный is { } в ? (в.Группа ? в.Ид : в.РодительИд) : null;
+        var карточка = ид is { } есть ? КарточкаСчёта.Правка(база, есть) : КарточкаСчёта.Новый(база, родитель, группа);
+        var остаток = РазделСроков.ПодписанноеПоле("Сколько сейчас", РазделСроков.Поле(nameof(КарточкаСчёта.Сколько)));
+        остаток.Bind(IsVisibleProperty, new Binding(nameof(КарточкаСчёта.ПоказатьОстаток)));
+        var вид = РазделСроков.ПодписанноеПоле("Вид", РазделСроков.Выбор(nameof(КарточкаСчёта.Виды), nameof(КарточкаСчёта.Вид)));
+        вид.Bind(IsVisibleProperty, new Binding(nameof(КарточкаСчёта.ПоказатьВид)));
+        var диалог = new ContentDialog
+        {
+            Title = карточка.Заголовок,
+            DataContext = карточка,
+            PrimaryButtonText = "Сохранить", CloseButtonText = "Отмена",
+            DefaultButton = FluentAvalonia.UI.Controls.FAContentDialogButton.Primary,
+            Content = new StackPanel
+            {
+                Spacing = 6, MinWidth = 460,
+                Children =
+                {
+                    РазделСроков.ПодписанноеПоле("Название", РазделСроков.Поле(nameof(КарточкаСчёта.Название))),
+                    РазделСроков.ПодписанноеПоле("В группе", РазделСроков.Выбор(nameof(КарточкаСчёта.Группы), nameof(КарточкаСчёта.Родитель))),
+                    РазделСроков.ПодписанноеПоле("Единица", РазделСроков.Выбор(nameof(КарточкаСчёта.Единицы), nameof(КарточкаСчёта.Единица))),
+                    вид,
+                    остаток,
+                    new TextBlock
+                    {
+                        TextWrapping = Avalonia.Media.TextWrapping.Wrap, Foreground = Avalonia.Media.Brushes.IndianRed,
+                        [!TextBlock.TextProperty] = new Binding(nameof(КарточкаСчёта.Беда)),
+                        [!IsVisibleProperty] = new Binding(nameof(КарточкаСчёта.ЕстьБеда)),
+                    },
+                },
+            },
+        };
+        диалог.PrimaryButtonClick += (_, событие) => событие.Cancel = !карточка.Сохранить();
+        if (await диалог.ShowAsync() == ContentDialogResult.Primary && карточка.Записан is { } записан)
+            м.Перечитать(записан);
+    }
+}
