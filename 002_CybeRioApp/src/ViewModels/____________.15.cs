@@ -45,9 +45,6 @@ public sealed class УзелСчёта : ObservableObject, IУзелДерева
     public required bool Архивный { get; init; }
     public bool Развёрнут { get => _развёрнут; set => SetProperty(ref _развёрнут, value); }
     private bool _развёрнут = true;
-    /// <summary>Строка выделена в дереве раздела.</summary>
-    public bool Выбран { get => _выбран; set => SetProperty(ref _выбран, value); }
-    private bool _выбран;
 
     public required ВидСчёта Вид { get; init; }
     public required Guid ЕдиницаИд { get; init; }
@@ -269,12 +266,23 @@ public sealed class УзелСчёта : ObservableObject, IУзелДерева
 
         var собранные = new HashSet<Guid>();
         var архивныеНаВиду = показыватьАрхивные ? [] : АрхивныеНаВиду(счета, остатки);
-        return Вложить(родитель: null, уровень: 0);
+        var корни = Вложить(родитель: null, уровень: 0);
+        foreach (var корень in корни) Подытожить(корень);
+        return корни;
+
+        // Снизу вверх: сперва дети, потом группа складывает своих и всё пересчитывается по курсу.
+        void Подытожить(УзелСчёта узел)
+        {
+            foreach (var ребёнок in узел.Дети) Подытожить(ребёнок);
+            if (узел.Группа) узел.СложитьГруппу(единицы);
+            if (курсы is not null) узел.ПосчитатьПоКурсу(курсы, день, единицы);
+        }
 
         List<УзелСчёта> Вложить(Guid? родитель, int уровень)
         {
             var детиСтроки = счета
                 .Where(с => с.РодительИд == родитель && !вне.ContainsKey(с.Ид))
+                .Where(с => показыватьАрхивные || !с.Архивный || архивныеНаВиду.Contains(с.Ид))
                 .OrderBy(с => с.Порядок).ThenByDescending(с => с.ЭтоГруппа).ThenBy(с => с.Название)
                 .ToList();
 
@@ -285,13 +293,13 @@ public sealed class УзелСчёта : ObservableObject, IУзелДерева
                 throw new InvalidOperationException("в группах ветвится бесконечно — дерево, наверное, повреждено");
 
             var узлы = new List<УзелСчёта>();
-            // Groups come first, each immediately followed by its own descendants, and then come
-            // the plain accounts of this level. So the returned list is flat and in display order,
-            // with Уровень carrying the depth.
+            // Groups come first, each holding its own descendants in Дети, and then come the plain
+            // accounts of this level; Уровень carries the depth.
             foreach (var с in детиСтроки.Where(с => с.ЭтоГруппа))
             {
-                узлы.Add(из(с, уровень));
-                узлы.AddRange(Вложить(с.Ид, уровень + 1));
+                var группа = из(с, уровень);
+                foreach (var ребёнок in Вложить(с.Ид, уровень + 1)) группа.Дети.Add(ребёнок);
+                узлы.Add(группа);
             }
             foreach (var с in детиСтроки.Where(с => !с.ЭтоГруппа))
                 узлы.Add(из(с, уровень));
@@ -324,7 +332,6 @@ public sealed class УзелСчёта : ObservableObject, IУзелДерева
                 Уровень = уровень,
                 Развёрнут = свёрнутые is null || !свёрнутые.Contains(с.Ид),
                 Остаток = остаток,
-                ОстатокСкладывается = остаток != 0 || с.ЭтоГруппа,
                 ЗнаковПослеЗапятой = единица?.ЗнаковПослеЗапятой ?? 2,
                 ОбозначениеОстатка = Имя(единица),
             };
@@ -354,6 +361,24 @@ public sealed class УзелСчёта : ObservableObject, IУзелДерева
     /// <summary>Счета под строкой: сами, либо под своими группами</summary>
     private IEnumerable<УзелСчёта> Листья()
         => Группа ? СвоиДети().SelectMany(д => д.Листья()) : [this];
+
+    /// <summary>Итог группы по её счетам: складывается, только если все они в одной единице.</summary>
+    private void СложитьГруппу(IReadOnlyDictionary<Guid, ЕдиницаУчёта> единицы)
+    {
+        var листья = Листья().ToList();
+        var своих = листья.Select(л => л.ЕдиницаИд).Distinct().ToList();
+        ЕдиницаВетви = своих.Count == 1 ? своих[0] : null;
+        ОстатокСкладывается = своих.Count <= 1;
+        _показанныйГруппы = ОстатокСкладывается ? листья.Sum(л => л.ПоказанныйОстаток) : 0;
+        var вБанке = листья.Where(л => л.КакВБанке && л.КредитныйЛимит is not null).ToList();
+        ЕстьКакВБанке = вБанке.Count > 0;
+        ДолгБанку = вБанке.Sum(л => Math.Max(0, -л.Остаток));
+        if (ЕдиницаВетви is { } ветви && единицы.GetValueOrDefault(ветви) is { } е)
+        {
+            ЗнаковПослеЗапятой = е.ЗнаковПослеЗапятой;
+            ОбозначениеОстатка = Имя(е);
+        }
+    }
 
     private void ПосчитатьПоКурсу(СлужбаКурсов курсы, DateOnly сегодня, IReadOnlyDictionary<Guid, ЕдиницаУчёта> единицы)
     {

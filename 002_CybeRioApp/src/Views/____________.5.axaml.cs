@@ -46,7 +46,7 @@ public partial class РазделСчетов : UserControl
                         .OfType<УзелСчёта>()
                         .FirstOrDefault(у => у.Ид == ид);
         if (у != null)
-            у.Выбран = true;
+            Модель!.Выбранный = у;
         return данные.ShowAsync()
                      .ContinueWith(t =>
                      {
@@ -71,7 +71,7 @@ public partial class РазделСчетов : UserControl
                           .FirstOrDefault(у => у.Ид == ид);
         if (кэф is not null)
         {
-            кэф.Выбран = true;
+            Модель!.Выбранный = кэф;
             дерево?.ScrollIntoView(кэф);
         }
     }
