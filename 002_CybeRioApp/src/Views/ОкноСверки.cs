@@ -56,6 +56,7 @@ public static class ОкноСверки
             Content = new ДиалогПоискаРасхождения { DataContext = поиск },
             PrimaryButtonText = "Записать сверку",
             CloseButtonText = "Закрыть",
+            Resources = { ["ContentDialogMaxWidth"] = 860.0 },
         };
         диалог.PrimaryButtonClick += (_, событие) => событие.Cancel = !поиск.ЗаписатьСверку();
         поиск.Закрыть = диалог.Hide;
