@@ -169,7 +169,9 @@ public static class БыстраяЗапись
             беда.Text = string.Join(" ", итог.Возражения.Select(в => в.Текст));
             событие.Cancel = !итог.Удалось;
         };
-        if (await диалог.ShowAsync(TopLevel.GetTopLevel(откуда)) == FAContentDialogResult.Primary) модель.Перечитать();
+        if (await диалог.ShowAsync(TopLevel.GetTopLevel(откуда)) != FAContentDialogResult.Primary) return;
+        модель.Перечитать();
+        модель.Справочник.Перечитать(счётИд);
     }
 
     /// <summary>Начало обратного счёта: сумма и день начального остатка счёта (без него — ноль и день перед первой

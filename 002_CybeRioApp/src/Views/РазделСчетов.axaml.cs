@@ -52,6 +52,25 @@ public partial class РазделСчетов : UserControl
         Показать(м.Архивировать());
     }
 
+    /// <summary>Уборка: тихие счета за выбранный срок — отмеченные уходят в архив; отказ — строкой над деревом.</summary>
+    private async void Уборка(object? о, RoutedEventArgs а)
+    {
+        if (Модель is not { } м) return;
+        var уборка = new УборкаСчетовМодель(м.СоздатьКонтекст);
+        var диалог = new ContentDialog
+        {
+            Title = "Уборка счетов", Content = new ДиалогУборкиСчетов { DataContext = уборка },
+            PrimaryButtonText = "В архив", CloseButtonText = "Закрыть",
+            Resources = { ["ContentDialogMaxWidth"] = 700.0 },
+        };
+        string? беда = null;
+        диалог.PrimaryButtonClick += (_, _) => уборка.ВАрхив(out беда);
+        await диалог.ShowAsync();
+        м.Перечитать();
+        Беда.Text = беда;
+        Беда.IsVisible = беда is not null;
+    }
+
     /// <summary>
     /// Карточка счёта или группы: новая (<paramref name="ид"/> пуст — внутри выбранной группы) или правка.
     /// «Сохранить» не закрывает окно, пока карточка не записана: причина отказа видна в ней.
