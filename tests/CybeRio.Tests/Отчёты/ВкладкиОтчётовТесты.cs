@@ -1,0 +1,62 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless;
+using CybeRio.App.ViewModels;
+using CybeRio.App.Views;
+using CybeRio.Data;
+using CybeRio.Tests.Службы;
+using Xunit;
+
+namespace CybeRio.Tests.Отчёты;
+
+/// <summary>Вкладки «Отчётов», переключаемые флагами главной модели (работы 26 и 27).</summary>
+[Collection("Окна")]
+public sealed class ВкладкиОтчётовТесты : БазаСНабором
+{
+    private ГлавнаяМодель ОтчётыСРасходом()
+    {
+        using (var база = _сессия.СоздатьКонтекст())
+            new СлужбаОпераций(база).ЗаписатьРасход(День, база.Счета.Single(с => с.Название == "Карта").Ид,
+                [new СтрокаВвода(база.Статьи.First(с => с.Название == "Продукты").Ид, 50000)]);
+        var модель = new ГлавнаяМодель(_сессия) { Открыт = Раздел.Отчёты };
+        модель.Отчёт.ПоказатьМесяц(День);
+        return модель;
+    }
+
+    /// <summary>«Сколько есть» берёт отрезок «Куда всё делось»; вкладка активна одна, «Подписки» без полосы отрезка.</summary>
+    [Fact]
+    public async Task Сколько_есть_считает_отрезок_отчёта()
+    {
+        using var сеанс = HeadlessUnitTestSession.StartNew(typeof(Application));
+        await сеанс.Dispatch(() =>
+        {
+            var модель = ОтчётыСРасходом();
+            модель.ЭтоОтчётОстатков = true;
+            Assert.False(модель.ЭтоОтчётКуда);
+            new Window { Content = new РазделОстатков { DataContext = модель.Остатки } }.Show();
+            Assert.StartsWith("Стало меньше на 500", модель.Остатки.Сводка);
+            модель.ЭтоОтчётПодписок = true;
+            Assert.False(модель.ЭтоОтчётОстатков);
+            Assert.False(модель.ЕстьПолосаОтрезка);
+        }, CancellationToken.None);
+    }
+
+    /// <summary>«Движение по счетам»: у карты ушло 500, справка по строке, переход к счёту открывает ленту.</summary>
+    [Fact]
+    public async Task Движение_по_счетам_ведёт_к_записям_счёта()
+    {
+        using var сеанс = HeadlessUnitTestSession.StartNew(typeof(Application));
+        await сеанс.Dispatch(() =>
+        {
+            var модель = ОтчётыСРасходом();
+            модель.ЭтоОтчётДвижения = true;
+            new Window { Content = new РазделДвиженияСчетов { DataContext = модель.ДвижениеСчетов } }.Show();
+            var карта = модель.ДвижениеСчетов.Строки.Single(с => с.Название == "Карта");
+            Assert.StartsWith("500", карта.Ушло);
+            модель.ДвижениеСчетов.Выбранная = карта;
+            Assert.True(модель.ДвижениеСчетов.ЕстьСправка);
+            модель.ДвижениеСчетов.ПерейтиКСчёту();
+            Assert.True(модель.ЭтоРеестр);
+        }, CancellationToken.None);
+    }
+}
