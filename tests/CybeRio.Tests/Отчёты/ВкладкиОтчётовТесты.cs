@@ -1,6 +1,8 @@
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Headless;
+using Avalonia.Input;
+using Avalonia.LogicalTree;
 using CybeRio.App.ViewModels;
 using CybeRio.App.Views;
 using CybeRio.Data;
@@ -56,6 +58,28 @@ public sealed class ВкладкиОтчётовТесты : БазаСНабо�
             модель.ДвижениеСчетов.Выбранная = карта;
             Assert.True(модель.ДвижениеСчетов.ЕстьСправка);
             модель.ДвижениеСчетов.ПерейтиКСчёту();
+            Assert.True(модель.ЭтоРеестр);
+        }, CancellationToken.None);
+    }
+
+    /// <summary>Карта «Ритма» с клавиатуры: Enter выделяет день, второй Enter открывает его в ленте.</summary>
+    [Fact]
+    public async Task Ритм_второй_Enter_открывает_день()
+    {
+        using var сеанс = HeadlessUnitTestSession.StartNew(typeof(Application));
+        await сеанс.Dispatch(() =>
+        {
+            var модель = ОтчётыСРасходом();
+            модель.ЭтоОтчётРитма = true;
+            var раздел = new РазделРитма { DataContext = модель.Ритм };
+            new Window { Content = раздел }.Show();
+            var карта = раздел.GetLogicalDescendants().OfType<КартаДней>().Single();
+            void Нажать(Key клавиша) => карта.RaiseEvent(new KeyEventArgs { RoutedEvent = InputElement.KeyDownEvent, Key = клавиша });
+            for (var д = карта.Клетки![^1].Дата; д > День; д = д.AddDays(-1)) Нажать(Key.Up);
+            Нажать(Key.Enter);
+            Assert.StartsWith("1 декабря 2026", модель.Ритм.СтрокаДиапазона);
+            Assert.False(модель.ЭтоРеестр);
+            Нажать(Key.Enter);
             Assert.True(модель.ЭтоРеестр);
         }, CancellationToken.None);
     }
