@@ -38,6 +38,16 @@ public sealed partial class ГлавнаяМодель : ObservableObject
         string? путьСтатьи = ОтборСтатьи is { Всё: false, ВесьТип: null } ст ? статьи.GetValueOrDefault(ст.Ид!.Value)?.Путь : null;
         string? путьПроекта = ОтборПроекта is { Всё: false } пр ? проекты.GetValueOrDefault(пр.Ид!.Value)?.Путь : null;
 
+        // Воронки колонок предлагают то, что есть в записях отрезка: значение, подпись и число записей.
+        void задать(ВоронкаОтбора воронка, Func<Операция, IEnumerable<Guid?>> ключи, Func<Guid, string?> имя) =>
+            воронка.Задать(операции.SelectMany(о => ключи(о).Distinct()).GroupBy(к => к)
+                .Select(г => ((object)г.Key!, г.Key is { } ид ? имя(ид) ?? "—" : "—", г.Count())).OrderBy(м => м.Item2).ToList());
+        задать(ВоронкаСтатей, о => о.Разбиение.Select(р => (Guid?)р.СтатьяИд), ид => статьи.GetValueOrDefault(ид)?.Название);
+        задать(ВоронкаСчетов, о => о.Движения.Select(д => (Guid?)д.СчётИд), ид => поИд.GetValueOrDefault(ид)?.Название);
+        задать(ВоронкаМест, о => [о.МагазинИд], ид => магазины.GetValueOrDefault(ид));
+        задать(ВоронкаПроектов, о => о.Разбиение.Select(р => р.ПроектИд ?? о.ПроектИд).Append(о.ПроектИд).OfType<Guid>().Distinct()
+            .Select(п => (Guid?)п).DefaultIfEmpty(null), ид => проекты.GetValueOrDefault(ид)?.Название);
+
         bool проходит(Операция о)
         {
             var статьиЗаписи = о.Разбиение.Select(р => статьи.GetValueOrDefault(р.СтатьяИд)).OfType<Статья>().ToList();

@@ -21,7 +21,6 @@ namespace CybeRio.App.Views;
 
 public partial class РазделРеестра : UserControl
 {
-#if ПОВТОР // другая версия: зовёт имена, которых нет в дереве (или такой член); строится то, что подходит к ГлавнаяМодель
     private void Удалить(object отправитель, RoutedEventArgs аргументы)
     {
         if (DataContext is ГлавнаяМодель модель && модель.ГрупповойПодсчёт
@@ -31,7 +30,6 @@ public partial class РазделРеестра : UserControl
         else
             _ = Убрать();
     }
-#endif
 
     private void Поднять(object отправитель, RoutedEventArgs аргументы) => Сдвинуть(1);
 

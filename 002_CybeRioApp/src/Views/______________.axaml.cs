@@ -86,7 +86,7 @@ public partial class ВоронкаКолонки : UserControl
    try
    {
     var итог = await Занятость.ВОкне(поле, "Переименовываю тег…",
-     () => модель.ПереименоватьТег((string)строка.Ключ, поле.Text ?? string.Empty), удобно: true);
+     () => модель.ПереименоватьТег((string)строка.Ключ, поле.Text ?? string.Empty), сказать: true);
     // A failed run cancels the close, so the typed name stays in the field.
     if (!итог.Удалось)
     {
@@ -164,6 +164,6 @@ public partial class ВоронкаКолонки : UserControl
   // "Убрать".
   if (await диалог.ShowAsync() == FAContentDialogResult.Primary)
    await Занятость.ВОкне(this, "Убираю тег…",
-    () => модель.УдалитьТег((string)строка.Ключ), удобно: true);
+    () => модель.УдалитьТег((string)строка.Ключ), сказать: true);
  }
 }
