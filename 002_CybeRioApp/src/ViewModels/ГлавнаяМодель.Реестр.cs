@@ -33,7 +33,8 @@ public sealed partial class ГлавнаяМодель : ObservableObject
         var единицы = база.Единицы.AsNoTracking().ToDictionary(е => е.Ид);
         HashSet<Guid>? найденные = _поиск.Trim().Length == 0 ? null
             : КандидатыПоиска(база, _поиск.Trim(), счета, статьи.ToDictionary(с => с.Key, с => с.Value.Название), статьи.Keys,
-                ид => статьи.GetValueOrDefault(ид)?.Путь ?? string.Empty, проекты.ToDictionary(п => п.Key, п => п.Value.Название), магазины);
+                ид => статьи.GetValueOrDefault(ид) is { } статья ? string.Join(" / ", статьи.Values
+                    .Where(с => Путь.ВходитВ(статья.Путь, с.Путь)).OrderBy(с => с.Путь.Length).Select(с => с.Название)) : string.Empty, проекты.ToDictionary(п => п.Key, п => п.Value.Название), магазины);
         string? путьСчёта = ОтборСчёта is { Всё: false } сч ? поИд.GetValueOrDefault(сч.Ид!.Value)?.Путь : null;
         string? путьСтатьи = ОтборСтатьи is { Всё: false, ВесьТип: null } ст ? статьи.GetValueOrDefault(ст.Ид!.Value)?.Путь : null;
         string? путьПроекта = ОтборПроекта is { Всё: false } пр ? проекты.GetValueOrDefault(пр.Ид!.Value)?.Путь : null;
