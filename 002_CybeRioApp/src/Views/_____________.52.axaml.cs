@@ -24,7 +24,7 @@ public partial class РазделРеестра : UserControl
     private void Удалить(object отправитель, RoutedEventArgs аргументы)
     {
         if (DataContext is ГлавнаяМодель модель && модель.ГрупповойПодсчёт
-                                                && СписокРеестра.SelectedItems?.OfType<СтрокаРеестра>()
+                                                && this.FindControl<ListBox>("СписокРеестра")?.SelectedItems?.OfType<СтрокаРеестра>()
                                                                 .Any(с => с.ЭтоЗапись) == true)
             УдалитьОтмеченные(отправитель, аргументы);
         else
