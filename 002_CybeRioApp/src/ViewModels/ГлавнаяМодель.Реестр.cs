@@ -33,10 +33,21 @@ public sealed partial class ГлавнаяМодель : ObservableObject
         var единицы = база.Единицы.AsNoTracking().ToDictionary(е => е.Ид);
         HashSet<Guid>? найденные = _поиск.Trim().Length == 0 ? null
             : КандидатыПоиска(база, _поиск.Trim(), счета, статьи.ToDictionary(с => с.Key, с => с.Value.Название), статьи.Keys,
-                ид => статьи.GetValueOrDefault(ид)?.Путь ?? string.Empty, проекты.ToDictionary(п => п.Key, п => п.Value.Название), магазины);
+                ид => статьи.GetValueOrDefault(ид) is { } статья ? string.Join(" / ", статьи.Values
+                    .Where(с => Путь.ВходитВ(статья.Путь, с.Путь)).OrderBy(с => с.Путь.Length).Select(с => с.Название)) : string.Empty, проекты.ToDictionary(п => п.Key, п => п.Value.Название), магазины);
         string? путьСчёта = ОтборСчёта is { Всё: false } сч ? поИд.GetValueOrDefault(сч.Ид!.Value)?.Путь : null;
         string? путьСтатьи = ОтборСтатьи is { Всё: false, ВесьТип: null } ст ? статьи.GetValueOrDefault(ст.Ид!.Value)?.Путь : null;
         string? путьПроекта = ОтборПроекта is { Всё: false } пр ? проекты.GetValueOrDefault(пр.Ид!.Value)?.Путь : null;
+
+        // Воронки колонок предлагают то, что есть в записях отрезка: значение, подпись и число записей.
+        void задать(ВоронкаОтбора воронка, Func<Операция, IEnumerable<Guid?>> ключи, Func<Guid, string?> имя) =>
+            воронка.Задать(операции.SelectMany(о => ключи(о).Distinct()).GroupBy(к => к)
+                .Select(г => ((object)г.Key!, г.Key is { } ид ? имя(ид) ?? "—" : "—", г.Count())).OrderBy(м => м.Item2).ToList());
+        задать(ВоронкаСтатей, о => о.Разбиение.Select(р => (Guid?)р.СтатьяИд), ид => статьи.GetValueOrDefault(ид)?.Название);
+        задать(ВоронкаСчетов, о => о.Движения.Select(д => (Guid?)д.СчётИд), ид => поИд.GetValueOrDefault(ид)?.Название);
+        задать(ВоронкаМест, о => [о.МагазинИд], ид => магазины.GetValueOrDefault(ид));
+        задать(ВоронкаПроектов, о => о.Разбиение.Select(р => р.ПроектИд ?? о.ПроектИд).Append(о.ПроектИд).OfType<Guid>().Distinct()
+            .Select(п => (Guid?)п).DefaultIfEmpty(null), ид => проекты.GetValueOrDefault(ид)?.Название);
 
         bool проходит(Операция о)
         {
