@@ -84,12 +84,16 @@ public sealed class ОкноВыбораБазы : Window
         var файл = Кнопка("Открыть файл…", () => ОткрытьФайл());
         var забыть = Кнопка("Убрать из списка", () => { _менеджер.Забыть(); return Task.CompletedTask; });
         забыть[!IsEnabledProperty] = new Binding(nameof(МенеджерБаз.ЕстьВыбор));
+        var старая = Кнопка("Из старой версии…", () => ИзСтаройВерсии());
+        старая.Name = "ИзСтаройВерсии";
+        старая.HorizontalAlignment = HorizontalAlignment.Right;
         var найти = Кнопка("Найти базы в папке", () => { _менеджер.НайтиБазы(); return Task.CompletedTask; });
 
         var низ = new StackPanel { Spacing = 6, Margin = new Thickness(0, 12, 0, 0) };
         низ.Children.Add(беда);
         низ.Children.Add(совет);
         низ.Children.Add(весть);
+        низ.Children.Add(старая);
         низ.Children.Add(new StackPanel
         {
             Orientation = Orientation.Horizontal,
@@ -182,6 +186,17 @@ public sealed class ОкноВыбораБазы : Window
         }
         if (мастер.Сессия is not { } сессия) return;
         _менеджер.Принять(сессия, мастер.Имя.Trim());
+        Выбранная = сессия;
+        Close();
+    }
+
+    /// <summary>Мастер переноса базы старой версии; перенесённая база открывается сразу, как новая.</summary>
+    public async Task ИзСтаройВерсии()
+    {
+        var мастер = new МастерИмпорта { ПапкаНовой = _менеджер.ПапкаДляНовой };
+        await new ОкноИмпорта(мастер).ShowDialog(this);
+        if (мастер.Создана is not { } сессия) return;
+        _менеджер.Принять(сессия, Path.GetFileNameWithoutExtension(сессия.Путь));
         Выбранная = сессия;
         Close();
     }
