@@ -267,7 +267,6 @@ public partial class РазделРеестра : UserControl
             ГрупповойПодсчёт(true, true);
     }
 
-#if ПОВТОР // другая версия: зовёт имена, которых нет в дереве (или такой член); строится то, что подходит к ГлавнаяМодель
     private async void Загрузить(object? отправитель, RoutedEventArgs аргументы)
     {
         if (DataContext is not ГлавнаяМодель модель || TopLevel.GetTopLevel(this) is not { } верх) return;
@@ -302,7 +301,6 @@ public partial class РазделРеестра : UserControl
 
         if (модель.Выбранная?.ОперацияИд is { } ид && ид != стояли) ПодвестиКВыбранной();
     }
-#endif
 
     private void ПодвестиПоПросьбе()
     {

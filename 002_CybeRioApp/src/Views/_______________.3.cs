@@ -455,7 +455,7 @@ public static class МастераЗагрузки
     }
 
     /// <summary>Не прочитался файл: причина показывается сразу, с названием файла, если оно есть.</summary>
-    private static async Task НеПрочитался(TopLevel верх, string? путь, string причина)
+    internal static async Task НеПрочитался(TopLevel верх, string? путь, string причина)
     {
         string сведение = путь is null
             ? (причина.Length > 0 ? char.ToUpper(причина[0]) + причина[1..] : причина)
@@ -468,7 +468,7 @@ public static class МастераЗагрузки
         }.ShowAsync(верх);
     }
 
-    private static async Task НеУзнан(TopLevel верх)
+    internal static async Task НеУзнан(TopLevel верх)
     {
         var банки = string.Join(", ", РазборВыписок.Читатели.Select(ч => ч.Банк.Replace(" (CSV)", string.Empty)));
         var pdfБанки = string.Join(", ", РазборВыписок.ЧитателиPdf.Select(ч => ч.Банк.Replace(" (PDF)", string.Empty)));

@@ -4,6 +4,7 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Data;
 using Avalonia.Layout;
+using Avalonia.Platform.Storage;
 using FluentAvalonia.UI.Controls;
 using CybeRio.App.ViewModels;
 using CybeRio.Data.ИмпортВыписок;
@@ -63,6 +64,35 @@ public static class ОкноСверки
         await диалог.ShowAsync(верх);
         if (поиск.Изменено) { модель.Перечитать(); модель.Справочник.Перечитать(сверка.СчётИд); }
         if (поиск.ПоказатьВЛенте is not null) модель.ПоказатьСчётВРеестре(сверка.СчётИд);
+        if (поиск.ПоФайлу) await ПоФайлуВыписки(верх, сверка.СчётИд);
+    }
+
+    /// <summary>«По файлу выписки…»: выбранный файл банка читается и сверяется со счётом, не загружаясь.</summary>
+    public static async Task ПоФайлуВыписки(TopLevel верх, Guid счётИд)
+    {
+        var файлы = await верх.StorageProvider.OpenFilePickerAsync(new FilePickerOpenOptions
+        {
+            Title = "Файл выписки банка",
+            FileTypeFilter = [new("Выписка банка") { Patterns = ["*.csv", "*.txt", "*.pdf"] }, new("Все файлы") { Patterns = ["*"] }],
+        });
+        if (файлы.Count == 0) return;
+        using var принесённые = await ПринесённыеФайлы.Принять(файлы);
+        await принесённые.СказатьОБедах(верх);
+        if (принесённые.Пути.Count == 0) return;
+        await ПоФайлуВыписки(верх, счётИд, принесённые.Пути[0]);
+    }
+
+    /// <summary>Сверка по уже известному файлу: не прочитался или банк не узнан — сказать, как мастер загрузки.</summary>
+    public static async Task ПоФайлуВыписки(TopLevel верх, Guid счётИд, string путь)
+    {
+        var чтение = await Занятость.ПокаИдёт(верх, "Читаю выписку…", _ => РазборВыписок.ПрочитатьФайл(путь, 2), сказать: false);
+        if (чтение.Отказано) return;
+        if (чтение.Беда is { } бросок)
+            await МастераЗагрузки.НеПрочитался(верх, путь, РазборВыписок.ПочемуНеПрочитался(бросок));
+        else if (чтение.Значение is not { } выписка)
+            await МастераЗагрузки.НеУзнан(верх);
+        else
+            await ПоВыписке(верх, счётИд, выписка, путь);
     }
 
     /// <summary>Сверка по файлу выписки: строки банка против записей счёта.</summary>
