@@ -107,6 +107,7 @@ public static class ОкноСверки
             Title = "Сверка по выписке: " + счёт.Название,
             Content = new ДиалогСверкиПоВыписке { DataContext = сверка },
             CloseButtonText = "Закрыть",
+            Resources = { ["ContentDialogMaxWidth"] = 860.0 },
         }.ShowAsync(верх);
         модель.Перечитать();
     }
