@@ -6,7 +6,10 @@ using Avalonia.LogicalTree;
 using Avalonia.Threading;
 using CybeRio.App.ViewModels;
 using CybeRio.App.Views;
+using Avalonia.VisualTree;
+using CybeRio.Data.Засев;
 using CybeRio.Data.Открытие;
+using FluentAvalonia.UI.Controls;
 using Xunit;
 
 namespace CybeRio.Tests.Импорт;
@@ -64,5 +67,85 @@ public sealed class МастераИмпортаТесты : IDisposable
             using var база = сессия.СоздатьКонтекст();
             Assert.Equal(2, база.Движения.Count());
         }), CancellationToken.None);
+    }
+
+    /// <summary>Главное окно над базой с набором (счёт «Карта», статья «Продукты»).</summary>
+    private (Window Окно, ГлавнаяМодель Модель, СессияБазы Сессия) Главное()
+    {
+        var сессия = new ОткрывательБазы().Открыть(Path.Combine(_файлы.Папка, "Дом.дф"), new ПараметрыОткрытия { СоздатьЕслиНет = true }).Сессия!;
+        using (var база = сессия.СоздатьКонтекст())
+        {
+            new БазовыйНабор().Засеять(new КонтекстЗасева(база, DateOnly.FromDateTime(DateTime.Today)));
+            база.SaveChanges();
+        }
+        var модель = new ГлавнаяМодель(сессия);
+        var окно = new Window { DataContext = модель, Styles = { new FluentAvalonia.Styling.FluentAvaloniaTheme() } };
+        окно.Show();
+        return (окно, модель, сессия);
+    }
+
+    /// <summary>Качает окна, пока работа не кончится; каждое новое окно-диалог отдаёт <paramref name="ответ"/> (он его и закрывает).</summary>
+    private static void Пройти(Window окно, Task работа, Action<FAContentDialog> ответ)
+    {
+        var виденные = new HashSet<FAContentDialog>();
+        var до = DateTime.Now.AddSeconds(30);
+        while (!работа.IsCompleted && DateTime.Now < до)
+        {
+            Dispatcher.UIThread.RunJobs();
+            foreach (var д in окно.GetVisualDescendants().OfType<FAContentDialog>().Where(виденные.Add).ToList()) ответ(д);
+            Thread.Sleep(5);
+        }
+        работа.GetAwaiter().GetResult();
+    }
+
+    [Fact]
+    public async Task ПоФайлуВыписки_СверяетСоСчётом_ЧужойБанкНеУзнан()
+    {
+        var выписка = _файлы.Текст("ренессанс.csv", "Ренессанс Кредит\nСчёт 40817810000000000001\nДата операции;Описание;Сумма\n05.03.2026;Кофе;-150,00\n");
+        var чужая = _файлы.Текст("марс.csv", "Банк Марса\nкогда;сколько\n");
+        using var сеанс = HeadlessUnitTestSession.StartNew(typeof(Application));
+        await сеанс.Dispatch(() =>
+        {
+            var (окно, модель, сессия) = Главное();
+            using var _ = сессия;
+            var карта = модель.СоздатьКонтекст().Счета.Single(с => с.Название == "Карта").Ид;
+            var заголовки = new List<string?>();
+            СверкаПоВыпискеМодель? сверка = null;
+            void Ответ(FAContentDialog д) { заголовки.Add(д.Title as string); сверка ??= (д.Content as Control)?.DataContext as СверкаПоВыпискеМодель; д.Hide(); }
+            Пройти(окно, ОкноСверки.ПоФайлуВыписки(окно, карта, выписка), Ответ);
+            Пройти(окно, ОкноСверки.ПоФайлуВыписки(окно, карта, чужая), Ответ);
+            Assert.Equal(["Сверка по выписке: Карта", "Файл не узнан"], заголовки);
+            Assert.Equal(карта, сверка!.СчётИд);
+        }, CancellationToken.None);
+    }
+
+    [Fact]
+    public async Task Загрузить_ЧекФнс_ЗаписываетсяМастеромЧеков()
+    {
+        var чек = _файлы.Текст("чек.json", """
+            [{"ticket":{"document":{"receipt":{"operationType":1,"user":"ООО Ромашка","dateTime":"ДЕНЬT12:30:00",
+              "totalSum":25000,"ecashTotalSum":25000,"items":[{"name":"Хлеб","price":25000,"quantity":1,"sum":25000}]}}}}]
+            """.Replace("ДЕНЬ", $"{DateTime.Today:yyyy-MM-dd}"));
+        using var сеанс = HeadlessUnitTestSession.StartNew(typeof(Application));
+        await сеанс.Dispatch(() =>
+        {
+            var (окно, модель, сессия) = Главное();
+            using var _ = сессия;
+            CybeRio.App.ViewModels.МастерЧеков? взятый = null;
+            Пройти(окно, МастераЗагрузки.Загрузить(окно, модель, [чек]), д =>
+            {
+                if ((д.Content as Control)?.DataContext is CybeRio.App.ViewModels.МастерЧеков мастер)
+                {
+                    взятый = мастер;
+                    мастер.Счёт.ВстатьНа(модель.СоздатьКонтекст().Счета.Single(с => с.Название == "Карта").Ид);
+                    мастер.Статья.ВстатьНа(модель.СоздатьКонтекст().Статьи.First(с => с.Название == "Продукты").Ид);
+                    д.GetVisualDescendants().OfType<Button>().First(к => к.Name == "PrimaryButton").RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+                    while (!мастер.Готово) Dispatcher.UIThread.RunJobs();
+                }
+                д.Hide();
+            });
+            using var база = сессия.СоздатьКонтекст();
+            Assert.NotNull(база.Операции.Find(взятый!.ПоследняяЗагруженная));
+        }, CancellationToken.None);
     }
 }
