@@ -1,6 +1,9 @@
 using CybeRio.Core.Сущности;
 using CybeRio.Data.Открытие;
 
+// Окна Avalonia и фоновые работы программы делят один поток окна: тесты идут по одному.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace CybeRio.Tests.Обмен;
 
 /// <summary>Новая база во временном файле: открыта, с базовой единицей RUB; удаляется вместе с папкой.</summary>
