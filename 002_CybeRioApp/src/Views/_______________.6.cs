@@ -310,12 +310,12 @@ public sealed partial class НастройкиДиалог
             if (папки.Count > 0)
             {
                 var путь = папки[0].TryGetLocalPath();
-                if (путь is not null) записать("", путь);
+                if (путь is not null) записать(РезервныеКопии.КлючПапки, путь);
             }
         };
 
         var поУмолчанию = Кнопка("По умолчанию");
-        поУмолчанию.Click += (_, _) => записать("", null);
+        поУмолчанию.Click += (_, _) => записать(РезервныеКопии.КлючПапки, null);
 
         хранить.SelectionChanged += (_, _) =>
         {
@@ -332,6 +332,7 @@ public sealed partial class НастройкиДиалог
 
         показать();
         приставка.Text = копии().Приставка;
+        хранить.SelectedItem = копии().Хранить;
 
         var кнопки = new WrapPanel { ItemSpacing = 8, LineSpacing = 4 };
         кнопки.Children.Add(выбрать);

@@ -94,12 +94,32 @@ public partial class App
         };
     }
 
+    /// <summary>Кисти App.axaml, какими они были до первой своей гаммы.</summary>
+    private static readonly System.Collections.Generic.Dictionary<(ThemeVariant, object), object?> _фирменные = [];
+
     /// <summary>
-    /// Гамма программы. Фирменная — кисти App.axaml; остальные строит <c>Схемы</c>, которой пока нет,
-    /// и они остаются фирменной.
+    /// Гамма программы. Своя и Яркая выводятся из семян (<see cref="ВыводГаммы"/>) в светлую и тёмную
+    /// половины кистей; остальные — кисти App.axaml.
     /// </summary>
     public static void ПрименитьСхему(ЦветоваяСхема схема)
     {
+        if (Current is null) return;
+        var палитра = схема switch
+        {
+            ЦветоваяСхема.Своя => ВыводГаммы.ИзСемян(Оформление.ПрочитатьСемена(null)),
+            ЦветоваяСхема.Яркая => ВыводГаммы.ИзСемян(СеменаГаммы.Яркие),
+            _ => null,
+        };
+        foreach (var (вариант, половина) in new[] { (ThemeVariant.Light, палитра?.Светлая), (ThemeVariant.Dark, палитра?.Тёмная) })
+        {
+            if (!Current.Resources.ThemeDictionaries.TryGetValue(вариант, out var тема) || тема is not IResourceDictionary кисти) continue;
+            foreach (var ключ in кисти.Keys.ToList())
+            {
+                if (!_фирменные.ContainsKey((вариант, ключ))) _фирменные[(вариант, ключ)] = кисти[ключ];
+                кисти[ключ] = половина is not null && ключ is string имя && половина.TryGetValue(имя, out var цвет)
+                    ? new SolidColorBrush(цвет) : _фирменные[(вариант, ключ)];
+            }
+        }
     }
 
     /// <summary>Чёткость без записи в настройки: шрифт окон и гамма заново.</summary>
