@@ -14,6 +14,18 @@ public sealed record Значок(string Код, string Название, string
 
     /// <summary>Контур значка для рисования; рисунков нет — пустой контур.</summary>
     public Avalonia.Media.Geometry Рисунок => Пусто;
+
+    /// <summary>Контур значка разметкой пути SVG на его холсте (для картинок базы); рисунков нет — пусто.</summary>
+    public string Контур => string.Empty;
+
+    /// <summary>Сторона холста значка и сдвиг контура на нём, единиц.</summary>
+    public double Холст => 24;
+    public double СдвигX => 0;
+    public double СдвигY => 0;
+
+    /// <summary>Контур заливается, а не обводится; толщина обводки — в единицах холста.</summary>
+    public bool Заливка => false;
+    public double Толщина => 2;
 }
 
 /// <summary>Все значки программы: наборы для выбора (по коду) и именованные значки разделов и действий.</summary>
