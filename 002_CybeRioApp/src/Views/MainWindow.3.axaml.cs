@@ -213,13 +213,16 @@ public partial class MainWindow : Window
         else if (задание.СменитьПароль is var (старый, новый)) ШифрБазы.СменитьПароль(путь, старый, новый);
     }
 
-    /// <summary>Откат к копии: окно и база закрываются, база заменяется копией, прежняя остаётся рядом с пометкой.</summary>
+    /// <summary>Откат к копии: окно и база закрываются, база заменяется копией, прежняя остаётся рядом с пометкой;
+    /// затем выбор базы открывает её заново.</summary>
     private async Task Откатиться(string копия)
     {
         if (Модель is null) return;
         var путь = Модель.Сессия.Путь;
         await ЗакрытьБазу();
         ВрачБазы.ВосстановитьИзФайла(копия, путь, "до отката");
+        if (Avalonia.Application.Current?.ApplicationLifetime is Avalonia.Controls.ApplicationLifetimes.IClassicDesktopStyleApplicationLifetime { MainWindow: ОкноВыбораБазы выбор })
+            await выбор.Открыть(путь);
     }
 
     /// <summary>Закрыть окно и базу, как «Сменить базу…», и дождаться закрытия: первое закрытие ждёт копию базы.</summary>
