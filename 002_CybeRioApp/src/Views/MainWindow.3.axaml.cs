@@ -207,20 +207,31 @@ public partial class MainWindow : Window
             await Занятость.Сказать(this, "Пароль не применён", "Копия базы не снялась: " + сбой);
             return;
         }
-        CybeRio.App.App.СменитьБазу();
+        await ЗакрытьБазу();
         if (задание.Зашифровать is { } пароль) ШифрБазы.Зашифровать(путь, пароль);
         else if (задание.Расшифровать is { } прежний) ШифрБазы.Расшифровать(путь, прежний);
         else if (задание.СменитьПароль is var (старый, новый)) ШифрБазы.СменитьПароль(путь, старый, новый);
     }
 
-    /// <summary>Откат к копии: окно и база закрываются, база заменяется копией, прежняя остаётся рядом с пометкой.</summary>
-    private Task Откатиться(string копия)
+    /// <summary>Откат к копии: окно и база закрываются, база заменяется копией, прежняя остаётся рядом с пометкой;
+    /// затем выбор базы открывает её заново.</summary>
+    private async Task Откатиться(string копия)
     {
-        if (Модель is null) return Task.CompletedTask;
+        if (Модель is null) return;
         var путь = Модель.Сессия.Путь;
-        CybeRio.App.App.СменитьБазу();
+        await ЗакрытьБазу();
         ВрачБазы.ВосстановитьИзФайла(копия, путь, "до отката");
-        return Task.CompletedTask;
+        if (Avalonia.Application.Current?.ApplicationLifetime is Avalonia.Controls.ApplicationLifetimes.IClassicDesktopStyleApplicationLifetime { MainWindow: ОкноВыбораБазы выбор })
+            await выбор.Открыть(путь);
+    }
+
+    /// <summary>Закрыть окно и базу, как «Сменить базу…», и дождаться закрытия: первое закрытие ждёт копию базы.</summary>
+    private Task ЗакрытьБазу()
+    {
+        var закрыто = new TaskCompletionSource();
+        Closed += (_, _) => закрыто.TrySetResult();
+        CybeRio.App.App.СменитьБазу();
+        return закрыто.Task;
     }
 
     /// <summary>Масштаб окна: крупнее, мельче и как было.</summary>
