@@ -58,6 +58,7 @@ namespace CybeRio.App.Views
                 модельРельсы = DataContext as ГлавнаяМодель;
                 if (модельРельсы != null)
                     модельРельсы.PropertyChanged += РазделСменился;
+                ПоказатьРазделыВида();
             };
 
             AddHandler(PointerWheelChangedEvent, Колесо, RoutingStrategies.Tunnel);
@@ -206,6 +207,22 @@ namespace CybeRio.App.Views
         {
             if (е.PropertyName == nameof(ГлавнаяМодель.Открыт))
                 Dispatcher.UIThread.Post(ДовестиВыбранныйРаздел, DispatcherPriority.Background);
+            if (е.PropertyName is nameof(ГлавнаяМодель.ПолныйВид) or nameof(ГлавнаяМодель.СвоёДело) || е.PropertyName?.StartsWith("Режим") == true)
+                ПоказатьРазделыВида();
+        }
+
+        // Кнопки рельсы разделов, убранных видом программы или не ведомых («Что ещё ведёте»), не видны.
+        private void ПоказатьРазделыВида()
+        {
+            if (модельРельсы is not { } м) return;
+            foreach (var к in РазделыРельсы.Children.OfType<Button>())
+                if (к.Tag is string имя && Enum.TryParse<Раздел>(имя, out var раздел))
+                    к.IsVisible = м.РазделЕсть(раздел) && раздел switch
+                    {
+                        Раздел.Гараж => м.РежимГаража, Раздел.Питомцы => м.РежимПитомцев, Раздел.Семья => м.РежимСемьи,
+                        Раздел.Квартира => м.РежимКвартиры, Раздел.Дело => м.СвоёДело, Раздел.Сроки => м.РежимСроков,
+                        Раздел.Глубина => м.РежимГлубины, _ => true,
+                    };
         }
 
         private void ДовестиВыбранныйРаздел()
