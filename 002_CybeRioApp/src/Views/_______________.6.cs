@@ -253,10 +253,19 @@ public sealed partial class НастройкиДиалог
             };
         }
 
+        // Код привязки: телефон отправляет боту эти 4 цифры (ПривязкиБота.ДействующийКод), и бот привязывает его.
+        var код = new TextBlock { FontSize = 26, FontWeight = FontWeight.Bold };
+        var показатьКод = Кнопка("Показать код привязки");
+        показатьКод.Click += (_, _) =>
+        {
+            using var c = модель.СоздатьКонтекст();
+            код.Text = ПривязкиБота.НовыйКод(c, DateTime.UtcNow);
+        };
+
         return new StackPanel
         {
             Spacing = 8,
-            Children = { переключатели, блоки, суммы, люди, обновить },
+            Children = { переключатели, блоки, new StackPanel { Orientation = Orientation.Horizontal, Spacing = 12, Children = { показатьКод, код } }, суммы, люди, обновить },
         };
     }
 
