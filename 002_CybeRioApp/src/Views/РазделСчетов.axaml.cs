@@ -114,4 +114,8 @@ public partial class РазделСчетов : UserControl
         if (await диалог.ShowAsync() == ContentDialogResult.Primary && карточка.Записан is { } записан)
             м.Перечитать(записан);
     }
+
+    /// <summary>«Excel…»: счета с остатками книгой Excel (СлужбаВыгрузки.Счета).</summary>
+    private void ВExcel(object? о, RoutedEventArgs а) => _ = ГотоваяКнига.ВыгрузитьИзБазы(this, "Счета " + DateTime.Today.ToString("yyyy-MM-dd"),
+        (база, книга) => new CybeRio.Data.Выгрузка.СлужбаВыгрузки(база).Счета(книга, DateOnly.FromDateTime(DateTime.Today)));
 }
