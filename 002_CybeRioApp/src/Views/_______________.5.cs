@@ -49,7 +49,6 @@ public sealed partial class НастройкиДиалог
             });
             var выбор = new RadioButton
             {
-                GroupName = "дробная",
                 IsChecked = размер == сейчас,
                 MinHeight = 0,
                 Content = new StackPanel { Orientation = Orientation.Horizontal, Children = { new TextBlock { Text = подпись, MinWidth = 190, VerticalAlignment = VerticalAlignment.Center }, вид } },
