@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Threading.Tasks;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Media;
@@ -301,6 +302,10 @@ public sealed class СправкаПроекта
     /// </summary>
     public bool МожноВРеестр                => ВРеестр is not null && ЕстьЗаписи;
     public void ПоказатьВРеестре()           => ВРеестр?.Invoke(ПроектИд);
+    /// <summary>Проведение плановой записи по её ид. Задаётся создателем.</summary>
+    public Action<Guid>? Провести { get; init; }
+    /// <summary>«Провести» у вехи плана: запись случилась и входит в остатки и «потрачено».</summary>
+    public Task ВнестиПлатежAsync(СтрокаВехи веха) { Провести?.Invoke(веха.ОперацияИд); return Task.CompletedTask; }
 
     /// <summary>«9 сен 2025 — 1 янв 2026» или «9 сен 2025», если день совпал.</summary>
     private static string Срок(DateOnly с, DateOnly по)

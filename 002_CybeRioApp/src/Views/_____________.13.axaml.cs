@@ -16,21 +16,21 @@ public partial class ПанельПроекта : UserControl
     /// <summary>
     /// Handlers read the milestone from the sender's Tag, which each row button binds to its own
     /// data context; a click on a control without such a Tag, or when the panel's DataContext is
-    /// not ПанельПроектаVm, does nothing.
+    /// not СправкаПроекта, does nothing.
     /// </summary>
     private async void ОткрытьВеху(object? sender, RoutedEventArgs e)
     {
-        if (sender is Control c && c.Tag is ВехаВременнойЛинии v
-                                && DataContext is ПанельПроектаVm vm)
+        if (sender is Control c && c.Tag is СтрокаВехи v
+                                && DataContext is СправкаПроекта)
         {
-            await vm.ОткрытьВехуAsync(v);
+            await БыстраяЗапись.Править(this, v.ОперацияИд);
         }
     }
 
     private async void ПровестиВеху(object? sender, RoutedEventArgs e)
     {
-        if (sender is Control c && c.Tag is ВехаВременнойЛинии v
-                                && DataContext is ПанельПроектаVm vm)
+        if (sender is Control c && c.Tag is СтрокаВехи v
+                                && DataContext is СправкаПроекта vm)
         {
             await vm.ВнестиПлатежAsync(v);
         }

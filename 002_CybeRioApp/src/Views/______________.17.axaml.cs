@@ -391,9 +391,9 @@ public partial class РазделПроектов : UserControl
         };
         DockPanel.SetDock(ПанельПроектаРамка, Dock.Right);
         имена.Register("ПанельПроектаРамка", ПанельПроектаРамка);
-        // The side panel is shown only while ПанельОткрыта is true, and its content is bound to a
-        // separate Панель model.
-        ПанельПроектаРамка.Bind(Visual.IsVisibleProperty, new Binding("ПанельОткрыта"));
+        // The side panel is shown only while ЕстьСправка is true, and its content is bound to the
+        // selected project's Справка.
+        ПанельПроектаРамка.Bind(Visual.IsVisibleProperty, new Binding("ЕстьСправка"));
         Ресурс(ПанельПроектаРамка, Border.BorderBrushProperty, "Черта");
         Ресурс(ПанельПроектаРамка, Border.BackgroundProperty, "ФонГруппы");
 
@@ -414,7 +414,7 @@ public partial class РазделПроектов : UserControl
 
         var панель = new ПанельПроекта();
         Grid.SetColumn(панель, 1);
-        панель.Bind(StyledElement.DataContextProperty, new Binding("Панель"));
+        панель.Bind(StyledElement.DataContextProperty, new Binding("Справка"));
         сетка.Children.Add(панель);
 
         return ПанельПроектаРамка;
