@@ -21,6 +21,9 @@ public sealed class УзелПроекта : ObservableObject
     public required string Название { get; init; }
     public required bool Открыт { get; init; }
     public required int Уровень { get; init; }
+    /// <summary>Отступ строки по глубине в дереве.</summary>
+    public Avalonia.Thickness Отступ => new(Уровень * 20, 0, 0, 0);
+    public bool Закрыт => !Открыт;
     public ObservableCollection<УзелПроекта> Дети { get; } = [];
     public bool ЕстьДети => Дети.Count > 0;
     public bool Развёрнут { get => _развёрнут; set => SetProperty(ref _развёрнут, value); }

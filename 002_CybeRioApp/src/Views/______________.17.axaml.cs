@@ -276,7 +276,7 @@ public partial class РазделПроектов : UserControl
         var текстЗакрытия = new TextBlock();
         // The close button's caption comes from the model, so the same button can offer closing or
         // reopening depending on the selected project.
-        текстЗакрытия.Bind(TextBlock.TextProperty, new Binding("ТекстЗакрытия"));
+        текстЗакрытия.Bind(TextBlock.TextProperty, new Binding("ПодписьЗакрытия"));
         закрыть.Content = Надпись(
             СКистью(new Значок { Размер = 14, Что = Значки.Действия.Архив }, "Текст"),
             текстЗакрытия);
@@ -560,7 +560,7 @@ public partial class РазделПроектов : UserControl
         // binding that follows.
         var закрыть = ПунктМеню(null, Закрыть,
             СКистью(new Значок { Размер = 14, Что = Значки.Действия.Архив }, "Текст"));
-        закрыть.Bind(HeaderedSelectingItemsControl.HeaderProperty, new Binding("ТекстЗакрытия"));
+        закрыть.Bind(HeaderedSelectingItemsControl.HeaderProperty, new Binding("ПодписьЗакрытия"));
         меню.Items.Add(закрыть);
 
         var удалить = ПунктМеню("Удалить", Удалить,

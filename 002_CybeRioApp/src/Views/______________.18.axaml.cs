@@ -78,7 +78,7 @@ public partial class РазделПроектов : UserControl
 
         var уголок = new Значок { Размер = 11 };
         уголок.Bind(Значок.КистьProperty, уголок.GetResourceObservable("ТекстТусклый"));
-        уголок.Bind(Значок.ЧтоProperty, new Binding("Раскрыт") { Converter = CybeRio.App.ViewModels.Уголок.Значок });
+        уголок.Bind(Значок.ЧтоProperty, new Binding("Развёрнут") { Converter = CybeRio.App.ViewModels.Уголок.Значок });
         раскрывалка.Content = уголок;
 
         var значокСтроки = new Border { VerticalAlignment = VerticalAlignment.Center, ClipToBounds = true };
@@ -169,21 +169,21 @@ public partial class РазделПроектов : UserControl
             Margin = new Thickness(0, 0, 10, 0)
         };
         Grid.SetColumn(итог, 3);
-        // When ЕстьОстаток is false the whole total hides, including the "≈" mark.
-        итог.Bind(Visual.IsVisibleProperty, new Binding("ЕстьОстаток"));
+        // When ЕстьЧисла is false the whole total hides, including the "≈" mark.
+        итог.Bind(Visual.IsVisibleProperty, new Binding("ЕстьЧисла"));
         сетка.Children.Add(итог);
 
         var примерно = new TextBlock { Text = "≈" };
         примерно.Classes.Add("число");
         примерно.Classes.Add("тускло");
-        примерно.Bind(Visual.IsVisibleProperty, new Binding("Примерно"));
+        примерно.Bind(Visual.IsVisibleProperty, new Binding("Приблизительно"));
         итог.Children.Add(примерно);
 
         var остаток = new TextBlock();
-        остаток.Bind(TextBlock.TextProperty, new Binding("Остаток"));
+        остаток.Bind(TextBlock.TextProperty, new Binding("ИтогСтрокой"));
         остаток.Classes.Add("число");
-        остаток.BindClass("минус", new Binding("Минус"), null);
-        остаток.BindClass("приход", new Binding("Приход"), null);
+        остаток.BindClass("минус", new Binding("ИтогМинус"), null);
+        остаток.BindClass("приход", new Binding("ИтогПлюс"), null);
         итог.Children.Add(остаток);
 
         return строка;
