@@ -80,8 +80,9 @@ public sealed class СлужбаПрогноза
         var концаМесяца = началоЭтого.AddMonths(1).AddDays(-1);
         // Units are fetched up to the month's end, so planned operations dated later this month
         // still get a unit.
+        var началоОтбора = ПервыйПолный < началоЭтого ? ПервыйПолный : началоЭтого;
         var единицы = ЕдиницаЗаписи.За(_база,
-            ПервыйПолный < началоЭтого ? ПервыйПолный : началоЭтого,
+            началоОтбора,
             сегодня > концаМесяца ? сегодня : концаМесяца);
 
         // Only operations that have an entry in единицы survive this filter. НеУчитывать runs in
@@ -94,7 +95,7 @@ public sealed class СлужбаПрогноза
             .Where(x => !x.о.Подтверждена
                 ? x.о.Дата >= началоЭтого && x.о.Дата
                     < началоЭтого.AddMonths(1)
-                : x.о.Дата >= ПервыйПолный && x.о.Дата <= сегодня)
+                : x.о.Дата >= началоОтбора && x.о.Дата <= сегодня)
             .Select(x => new
             {
                 x.о.Ид, x.о.Вид, x.о.Дата, x.о.Подтверждена, x.р.СтатьяИд,
