@@ -225,4 +225,23 @@ public partial class РазделСроков : UserControl
         [!ComboBox.SelectedItemProperty] = new Binding(выбор) { Mode = BindingMode.TwoWay },
         DisplayMemberBinding = new Binding("Название"),
     };
+
+    /// <summary>Диалог карточки: поля формы и Беда карточки; неудавшееся сохранение держит диалог открытым.</summary>
+    internal static async Task<bool> ДиалогКарточки(string заголовок, object карточка, Func<bool> сохранить, params Control[] поля)
+    {
+        var форма = new StackPanel { Spacing = 6, MinWidth = 460, DataContext = карточка };
+        форма.Children.AddRange(поля);
+        форма.Children.Add(new TextBlock { Foreground = Brushes.IndianRed, TextWrapping = TextWrapping.Wrap, [!TextBlock.TextProperty] = new Binding("Беда"), [!TextBlock.IsVisibleProperty] = new Binding("ЕстьБеда") { FallbackValue = true } });
+        var диалог = new FAContentDialog
+        {
+            Title = заголовок,
+            Content = форма,
+            PrimaryButtonText = "Сохранить",
+            CloseButtonText = "Отмена",
+            DefaultButton = FAContentDialogButton.Primary
+        };
+        диалог.PrimaryButtonClick += (_, событие) => событие.Cancel = !сохранить();
+        диалог.Closing += (_, _) => ВыборВДереве.ЗакрытьРаскрытый();
+        return await диалог.ShowAsync() == FAContentDialogResult.Primary;
+    }
 }

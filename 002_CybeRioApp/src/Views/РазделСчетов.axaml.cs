@@ -85,33 +85,13 @@ public partial class РазделСчетов : UserControl
         остаток.Bind(IsVisibleProperty, new Binding(nameof(КарточкаСчёта.ПоказатьОстаток)));
         var вид = РазделСроков.ПодписанноеПоле("Вид", РазделСроков.Выбор(nameof(КарточкаСчёта.Виды), nameof(КарточкаСчёта.Вид)));
         вид.Bind(IsVisibleProperty, new Binding(nameof(КарточкаСчёта.ПоказатьВид)));
-        var диалог = new ContentDialog
-        {
-            Title = карточка.Заголовок,
-            DataContext = карточка,
-            PrimaryButtonText = "Сохранить", CloseButtonText = "Отмена",
-            DefaultButton = FluentAvalonia.UI.Controls.FAContentDialogButton.Primary,
-            Content = new StackPanel
-            {
-                Spacing = 6, MinWidth = 460,
-                Children =
-                {
-                    РазделСроков.ПодписанноеПоле("Название", РазделСроков.Поле(nameof(КарточкаСчёта.Название))),
-                    РазделСроков.ПодписанноеПоле("В группе", РазделСроков.Выбор(nameof(КарточкаСчёта.Группы), nameof(КарточкаСчёта.Родитель))),
-                    РазделСроков.ПодписанноеПоле("Единица", РазделСроков.Выбор(nameof(КарточкаСчёта.Единицы), nameof(КарточкаСчёта.Единица))),
-                    вид,
-                    остаток,
-                    new TextBlock
-                    {
-                        TextWrapping = Avalonia.Media.TextWrapping.Wrap, Foreground = Avalonia.Media.Brushes.IndianRed,
-                        [!TextBlock.TextProperty] = new Binding(nameof(КарточкаСчёта.Беда)),
-                        [!IsVisibleProperty] = new Binding(nameof(КарточкаСчёта.ЕстьБеда)),
-                    },
-                },
-            },
-        };
-        диалог.PrimaryButtonClick += (_, событие) => событие.Cancel = !карточка.Сохранить();
-        if (await диалог.ShowAsync() == ContentDialogResult.Primary && карточка.Записан is { } записан)
+        if (await РазделСроков.ДиалогКарточки(карточка.Заголовок, карточка, карточка.Сохранить,
+                РазделСроков.ПодписанноеПоле("Название", РазделСроков.Поле(nameof(КарточкаСчёта.Название))),
+                РазделСроков.ПодписанноеПоле("В группе", РазделСроков.Выбор(nameof(КарточкаСчёта.Группы), nameof(КарточкаСчёта.Родитель))),
+                РазделСроков.ПодписанноеПоле("Единица", РазделСроков.Выбор(nameof(КарточкаСчёта.Единицы), nameof(КарточкаСчёта.Единица))),
+                вид,
+                остаток)
+            && карточка.Записан is { } записан)
             м.Перечитать(записан);
     }
 
