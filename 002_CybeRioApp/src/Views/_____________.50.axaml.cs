@@ -22,7 +22,6 @@ namespace CybeRio.App.Views;
 
 public partial class РазделРеестра : UserControl
 {
-#if ПОВТОР // другая версия: зовёт имена, которых нет в дереве (или такой член); строится то, что подходит к ГлавнаяМодель
     private async void ПовторятьЗапись(object? отправитель, RoutedEventArgs аргументы)
     {
         if (DataContext is not ГлавнаяМодель модель) return;
@@ -60,7 +59,6 @@ public partial class РазделРеестра : UserControl
         модель.Календарь.Перечитать(итог.Запись);
         модель.Открыть(Раздел.Календарь);
     }
-#endif
 
     private void СценарийИзЗаписи(object? отправитель, RoutedEventArgs аргументы)
     {
