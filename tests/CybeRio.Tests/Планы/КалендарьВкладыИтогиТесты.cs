@@ -8,6 +8,7 @@ using CybeRio.Core;
 using CybeRio.Core.Сущности;
 using CybeRio.Data;
 using CybeRio.Data.Выгрузка;
+using CybeRio.Data.Повторения;
 using CybeRio.Tests.Службы;
 using Xunit;
 
@@ -46,6 +47,44 @@ public sealed class КалендарьВкладыИтогиТесты : Баз�
             new Window { Content = раздел }.Show();
             var список = раздел.GetLogicalDescendants().OfType<ListBox>().Single(с => с.Name == "СписокПравил");
             Assert.Equal("Аренда", Assert.IsType<Повторение>(Assert.Single(список.Items)).Название);
+        }, CancellationToken.None);
+    }
+
+    /// <summary>«Повторять…» в меню записи ленты: запись становится правилом в её число месяца, календарь даёт его сроки.</summary>
+    [Fact]
+    public void Повторять_запись_заводит_ежемесячное_правило_и_его_сроки_в_предстоящем()
+    {
+        var сегодня = DateOnly.FromDateTime(DateTime.Today);
+        var дата = new DateOnly(сегодня.Year, сегодня.Month, 10).AddMonths(-1);
+        Guid? правило;
+        using (var база = _сессия.СоздатьКонтекст())
+        {
+            var запись = new СлужбаОпераций(база).ЗаписатьРасход(дата, Счёт(база, "Карта"), [new СтрокаВвода(Статья(база, "Интернет"), 60000)]).Запись!.Value;
+            Assert.Null(new СлужбаПовторений(база).ДваСчёта(запись));
+            правило = new СлужбаПовторений(база).ИзЗаписи(запись, сегодня).Запись;
+        }
+        var модель = new КалендарьМодель(_сессия);
+        модель.Перечитать(правило);
+        Assert.Equal("Интернет", модель.Название);
+        Assert.Equal(Enumerable.Range(1, 4).Select(м => дата.AddMonths(м)).Where(д => д >= сегодня && д <= сегодня.AddMonths(3)),
+            модель.Предстоящее.Select(с => с.Дата));
+        Assert.All(модель.Предстоящее, с => Assert.Equal(60000, с.Сумма));
+    }
+
+    /// <summary>«Повторять» сценария открывает в календаре новое правило этого сценария.</summary>
+    [Fact]
+    public async Task Повторять_сценарий_открывает_в_календаре_новое_правило()
+    {
+        using var сеанс = HeadlessUnitTestSession.StartNew(typeof(Application));
+        await сеанс.Dispatch(() =>
+        {
+            var главная = new ГлавнаяМодель(_сессия);
+            главная.Сценарии.Новый();
+            главная.Сценарии.Повторять();
+            Assert.True(главная.Календарь.ЭтоНовое);
+            Assert.Equal("Новый сценарий", главная.Календарь.Название);
+            главная.Календарь.Сохранить();
+            Assert.NotEmpty(главная.Календарь.Предстоящее);
         }, CancellationToken.None);
     }
 
