@@ -12,6 +12,7 @@ using Avalonia.Platform.Storage;
 using Avalonia.Threading;
 using CybeRio.App.ViewModels;
 using CybeRio.Core;
+using CybeRio.Core.Сущности;
 using CybeRio.Data;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Win32;
@@ -113,5 +114,30 @@ public partial class РазделПрогноза : UserControl
         }
 
         модель.Выбрать(строка);
+    }
+
+    // Блок «Примерка»: кнопка вида открывает форму новой примерки, строка — правку, галку и удаление.
+    private async void Примерить(object? отправитель, RoutedEventArgs e)
+    {
+        if (DataContext is ПрогнозМодель модель && отправитель is Control { Tag: ВидПримерки вид })
+            await ДиалогПримерки.Показать(модель, вид, null, TopLevel.GetTopLevel(this));
+    }
+
+    private async void ИзменитьПримерку(object? отправитель, RoutedEventArgs e)
+    {
+        if (DataContext is ПрогнозМодель модель && отправитель is Control { Tag: СтрокаПримерки строка })
+            await ДиалогПримерки.Показать(модель, строка.Вид, строка.Ид, TopLevel.GetTopLevel(this));
+    }
+
+    private void ГалкаПримерки(object? отправитель, RoutedEventArgs e)
+    {
+        if (DataContext is ПрогнозМодель модель && отправитель is CheckBox { Tag: СтрокаПримерки строка } галка)
+            модель.ВключитьПримерку(строка.Ид, галка.IsChecked == true);
+    }
+
+    private void УдалитьПримерку(object? отправитель, RoutedEventArgs e)
+    {
+        if (DataContext is ПрогнозМодель модель && отправитель is Control { Tag: СтрокаПримерки строка })
+            модель.УдалитьПримерку(строка.Ид);
     }
 }
