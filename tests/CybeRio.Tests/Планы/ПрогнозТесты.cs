@@ -58,6 +58,23 @@ public sealed class ПрогнозТесты : IDisposable
         Assert.StartsWith("С примерками за год останется", модель.ВыводПримерки);
     }
 
+    /// <summary>Кредит в примерке: строка с платежом, вывод с платежами; без суммы не пишется; снятая галка гасит вывод.</summary>
+    [Fact]
+    public void Примерка_кредита_пересчитывает_год()
+    {
+        var модель = new ПрогнозМодель(_сессия);
+        модель.Перечитать();
+        модель.ГодВперёд = true;
+        var кредит = new Примерка { Вид = ВидПримерки.Кредит, Название = "Машина", Сумма = 50000000, Ставка = 12, Месяцев = 24, С = Сегодня.AddDays(1), НаПокупку = true, ВещьОстаётся = true };
+        Assert.Equal("Сколько берёте в кредит — суммой больше нуля.", модель.ЗаписатьПримерку(new Примерка { Вид = ВидПримерки.Кредит, Название = "Ноль", Ставка = 12, Месяцев = 24, С = Сегодня }));
+        Assert.Null(модель.ЗаписатьПримерку(кредит));
+        Assert.Contains("платёж", модель.Примерки.Single().Подпись);
+        Assert.Contains("платежи по примеренным кредитам", модель.ВыводПримерки);
+        модель.ВключитьПримерку(кредит.Ид, false);
+        Assert.True(модель.Примерки.Single().Тускло);
+        Assert.False(модель.ЕстьВыводПримерки);
+    }
+
     /// <summary>Первая запись базы — в этом же месяце: потраченное в нём идёт в «уже».</summary>
     [Fact]
     public void Траты_первого_месяца_базы_идут_в_уже()
@@ -86,6 +103,24 @@ public sealed class ПрогнозТесты : IDisposable
             окно.MouseDown(точка, MouseButton.Left);
             окно.MouseUp(точка, MouseButton.Left);
             Assert.True(модель.ЕстьРазбор);
+        }, CancellationToken.None);
+    }
+
+    /// <summary>Раздел показывает год графиком по двенадцати месяцам и кнопки видов примерки.</summary>
+    [Fact]
+    public async Task Раздел_показывает_год_и_примерку()
+    {
+        using var сеанс = HeadlessUnitTestSession.StartNew(typeof(Application));
+        await сеанс.Dispatch(() =>
+        {
+            var модель = new ПрогнозМодель(_сессия);
+            модель.Перечитать();
+            var окно = new Window { Width = 1200, Height = 900, Styles = { new FluentAvalonia.Styling.FluentAvaloniaTheme() }, Content = new РазделПрогноза { DataContext = модель } };
+            окно.Show();
+            var график = окно.GetLogicalDescendants().OfType<ГрафикГода>().Single();
+            Assert.True(график.IsEffectivelyVisible);
+            Assert.Equal(12, график.Данные!.Count);
+            Assert.Contains(окно.GetLogicalDescendants().OfType<Button>(), к => к.Tag is ВидПримерки.Кредит);
         }, CancellationToken.None);
     }
 }
