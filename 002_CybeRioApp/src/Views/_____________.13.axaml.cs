@@ -36,6 +36,8 @@ public partial class ПанельПроекта : UserControl
         }
     }
 
+    private void ВРеестр(object? sender, RoutedEventArgs e) => (DataContext as СправкаПроекта)?.ПоказатьВРеестре();
+
     /// <summary>
     /// Builds one milestone row in code: a wide transparent button that opens the milestone, and a
     /// narrow button beside it that records the payment.
