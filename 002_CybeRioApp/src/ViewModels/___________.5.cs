@@ -368,4 +368,25 @@ public sealed class МенеджерБаз : ObservableObject
         Открыта = сессия;
         _список.Запомнить(сессия.Путь, имя, подвинуть: false);
     }
+
+    /// <summary>Повреждённая база — в новый файл рядом (ВрачБазы.ВытащитьЧтоМожно): новая встаёт в список выбранной,
+    /// что вытащено — в Весть. Прежний файл не трогается.</summary>
+    public async System.Threading.Tasks.Task<ОтчётСпасения?> Спасти()
+    {
+        if (!БедаПовреждение || ПутьБеды is not { } путь) return null;
+        var основа = Path.Combine(Path.GetDirectoryName(путь)!, Path.GetFileNameWithoutExtension(путь) + " — спасённое");
+        var новый = основа + ".дф";
+        for (int н = 2; File.Exists(новый); н++) новый = $"{основа} {н}.дф";
+        var отчёт = await System.Threading.Tasks.Task.Run(() => ВрачБазы.ВытащитьЧтоМожно(путь, новый));
+        Беда = null; Совет = null; ПутьБеды = null; ИсходБеды = null;
+        OnPropertyChanged(nameof(БедаПовреждение));
+        _список.Запомнить(новый, Path.GetFileNameWithoutExtension(новый), подвинуть: false);
+        Перечитать(новый, подбирать: false);
+        var пострадали = отчёт.Таблицы.Where(т => т.Пострадала is not null).Select(т => т.Таблица).ToList();
+        Весть = $"Что читалось в «{Path.GetFileName(путь)}», перенесено в новую базу «{Path.GetFileName(новый)}» — она выбрана в списке. "
+            + $"Записей: {отчёт.Таблицы.FirstOrDefault(т => т.Таблица == "Операции").Строк}, строк всего: {отчёт.Таблицы.Sum(т => т.Строк)}"
+            + (пострадали.Count > 0 ? "; не целиком: " + string.Join(", ", пострадали) : string.Empty)
+            + (отчёт.Проверка.Count == 0 ? ". Новая база цела." : ". Проверка новой базы: " + string.Join("; ", отчёт.Проверка.Take(3)));
+        return отчёт;
+    }
 }

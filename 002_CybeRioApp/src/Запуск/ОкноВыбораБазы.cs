@@ -88,10 +88,16 @@ public sealed class ОкноВыбораБазы : Window
         старая.Name = "ИзСтаройВерсии";
         старая.HorizontalAlignment = HorizontalAlignment.Right;
         var найти = Кнопка("Найти базы в папке", () => { _менеджер.НайтиБазы(); return Task.CompletedTask; });
+        // Повреждённую базу не открыть: что из неё читается, переносится в новый файл рядом.
+        var спасти = Кнопка("Вытащить что можно…", () => Спасти());
+        спасти.HorizontalAlignment = HorizontalAlignment.Left;
+        спасти[!IsVisibleProperty] = new Binding(nameof(МенеджерБаз.БедаПовреждение));
+        ToolTip.SetTip(спасти, "Завести рядом новую базу и перенести в неё всё, что читается из повреждённой; сама она останется как есть");
 
         var низ = new StackPanel { Spacing = 6, Margin = new Thickness(0, 12, 0, 0) };
         низ.Children.Add(беда);
         низ.Children.Add(совет);
+        низ.Children.Add(спасти);
         низ.Children.Add(весть);
         низ.Children.Add(старая);
         низ.Children.Add(new StackPanel
@@ -160,6 +166,16 @@ public sealed class ОкноВыбораБазы : Window
         {
             IsEnabled = true;
         }
+    }
+
+    private async Task Спасти()
+    {
+        IsEnabled = false;
+        string? беда = null;
+        try { await _менеджер.Спасти(); }
+        catch (System.Exception сбой) { беда = сбой.Message; }
+        finally { IsEnabled = true; }
+        if (беда is not null) await Занятость.Сказать(this, "Вытащить не получилось", беда);
     }
 
     private async Task ОткрытьФайл()
