@@ -88,4 +88,30 @@ public class ЗапускТесты
         Assert.False(ПарольБазы.Проверить(база, "ключ2"));
         Assert.True(ПарольБазы.Проверить(база, "ключ"));
     }
+
+    /// <summary>Повреждённая база не открывается; «Вытащить что можно» заводит рядом новую, она выбрана и открывается.</summary>
+    [Fact]
+    public async Task Из_повреждённой_базы_вытаскивается_новая()
+    {
+        var путь = Path.Combine(Папка(), "Битая.дф");
+        НоваяБаза(путь).Dispose();
+        Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
+        using (var файл = File.OpenWrite(путь))
+        {
+            var мусор = new byte[4000];
+            new Random(1).NextBytes(мусор);
+            файл.Position = 20000;
+            файл.Write(мусор);
+        }
+        var менеджер = new МенеджерБаз(new СписокБаз(Path.Combine(Path.GetDirectoryName(путь)!, "базы.json")));
+        Assert.False(менеджер.Открыть(путь));
+        Assert.True(менеджер.БедаПовреждение);
+
+        var отчёт = await менеджер.Спасти();
+        Assert.True(отчёт!.ЧтоТоСпасено);
+        Assert.False(менеджер.ЕстьБеда);
+        Assert.EndsWith("Битая — спасённое.дф", менеджер.Выбрана!.Путь);
+        Assert.True(менеджер.ОткрытьВыбранную());
+        менеджер.Отпустить();
+    }
 }

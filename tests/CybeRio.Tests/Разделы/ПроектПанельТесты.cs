@@ -47,4 +47,31 @@ public sealed class ПроектПанельТесты : БазаСНаборо�
             Assert.Equal(-550000, модель.Строки.Single().Итог);
         }, CancellationToken.None);
     }
+
+    /// <summary>«Записи в реестре» панели проекта открывает ленту с записями только этого проекта.</summary>
+    [Fact]
+    public async Task Записи_в_реестре_ведут_в_ленту_по_проекту()
+    {
+        using (var база = _сессия.СоздатьКонтекст())
+        {
+            var проект = new СлужбаПроектов(база).Создать("Дача").Запись!.Value;
+            var карта = база.Счета.Single(с => с.Название == "Карта").Ид;
+            var статья = база.Статьи.First(с => с.Название == "Продукты").Ид;
+            new СлужбаОпераций(база).ЗаписатьРасход(День, карта, [new СтрокаВвода(статья, 150000, проект)]);
+            new СлужбаОпераций(база).ЗаписатьРасход(День, карта, [new СтрокаВвода(статья, 70000)]);
+        }
+        using var сеанс = HeadlessUnitTestSession.StartNew(typeof(Application));
+        await сеанс.Dispatch(() =>
+        {
+            var модель = new ГлавнаяМодель(_сессия) { Открыт = Раздел.Проекты };
+            var окно = new Window { Styles = { new FluentAvalonia.Styling.FluentAvaloniaTheme() }, Content = new РазделПроектов { DataContext = модель.Дела } };
+            окно.Show();
+            модель.Дела.Выбранный = модель.Дела.Строки.Single();
+            окно.UpdateLayout();
+            окно.GetLogicalDescendants().OfType<ПанельПроекта>().Single().GetLogicalDescendants().OfType<Button>()
+                .Single(к => Equals(к.Content, "Записи в реестре")).RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+            Assert.True(модель.ЭтоРеестр);
+            Assert.Equal(150000, Assert.Single(модель.Реестр, с => с.ОперацияИд is not null).РасходСумма);
+        }, CancellationToken.None);
+    }
 }
