@@ -2,6 +2,7 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
+using Avalonia.Data.Converters;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml;
 using Avalonia.Media;
@@ -21,7 +22,42 @@ public partial class РазделСценариев : UserControl
 
     private static readonly IDataTemplate ШаблонСтроки = new FuncDataTemplate<object>((_, _) => СтрокаОперации());
 
-    public РазделСценариев() => InitializeComponent();
+    /// <summary>
+    /// Выбор счёта, статьи или проекта в строке: пустое назад в строку не пишется. Строка, которую
+    /// переставили выше или ниже, уходит из дерева, теряет список пунктов и сбрасывает выбор —
+    /// это не правка пользователя.
+    /// </summary>
+    public static IValueConverter БезПустого { get; } = new ПреобразовательВыбора();
+
+    private sealed class ПреобразовательВыбора : IValueConverter
+    {
+        public object? Convert(object? значение, System.Type тип, object? параметр, System.Globalization.CultureInfo культура) => значение;
+
+        public object? ConvertBack(object? значение, System.Type тип, object? параметр, System.Globalization.CultureInfo культура) =>
+            значение ?? BindingOperations.DoNothing;
+    }
+
+    public РазделСценариев()
+    {
+        // Списки вида, счёта, статьи и проекта в строках сценария показывают пункты этим шаблоном.
+        Resources["ШаблонНазвания"] = ШаблонНазвания;
+        InitializeComponent();
+    }
+
+    /// <summary>Провести открытый сценарий через диалог; после проведения перечитать запуски и ленту.</summary>
+    private async void Провести(object? sender, Avalonia.Interactivity.RoutedEventArgs e)
+    {
+        if (DataContext is not ViewModels.СценарииМодель модель || модель.НачатьПроведение() is not { } к)
+        {
+            return;
+        }
+
+        if (await ДиалогПроведения.Показать(к))
+        {
+            модель.Перечитать();
+            модель.ПослеПроведения?.Invoke();
+        }
+    }
 
     private static TextBlock Текст(string путь)
     {
