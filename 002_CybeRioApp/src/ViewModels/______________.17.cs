@@ -125,12 +125,15 @@ public sealed class СценарииМодель : ObservableObject
         Guid? выбрать = встатьНа ?? _выбранный?.Ид;
         НаполнитьСписки(база, служба);
         СценарийПоказ? описание = выбрать is { } ид ? Список.FirstOrDefault(с => с.Ид == ид) : Список.FirstOrDefault();
+        // Записи-показы сравниваются по значению: тот же сценарий без подкраски равен прежнему,
+        // SetProperty вернёт ложь, и сеттер не загрузит его заново (а после проведения нужны свежие запуски).
+        bool тотЖе = описание is not null && описание == _выбранный;
         Выбранный = описание;
         // If the selection was already null, SetProperty returns false and the setter never calls
         // Загрузить, so the editor is cleared here explicitly.
-        if (Выбранный is null)
+        if (Выбранный is null || тотЖе)
         {
-            Загрузить(null);
+            Загрузить(Выбранный?.Ид);
         }
     }
 
