@@ -1,4 +1,9 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless;
+using Avalonia.Threading;
 using CybeRio.App.ViewModels;
+using CybeRio.App.Views;
 using CybeRio.Core;
 using CybeRio.Data;
 using CybeRio.Data.Засев;
@@ -9,6 +14,7 @@ using Xunit;
 namespace CybeRio.Tests.Планы;
 
 /// <summary>Сценарий — записи по шаблону с вопросами (работа 31), на новой базе.</summary>
+[Collection("Окна")]
 public sealed class СценарииТесты : IDisposable
 {
     private static readonly DateOnly День = new(2026, 12, 1);
@@ -116,5 +122,27 @@ public sealed class СценарииТесты : IDisposable
         Assert.False(модель.Сохранить());
         Assert.Equal("У сценария должно быть название.", модель.Беда);
         Assert.True(модель.ЕстьНесохранённое);
+    }
+    [Fact]
+    public async Task Строка_переставленная_ниже_не_теряет_счёт_и_статью()
+    {
+        using var сеанс = HeadlessUnitTestSession.StartNew(typeof(Application));
+        await сеанс.Dispatch(() =>
+        {
+            // С темой у списков строк есть шаблоны, и строки встают в окно на самом деле.
+            Application.Current!.Styles.Add(new FluentAvalonia.Styling.FluentAvaloniaTheme());
+            var модель = new СценарииМодель(_сессия);
+            модель.Новый();
+            модель.ДобавитьСтроку();
+            модель.ДобавитьСтроку();
+            var первая = модель.Строки[0];
+            первая.Статья = модель.Статьи[0];
+            new Window { Content = new РазделСценариев { DataContext = модель } }.Show();
+            модель.СтрокуНиже(первая);
+            Dispatcher.UIThread.RunJobs();
+            Assert.Same(первая, модель.Строки[1]);
+            Assert.NotNull(первая.Счёт);
+            Assert.NotNull(первая.Статья);
+        }, CancellationToken.None);
     }
 }
