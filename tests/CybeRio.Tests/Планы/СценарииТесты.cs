@@ -1,4 +1,9 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless;
+using Avalonia.Threading;
 using CybeRio.App.ViewModels;
+using CybeRio.App.Views;
 using CybeRio.Core;
 using CybeRio.Data;
 using CybeRio.Data.Засев;
@@ -9,6 +14,7 @@ using Xunit;
 namespace CybeRio.Tests.Планы;
 
 /// <summary>Сценарий — записи по шаблону с вопросами (работа 31), на новой базе.</summary>
+[Collection("Окна")]
 public sealed class СценарииТесты : IDisposable
 {
     private static readonly DateOnly День = new(2026, 12, 1);
@@ -96,5 +102,62 @@ public sealed class СценарииТесты : IDisposable
         var итог = служба.Сохранить(ид, "Два вопроса", null,
             [new ВопросП(null, "Цена за ночь", "", ""), new ВопросП(null, "цена-за-ночь", "", "")], []);
         Assert.False(итог.Удалось);
+    }
+    [Fact]
+    public void Модель_сохраняет_строки_и_проведение_пишет_записи()
+    {
+        var модель = new СценарииМодель(_сессия);
+        модель.Новый();
+        модель.Название = "Зарплата";
+        модель.ДобавитьВопрос();
+        модель.ДобавитьСтроку();
+        модель.ДобавитьСтроку();
+        модель.Строки[0].Вид = СценарииМодель.Виды.Single(в => в.Вид == ВидОперации.Доход);
+        модель.Строки[0].Статья = модель.Статьи.Single(с => с.Название == "Зарплата · доход");
+        модель.Строки[1].Статья = модель.Статьи.First(с => с.Название == "Продукты");
+        модель.Строки[1].Формула = "вопрос1 * 10%";
+        Assert.True(модель.Сохранить());
+        Assert.Equal(2, модель.Предпросмотр.Count);
+
+        var проведение = модель.НачатьПроведение()!;
+        проведение.Ответы.Single().Значение = "80000";
+        Assert.True(проведение.Провести());
+        модель.Перечитать();
+        Assert.Equal(2, модель.Запуски.Single().Записей);
+        using var база = _сессия.СоздатьКонтекст();
+        Assert.Equal(80000_00 - 8000_00, new СлужбаОпераций(база).Остаток(модель.Строки[0].Счёт!.Ид!.Value));
+    }
+
+    [Fact]
+    public void Модель_без_названия_не_сохраняет_и_говорит_почему()
+    {
+        var модель = new СценарииМодель(_сессия);
+        модель.Новый();
+        модель.Название = " ";
+        Assert.False(модель.Сохранить());
+        Assert.Equal("У сценария должно быть название.", модель.Беда);
+        Assert.True(модель.ЕстьНесохранённое);
+    }
+    [Fact]
+    public async Task Строка_переставленная_ниже_не_теряет_счёт_и_статью()
+    {
+        using var сеанс = HeadlessUnitTestSession.StartNew(typeof(Application));
+        await сеанс.Dispatch(() =>
+        {
+            // С темой у списков строк есть шаблоны, и строки встают в окно на самом деле.
+            Application.Current!.Styles.Add(new FluentAvalonia.Styling.FluentAvaloniaTheme());
+            var модель = new СценарииМодель(_сессия);
+            модель.Новый();
+            модель.ДобавитьСтроку();
+            модель.ДобавитьСтроку();
+            var первая = модель.Строки[0];
+            первая.Статья = модель.Статьи[0];
+            new Window { Content = new РазделСценариев { DataContext = модель } }.Show();
+            модель.СтрокуНиже(первая);
+            Dispatcher.UIThread.RunJobs();
+            Assert.Same(первая, модель.Строки[1]);
+            Assert.NotNull(первая.Счёт);
+            Assert.NotNull(первая.Статья);
+        }, CancellationToken.None);
     }
 }
