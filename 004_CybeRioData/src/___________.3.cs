@@ -50,8 +50,7 @@ public sealed record ОтборОтчёта(
         var счета = Счета.ToList();
         var движения = база.Движения.AsNoTracking();
         var подтвержденные = база.Операции.AsNoTracking()
-            .Where(о => о.Дата >= с && о.Дата <= по && о.Подтверждена
-                        && (о.Вид == ВидОперации.Перевод || о.Вид == ВидОперации.Обмен));
+            .Where(о => о.Дата >= с && о.Дата <= по && о.Подтверждена);
         // The join yields one row per movement, so the same operation may appear several times;
         // the hash set removes duplicates.
         var записи = подтвержденные.Join(движения, о => о.Ид, д => д.ОперацияИд, (о, д) => new { о, д })
