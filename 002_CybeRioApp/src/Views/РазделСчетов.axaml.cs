@@ -36,6 +36,17 @@ public partial class РазделСчетов : UserControl
     private void НовыйСчёт(object? о, RoutedEventArgs а) => _ = ОткрытьКарточку(null, false);
     private void НоваяГруппа(object? о, RoutedEventArgs а) => _ = ОткрытьКарточку(null, true);
     private void УдалитьСчёт(object? о, RoutedEventArgs а) => Удалить();
+
+    /// <summary>«Вклад, кредит» → «Вклад…» / «Кредит…»: мастера заводят счёт с плановыми записями; дерево встаёт на него.</summary>
+    private async void НовыйВклад(object? о, RoutedEventArgs а)
+    {
+        if (Модель is { } м && await ДиалогВклада.Показать(м.СоздатьКонтекст) is { } вклад) м.Перечитать(вклад.СчётИд);
+    }
+
+    private async void НовыйКредит(object? о, RoutedEventArgs а)
+    {
+        if (Модель is { } м && await ДиалогКредита.Показать(м.СоздатьКонтекст) is { } кредит) м.Перечитать(кредит.СчётИд);
+    }
     private void Поднять(object? о, RoutedEventArgs а) => Показать(Модель?.Сдвинуть(-1));
     private void Опустить(object? о, RoutedEventArgs а) => Показать(Модель?.Сдвинуть(1));
 

@@ -90,6 +90,32 @@ public sealed class КалендарьВкладыИтогиТесты : Баз�
         }, CancellationToken.None);
     }
 
+    /// <summary>«Вклад, кредит» в «Счетах» предлагает оба мастера; «▸» у вклада в «Отчётах» ведёт к его счёту.</summary>
+    [Fact]
+    public async Task Мастера_вклада_и_кредита_в_счетах_и_вклад_ведёт_к_счёту()
+    {
+        using var сеанс = HeadlessUnitTestSession.StartNew(typeof(Application));
+        await сеанс.Dispatch(() =>
+        {
+            var модель = new ГлавнаяМодель(_сессия);
+            var счета = new РазделСчетов { DataContext = модель.Справочник };
+            new Window { Content = счета }.Show();
+            var кнопка = счета.GetLogicalDescendants().OfType<Button>().Single(к => (string?)к.Content == "Вклад, кредит");
+            Assert.Equal(["Вклад…", "Кредит…"], ((MenuFlyout)кнопка.Flyout!).Items.Cast<MenuItem>().Select(п => (string?)п.Header));
+            using (var база = _сессия.СоздатьКонтекст())
+            {
+                var вклад = new ВкладМодель(база) { Название = "Вклад Сбер", Сумма = "300000", Ставка = "16" };
+                вклад.Источник.ВстатьНаЗаписанный(Счёт(база, "Карта"));
+                Assert.NotNull(вклад.Открыть());
+            }
+            модель.Открыт = Раздел.Отчёты;
+            модель.Вклады.Перечитать();
+            модель.Вклады.Открыть(модель.Вклады.Вклады.Single());
+            Assert.Equal(Раздел.Счета, модель.Открыт);
+            Assert.Equal("Вклад Сбер", модель.Справочник.Выбранный?.Название);
+        }, CancellationToken.None);
+    }
+
     [Fact]
     public async Task Сценарий_без_названия_не_пишется_и_раздел_говорит_почему()
     {
