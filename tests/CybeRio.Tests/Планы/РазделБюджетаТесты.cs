@@ -39,4 +39,26 @@ public class РазделБюджетаТесты
             Assert.True(модель.ЕстьПлан);
         }, CancellationToken.None);
     }
+
+    /// <summary>«Свой» отрезок: переключатель открывает даты, дата конца из поля становится концом отрезка.</summary>
+    [Fact]
+    public async Task Свой_отрезок_задаётся_датами_в_разделе()
+    {
+        using var т = new БазаДляТеста();
+        using var сеанс = HeadlessUnitTestSession.StartNew(typeof(Application));
+        await сеанс.Dispatch(() =>
+        {
+            var модель = new БюджетМодель(т.Сессия);
+            модель.Перечитать();
+            var окно = new Window { Styles = { new FluentAvalonia.Styling.FluentAvaloniaTheme() }, Content = new РазделБюджета { DataContext = модель } };
+            окно.Show();
+            окно.GetLogicalDescendants().OfType<RadioButton>().Single(р => (string?)р.Content == "Свой").IsChecked = true;
+            Assert.True(модель.ЭтоСвой);
+            var по = окно.GetLogicalDescendants().OfType<CalendarDatePicker>().Last();
+            Assert.True(по.IsEffectivelyVisible);
+            var конец = модель.Отрезок.С.AddDays(40);
+            по.SelectedDate = конец.ToDateTime(TimeOnly.MinValue);
+            Assert.Equal(конец, модель.Отрезок.По);
+        }, CancellationToken.None);
+    }
 }
