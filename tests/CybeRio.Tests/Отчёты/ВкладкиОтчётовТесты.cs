@@ -83,4 +83,17 @@ public sealed class ВкладкиОтчётовТесты : БазаСНабо�
             Assert.True(модель.ЭтоРеестр);
         }, CancellationToken.None);
     }
+
+    /// <summary>«Личная инфляция» считает отрезок «Куда всё делось» сразу, без сдвига отрезка.</summary>
+    [Fact]
+    public async Task Инфляция_сразу_считает_отрезок_отчёта()
+    {
+        using var сеанс = HeadlessUnitTestSession.StartNew(typeof(Application));
+        await сеанс.Dispatch(() =>
+        {
+            var модель = new ГлавнаяМодель(_сессия) { Открыт = Раздел.Отчёты };
+            модель.ЭтоОтчётИнфляции = true;
+            Assert.Equal("Сравнивать пока нечего", модель.Инфляция.Главное);
+        }, CancellationToken.None);
+    }
 }
