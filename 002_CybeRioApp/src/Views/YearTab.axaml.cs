@@ -57,6 +57,7 @@ public partial class РазделПрогноза : UserControl
         }
     }
 
+#if ПОВТОР // другая версия: шаблоны строк зовут РазделПрогноза.Провалиться, которого нет в дереве; строки прогноза строит РазделПрогноза.axaml
     private static FuncDataTemplate ШаблонСтроки() => new FuncDataTemplate<object>((_, _) => new Grid
     {
         ColumnDefinitions = new ColumnDefinitions("*,Auto"),
@@ -151,4 +152,5 @@ public partial class РазделПрогноза : UserControl
         строка.Tapped += Провалиться;
         return строка;
     });
+#endif
 }
