@@ -123,4 +123,25 @@ public sealed class ПрогнозТесты : IDisposable
             Assert.Contains(окно.GetLogicalDescendants().OfType<Button>(), к => к.Tag is ВидПримерки.Кредит);
         }, CancellationToken.None);
     }
+
+    /// <summary>«Сделать настоящим…» видна у разовой траты и кредита впереди; у прошедшего кредита и сдвига трат её нет.</summary>
+    [Fact]
+    public async Task Сделать_настоящим_только_у_разового_и_кредита_впереди()
+    {
+        using var сеанс = HeadlessUnitTestSession.StartNew(typeof(Application));
+        await сеанс.Dispatch(() =>
+        {
+            var модель = new ПрогнозМодель(_сессия);
+            модель.Перечитать();
+            Assert.Null(модель.ЗаписатьПримерку(new Примерка { Вид = ВидПримерки.Трата, Название = "Диван", Сумма = 2000000, С = Сегодня.AddMonths(1) }));
+            Assert.Null(модель.ЗаписатьПримерку(new Примерка { Вид = ВидПримерки.Кредит, Название = "Будет", Сумма = 50000000, Ставка = 12, Месяцев = 24, С = Сегодня.AddDays(1) }));
+            Assert.Null(модель.ЗаписатьПримерку(new Примерка { Вид = ВидПримерки.Кредит, Название = "Было", Сумма = 50000000, Ставка = 12, Месяцев = 24, С = Сегодня.AddDays(-1) }));
+            Assert.Null(модель.ЗаписатьПримерку(new Примерка { Вид = ВидПримерки.СдвигТрат, Название = "Дороже", Процент = 10, С = Сегодня }));
+            var окно = new Window { Width = 1200, Height = 900, Styles = { new FluentAvalonia.Styling.FluentAvaloniaTheme() }, Content = new РазделПрогноза { DataContext = модель } };
+            окно.Show();
+            var видны = окно.GetLogicalDescendants().OfType<Button>()
+                .Where(к => к.Content is "Сделать настоящим…" && к.IsEffectivelyVisible).Select(к => ((СтрокаПримерки)к.Tag!).Название);
+            Assert.Equal(["Будет", "Диван"], видны.Order());
+        }, CancellationToken.None);
+    }
 }
