@@ -31,6 +31,7 @@ public sealed partial class ГлавнаяМодель : ObservableObject
         var проекты = база.Проекты.AsNoTracking().ToDictionary(п => п.Ид);
         var магазины = база.Магазины.AsNoTracking().ToDictionary(м => м.Ид, м => м.Название);
         var единицы = база.Единицы.AsNoTracking().ToDictionary(е => е.Ид);
+        var правила = база.Повторения.AsNoTracking().ToDictionary(п => п.Ид);
         HashSet<Guid>? найденные = _поиск.Trim().Length == 0 ? null
             : КандидатыПоиска(база, _поиск.Trim(), счета, статьи.ToDictionary(с => с.Key, с => с.Value.Название), статьи.Keys,
                 ид => статьи.GetValueOrDefault(ид) is { } статья ? string.Join(" / ", статьи.Values
@@ -100,6 +101,8 @@ public sealed partial class ГлавнаяМодель : ObservableObject
                 ВидЗаписи: о.Вид, ЦветСтатьи: первая is null ? null : статьи.GetValueOrDefault(первая.СтатьяИд)?.Цвет,
                 Составной: о.Разбиение.Count > 1, ПереводСумма: перевод, ПораПровести: !о.Подтверждена && о.Дата <= сегодня,
                 Завтра: !о.Подтверждена && о.Дата == сегодня.AddDays(1), СчётОткуда: имя(откуда), СчётКуда: имя(куда),
+                Правило: о.ПовторениеИд is { } пи ? правила.GetValueOrDefault(пи)?.Название ?? string.Empty : string.Empty,
+                СуммаУточняется: о.ПовторениеИд is { } пу && правила.GetValueOrDefault(пу)?.СуммаУточняется == true,
                 ЕстьВремя: о.Время is not null, Знаков: знаков,
                 ЗначокСтатьи: первая is null ? null : статьи.GetValueOrDefault(первая.СтатьяИд)?.Значок, МестоПодЗначок: true)
             {
