@@ -5,8 +5,10 @@ using Avalonia.LogicalTree;
 using CybeRio.App.ViewModels;
 using CybeRio.App.Views;
 using CybeRio.Core;
+using CybeRio.Core.Сущности;
 using CybeRio.Data;
 using CybeRio.Data.Отмена;
+using CybeRio.Data.Повторения;
 using CybeRio.Tests.Службы;
 using Xunit;
 
@@ -110,6 +112,44 @@ public class РазделРеестраТесты : БазаСНабором
             модель.Поиск = "продукт";
             модель.Перечитать();
             Assert.Equal(["молоко"], Примечания());
+        }, CancellationToken.None);
+    }
+
+    /// <summary>Плановая запись правила в ленте: ✓ на строке, её можно подтвердить или пропустить срок — подтверждённая становится фактом, пропущенная уходит.</summary>
+    [Fact]
+    public async Task Плановую_запись_правила_подтверждают_или_пропускают_из_ленты()
+    {
+        var сегодня = DateOnly.FromDateTime(DateTime.Today);
+        using (var база = _сессия.СоздатьКонтекст())
+        {
+            база.Повторения.Add(new Повторение
+            {
+                Название = "Аренда", Вид = ВидОперации.Расход, Расписание = ВидРасписания.КаждыйДень,
+                ДатаНачала = сегодня, СчётИд = база.Счета.Single(с => с.Название == "Карта").Ид,
+                СтатьяИд = база.Статьи.First(с => с.Название == "Аренда").Ид, Сумма = 40000,
+            });
+            база.SaveChanges();
+            new СлужбаПовторений(база).Довести(сегодня);
+        }
+        using var сеанс = HeadlessUnitTestSession.StartNew(typeof(Application));
+        await сеанс.Dispatch(() =>
+        {
+            var модель = new ГлавнаяМодель(_сессия);
+            модель.Перечитать();
+            var окно = new Window { Styles = { new FluentAvalonia.Styling.FluentAvaloniaTheme() }, Content = new РазделРеестра { DataContext = модель } };
+            окно.Show();
+            var планы = модель.Реестр.Concat(модель.ЗакреплённаяШапка).Where(с => с.ЭтоЗапись && с.План).OrderBy(с => с.День).ToList();
+            Assert.True(планы.Count >= 2);
+            Assert.Contains(окно.GetLogicalDescendants().OfType<Button>(), к => к.Content as string == "✓" && к.IsVisible);
+
+            модель.Выбранная = планы[0];
+            Assert.True(модель.МожноПодтвердить && модель.МожноПропустить);
+            Assert.True(модель.Подтвердить(планы[0].ОперацияИд!.Value).Удалось);
+            Assert.Contains(модель.Реестр, с => с.ОперацияИд == планы[0].ОперацияИд && !с.План);
+
+            Assert.True(РазделРеестра.ПропуститьСрок(модель, планы[1].ОперацияИд!.Value).Удалось);
+            using var база = _сессия.СоздатьКонтекст();
+            Assert.False(база.Операции.Any(о => о.Ид == планы[1].ОперацияИд));
         }, CancellationToken.None);
     }
 }
