@@ -58,6 +58,29 @@ public class РазделРеестраТесты : БазаСНабором
         }, CancellationToken.None);
     }
 
+    /// <summary>Лента показывает этот месяц; «Период» → «Прошлый месяц» показывает записи прошлого.</summary>
+    [Fact]
+    public async Task Период_ленты_показывает_прошлый_месяц()
+    {
+        var прошлый = DateOnly.FromDateTime(DateTime.Today).AddMonths(-1);
+        using (var база = _сессия.СоздатьКонтекст())
+            new СлужбаОпераций(база).ЗаписатьРасход(прошлый, база.Счета.Single(с => с.Название == "Карта").Ид,
+                [new СтрокаВвода(база.Статьи.First(с => с.Название == "Продукты").Ид, 30000)]);
+        using var сеанс = HeadlessUnitTestSession.StartNew(typeof(Application));
+        await сеанс.Dispatch(() =>
+        {
+            var модель = new ГлавнаяМодель(_сессия);
+            модель.Перечитать();
+            var раздел = new РазделРеестра { DataContext = модель };
+            new Window { Content = раздел }.Show();
+            Assert.DoesNotContain(модель.Реестр, с => с.ЭтоЗапись);
+            var меню = (MenuFlyout)раздел.GetLogicalDescendants().OfType<Button>().Single(к => Equals(к.Content, "Период")).Flyout!;
+            меню.Items.OfType<MenuItem>().Single(п => Equals(п.Tag, "прошлыйМесяц")).RaiseEvent(new Avalonia.Interactivity.RoutedEventArgs(MenuItem.ClickEvent));
+            Avalonia.Threading.Dispatcher.UIThread.RunJobs();
+            Assert.Contains(модель.Реестр, с => с.ЭтоЗапись && с.День == прошлый);
+        }, CancellationToken.None);
+    }
+
     /// <summary>Запись карточкой — одно действие журнала: отмена убирает её из ленты, повтор возвращает.</summary>
     [Fact]
     public async Task Запись_карточкой_отменяется_и_повторяется()
