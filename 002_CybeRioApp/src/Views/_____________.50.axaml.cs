@@ -251,7 +251,6 @@ public partial class РазделРеестра : UserControl
         if (DataContext is ГлавнаяМодель модель) модель.ЗадатьПоказПланов(какой);
     }
 
-#if ПОВТОР // другая версия: зовёт имена, которых нет в дереве (или такой член); строится то, что подходит к ГлавнаяМодель
     private async void СвойПериод(object? отправитель, RoutedEventArgs аргументы)
     {
         if (DataContext is not ГлавнаяМодель модель) return;
@@ -291,7 +290,6 @@ public partial class РазделРеестра : UserControl
 
         модель.ОтобратьСвой(DateOnly.FromDateTime(нач), DateOnly.FromDateTime(кон));
     }
-#endif
 
     private void СнятьОтборДат(object? отправитель, RoutedEventArgs аргументы)
     {
