@@ -37,7 +37,7 @@ public sealed partial class СлужбаВыгрузки
                 д => д.ОперацияИд, о => о.Ид,
                 (д, о) => new { д, о })
             .Where(h => h.о.Дата >= с && h.о.Дата <= по
-                     && (h.о.Вид == ВидОперации.Расход || h.о.Вид == ВидОперации.Перевод))
+                     && (h.о.Вид == ВидОперации.Расход || h.о.Вид == ВидОперации.Доход))
             .Select(h => new { h.д.ОперацияИд, h.д.ЕдиницаИд, h.д.СчётИд })
             .AsEnumerable()
             .GroupBy(д => д.ОперацияИд)
@@ -48,7 +48,7 @@ public sealed partial class СлужбаВыгрузки
             .Join(database.Операции.AsNoTracking(),
                 р => р.ОперацияИд, о => о.Ид, (р, о) => new { р, о })
             .Where(h => h.о.Дата >= с && h.о.Дата <= по && h.о.Подтверждена
-                     && (h.о.Вид == ВидОперации.Расход || h.о.Вид == ВидОперации.Перевод))
+                     && (h.о.Вид == ВидОперации.Расход || h.о.Вид == ВидОперации.Доход))
             .OrderBy(h => h.о.Дата).ThenBy(h => h.о.ПорядокВДне)
             .Select(h => new
             {
@@ -97,9 +97,9 @@ public sealed partial class СлужбаВыгрузки
             // The converted amount is divided by the base currency's multiplier and then rounded
             // to its number of decimal places.
             decimal округлённая = Math.Round(вБазовой.Value / Деньги.Множитель(знакиБазы), знакиБазы);
-            // Перевод lines count as income and Расход lines as expense, so balance is income
+            // Доход lines count as income and Расход lines as expense, so balance is income
             // minus expense.
-            decimal приход = р.Вид == ВидОперации.Перевод ? округлённая : 0m;
+            decimal приход = р.Вид == ВидОперации.Доход ? округлённая : 0m;
             decimal расход = р.Вид == ВидОперации.Расход ? округлённая : 0m;
 
             object[] значенияСтроки =
