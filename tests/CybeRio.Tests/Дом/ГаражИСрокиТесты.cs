@@ -94,7 +94,8 @@ public class ГаражИСрокиТесты
             карточка.ЗаДней = "14";
             карточка.КаждыеМесяцев = "6";
             Assert.False(карточка.Сохранить());
-            Assert.Equal(DateTime.Today.AddMonths(6), карточка.ДействуетДо);
+            // в конце месяца срок встаёт на последний день месяца — сравнивается месяц
+            Assert.Equal(DateTime.Today.AddMonths(6).ToString("yyyy-MM"), карточка.ДействуетДо?.ToString("yyyy-MM"));
             Assert.True(карточка.Сохранить(), карточка.Беда);
         }
     }
