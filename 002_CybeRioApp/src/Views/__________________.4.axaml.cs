@@ -10,7 +10,16 @@ using CybeRio.Data;
 namespace CybeRio.App.Views;
 
 public partial class РазделСправочников : UserControl {
-    public РазделСправочников() => InitializeComponent();
+    public РазделСправочников()
+    {
+        InitializeComponent();
+        // После перечитывания модель возвращает выделение нескольких строк в список.
+        DataContextChanged += (_, _) =>
+        {
+            if (Модель is { } м)
+                м.ВыделитьСтроки = строки => { список.SelectedItems?.Clear(); foreach (var с in строки) список.SelectedItems?.Add(с); };
+        };
+    }
 
     private СправочникиМодель? Модель => DataContext as СправочникиМодель;
 

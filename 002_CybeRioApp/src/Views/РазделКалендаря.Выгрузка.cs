@@ -5,7 +5,16 @@ namespace CybeRio.App.Views;
 
 public partial class РазделКалендаря
 {
-    public РазделКалендаря() => InitializeComponent();
+    public РазделКалендаря()
+    {
+        InitializeComponent();
+        // Новое правило поверх несохранённой карточки — только с согласия.
+        DataContextChanged += (_, _) =>
+        {
+            if (DataContext is КалендарьМодель м)
+                м.Страж = () => РазделСроков.Спросить("Бросить правки?", $"В карточке «{м.Название}» есть несохранённые правки — они пропадут.", "Бросить");
+        };
+    }
 
     /// <summary>«В календарь (.ics)»: диалог выгрузки сроков раздела.</summary>
     private async void Выгрузить(object? отправитель, RoutedEventArgs аргументы)
