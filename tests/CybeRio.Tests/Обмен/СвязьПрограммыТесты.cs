@@ -71,6 +71,28 @@ public class НастройкиБотаТесты
     }
 
     /// <summary>Приём пакета забывает журнал отмены; главная модель переживает это без падения.</summary>
+    /// <summary>Пришедшее со спутника сразу показывает плашку «Входящих» главного окна.</summary>
+    [Fact]
+    public async Task Пришедшее_со_спутника_показывает_плашку_входящих()
+    {
+        using var т = new БазаДляТеста();
+        var корень = Directory.CreateTempSubdirectory("спутник-").FullName;
+        CybeRio.Data.Спутник.ОчередьСпутника.УвестиКорень(корень);
+        try
+        {
+            using var сеанс = HeadlessUnitTestSession.StartNew(typeof(Application));
+            await сеанс.Dispatch(() =>
+            {
+                var модель = new ГлавнаяМодель(т.Сессия);
+                модель.Спутник.Очередь.Положить([("трата.json", "{}"u8.ToArray())]);
+                модель.Спутник.Пришло!();
+                Dispatcher.UIThread.RunJobs();
+                Assert.True(модель.ЕстьВходящиеСпутника);
+            }, CancellationToken.None);
+        }
+        finally { Environment.SetEnvironmentVariable(CybeRio.Data.Спутник.ОчередьСпутника.ПеременнаяКорня, null); Directory.Delete(корень, true); }
+    }
+
     [Fact]
     public async Task Забытый_журнал_отмены_не_роняет_главную_модель()
     {
