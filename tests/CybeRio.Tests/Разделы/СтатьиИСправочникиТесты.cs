@@ -80,4 +80,30 @@ public class СтатьиИСправочникиТесты
             Assert.Contains(окно.GetLogicalDescendants().OfType<TextBlock>(), т => т.Text == "Рынок");
         }, CancellationToken.None);
     }
+
+    /// <summary>Справочники: после перечитывания выделение нескольких строк возвращается в список.</summary>
+    [Fact]
+    public async Task Раздел_справочников_сохраняет_выделение_нескольких_строк()
+    {
+        using var т = new БазаДляТеста();
+        using var сеанс = HeadlessUnitTestSession.StartNew(typeof(Application));
+        await сеанс.Dispatch(() =>
+        {
+            var модель = new СправочникиМодель(т.Сессия) { Открыт = ВидСправочника.Магазины };
+            var окно = Показать(new РазделСправочников { DataContext = модель });
+            using (var база = модель.СоздатьКонтекст())
+                foreach (var название in new[] { "Рынок", "Лавка", "Киоск" })
+                {
+                    var карточка = App.ViewModels.КарточкаСправочника.Новая(база, модель.Открыт);
+                    карточка.Название = название;
+                    Assert.True(карточка.Сохранить());
+                }
+            модель.Перечитать();
+            var список = окно.GetLogicalDescendants().OfType<ListBox>().Single(с => с.Name == "список");
+            var двое = модель.Строки.Where(с => с.Название is "Рынок" or "Лавка").Select(с => с.Ид).ToList();
+            модель.Перечитать(выделить: двое);
+            Assert.Equal(двое.Order(), список.SelectedItems!.OfType<СтрокаСправочника>().Select(с => с.Ид).Order());
+            Assert.Equal("Выбрано: 2", модель.ПодписьВыбора);
+        }, CancellationToken.None);
+    }
 }
