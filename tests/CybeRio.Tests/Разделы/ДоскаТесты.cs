@@ -1,3 +1,5 @@
+using Avalonia;
+using Avalonia.Headless;
 using CybeRio.App.ViewModels;
 using CybeRio.Core;
 using CybeRio.Data;
@@ -87,5 +89,26 @@ public sealed class ДоскаТесты : БазаСНабором
         Assert.DoesNotContain(ДоскаМодель.КудаПеренести(Сегодня.AddDays(1), Сегодня), в => в.Дата == Сегодня.AddDays(1));
         Assert.True(доска.Перенести(напоминание.Записи![0].Ид, Сегодня.AddDays(3)).Удалось);
         Assert.Single(доска.Напоминания);
+    }
+
+    /// <summary>Доска ведёт главное окно: плитка — в раздел, плитка отчёта — на его вкладку, «Показать» напоминания — в реестр на запись.</summary>
+    [Fact]
+    public async Task Доска_ведёт_главное_окно()
+    {
+        Записать(2, 5000);
+        using var сеанс = HeadlessUnitTestSession.StartNew(typeof(Application));
+        await сеанс.Dispatch(() =>
+        {
+            var модель = new ГлавнаяМодель(_сессия);
+            модель.Доска.Открыть(Раздел.Календарь);
+            Assert.Equal(Раздел.Календарь, модель.Открыт);
+            модель.Доска.ОткрытьПрочность();
+            Assert.True(модель.Открыт == Раздел.Отчёты && модель.ЭтоОтчётПрочности);
+            var запись = Assert.Single(модель.Доска.Напоминания).Записи![0].Ид;
+            Assert.True(модель.Доска.ПоказатьЗапись!(запись));
+            Assert.True(модель.ЭтоРеестр);
+            Assert.Equal(запись, модель.Выбранная?.ОперацияИд);
+            Assert.False(модель.Доска.ПоказатьЗапись(Guid.NewGuid()));
+        }, CancellationToken.None);
     }
 }
