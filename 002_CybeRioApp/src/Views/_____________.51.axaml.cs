@@ -499,4 +499,13 @@ public partial class РазделРеестра : UserControl
         }
     }
 #endif
+
+    /// <summary>Модель ленты просит подвести к показанной записи (переходы из других разделов).</summary>
+    protected override void OnDataContextChanged(EventArgs аргументы)
+    {
+        base.OnDataContextChanged(аргументы);
+        if (_модельЛенты is { } прежняя) прежняя.ПросьбаПодвести -= ПодвестиПоПросьбе;
+        _модельЛенты = DataContext as ГлавнаяМодель;
+        if (_модельЛенты is { } модель) модель.ПросьбаПодвести += ПодвестиПоПросьбе;
+    }
 }
