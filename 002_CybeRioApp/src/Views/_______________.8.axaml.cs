@@ -1,8 +1,6 @@
 using Avalonia.Controls;
 using Avalonia.Data;
 using Avalonia.Media;
-using FluentAvalonia.UI.Controls;
-using CybeRio.Core;
 
 namespace CybeRio.App.Views;
 
@@ -33,50 +31,5 @@ public partial class РазделКалендаря : UserControl
             Classes = { "тускло" },
             FontFamily = new FontFamily("Cascadia Mono, Consolas, monospace")
         };
-    }
-
-    /// <summary>Одна сумма уточняющегося платежа: подставлена прошлая; null — закрыто без подтверждения.</summary>
-    internal static async Task<string?> СпроситьСумму(long прошлая, int знаков, string единица, string название)
-    {
-        var поле = new TextBox
-        {
-            Text = Деньги.ДляПравки(прошлая, знаков),
-            Width = 200,
-            HorizontalAlignment = Avalonia.Layout.HorizontalAlignment.Left,
-            FontFamily = new FontFamily("Cascadia Mono, Consolas, monospace"),
-        };
-        var диалог = new FAContentDialog
-        {
-            Title = "Сколько на этот раз?",
-            Content = new StackPanel
-            {
-                Spacing = 10,
-                Children =
-                {
-                    new TextBlock { Text = "«" + название + "»: сумма уточняется каждый раз. Подставлена прошлая — поправьте, если пришло иначе.", TextWrapping = TextWrapping.Wrap, MaxWidth = 400 },
-                    new StackPanel
-                    {
-                        Orientation = Avalonia.Layout.Orientation.Horizontal,
-                        Spacing = 8,
-                        Children =
-                        {
-                            поле,
-                            new TextBlock { Text = единица, VerticalAlignment = Avalonia.Layout.VerticalAlignment.Center },
-                        },
-                    },
-                },
-            },
-            PrimaryButtonText = "Подтвердить",
-            CloseButtonText = "Отмена",
-            DefaultButton = FAContentDialogButton.Primary,
-        };
-        // Selecting the prefilled previous amount lets typing replace it outright.
-        диалог.Opened += (_, _) =>
-        {
-            поле.Focus();
-            поле.SelectAll();
-        };
-        // Returns the raw text without parsing it, or null when cancelled.
-        return (await диалог.ShowAsync()) == FAContentDialogResult.Primary ? поле.Text : null;
     }
 }

@@ -11,6 +11,7 @@ namespace CybeRio.App.Views;
 
 public partial class РазделКалендаря : UserControl
 {
+#if ПОВТОР // другая версия: обработчики дня и строк зовут КалендарьМодель.НовоеСДня/НовоеПослеОтвета, ВыставитьКарточку, _деньМеню и ДеньСетки, которых нет в дереве; строится только СпроситьСумму
     private async void ЗаписатьДеньКлик(object? отправитель, RoutedEventArgs e)
     {
         // The menu item's Tag picks the action. The day comes from the cell whose menu was opened.
@@ -142,7 +143,10 @@ public partial class РазделКалендаря : UserControl
             модель.Перечитать();
     }
 
-    private static async Task<string?> СпроситьСумму(long прошлая, int знаков, string название, string единица)
+#endif
+
+    /// <summary>Одна сумма уточняющегося платежа: подставлена прошлая; null — закрыто без подтверждения.</summary>
+    internal static async Task<string?> СпроситьСумму(long прошлая, int знаков, string единица, string название)
     {
         var поле = new TextBox
         {
