@@ -81,7 +81,7 @@ public partial class РазделКредитов : UserControl
         ВернутьФокус();
     }
 
-    private void МенюГрафикаОткрывается(object? о, System.ComponentModel.CancelEventArgs а)
+    private void МенюГрафикаОткрывается(object? о, EventArgs а)
     {
         // Returning false from МожноОткрытьСтроку cancels the opening, so the row menu never
         // appears when no row can be acted on. Any other event args type is let through and the
