@@ -558,6 +558,8 @@ public sealed partial class КарточкаСправочника : ObservableO
         var справочники = new СлужбаЕдиниц(_база);
         if (_правим is { } ид)
         {
+            // цена, набранная в поле, но не добавленная кнопкой, тоже уходит в список
+            if (НоваяЦена.Trim().Length > 0 && !ДобавитьЦену()) return ИтогЗаписи.Плохо([new Возражение(nameof(НоваяЦена), Беда!)]);
             // Passing null leaves the decimals unchanged while the unit is in use.
             var итог = справочники.Изменить(ид, Название, Обозначение, ТочностьЗаперта ? null : _знаков);
             // A base unit has no prices, so only the unit itself is saved.
