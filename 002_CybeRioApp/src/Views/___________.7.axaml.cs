@@ -49,7 +49,7 @@ public partial class РазделСемьи : UserControl
 		{
 			Classes = { "пилюля" },
 			[!Control.TagProperty] = new Binding("Владелец.Ид"),
-			ContextMenu = new ContextMenu { Items = { изменить, вАрхив } },
+			ContextFlyout = new MenuFlyout { Items = { изменить, вАрхив } },
 			Content = new StackPanel
 			{
 				Orientation = Orientation.Horizontal,
