@@ -16,4 +16,10 @@ public partial class МастерВыписки : UserControl
 
     /// <summary>Курсор — в поле счёта, куда грузить.</summary>
     public void ЗабратьФокус() => this.FindControl<ПолеВыбора>("ПолеСчёта")?.Focus();
+
+    private void ЗавестиНедостающие(object? о, Avalonia.Interactivity.RoutedEventArgs а)
+    {
+        if (DataContext is ViewModels.МастерВыписки м && м.ЗавестиНедостающиеСчета() is { Length: > 0 } беда)
+            м.СказатьБеду(беда);
+    }
 }

@@ -12,6 +12,13 @@ public partial class КарточкаСправочника : UserControl
 
     private void ДобавитьЦену(object? о, RoutedEventArgs а) => Модель?.ДобавитьЦену();
 
+    private void УбратьЦену(object? о, RoutedEventArgs а)
+    {
+        if ((о as Control)?.Tag is ViewModels.СтрокаЦены строка) Модель?.УбратьЦену(строка);
+    }
+
+    private void УбратьАватар(object? о, RoutedEventArgs а) => Модель?.УбратьАватар();
+
     private async void ЗагрузитьКурсы(object? о, RoutedEventArgs а)
     {
         if (Модель is { } модель) await модель.ЗагрузитьКурсы();
