@@ -98,6 +98,33 @@ public sealed class МастераИмпортаТесты : IDisposable
         работа.GetAwaiter().GetResult();
     }
 
+    /// <summary>Выписка на два счёта: «Завести недостающие» на шаге счетов заводит счета программы, и шаг проходится.</summary>
+    [Fact]
+    public async Task ВыпискаНаДваСчёта_ЗавестиНедостающие_ПроходитШагСчетов()
+    {
+        string Документ(string номер, string счёт, string сумма) =>
+            $"СекцияДокумент=Платежное поручение\nНомер={номер}\nДата=05.03.2026\nСумма={сумма}\nПлательщикСчет={счёт}\n" +
+            $"ПолучательСчет=40702810000000000099\nПолучатель=Кофейня\nНазначение=Кофе\nДатаСписано=05.03.2026\nКонецДокумента\n";
+        var путь = _файлы.Текст("kl_to_1c.txt", "1CClientBankExchange\nВерсияФормата=1.03\nДатаНачала=01.03.2026\nДатаКонца=31.03.2026\n" +
+            "РасчСчет=40817810000000000001\nРасчСчет=40817810000000000002\n" +
+            Документ("1", "40817810000000000001", "150.00") + Документ("2", "40817810000000000002", "200.00") + "КонецФайла\n");
+        using var сеанс = HeadlessUnitTestSession.StartNew(typeof(Application));
+        await сеанс.Dispatch(() =>
+        {
+            var (окно, модель, сессия) = Главное();
+            using var _ = сессия;
+            var мастер = new App.ViewModels.МастерВыписки(модель.Сессия);
+            Assert.True(мастер.Открыть(путь));
+            Assert.True(мастер.ШагСчетов);
+            окно.Content = new App.Views.МастерВыписки { DataContext = мастер };
+            окно.UpdateLayout();
+            окно.GetLogicalDescendants().OfType<Button>().Single(к => к.Content is "Завести недостающие")
+                .RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+            Assert.All(мастер.СчетаФайла, с => Assert.NotNull(с.Счёт!.Выбранная));
+            Assert.True(мастер.ПрименитьСчета());
+        }, CancellationToken.None);
+    }
+
     [Fact]
     public async Task ПоФайлуВыписки_СверяетСоСчётом_ЧужойБанкНеУзнан()
     {

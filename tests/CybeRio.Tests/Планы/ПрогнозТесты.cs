@@ -107,6 +107,26 @@ public sealed class ПрогнозТесты : IDisposable
         }, CancellationToken.None);
     }
 
+    /// <summary>Разбор статьи закрывается кнопкой «Закрыть» у его заголовка.</summary>
+    [Fact]
+    public async Task Разбор_статьи_закрывается_кнопкой()
+    {
+        using var сеанс = HeadlessUnitTestSession.StartNew(typeof(Application));
+        await сеанс.Dispatch(() =>
+        {
+            var модель = new ПрогнозМодель(_сессия);
+            модель.Перечитать();
+            var окно = new Window { Width = 1200, Height = 900, Styles = { new FluentAvalonia.Styling.FluentAvaloniaTheme() }, Content = new РазделПрогноза { DataContext = модель } };
+            окно.Show();
+            модель.Выбрать(модель.Расходы.First(с => с.Название == "Продукты"));
+            окно.UpdateLayout();
+            var закрыть = окно.GetLogicalDescendants().OfType<Button>().Single(к => к.Content is "Закрыть");
+            Assert.True(закрыть.IsEffectivelyVisible);
+            закрыть.Command!.Execute(null);
+            Assert.False(модель.ЕстьРазбор);
+        }, CancellationToken.None);
+    }
+
     /// <summary>Раздел показывает год графиком по двенадцати месяцам и кнопки видов примерки.</summary>
     [Fact]
     public async Task Раздел_показывает_год_и_примерку()

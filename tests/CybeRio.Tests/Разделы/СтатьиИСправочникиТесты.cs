@@ -106,4 +106,36 @@ public class СтатьиИСправочникиТесты
             Assert.Equal("Выбрано: 2", модель.ПодписьВыбора);
         }, CancellationToken.None);
     }
+
+    /// <summary>Карточка справочника: «×» у цены убирает её из списка, «Убрать картинку» снимает аватар участника.</summary>
+    [Fact]
+    public async Task Карточка_справочника_убирает_цену_и_картинку()
+    {
+        using var т = new БазаДляТеста();
+        using var сеанс = HeadlessUnitTestSession.StartNew(typeof(Application));
+        await сеанс.Dispatch(() =>
+        {
+            using var база = т.Сессия.СоздатьКонтекст();
+            var новая = App.ViewModels.КарточкаСправочника.Новая(база, ВидСправочника.Единицы);
+            Assert.True(новая.Сохранить());
+            var карточка = App.ViewModels.КарточкаСправочника.Правка(база, ВидСправочника.Единицы, новая.Записана!.Value);
+            карточка.НоваяЦена = "0,2";
+            Assert.True(карточка.ДобавитьЦену());
+            var окно = Показать(new App.Views.КарточкаСправочника { DataContext = карточка });
+            окно.GetLogicalDescendants().OfType<Button>().Single(к => Equals(к.Content, "×"))
+                .RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+            Assert.Empty(карточка.Цены);
+
+            var участник = App.ViewModels.КарточкаСправочника.Новая(база, ВидСправочника.Участники);
+            var картинка = new Avalonia.Media.Imaging.WriteableBitmap(new PixelSize(2, 2), new Vector(96, 96));
+            using var поток = new MemoryStream();
+            картинка.Save(поток);
+            Assert.True(участник.ПоставитьАватар(поток.ToArray()));
+            окно.Content = new App.Views.КарточкаСправочника { DataContext = участник };
+            окно.UpdateLayout();
+            окно.GetLogicalDescendants().OfType<Button>().Single(к => Equals(к.Content, "Убрать картинку"))
+                .RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+            Assert.False(участник.ЕстьАватар);
+        }, CancellationToken.None);
+    }
 }
