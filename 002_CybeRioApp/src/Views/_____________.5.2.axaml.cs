@@ -19,7 +19,8 @@ public partial class МастерВыписки : UserControl
 
     private void ЗавестиНедостающие(object? о, Avalonia.Interactivity.RoutedEventArgs а)
     {
-        if (DataContext is ViewModels.МастерВыписки м && м.ЗавестиНедостающиеСчета() is { Length: > 0 } беда)
-            м.СказатьБеду(беда);
+        if (DataContext is not ViewModels.МастерВыписки м) return;
+        if (м.ЗавестиНедостающиеСчета() is { Length: > 0 } беда) м.СказатьБеду(беда);
+        else м.УбратьБеду();
     }
 }
