@@ -16,4 +16,11 @@ public partial class МастерВыписки : UserControl
 
     /// <summary>Курсор — в поле счёта, куда грузить.</summary>
     public void ЗабратьФокус() => this.FindControl<ПолеВыбора>("ПолеСчёта")?.Focus();
+
+    private void ЗавестиНедостающие(object? о, Avalonia.Interactivity.RoutedEventArgs а)
+    {
+        if (DataContext is not ViewModels.МастерВыписки м) return;
+        if (м.ЗавестиНедостающиеСчета() is { Length: > 0 } беда) м.СказатьБеду(беда);
+        else м.УбратьБеду();
+    }
 }
