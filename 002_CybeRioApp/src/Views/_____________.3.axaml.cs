@@ -55,13 +55,13 @@ public partial class МастерВыписки : UserControl
     private static readonly FuncDataTemplate<object> ШаблонСчёта = new((_, _) =>
     {
         var название = new TextBlock();
-        название.Bind(TextBlock.TextProperty, new Binding("Название"));
+        название.Bind(TextBlock.TextProperty, new Binding("Метка"));
         название.FontWeight = FontWeight.SemiBold;
         // Column 0 is fixed at 220, so long names are cut with an ellipsis.
         название.TextTrimming = TextTrimming.CharacterEllipsis;
 
         var подробности = new TextBlock();
-        подробности.Bind(TextBlock.TextProperty, new Binding("Подробности"));
+        подробности.Bind(TextBlock.TextProperty, new Binding("Подпись"));
         подробности.FontSize = 10.5;
         подробности.Classes.Add("тускло");
 
@@ -74,7 +74,7 @@ public partial class МастерВыписки : UserControl
 
         var имяНового = new TextBlock();
         Grid.SetColumn(имяНового, 2);
-        имяНового.Bind(TextBlock.TextProperty, new Binding("ИмяНовогоСчёта")
+        имяНового.Bind(TextBlock.TextProperty, new Binding("Предложение")
         {
             StringFormat = "новый счёт получит имя «{0}»",
         });
@@ -83,7 +83,7 @@ public partial class МастерВыписки : UserControl
         имяНового.VerticalAlignment = VerticalAlignment.Center;
         имяНового.TextWrapping = TextWrapping.Wrap;
         // The name a new account would get is hidden while the account is skipped.
-        имяНового.Bind(Visual.IsVisibleProperty, new Binding("!Пропустить"));
+        имяНового.Bind(Visual.IsVisibleProperty, new Binding("!НеГрузить"));
 
         var подпись = new TextBlock
         {
@@ -96,7 +96,7 @@ public partial class МастерВыписки : UserControl
         var поле = new ПолеВыбора();
         // The picker's DataContext is the row's ВыборСчёта, so its own bindings resolve against
         // that object.
-        поле.Bind(StyledElement.DataContextProperty, new Binding("ВыборСчёта"));
+        поле.Bind(StyledElement.DataContextProperty, new Binding("Счёт"));
 
         var выбор = new StackPanel
         {
@@ -105,16 +105,16 @@ public partial class МастерВыписки : UserControl
         Grid.SetColumn(выбор, 4);
         // Skipping disables the picker rather than hiding it, so the row keeps its layout and the
         // previous choice is still shown.
-        выбор.Bind(InputElement.IsEnabledProperty, new Binding("!Пропустить"));
+        выбор.Bind(InputElement.IsEnabledProperty, new Binding("!НеГрузить"));
 
         var пропуск = new CheckBox
         {
             Content = "не грузить",
         };
         Grid.SetColumn(пропуск, 6);
-        // TwoWay writes the tick back to the item's Пропустить, and the name line and picker both
+        // TwoWay writes the tick back to the item's НеГрузить, and the name line and picker both
         // follow that value.
-        пропуск.Bind(CheckBox.IsCheckedProperty, new Binding("Пропустить")
+        пропуск.Bind(CheckBox.IsCheckedProperty, new Binding("НеГрузить")
         {
             Mode = BindingMode.TwoWay,
         });

@@ -118,6 +118,7 @@ public sealed class МастераИмпортаТесты : IDisposable
             Assert.True(мастер.ШагСчетов);
             окно.Content = new App.Views.МастерВыписки { DataContext = мастер };
             окно.UpdateLayout();
+            Assert.Contains(окно.GetVisualDescendants().OfType<TextBlock>(), т => т.Text == "40817810000000000001");
             окно.GetLogicalDescendants().OfType<Button>().Single(к => к.Content is "Завести недостающие")
                 .RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
             Assert.All(мастер.СчетаФайла, с => Assert.NotNull(с.Счёт!.Выбранная));
