@@ -232,16 +232,22 @@ public partial class РазделСроков : UserControl
         var форма = new StackPanel { Spacing = 6, MinWidth = 460, DataContext = карточка };
         форма.Children.AddRange(поля);
         форма.Children.Add(new TextBlock { Foreground = Brushes.IndianRed, TextWrapping = TextWrapping.Wrap, [!TextBlock.TextProperty] = new Binding("Беда"), [!TextBlock.IsVisibleProperty] = new Binding("ЕстьБеда") { FallbackValue = true } });
+        return await ДиалогПредставления(заголовок, форма, сохранить, ВыборВДереве.ЗакрытьРаскрытый);
+    }
+
+    /// <summary>Диалог карточки со своим представлением: неудавшееся сохранение держит диалог открытым.</summary>
+    internal static async Task<bool> ДиалогПредставления(string заголовок, Control представление, Func<bool> сохранить, Action? приЗакрытии = null)
+    {
         var диалог = new FAContentDialog
         {
             Title = заголовок,
-            Content = форма,
+            Content = представление,
             PrimaryButtonText = "Сохранить",
             CloseButtonText = "Отмена",
             DefaultButton = FAContentDialogButton.Primary
         };
         диалог.PrimaryButtonClick += (_, событие) => событие.Cancel = !сохранить();
-        диалог.Closing += (_, _) => ВыборВДереве.ЗакрытьРаскрытый();
+        if (приЗакрытии is not null) диалог.Closing += (_, _) => приЗакрытии();
         return await диалог.ShowAsync() == FAContentDialogResult.Primary;
     }
 }

@@ -39,17 +39,8 @@ public partial class РазделСправочников : UserControl {
         var карточка = ид is { } есть
             ? ViewModels.КарточкаСправочника.Правка(база, модель.Открыт, есть)
             : ViewModels.КарточкаСправочника.Новая(база, модель.Открыт);
-        var диалог = new FAContentDialog
-        {
-            Title = карточка.Заголовок,
-            Content = new КарточкаСправочника { DataContext = карточка },
-            PrimaryButtonText = "Сохранить",
-            CloseButtonText = "Отмена",
-            DefaultButton = FAContentDialogButton.Primary
-        };
-        // Неудавшееся сохранение оставляет диалог открытым: Беда в карточке говорит, что не так.
-        диалог.PrimaryButtonClick += (_, событие) => событие.Cancel = !карточка.Сохранить();
-        if (await диалог.ShowAsync() != FAContentDialogResult.Primary) return null;
+        if (!await РазделСроков.ДиалогПредставления(карточка.Заголовок, new КарточкаСправочника { DataContext = карточка }, карточка.Сохранить))
+            return null;
         модель.Перечитать(карточка.Записана);
         return карточка.Записана;
     }

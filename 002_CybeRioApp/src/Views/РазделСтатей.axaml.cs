@@ -59,17 +59,8 @@ public partial class РазделСтатей : UserControl
         var карточка = ид is { } есть
             ? ViewModels.КарточкаСтатьи.Правка(база, есть)
             : ViewModels.КарточкаСтатьи.Новая(база, модель.Тип, модель.Выбранная?.Ид);
-        var диалог = new FAContentDialog
-        {
-            Title = карточка.Заголовок,
-            Content = new КарточкаСтатьи { DataContext = карточка },
-            PrimaryButtonText = "Сохранить",
-            CloseButtonText = "Отмена",
-            DefaultButton = FAContentDialogButton.Primary
-        };
-        // Неудавшееся сохранение оставляет диалог открытым: Беда в карточке говорит, что не так.
-        диалог.PrimaryButtonClick += (_, событие) => событие.Cancel = !карточка.Сохранить();
-        if (await диалог.ShowAsync() != FAContentDialogResult.Primary) return null;
+        if (!await РазделСроков.ДиалогПредставления(карточка.Заголовок, new КарточкаСтатьи { DataContext = карточка }, карточка.Сохранить))
+            return null;
         модель.Перечитать(карточка.Записана);
         return карточка.Записана;
     }
