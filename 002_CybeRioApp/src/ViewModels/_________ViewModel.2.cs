@@ -2,7 +2,6 @@ using System.IO;
 using System.Net.Http;
 using CommunityToolkit.Mvvm.Input;
 using CybeRio.Data;
-using CybeRio.Обмен;
 
 namespace CybeRio.App.ViewModels;
 

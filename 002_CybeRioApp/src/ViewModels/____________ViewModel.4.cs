@@ -1,7 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using CybeRio.Модель;
-using CybeRio.Обмен;
 
 namespace CybeRio.App.ViewModels;
 

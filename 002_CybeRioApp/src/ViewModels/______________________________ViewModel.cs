@@ -1,7 +1,6 @@
 using CommunityToolkit.Mvvm.Input;
 using CybeRio.Data;
 using CybeRio.Data.Повторения;
-using CybeRio.Core.Расчёты;
 
 namespace CybeRio.App.ViewModels;
 

@@ -243,6 +243,9 @@ public sealed partial class Пирог : Control, ICustomHitTest
         return доли.Count - 1;
     }
 
+    /// <summary>Тык засчитывается только по кольцу и дырке: мимо кольца он проходит к тому, что под пирогом.</summary>
+    public bool HitTest(Point точка) => ДоляВТочке(точка) != null;
+
     protected override void OnPointerPressed(Avalonia.Input.PointerPressedEventArgs событие)
     {
         base.OnPointerPressed(событие);

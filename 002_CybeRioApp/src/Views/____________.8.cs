@@ -28,6 +28,7 @@ public sealed partial class РедакторЛица : StackPanel
     { TextWrapping = TextWrapping.Wrap, Foreground = Brushes.Firebrick,
       FontSize = 12, IsVisible = false };
     private readonly Func<TopLevel?> _верх;
+    private readonly Button _убрать;
     public string Цвет { get; private set; }
 
     /// <summary>Меняли ли фото — иначе диалог мог бы стереть его ненароком.</summary>
