@@ -7,7 +7,6 @@ using Avalonia.Layout;
 using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using CybeRio.App.ViewModels;
-using CybeRio.Core.Forecast;
 
 namespace CybeRio.App.Views;
 

@@ -6,7 +6,6 @@ using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Threading;
-using CybeRio.App.Services;
 using CybeRio.App.ViewModels;
 using CybeRio.Core;
 

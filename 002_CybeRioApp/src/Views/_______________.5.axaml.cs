@@ -3,7 +3,6 @@ using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Templates;
 using Avalonia.Markup.Xaml;
-using CybeRio.App.Services;
 using CybeRio.App.ViewModels;
 
 namespace CybeRio.App.Views;
