@@ -2,6 +2,7 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Headless;
 using Avalonia.LogicalTree;
+using Avalonia.VisualTree;
 using CybeRio.App.ViewModels;
 using CybeRio.App.Views;
 using CybeRio.Core;
@@ -193,6 +194,36 @@ public sealed class ВводОперацииТесты : БазаСНаборо�
                 Assert.False(ввод.Сохранить());
                 Assert.True(окно.GetLogicalDescendants().OfType<Border>().Single(б => б.Name == "ПлашкаБеды").IsVisible);
             }
+        }, CancellationToken.None);
+    }
+    /// <summary>Строки чека на экране: Enter в комментарии строки добавляет следующую, цифра сверх копеек не набирается.</summary>
+    [Fact]
+    public async Task Строка_чека_на_экране_Enter_даёт_следующую_строку_а_маска_держит_копейки()
+    {
+        using var сеанс = HeadlessUnitTestSession.StartNew(typeof(Application));
+        await сеанс.Dispatch(() =>
+        {
+            using var база = _сессия.СоздатьКонтекст();
+            var ввод = new ВводРасхода(база);
+            ввод.ПредложитьСчёт(Счёт(база, "Наличные"));
+            ввод.Разбить();
+            var окно = new Window { Styles = { new FluentAvalonia.Styling.FluentAvaloniaTheme() }, Content = new ДиалогРасхода { DataContext = ввод } };
+            окно.Show();
+            var сумма = окно.GetVisualDescendants().OfType<TextBox>().First(т => т.DataContext == ввод.Части[0] && т.PlaceholderText == "сумма");
+            сумма.Text = "12,3";
+            сумма.CaretIndex = 4;
+            сумма.Focus();
+            окно.KeyTextInput("4");
+            окно.KeyTextInput("5");
+            Assert.Equal("12,34", ввод.Части[0].Сколько);
+
+            var было = ввод.Части.Count;
+            ввод.Части[^1].ПереключитьКоличество();
+            var комментарий = окно.GetVisualDescendants().OfType<AutoCompleteBox>().First(п => НоваяСтрокаПоEnter.GetВключён(п) && п.IsEffectivelyVisible);
+            комментарий.Focus();
+            окно.KeyPress(Avalonia.Input.Key.Enter, Avalonia.Input.RawInputModifiers.None, Avalonia.Input.PhysicalKey.Enter, "\r");
+            окно.KeyRelease(Avalonia.Input.Key.Enter, Avalonia.Input.RawInputModifiers.None, Avalonia.Input.PhysicalKey.Enter, "\r");
+            Assert.Equal(было + 1, ввод.Части.Count);
         }, CancellationToken.None);
     }
 }
