@@ -351,7 +351,7 @@ public sealed class МенеджерБаз : ObservableObject
         // Cleared first so the reread does not try to stay on the forgotten path and picks the
         // first found row instead.
         Выбрана = null;
-        Перечитать();
+        Перечитать(null, подбирать: false);
     }
 
     private void Отметить(СтрокаБазы строка, bool сразу)

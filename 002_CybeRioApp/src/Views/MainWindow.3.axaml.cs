@@ -220,9 +220,15 @@ public partial class MainWindow : Window
         if (Модель is null) return;
         var путь = Модель.Сессия.Путь;
         await ЗакрытьБазу();
-        ВрачБазы.ВосстановитьИзФайла(копия, путь, "до отката");
+        string? беда = null;
+        // Копия проверяется до подмены (ВрачБазы.ПроверитьКопию): негодная не трогает базу.
+        try { ВрачБазы.ВосстановитьИзФайла(копия, путь, "до отката", проверить: true); }
+        catch (InvalidDataException ошибка) { беда = ошибка.Message; }
         if (Avalonia.Application.Current?.ApplicationLifetime is Avalonia.Controls.ApplicationLifetimes.IClassicDesktopStyleApplicationLifetime { MainWindow: ОкноВыбораБазы выбор })
+        {
+            if (беда is not null) await Занятость.Сказать(выбор, "Откат не сделан", беда);
             await выбор.Открыть(путь);
+        }
     }
 
     /// <summary>Закрыть окно и базу, как «Сменить базу…», и дождаться закрытия: первое закрытие ждёт копию базы.</summary>

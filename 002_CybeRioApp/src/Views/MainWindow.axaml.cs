@@ -207,7 +207,7 @@ namespace CybeRio.App.Views
         {
             if (е.PropertyName == nameof(ГлавнаяМодель.Открыт))
                 Dispatcher.UIThread.Post(ДовестиВыбранныйРаздел, DispatcherPriority.Background);
-            if (е.PropertyName is nameof(ГлавнаяМодель.ПолныйВид) or nameof(ГлавнаяМодель.СвоёДело) || е.PropertyName?.StartsWith("Режим") == true)
+            if (е.PropertyName is nameof(ГлавнаяМодель.ПолныйВид) or nameof(ГлавнаяМодель.СвоёДело) or nameof(ГлавнаяМодель.ТолькоКвартира) || е.PropertyName?.StartsWith("Режим") == true)
                 ПоказатьРазделыВида();
         }
 
@@ -217,7 +217,8 @@ namespace CybeRio.App.Views
             if (модельРельсы is not { } м) return;
             foreach (var к in РазделыРельсы.Children.OfType<Button>())
                 if (к.Tag is string имя && Enum.TryParse<Раздел>(имя, out var раздел))
-                    к.IsVisible = м.РазделЕсть(раздел) && раздел switch
+                    к.IsVisible = м.ТолькоКвартира ? раздел is Раздел.Квартира or Раздел.Реестр or Раздел.Статьи or Раздел.Отчёты or Раздел.Календарь || раздел == Раздел.Сроки && м.РежимСроков
+                        : м.РазделЕсть(раздел) && раздел switch
                     {
                         Раздел.Гараж => м.РежимГаража, Раздел.Питомцы => м.РежимПитомцев, Раздел.Семья => м.РежимСемьи,
                         Раздел.Квартира => м.РежимКвартиры, Раздел.Дело => м.СвоёДело, Раздел.Сроки => м.РежимСроков,

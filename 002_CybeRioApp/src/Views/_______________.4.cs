@@ -245,7 +245,7 @@ public sealed partial class НастройкиДиалог
             Background = модель.КистьКартинкиБазы,
             Child = new TextBlock { Text = "нет", FontSize = 12, Opacity = 0.6,
                 HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center,
-                IsVisible = !модель.ЕстьКартинкаБазы }
+                [!Visual.IsVisibleProperty] = new Binding(nameof(ГлавнаяМодель.ЕстьКартинкаБазы)) { Source = модель, Converter = BoolConverters.Not } }
         };
 #if ПОВТОР // слежение за настройкой другой версии; превью обновляют сами кнопки
         превью.AttachedToVisualTree += (_, _) => слежение = модель.ИзменениеНастройки(Настройки.Ключи.КартинкаБазы,

@@ -343,9 +343,21 @@ public sealed partial class НастройкиДиалог
         приставка.Text = копии().Приставка;
         хранить.SelectedItem = копии().Хранить;
 
+        // Копия сейчас — как «Снять копию сейчас» в «Проверить базу…».
+        var снять = Кнопка("Снять копию сейчас");
+        снять.Click += async (_, _) =>
+        {
+            снять.IsEnabled = false;
+            var снято = await Занятость.ПокаИдёт(снять, "Снимаю копию базы…", _ => модель.Сессия.СнятьКопию(просто: true), сессия: модель.Сессия);
+            показать();
+            if (снято.Беда is { } ошибка) факты.Text = "Копию снять не удалось: " + ошибка.Message;
+            снять.IsEnabled = true;
+        };
+
         var кнопки = new WrapPanel { ItemSpacing = 8, LineSpacing = 4 };
         кнопки.Children.Add(выбрать);
         кнопки.Children.Add(поУмолчанию);
+        кнопки.Children.Add(снять);
         return new StackPanel
         {
             Spacing = 6,

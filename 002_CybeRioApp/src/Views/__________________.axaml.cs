@@ -131,26 +131,30 @@ public partial class ПанельПроверкиБазы : UserControl
         var размер = сессия.РазмерФайла();
         int операций, счетов;
         (int Вложений, long Байт) вложения;
-        IReadOnlyList<СведенияОКопии> копии;
         using (var контекст = сессия.СоздатьКонтекст())
         {
             операций = контекст.Операции.Count();
             счетов = контекст.Счета.Count(с => !с.ЭтоГруппа);
             вложения = new СлужбаВложений(контекст).Сколько();
         }
-        копии = ВрачБазы.Копии(сессия.Путь, сессия.Копии());
         // The first entry is shown as the latest; an empty list gives the no-copies line instead
-        // of indexing.
-        var копияСтроками = копии.Count == 0 ? "Копий пока нет."
-            : $"Копий в папке «Копии»: {копии.Count}, последняя — {копии[0].Снята.ToLocalTime():dd.MM.yyyy HH:mm}.";
+        // of indexing. Read again after «Снять копию сейчас».
+        string копияСтроками()
+        {
+            var копии = ВрачБазы.Копии(сессия.Путь, сессия.Копии());
+            return копии.Count == 0 ? "Копий пока нет."
+                : $"Копий в папке «Копии»: {копии.Count}, последняя — {копии[0].Снята.ToLocalTime():dd.MM.yyyy HH:mm}.";
+        }
         // The attachments clause appears only when there is at least one attachment.
         var вложенияСтроками = вложения.Вложений > 0
             ? $", из них вложений {вложения.Вложений} на {СлужбаВложений.Размером(вложения.Байт)}"
             : string.Empty;
-        this.FindControl<SelectableTextBlock>("Сведения")!.Text =
+        var сведения = this.FindControl<SelectableTextBlock>("Сведения")!;
+        var основа =
             $"Программа: {ОПрограмме.Подпись}{Environment.NewLine}Файл: {сессия.Путь}{Environment.NewLine}" +
             $"Размер: {СлужбаВложений.Размером(размер)}{вложенияСтроками}{Environment.NewLine}" +
-            $"Записей: {операций}, счетов: {счетов}.{Environment.NewLine}{копияСтроками}";
+            $"Записей: {операций}, счетов: {счетов}.{Environment.NewLine}";
+        сведения.Text = основа + копияСтроками();
 
         var сжать = this.FindControl<Button>("КнопкаСжатия")!;
         var итогСжатия = this.FindControl<TextBlock>("ИтогСжатия")!;
@@ -211,6 +215,7 @@ public partial class ПанельПроверкиБазы : UserControl
             {
                 ИдётПроверка = false;
                 кнопка.IsEnabled = true;
+                сведения.Text = основа + копияСтроками();
                 итогКопии.IsVisible = итогКопии.Text?.Length > 0;
             }
         };

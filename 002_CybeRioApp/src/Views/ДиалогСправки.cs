@@ -8,12 +8,23 @@ namespace CybeRio.App.Views;
 /// <summary>«Что здесь делать»: карта раздела из путеводителя — зачем он, что в нём сделать, слова и вопросы.</summary>
 public static class ДиалогСправки
 {
-    public static Task Показать(КартаРаздела карта, Раздел раздел) => new FAContentDialog
+    public static async Task Показать(КартаРаздела карта, Раздел раздел)
     {
-        Title = карта.Название,
-        Content = new ScrollViewer { MaxHeight = 560, Content = Содержимое(карта) },
-        CloseButtonText = "Понятно",
-    }.ShowAsync();
+        var ответ = await new FAContentDialog
+        {
+            Title = карта.Название,
+            Content = new ScrollViewer { MaxHeight = 560, Content = Содержимое(карта) },
+            PrimaryButtonText = "Справка целиком",
+            SecondaryButtonText = "Ролики без интернета",
+            CloseButtonText = "Понятно",
+        }.ShowAsync();
+        // Книга справки (со скачанными роликами, если они есть) — в браузере, на месте раздела.
+        if (ответ == FAContentDialogResult.Primary)
+            ГотоваяКнига.ОткрытьМолча(new Uri(Обновления.РоликиБезИнтернета.ПутьКниги(CybeRio.Core.ОПрограмме.Номер)).AbsoluteUri
+                + "#" + КнигаСправки.Порядок.FirstOrDefault(п => п.Раздел == раздел).Якорь);
+        else if (ответ == FAContentDialogResult.Secondary)
+            await ДиалогРоликов.Показать();
+    }
 
     /// <summary>Карта раздела текстом: по абзацу на часть, пустые части не показываются.</summary>
     public static StackPanel Содержимое(КартаРаздела карта)

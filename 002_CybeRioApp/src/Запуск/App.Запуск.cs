@@ -101,6 +101,7 @@ public partial class App
 
     /// <summary>Кисти App.axaml, какими они были до первой своей гаммы.</summary>
     private static readonly System.Collections.Generic.Dictionary<(ThemeVariant, object), object?> _фирменные = [];
+    private static Color? _фирменныйАкцент;
 
     /// <summary>
     /// Гамма программы. Своя и Яркая выводятся из семян (<see cref="ВыводГаммы"/>) в светлую и тёмную
@@ -124,6 +125,12 @@ public partial class App
                 кисти[ключ] = половина is not null && ключ is string имя && половина.TryGetValue(имя, out var цвет)
                     ? new SolidColorBrush(цвет) : _фирменные[(вариант, ключ)];
             }
+        }
+        // Отметку выбранной строки списков рисует тема FluentAvalonia своим акцентом — он тоже из гаммы.
+        if (Current.Styles.OfType<FluentAvalonia.Styling.FluentAvaloniaTheme>().FirstOrDefault() is { } оформление)
+        {
+            _фирменныйАкцент ??= оформление.CustomAccentColor;
+            оформление.CustomAccentColor = палитра?.Акцент ?? _фирменныйАкцент;
         }
     }
 

@@ -93,11 +93,15 @@ public sealed class ОкноВыбораБазы : Window
         спасти.HorizontalAlignment = HorizontalAlignment.Left;
         спасти[!IsVisibleProperty] = new Binding(nameof(МенеджерБаз.БедаПовреждение));
         ToolTip.SetTip(спасти, "Завести рядом новую базу и перенести в неё всё, что читается из повреждённой; сама она останется как есть");
+        var изКопии = Кнопка("Восстановить из копии…", () => ИзКопии());
+        изКопии.HorizontalAlignment = HorizontalAlignment.Left;
+        изКопии[!IsVisibleProperty] = new Binding(nameof(МенеджерБаз.БедаПовреждение));
+        ToolTip.SetTip(изКопии, "Положить на место повреждённой базы её резервную копию (архив из папки «Копии» или файл базы); копия сперва проверяется, прежний файл остаётся рядом с пометкой");
 
         var низ = new StackPanel { Spacing = 6, Margin = new Thickness(0, 12, 0, 0) };
         низ.Children.Add(беда);
         низ.Children.Add(совет);
-        низ.Children.Add(спасти);
+        низ.Children.Add(new StackPanel { Orientation = Orientation.Horizontal, Children = { спасти, изКопии } });
         низ.Children.Add(весть);
         низ.Children.Add(старая);
         низ.Children.Add(new StackPanel
@@ -126,7 +130,15 @@ public sealed class ОкноВыбораБазы : Window
             Classes = { "тускло" },
             [!TextBlock.TextProperty] = new Binding(nameof(СтрокаБазы.Пояснение)),
         };
-        return new StackPanel { Margin = new Thickness(4, 3), Children = { имя, пояснение } };
+        // Картинка базы («Картинка базы» в настройках) — слева от имени, когда она есть.
+        var картинка = new Border
+        {
+            Width = 36, Height = 36, CornerRadius = new CornerRadius(8), Margin = new Thickness(0, 0, 10, 0),
+            [!Border.BackgroundProperty] = new Binding(nameof(СтрокаБазы.КистьКартинки)),
+            [!IsVisibleProperty] = new Binding(nameof(СтрокаБазы.ЕстьКартинка)),
+        };
+        return new StackPanel { Orientation = Orientation.Horizontal, Margin = new Thickness(4, 3),
+            Children = { картинка, new StackPanel { VerticalAlignment = VerticalAlignment.Center, Children = { имя, пояснение } } } };
     }
 
     private Button Кнопка(string текст, System.Func<Task> дело)
@@ -176,6 +188,22 @@ public sealed class ОкноВыбораБазы : Window
         catch (System.Exception сбой) { беда = сбой.Message; }
         finally { IsEnabled = true; }
         if (беда is not null) await Занятость.Сказать(this, "Вытащить не получилось", беда);
+    }
+
+    /// <summary>Повреждённая база — из резервной копии (ВрачБазы): негодная копия базу не трогает; годная открывается.</summary>
+    private async Task ИзКопии()
+    {
+        if (_менеджер.ПутьБеды is not { } путь) return;
+        var файлы = await StorageProvider.OpenFilePickerAsync(new FilePickerOpenOptions
+        {
+            Title = "Файл копии базы",
+            AllowMultiple = false,
+            FileTypeFilter = [new FilePickerFileType("Копии базы") { Patterns = ["*.zip", "*.дф"] }],
+        });
+        if (файлы.FirstOrDefault()?.TryGetLocalPath() is not { } копия) return;
+        try { await Task.Run(() => ВрачБазы.ВосстановитьИзФайла(копия, путь, "повреждена", проверить: true)); }
+        catch (System.Exception сбой) { await Занятость.Сказать(this, "Восстановить не получилось", сбой.Message); return; }
+        await Открыть(путь);
     }
 
     private async Task ОткрытьФайл()
