@@ -17,11 +17,16 @@ public static class ДиалогСправки
             PrimaryButtonText = "Справка целиком",
             SecondaryButtonText = "Ролики без интернета",
             CloseButtonText = "Понятно",
+            Resources = { ["ContentDialogMaxWidth"] = 640d },
         }.ShowAsync();
         // Книга справки (со скачанными роликами, если они есть) — в браузере, на месте раздела.
         if (ответ == FAContentDialogResult.Primary)
-            ГотоваяКнига.ОткрытьМолча(new Uri(Обновления.РоликиБезИнтернета.ПутьКниги(CybeRio.Core.ОПрограмме.Номер)).AbsoluteUri
-                + "#" + КнигаСправки.Порядок.FirstOrDefault(п => п.Раздел == раздел).Якорь);
+        {
+            var книга = Обновления.РоликиБезИнтернета.ПутьКниги(CybeRio.Core.ОПрограмме.Номер);
+            if (ГотоваяКнига.ОткрытьМолча(new Uri(книга).AbsoluteUri + "#" + КнигаСправки.Порядок.FirstOrDefault(п => п.Раздел == раздел).Якорь) is { } беда)
+                await new FAContentDialog { Title = "Справка целиком", CloseButtonText = "Понятно",
+                    Content = new SelectableTextBlock { Text = "Браузер не открылся: " + беда + Environment.NewLine + "Книга справки: " + книга, TextWrapping = TextWrapping.Wrap, MaxWidth = 460 } }.ShowAsync();
+        }
         else if (ответ == FAContentDialogResult.Secondary)
             await ДиалогРоликов.Показать();
     }
@@ -42,12 +47,12 @@ public static class ДиалогСправки
         if (карта.Слова.Length > 0)
         {
             Абзац("Слова раздела", true);
-            Абзац(string.Join(Environment.NewLine, карта.Слова.Select(с => $"{с.Слово} — {с.Значение}")));
+            Абзац(string.Join(Environment.NewLine, карта.СловаСписок.Select(с => $"{с.Первое} — {с.Второе}")));
         }
-        foreach (var в in карта.Вопросы)
+        foreach (var в in карта.ВопросыСписок)
         {
-            Абзац(в.Вопрос, true);
-            Абзац(в.Ответ);
+            Абзац(в.Первое, true);
+            Абзац(в.Второе);
         }
         Абзац("С чего начать: " + карта.СЧегоНачать);
         Абзац(карта.НеЗдесь);
