@@ -23,9 +23,9 @@ public static class ДиалогСправки
         if (ответ == FAContentDialogResult.Primary)
         {
             var книга = Обновления.РоликиБезИнтернета.ПутьКниги(CybeRio.Core.ОПрограмме.Номер);
-            if (ГотоваяКнига.ОткрытьМолча(new Uri(книга).AbsoluteUri + "#" + КнигаСправки.Порядок.FirstOrDefault(п => п.Раздел == раздел).Якорь) is { } беда)
+            if (ГотоваяКнига.ОткрытьМолча(new Uri(книга).AbsoluteUri + "#" + КнигаСправки.Порядок.FirstOrDefault(п => п.Раздел == раздел).Якорь) is not null)
                 await new FAContentDialog { Title = "Справка целиком", CloseButtonText = "Понятно",
-                    Content = new SelectableTextBlock { Text = "Браузер не открылся: " + беда + Environment.NewLine + "Книга справки: " + книга, TextWrapping = TextWrapping.Wrap, MaxWidth = 460 } }.ShowAsync();
+                    Content = new SelectableTextBlock { Text = "Браузер не открылся. Книга справки — откройте её сами: " + книга, TextWrapping = TextWrapping.Wrap, MaxWidth = 460 } }.ShowAsync();
         }
         else if (ответ == FAContentDialogResult.Secondary)
             await ДиалогРоликов.Показать();

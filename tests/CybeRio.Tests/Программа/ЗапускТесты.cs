@@ -54,6 +54,43 @@ public class ЗапускТесты
         }), CancellationToken.None);
     }
 
+    /// <summary>Образец, который не открылся, назван в мастере, а новая база засеяна обычными справочниками.</summary>
+    [Fact]
+    public async Task НеоткрывшийсяОбразецНазванИБазаЗасеянаОбычно()
+    {
+        using var сеанс = HeadlessUnitTestSession.StartNew(typeof(Application));
+        var папка = Папка();
+        var образец = Path.Combine(папка, "мусор.дф");
+        File.WriteAllText(образец, "не база");
+        await сеанс.Dispatch(() => Дождаться(async () =>
+        {
+            var мастер = new МастерНовойБазы(папка) { Имя = "Вторая" };
+            мастер.ВыбратьФайлОбразца(образец);
+            Assert.True(мастер.Далее());
+            await мастер.СоздатьПоШагам();
+            Dispatcher.UIThread.RunJobs();
+            Assert.Equal(ШагМастера.Готово, мастер.Шаг);
+            Assert.StartsWith("Образец не взят.", мастер.Беда);
+            using var сессия = мастер.Сессия!;
+            using var база = сессия.СоздатьКонтекст();
+            Assert.NotEmpty(база.Счета);
+        }), CancellationToken.None);
+    }
+
+    /// <summary>Последняя база папки, убранная из списка, не подбирается в него обратно; «Найти базы в папке» её возвращает.</summary>
+    [Fact]
+    public void УбраннаяПоследняяБазаНеВозвращаетсяСама()
+    {
+        var папка = Папка();
+        НоваяБаза(Path.Combine(папка, "Одна.дф")).Dispose();
+        var менеджер = new МенеджерБаз(new СписокБаз(Path.Combine(папка, "базы.json")), папка);
+        менеджер.Выбрана = Assert.Single(менеджер.Недавние);
+        менеджер.Забыть();
+        Assert.True(менеджер.СписокПуст);
+        менеджер.НайтиБазы();
+        Assert.Single(менеджер.Недавние);
+    }
+
     [Fact]
     public async Task ОкноПароляОткрываетЗашифрованнуюБазу()
     {
