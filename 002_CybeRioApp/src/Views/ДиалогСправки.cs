@@ -8,12 +8,28 @@ namespace CybeRio.App.Views;
 /// <summary>«Что здесь делать»: карта раздела из путеводителя — зачем он, что в нём сделать, слова и вопросы.</summary>
 public static class ДиалогСправки
 {
-    public static Task Показать(КартаРаздела карта, Раздел раздел) => new FAContentDialog
+    public static async Task Показать(КартаРаздела карта, Раздел раздел)
     {
-        Title = карта.Название,
-        Content = new ScrollViewer { MaxHeight = 560, Content = Содержимое(карта) },
-        CloseButtonText = "Понятно",
-    }.ShowAsync();
+        var ответ = await new FAContentDialog
+        {
+            Title = карта.Название,
+            Content = new ScrollViewer { MaxHeight = 560, Content = Содержимое(карта) },
+            PrimaryButtonText = "Справка целиком",
+            SecondaryButtonText = "Ролики без интернета",
+            CloseButtonText = "Понятно",
+            Resources = { ["ContentDialogMaxWidth"] = 640d },
+        }.ShowAsync();
+        // Книга справки (со скачанными роликами, если они есть) — в браузере, на месте раздела.
+        if (ответ == FAContentDialogResult.Primary)
+        {
+            var книга = Обновления.РоликиБезИнтернета.ПутьКниги(CybeRio.Core.ОПрограмме.Номер);
+            if (ГотоваяКнига.ОткрытьМолча(new Uri(книга).AbsoluteUri + "#" + КнигаСправки.Порядок.FirstOrDefault(п => п.Раздел == раздел).Якорь) is not null)
+                await new FAContentDialog { Title = "Справка целиком", CloseButtonText = "Понятно",
+                    Content = new SelectableTextBlock { Text = "Браузер не открылся. Книга справки — откройте её сами: " + книга, TextWrapping = TextWrapping.Wrap, MaxWidth = 460 } }.ShowAsync();
+        }
+        else if (ответ == FAContentDialogResult.Secondary)
+            await ДиалогРоликов.Показать();
+    }
 
     /// <summary>Карта раздела текстом: по абзацу на часть, пустые части не показываются.</summary>
     public static StackPanel Содержимое(КартаРаздела карта)
@@ -31,12 +47,12 @@ public static class ДиалогСправки
         if (карта.Слова.Length > 0)
         {
             Абзац("Слова раздела", true);
-            Абзац(string.Join(Environment.NewLine, карта.Слова.Select(с => $"{с.Слово} — {с.Значение}")));
+            Абзац(string.Join(Environment.NewLine, карта.СловаСписок.Select(с => $"{с.Первое} — {с.Второе}")));
         }
-        foreach (var в in карта.Вопросы)
+        foreach (var в in карта.ВопросыСписок)
         {
-            Абзац(в.Вопрос, true);
-            Абзац(в.Ответ);
+            Абзац(в.Первое, true);
+            Абзац(в.Второе);
         }
         Абзац("С чего начать: " + карта.СЧегоНачать);
         Абзац(карта.НеЗдесь);
