@@ -160,7 +160,8 @@ public sealed class КалендарьВкладыИтогиТесты : Баз�
             var раздел = new РазделВкладов { DataContext = модель };
             new Window { Content = раздел }.Show();
             var таблица = раздел.GetLogicalDescendants().OfType<ListBox>().Single(с => с.Name == "ТаблицаВкладов");
-            Assert.Equal("Вклад Сбер", Assert.IsType<СтрокаВклада>(Assert.Single(таблица.Items)).Название);
+            var строка = Assert.IsType<СтрокаВклада>(Assert.Single(таблица.Items));
+            Assert.Equal(("Вклад Сбер", "16 %"), (строка.Название, строка.Ставка));
         }, CancellationToken.None);
     }
 
