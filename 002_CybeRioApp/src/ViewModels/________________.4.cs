@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using CommunityToolkit.Mvvm.ComponentModel;
-using CybeRio.App.Services;
-using CybeRio.Data.Хранилища;
 
 namespace CybeRio.App.ViewModels;
 
@@ -16,6 +14,7 @@ public sealed record ПравилоПоказ(Guid Ид, string Название
     public bool ЕстьПометка => Пометка.Length > 0;
 }
 
+#if ПОВТОР // другая версия: строка списка календаря — СостояниеСрока.НаглотШаг/Уточняется/Пропущен нет в дереве; ничто собранное её не зовёт
 public sealed class СтрокаКалендаря
 {
     public bool ЭтоГруппа { get; init; }
@@ -60,6 +59,7 @@ public sealed class СтрокаКалендаря
     public bool ЕстьОстаток => Остаток.Length > 0;
     public bool ЕстьЧто => Что.Length > 0;
 }
+#endif
 
 public sealed class ДеньСетки
 {
@@ -103,7 +103,9 @@ public sealed record СрокДня(Guid Ид, string Название, Core.С�
 
 public sealed record ПунктРасписания(Core.ВидРасписания Вид, string Название);
 public sealed record ПунктПереноса(Core.ПереносСВыходного Перенос, string Название);
+#if ПОВТОР // другая версия: Data.Настройки.Горизонт нет в дереве (Горизонт — в CybeRio.Data)
 public sealed record ПунктГоризонта(Data.Настройки.Горизонт? Горизонт, string Название);
+#endif
 public sealed record ПунктМесяца(int Номер, string Название);
 
 public sealed class ДеньГалочкой : ObservableObject

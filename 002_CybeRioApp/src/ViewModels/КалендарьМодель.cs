@@ -28,6 +28,8 @@ public sealed class КалендарьМодель : ObservableObject
     private Повторение? _карточка;
     private bool _изменено;
     private DateOnly _месяцСетки = new(DateTime.Today.Year, DateTime.Today.Month, 1);
+    private IReadOnlyList<ДеньСетки> _дниСетки = [];
+    private IReadOnlyList<ПунктСправочника> _счета = [];
 
     public КалендарьМодель(СессияБазы сессия)
     {
@@ -50,7 +52,16 @@ public sealed class КалендарьМодель : ObservableObject
     public IReadOnlyList<Срок> Предстоящее { get => _предстоящее; private set => SetProperty(ref _предстоящее, value); }
 
     /// <summary>Первое число месяца, показанного сеткой.</summary>
-    public DateOnly МесяцСетки { get => _месяцСетки; set => SetProperty(ref _месяцСетки, value); }
+    public DateOnly МесяцСетки { get => _месяцСетки; set { if (SetProperty(ref _месяцСетки, value)) OnPropertyChanged(nameof(ПодписьМесяца)); } }
+
+    /// <summary>Месяц сетки словами: «декабрь 2026».</summary>
+    public string ПодписьМесяца => МесяцСетки.ToString("MMMM yyyy", System.Globalization.CultureInfo.GetCultureInfo("ru-RU"));
+
+    /// <summary>Сетка месяца — шесть недель с понедельника: приход и расход по правилам, напоминания о платежах.</summary>
+    public IReadOnlyList<ДеньСетки> ДниСетки { get => _дниСетки; private set => SetProperty(ref _дниСетки, value); }
+
+    /// <summary>Сетка на месяц назад (−1) или вперёд (+1).</summary>
+    public void Листать(int шаг) { МесяцСетки = МесяцСетки.AddMonths(шаг); Перечитать(); }
 
     /// <summary>Правило в карточке (копия, отвязанная от базы).</summary>
     public Повторение? Карточка
@@ -65,6 +76,12 @@ public sealed class КалендарьМодель : ObservableObject
             OnPropertyChanged(nameof(Название));
             OnPropertyChanged(nameof(Пауза));
             OnPropertyChanged(nameof(ЕстьНесохранённое));
+            OnPropertyChanged(nameof(Расписание));
+            OnPropertyChanged(nameof(Каждые));
+            OnPropertyChanged(nameof(День));
+            OnPropertyChanged(nameof(Сумма));
+            OnPropertyChanged(nameof(Счёт));
+            OnPropertyChanged(nameof(Словами));
         }
     }
 
@@ -91,12 +108,59 @@ public sealed class КалендарьМодель : ObservableObject
         set { if (_карточка is null || _карточка.Активно != value) return; _карточка.Активно = !value; Изменено(); }
     }
 
+    /// <summary>Как часто срабатывает правило.</summary>
+    public static IReadOnlyList<ПунктРасписания> Расписания { get; } =
+    [
+        new(ВидРасписания.КаждыйДень, "каждый день"), new(ВидРасписания.ПоБудням, "по будням"),
+        new(ВидРасписания.Еженедельно, "каждую неделю"), new(ВидРасписания.КаждыеNДней, "каждые N дней"),
+        new(ВидРасписания.Ежемесячно, "каждый месяц"), new(ВидРасписания.Ежегодно, "каждый год"),
+    ];
+
+    public ПунктРасписания? Расписание
+    {
+        get => Расписания.FirstOrDefault(р => р.Вид == _карточка?.Расписание);
+        set { if (_карточка is null || value is null || _карточка.Расписание == value.Вид) return; _карточка.Расписание = value.Вид; Изменено(); }
+    }
+
+    /// <summary>Раз в сколько дней, недель, месяцев или лет.</summary>
+    public string Каждые
+    {
+        get => _карточка?.Каждые.ToString() ?? string.Empty;
+        set { if (_карточка is null || !int.TryParse(value, out var к) || к < 1 || к == _карточка.Каждые) return; _карточка.Каждые = к; Изменено(); }
+    }
+
+    /// <summary>Число месяца; 0 — последний день.</summary>
+    public string День
+    {
+        get => _карточка?.ДеньМесяца.ToString() ?? string.Empty;
+        set { if (_карточка is null || !int.TryParse(value, out var д) || д is < 0 or > 31 || д == _карточка.ДеньМесяца) return; _карточка.ДеньМесяца = д; Изменено(); }
+    }
+
+    public string Сумма
+    {
+        get => _карточка is null ? string.Empty : Деньги.Показать(_карточка.Сумма);
+        set { if (_карточка is null || !Деньги.Разобрать(value, 2, out var с) || с < 0 || с == _карточка.Сумма) return; _карточка.Сумма = с; Изменено(); }
+    }
+
+    /// <summary>Счета для выбора счёта правила.</summary>
+    public IReadOnlyList<ПунктСправочника> Счета { get => _счета; private set => SetProperty(ref _счета, value); }
+
+    public ПунктСправочника? Счёт
+    {
+        get => _счета.FirstOrDefault(с => с.Ид == _карточка?.СчётИд);
+        set { if (_карточка is null || value is null || _карточка.СчётИд == value.Ид) return; _карточка.СчётИд = value.Ид; Изменено(); }
+    }
+
+    /// <summary>Расписание правила словами.</summary>
+    public string Словами => _карточка is null ? string.Empty : CybeRio.Data.Повторения.Расписание.Словами(_карточка);
+
     private void Изменено()
     {
         _изменено = true;
         OnPropertyChanged(nameof(Название));
         OnPropertyChanged(nameof(Пауза));
         OnPropertyChanged(nameof(ЕстьНесохранённое));
+        OnPropertyChanged(nameof(Словами));
     }
 
     /// <summary>Перечитать правила и сроки; если задан <paramref name="выбрать"/>, открыть это правило в карточке.</summary>
@@ -106,9 +170,35 @@ public sealed class КалендарьМодель : ObservableObject
         Правила = база.Повторения.AsNoTracking().OrderBy(п => п.Название).ToList();
         var сегодня = DateOnly.FromDateTime(DateTime.Today);
         Предстоящее = new СлужбаПовторений(база).Предстоящее(сегодня, сегодня.AddMonths(МесяцевВперёд), false);
+        Счета = база.Счета.AsNoTracking().Where(с => !с.ЭтоГруппа && !с.Архивный).OrderBy(с => с.Название)
+            .Select(с => new ПунктСправочника(с.Ид, с.Название)).ToList();
+        var начало = МесяцСетки.AddDays(-(((int)МесяцСетки.DayOfWeek + 6) % 7));
+        var сетка = new СлужбаПовторений(база).Предстоящее(начало, начало.AddDays(41), true);
+        var напоминания = база.Сроки.AsNoTracking()
+            .Where(с => !с.Архивный && с.ДействуетДо >= начало && с.ДействуетДо <= начало.AddDays(41)).ToList();
+        string Итог(IEnumerable<long?> суммы) => суммы.Sum() is > 0 and var итог ? Деньги.ПоказатьЦелую(итог, 2) : string.Empty;
+        ДниСетки = Enumerable.Range(0, 42).Select(н => начало.AddDays(н)).Select(д => new ДеньСетки
+        {
+            Число = д.Day.ToString(), Дата = д, Чужой = д.Month != МесяцСетки.Month, Сегодня = д == сегодня,
+            Выходной = д.DayOfWeek is DayOfWeek.Saturday or DayOfWeek.Sunday,
+            Приход = Итог(сетка.Where(с => с.Дата == д).Select(с => с.ПридётВБазовой)),
+            Расход = Итог(сетка.Where(с => с.Дата == д).Select(с => с.УйдётВБазовой)),
+            ЕстьПлан = сетка.Any(с => с.Дата == д),
+            ПланПросрочен = сетка.Any(с => с.Дата == д && с.Состояние == СостояниеСрока.Ждёт),
+            ПланПодсказка = string.Join("\n", сетка.Where(с => с.Дата == д).Select(с => с.Название)),
+            Сроки = напоминания.Where(с => с.ДействуетДо == д).Select(с => new СрокДня(с.Ид, с.Название, с.Вид, д <= сегодня, false)).ToList(),
+        }).ToList();
         var ид = выбрать ?? (_изменено ? null : _карточка?.Ид);
         if (ид is not null || !_изменено) Карточка = _правила.FirstOrDefault(п => п.Ид == ид);
         else OnPropertyChanged(nameof(ЭтоНовое));
+    }
+
+    /// <summary>Открыть правило списка в карточке; несохранённая карточка бросается лишь с согласия <see cref="Страж"/>.</summary>
+    public async Task ОткрытьСоСтражем(Повторение правило)
+    {
+        if (ReferenceEquals(правило, _карточка)) return;
+        if (ЕстьНесохранённое && (Страж is null || !await Страж())) { OnPropertyChanged(nameof(Карточка)); return; }
+        Карточка = правило;
     }
 
     /// <summary>Записать карточку в базу.</summary>

@@ -23,6 +23,23 @@ public partial class РазделКалендаря
             await ДиалогВыгрузкиКалендаря.Показать(this, м.СоздатьКонтекст, м.ИмяБазы);
     }
 
+    /// <summary>Удалить правило карточки: незаведённые сроки уходят, проведённые записи остаются.</summary>
+    private async void Удалить(object? о, RoutedEventArgs а)
+    {
+        if (DataContext is not КалендарьМодель м || !await РазделСроков.Спросить("Удалить правило",
+                $"Удалить правило «{м.Название}»? Незаведённые сроки уйдут, проведённые записи останутся в ленте.", "Удалить")) return;
+        if (м.Удалить() is { Удалось: false } итог) await РазделСроков.Сказать("Удалить правило", итог);
+    }
+
+    /// <summary>Правило, выбранное в списке, — в карточку.</summary>
+    private void ПравилоВыбрано(object? о, Avalonia.Controls.SelectionChangedEventArgs а)
+    {
+        if (а.AddedItems is [CybeRio.Core.Сущности.Повторение правило, ..] && DataContext is КалендарьМодель м) _ = м.ОткрытьСоСтражем(правило);
+    }
+
+    private void МесяцНазад(object? о, RoutedEventArgs а) => (DataContext as КалендарьМодель)?.Листать(-1);
+    private void МесяцВперёд(object? о, RoutedEventArgs а) => (DataContext as КалендарьМодель)?.Листать(1);
+
     /// <summary>Новое напоминание о платеже; после сохранения список перечитывается.</summary>
     private async void НовоеНапоминание(object? о, RoutedEventArgs а)
     {
