@@ -44,7 +44,7 @@ public partial class РазделСценариев : UserControl
         InitializeComponent();
     }
 
-    /// <summary>Провести открытый сценарий через диалог; после проведения перечитать запуски и ленту.</summary>
+    /// <summary>Провести открытый сценарий через диалог; после проведения встать на проведённый сценарий, перечитать запуски и ленту.</summary>
     private async void Провести(object? sender, Avalonia.Interactivity.RoutedEventArgs e)
     {
         if (DataContext is not ViewModels.СценарииМодель модель || модель.НачатьПроведение() is not { } к)
@@ -54,7 +54,7 @@ public partial class РазделСценариев : UserControl
 
         if (await ДиалогПроведения.Показать(к))
         {
-            модель.Перечитать();
+            модель.Перечитать(модель.РедактируемыйИд);
             модель.ПослеПроведения?.Invoke();
         }
     }
