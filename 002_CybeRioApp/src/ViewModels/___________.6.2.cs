@@ -67,13 +67,13 @@ public sealed partial class ДоскаМодель : ObservableObject
                 var текст = скорые.Count >= 3
                     ? $"Скоро {скорые.Count} {Списаний(скорые.Count)}" + (счётПовторений == 1 ? " на " + ЕдиницаСумма(скорые.Sum(о => суммы.GetValueOrDefault(о.Ид)), счётЗаписи.GetValueOrDefault(скорые[0].Ид)) : string.Empty)
                       + " — до " + скорые[^1].Дата.ToString("d MMM", Русская).Replace(".", "") + ": " + string.Join(", ", скорые.Take(3).Select(о => о.Дата.ToString("d MMM", Русская).Replace(".", ""))) + (скорые.Count > 3 ? "…" : string.Empty)
-                    : string.Join("; ", скорые.Select(о => $"{о.Дата:d MMM}: {ЕдиницаСумма(суммы.GetValueOrDefault(о.Ид), счётЗаписи.GetValueOrDefault(о.Ид))}, {правила.GetValueOrDefault(о.Правило).Название}"));
+                    : string.Join("; ", скорые.Select(о => $"{о.Дата.ToString("d MMM", Русская).Replace(".", "")}: {ЕдиницаСумма(суммы.GetValueOrDefault(о.Ид), счётЗаписи.GetValueOrDefault(о.Ид))}, {правила.GetValueOrDefault(о.Правило).Название}"));
                 // Amounts are kept in hundredths: 123450 shows as 1234.50. "руб." is used when the
                 // account has no unit. Expansion is remembered by section name, so it survives key
                 // changes.
                 Напоминания.Add(new НапоминаниеДоски(ключ, текст, false, "В календарь", Раздел.Календарь,
                     скорые.Select(о => new ЗаписьНапоминания(о.Ид,
-                        $"{о.Дата:d MMM}: {суммы.GetValueOrDefault(о.Ид) / 100m:0.00} {(единицы.TryGetValue(счётЗаписи.GetValueOrDefault(о.Ид), out var с2) ? (с2.Символ ?? с2.КодЕдиницы) : "руб.")}, {правила.GetValueOrDefault(о.Правило).Название}", о.Дата, правила.GetValueOrDefault(о.Правило).Название ?? "", false, false)).ToList(),
+                        $"{о.Дата.ToString("d MMM", Русская).Replace(".", "")}: {суммы.GetValueOrDefault(о.Ид) / 100m:0.00} {(единицы.TryGetValue(счётЗаписи.GetValueOrDefault(о.Ид), out var с2) ? (с2.Символ ?? с2.КодЕдиницы) : "руб.")}, {правила.GetValueOrDefault(о.Правило).Название}", о.Дата, правила.GetValueOrDefault(о.Правило).Название ?? "", false, false)).ToList(),
                     Раскрыто: _раскрытыеПлашки.Contains("списания")));
             }
         }
@@ -104,11 +104,11 @@ public sealed partial class ДоскаМодель : ObservableObject
                 .AsEnumerable().GroupBy(р => р.ОперацияИд).ToDictionary(г => г.Key, г => (Сумма: г.Sum(р => р.Сумма), Статья: г.OrderBy(р => р.Порядок).First().Статья));
             var счётЗаписи = база.Движения.AsNoTracking().Where(д => иды2.Contains(д.ОперацияИд))
                 .Select(д => new { д.ОперацияИд, д.СчётИд }).AsEnumerable().GroupBy(д => д.ОперацияИд).ToDictionary(г => г.Key, г => г.First().СчётИд);
-            string Полная(Guid ид, DateOnly дата) => $"{дата:d MMM}: {ЕдиницаСумма(строки.GetValueOrDefault(ид).Сумма, счётЗаписи.GetValueOrDefault(ид))}"
+            string Полная(Guid ид, DateOnly дата) => $"{дата.ToString("d MMM", Русская).Replace(".", "")}: {ЕдиницаСумма(строки.GetValueOrDefault(ид).Сумма, счётЗаписи.GetValueOrDefault(ид))}"
                 + (строки.GetValueOrDefault(ид).Статья is { Length: > 0 } ст ? $", {ст}" : string.Empty);
             // Falls back to the note when there is no article. Trim drops the trailing space when
             // both are empty.
-            string Краткая(Guid ид, DateOnly дата, string? примечание) => $"{дата:d MMM} {(строки.TryGetValue(ид, out var с) && с.Статья is { Length: > 0 } ст ? ст : примечание)}".Trim();
+            string Краткая(Guid ид, DateOnly дата, string? примечание) => $"{дата.ToString("d MMM", Русская).Replace(".", "")} {(строки.TryGetValue(ид, out var с) && с.Статья is { Length: > 0 } ст ? ст : примечание)}".Trim();
             // Entries dated today are due, not "soon".
             var пора = разовые.Where(о => о.Дата <= сегодня).ToList();
             var разовыеСкоро = разовые.Where(о => о.Дата > сегодня).ToList();
@@ -156,7 +156,7 @@ public sealed partial class ДоскаМодель : ObservableObject
             if (!скрытые.Contains(ключ))
             {
                 // Items carry account, date and amount instead of a form to open.
-                var записи = платежи.Select(с => new ЗаписьНапоминания(с.Ид, $"{с.Дата:d MMM}: {с.Название}", с.Дата, с.Название, с.Сумма <= 0, с.Дата <= сегодня) { ЭтоПлатёж = true })
+                var записи = платежи.Select(с => new ЗаписьНапоминания(с.Ид, $"{с.Дата.ToString("d MMM", Русская).Replace(".", "")}: {с.Название}", с.Дата, с.Название, с.Сумма <= 0, с.Дата <= сегодня) { ЭтоПлатёж = true })
                     .ToList();
                 // Any payment without a positive amount marks the notice as a warning.
                 var просроченныхБезСуммы = платежи.Count(с => с.Сумма <= 0);

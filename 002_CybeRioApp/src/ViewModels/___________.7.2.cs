@@ -53,7 +53,7 @@ public sealed partial class ДоскаМодель : ObservableObject
             var счетаКапитала = ctx.Счета.AsNoTracking()
                 .Where(x => !x.Архивный && !x.ЭтоГруппа && !x.ВнеИтогов)
                 .Select(x => x.Ид).ToList();
-            ЛинияКапитала = Линия(службаОстатков, счетаКапитала, деф, сегодня);
+            ЛинияКапитала = Линия(ctx, службаОстатков, счетаКапитала, деф, сегодня);
 
             // Stock value is added per date. Dates with no stock entry or an empty one keep their
             // point unchanged.
@@ -128,7 +128,7 @@ public sealed partial class ДоскаМодель : ObservableObject
                 .Where(x => !x.Архивный && !x.ЭтоГруппа && !x.ВнеИтогов
                     && (x.Вид == ВидСчёта.Деньги))
                 .Select(x => x.Ид).ToList();
-            ЛинияОстатков = Линия(службаОстатков, сыроНадёжно, деф, сегодня);
+            ЛинияОстатков = Линия(ctx, службаОстатков, сыроНадёжно, деф, сегодня);
         }
 
         if (ЕстьЗаписи && Нужно("записи"))

@@ -545,7 +545,7 @@ public sealed class ВводПеревода : ВводОперации
         OnPropertyChanged(nameof(СимволДешёвой));
         OnPropertyChanged(nameof(КурсСлева));
         OnPropertyChanged(nameof(ПодсказкаКурса));
-        OnPropertyChanged("ЕстьПодсказкаКурса");
+        OnPropertyChanged(nameof(ЕстьПодсказкаКурса));
         OnPropertyChanged(nameof(СимволКомиссии));
         // After a side or date change, a firm rate recomputes the received amount.
         if (_курсГлавный) // твёрдый курс пересчитывает «Пришло» (card-transfer.md §2.4).
@@ -700,6 +700,8 @@ public sealed class ВводПеревода : ВводОперации
     public string ПодсказкаКурса => КурсБазы() is { } курс
         ? $"в базе на {Когда.LocalDateTime:dd.MM.yyyy}: 1 {СимволДорогой} = {ПоказатьЧислоКурса(курс)} {СимволДешёвой}"
         : string.Empty;
+
+    public bool ЕстьПодсказкаКурса => ПодсказкаКурса.Length > 0;
 
     public void ПодставитьКурсБазы()
     {

@@ -384,8 +384,11 @@ public sealed partial class ГлавнаяМодель : ObservableObject
         if (Сессия.Отмена.Повторимое is not { } д)
             return new ИтогОтмены(false, "Повторять уже нечего: после отмены было новое действие, обмен или восстановление из копии.", null, null);
 
-        string что = Назвать(ожидается ?? д);
-        return ПослеПовтора(ПовторитьВБазе(ожидается), что);
+        // Named after the redo, so a redone edit shows its new amounts; a redone deletion is named before,
+        // while its record is still there to read the name from.
+        string? что = д.Удалено > 0 ? Назвать(ожидается ?? д) : null;
+        var итог = ПовторитьВБазе(ожидается);
+        return ПослеПовтора(итог, что ?? Назвать(ожидается ?? д));
     }
 
     public ИтогОтмены ПовторитьВБазе(ДействиеОтмены? ожидается = null)

@@ -71,9 +71,23 @@ public sealed partial class ГлавнаяМодель : ObservableObject
                 && УсловиеПримечания.ПропускаетТекст(о.Примечание);
         }
 
+        // Остаток счёта строки после записи: от остатков на верх отрезка назад по всем подтверждённым записям.
+        var баланс = new Dictionary<Guid, long>(верх == сегодня ? остатки : new СлужбаОстатков(база).ВсеНаДату(верх));
+        var после = new Dictionary<Guid, long>();
+        foreach (var о in операции.Where(о => о.Подтверждена).OrderByDescending(о => о.Дата)
+            .ThenByDescending(о => о.Время ?? TimeOnly.MinValue).ThenByDescending(о => о.ПорядокВДне))
+        {
+            var д = о.Движения.FirstOrDefault(д => путьСчёта is not null && поИд.TryGetValue(д.СчётИд, out var с) && Путь.ВходитВ(с.Путь, путьСчёта))
+                ?? о.Движения.FirstOrDefault();
+            if (д is not null) после[о.Ид] = баланс.GetValueOrDefault(д.СчётИд);
+            foreach (var дв in о.Движения) баланс[дв.СчётИд] = баланс.GetValueOrDefault(дв.СчётИд) - дв.Сумма;
+        }
+
         СтрокаРеестра строка(Операция о)
         {
             var (расход, доход, перевод) = Суммы(о);
+            // Сумма перевода, начального остатка и переоценки показывается в колонке прихода или расхода по знаку.
+            var (вРасход, вДоход) = перевод < 0 ? (-перевод, доход) : (расход, доход + перевод);
             var знаков = о.Движения.Select(д => единицы.GetValueOrDefault(д.ЕдиницаИд)?.ЗнаковПослеЗапятой).FirstOrDefault(з => з is not null) ?? 2;
             var первая = о.Разбиение.OrderBy(р => р.Порядок).FirstOrDefault();
             var статья = первая is null ? "—" : о.Разбиение.Select(р => р.СтатьяИд).Distinct().Count() > 1 ? "Несколько статей"
@@ -93,9 +107,9 @@ public sealed partial class ГлавнаяМодель : ObservableObject
             };
             return new СтрокаРеестра(о.Ид, false, о.Дата.ToString("dd.MM.yyyy"), о.Дата, false, string.Empty, false,
                 статья, о.МагазинИд is { } м ? магазины.GetValueOrDefault(м, "—") : "—", счёт.Length > 0 ? счёт : "—",
-                о.ПроектИд is { } п ? проекты.GetValueOrDefault(п)?.Название ?? string.Empty : string.Empty,
-                расход != 0 ? Деньги.ПоказатьЦелую(расход, знаков) : string.Empty, расход != 0 ? Деньги.ПоказатьДробную(расход, знаков) : string.Empty,
-                доход != 0 ? Деньги.ПоказатьЦелую(доход, знаков) : string.Empty, доход != 0 ? Деньги.ПоказатьДробную(доход, знаков) : string.Empty,
+                (о.ПроектИд ?? первая?.ПроектИд) is { } п ? проекты.GetValueOrDefault(п)?.Название ?? string.Empty : string.Empty,
+                вРасход != 0 ? Деньги.ПоказатьЦелую(вРасход, знаков) : string.Empty, вРасход != 0 ? Деньги.ПоказатьДробную(вРасход, знаков) : string.Empty,
+                вДоход != 0 ? Деньги.ПоказатьЦелую(вДоход, знаков) : string.Empty, вДоход != 0 ? Деньги.ПоказатьДробную(вДоход, знаков) : string.Empty,
                 о.Дата.DayOfWeek is DayOfWeek.Saturday or DayOfWeek.Sunday, метка, о.Примечание ?? string.Empty, _поиск,
                 План: !о.Подтверждена, РасходСумма: расход, ДоходСумма: доход, РасходПоказ: расход, ДоходПоказ: доход,
                 ВидЗаписи: о.Вид, ЦветСтатьи: первая is null ? null : статьи.GetValueOrDefault(первая.СтатьяИд)?.Цвет,
@@ -104,6 +118,8 @@ public sealed partial class ГлавнаяМодель : ObservableObject
                 Правило: о.ПовторениеИд is { } пи ? правила.GetValueOrDefault(пи)?.Название ?? string.Empty : string.Empty,
                 СуммаУточняется: о.ПовторениеИд is { } пу && правила.GetValueOrDefault(пу)?.СуммаУточняется == true,
                 ЕстьВремя: о.Время is not null, Знаков: знаков,
+                ОстатокРубли: после.TryGetValue(о.Ид, out var ост) ? Деньги.ПоказатьЦелую(ост, знаков) : string.Empty,
+                ОстатокКопейки: после.ContainsKey(о.Ид) ? Деньги.ПоказатьДробную(ост, знаков) : string.Empty, ОстатокМинус: ост < 0,
                 ЗначокСтатьи: первая is null ? null : статьи.GetValueOrDefault(первая.СтатьяИд)?.Значок, МестоПодЗначок: true)
             {
                 Порядок = о.ПорядокВДне,
