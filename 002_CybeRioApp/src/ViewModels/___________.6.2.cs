@@ -73,7 +73,7 @@ public sealed partial class ДоскаМодель : ObservableObject
                 // changes.
                 Напоминания.Add(new НапоминаниеДоски(ключ, текст, false, "В календарь", Раздел.Календарь,
                     скорые.Select(о => new ЗаписьНапоминания(о.Ид,
-                        $"{о.Дата.ToString("d MMM", Русская).Replace(".", "")}: {суммы.GetValueOrDefault(о.Ид) / 100m:0.00} {(единицы.TryGetValue(счётЗаписи.GetValueOrDefault(о.Ид), out var с2) ? (с2.Символ ?? с2.КодЕдиницы) : "руб.")}, {правила.GetValueOrDefault(о.Правило).Название}", о.Дата, правила.GetValueOrDefault(о.Правило).Название ?? "", false, false)).ToList(),
+                        $"{о.Дата.ToString("d MMM", Русская).Replace(".", "")}: {(суммы.GetValueOrDefault(о.Ид) / 100m).ToString("0.00", Русская)} {(единицы.TryGetValue(счётЗаписи.GetValueOrDefault(о.Ид), out var с2) ? (с2.Символ ?? с2.КодЕдиницы) : "руб.")}, {правила.GetValueOrDefault(о.Правило).Название}", о.Дата, правила.GetValueOrDefault(о.Правило).Название ?? "", false, false)).ToList(),
                     Раскрыто: _раскрытыеПлашки.Contains("списания")));
             }
         }
