@@ -384,9 +384,9 @@ public sealed partial class ГлавнаяМодель : ObservableObject
         if (Сессия.Отмена.Повторимое is not { } д)
             return new ИтогОтмены(false, "Повторять уже нечего: после отмены было новое действие, обмен или восстановление из копии.", null, null);
 
-        // Named after the redo, so a redone edit shows its new amounts; a redone deletion is named before,
-        // while its record is still there to read the name from.
-        string? что = д.Удалено > 0 ? Назвать(ожидается ?? д) : null;
+        // Named after the redo, so a redone edit shows its new amounts; a redone deletion (every row
+        // erased) is named before, while its record is still there to read the name from.
+        string? что = д.Удалено == д.Строк ? Назвать(ожидается ?? д) : null;
         var итог = ПовторитьВБазе(ожидается);
         return ПослеПовтора(итог, что ?? Назвать(ожидается ?? д));
     }
