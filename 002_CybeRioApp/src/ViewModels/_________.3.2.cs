@@ -767,6 +767,7 @@ public sealed class ЧастьЧека : ObservableObject
             {
                 return;
             }
+            OnPropertyChanged(nameof(ДробьДлиннееЕдиницы));
 
             // Сумму набрали руками — главной становится она, цена считается от неё.
             if (!_пересчёт)
