@@ -49,7 +49,7 @@ public sealed partial class ГлавнаяМодель : ObservableObject
     private Отрезок _отборДат = Отрезок.Месяц(DateOnly.FromDateTime(DateTime.Today));
     private bool _всёВремя;
     private bool _помнитьПериод;
-    private string _выборПериода = "этот месяц";
+    private string _выборПериода = "месяц";
     private Отрезок _отрезокВыбора;
     private bool _компактно;
     private СтрокаОтбораПроекта? _отборПроекта;
