@@ -42,6 +42,11 @@ public sealed class УзелПроекта : ObservableObject
     public bool Приблизительно { get; private init; }
     public bool ЕстьЧисла { get; private init; }
     public string ИтогСтрокой { get; private init; } = string.Empty;
+    /// <summary>Потрачено и принесло с вложенными — столбцы дерева.</summary>
+    public long Расход { get; private init; }
+    public long Доход { get; private init; }
+    public string План { get; private init; } = string.Empty;
+    public string Факт { get; private init; } = string.Empty;
     public bool ИтогМинус => ЕстьЧисла && Итог < 0;
     public bool ИтогПлюс => ЕстьЧисла && Итог > 0;
 
@@ -61,6 +66,7 @@ public sealed class УзелПроекта : ObservableObject
                 long итог = (свои?.Доход ?? 0) - (свои?.Расход ?? 0)
                     + (свои?.Долги?.Sum(д => вБазовую(д.Value, д.Key)) ?? 0) + дети.Sum(д => д.Итог);
                 bool есть = свои is not null || дети.Any(д => д.ЕстьЧисла);
+                long расход = (свои?.Расход ?? 0) + дети.Sum(д => д.Расход), доход = (свои?.Доход ?? 0) + дети.Sum(д => д.Доход);
                 var узел = new УзелПроекта
                 {
                     Ид = п.Ид, Название = п.Название, Открыт = п.Открыт, Уровень = уровень,
@@ -69,6 +75,9 @@ public sealed class УзелПроекта : ObservableObject
                     Записей = (свои?.Записей ?? 0) + дети.Sum(д => д.Записей),
                     Приблизительно = свои?.Приблизительно == true || дети.Any(д => д.Приблизительно),
                     ИтогСтрокой = есть ? Деньги.Показать(итог, знаков, знак: true) : string.Empty,
+                    Расход = расход, Доход = доход,
+                    План = расход != 0 ? Деньги.Показать(расход, знаков) : string.Empty,
+                    Факт = доход != 0 ? Деньги.Показать(доход, знаков) : string.Empty,
                 };
                 foreach (var д in дети) узел.Дети.Add(д);
                 return узел;

@@ -455,39 +455,39 @@ public partial class РазделГаража : UserControl
                             FontSize = 12,
                             MinHeight = 26,
                             Padding = new Thickness(8, 2),
-                            [!Visual.IsVisibleProperty] = Связь("!ТратНет"),
+                            [!Visual.IsVisibleProperty] = Связь("ЕстьТраты"),
                             [!SelectingItemsControl.SelectedIndexProperty] = СвязьРаздела("Отрезок", BindingMode.TwoWay),
                         },
                     },
                 },
                 new TextBlock
                 {
-                    [!TextBlock.TextProperty] = Связь("ТратыИтог"),
+                    [!TextBlock.TextProperty] = Связь("СтоимостьВсего"),
                     FontSize = 20,
                     FontWeight = FontWeight.SemiBold,
                 },
                 new TextBlock
                 {
-                    [!TextBlock.TextProperty] = Связь("ТратыПусто"),
+                    [!TextBlock.TextProperty] = Связь("ОткудаТраты"),
                     FontSize = 12,
                     Classes = { "тускло" },
                     TextWrapping = TextWrapping.Wrap,
-                    [!Visual.IsVisibleProperty] = Связь("ТратНет"),
+                    [!Visual.IsVisibleProperty] = Связь("!ЕстьТраты"),
                 },
                 new TextBlock
                 {
-                    [!TextBlock.TextProperty] = Связь("ТратыНаКм"),
+                    [!TextBlock.TextProperty] = Связь("СтоимостьНаКм"),
                     FontSize = 12.5,
                 },
                 new TextBlock
                 {
-                    [!TextBlock.TextProperty] = Связь("ТратыВМесяц"),
+                    [!TextBlock.TextProperty] = Связь("СтоимостьВМесяц"),
                     FontSize = 12.5,
                     TextWrapping = TextWrapping.Wrap,
                 },
                 new TextBlock
                 {
-                    [!TextBlock.TextProperty] = Связь("ТратыПояснение"),
+                    [!TextBlock.TextProperty] = Связь("Проехала"),
                     FontSize = 11.5,
                     Classes = { "тускло" },
                 },
@@ -500,23 +500,23 @@ public partial class РазделГаража : UserControl
                 },
                 new TextBlock
                 {
-                    [!TextBlock.TextProperty] = Связь("Топливо"),
-                    [!Visual.IsVisibleProperty] = Связь("ЕстьТопливо"),
+                    [!TextBlock.TextProperty] = Связь("РасходТоплива"),
                     FontSize = 12,
                     TextWrapping = TextWrapping.Wrap,
                     Margin = new Thickness(0, 4, 0, 0),
                 },
                 new TextBlock
                 {
-                    [!TextBlock.TextProperty] = Связь("Обслуживание"),
+                    [!TextBlock.TextProperty] = Связь("Потеря"),
+                    [!Visual.IsVisibleProperty] = Связь("ЕстьПотеря"),
                     FontSize = 12,
                     TextWrapping = TextWrapping.Wrap,
                     Margin = new Thickness(0, 4, 0, 0),
                 },
                 new TextBlock
                 {
-                    [!TextBlock.TextProperty] = Связь("Предупреждение"),
-                    [!Visual.IsVisibleProperty] = Связь("ЕстьПредупреждение"),
+                    [!TextBlock.TextProperty] = Связь("ПодсказкаРасхода"),
+                    [!Visual.IsVisibleProperty] = Связь("ЕстьПодсказкаРасхода"),
                     FontSize = 11.5,
                     TextWrapping = TextWrapping.Wrap,
                     [!TextBlock.ForegroundProperty] = Ресурс("Минус"),
@@ -524,7 +524,7 @@ public partial class РазделГаража : UserControl
                 },
                 new TextBlock
                 {
-                    [!TextBlock.TextProperty] = Связь("Сноска"),
+                    [!TextBlock.TextProperty] = Связь("СоставИтога"),
                     FontSize = 11,
                     Classes = { "тускло" },
                     TextWrapping = TextWrapping.Wrap,

@@ -134,6 +134,23 @@ public partial class РазделГлавной : UserControl
         Сообщить(м.ОтметитьПлатёж(н.Ид, DateOnly.FromDateTime(DateTime.Today)));
     }
 
+    /// <summary>
+    /// «Записать…» у платежа: расход со статьёй, суммой и счётом напоминания; записан — платёж отмечен оплаченным.
+    /// </summary>
+    private async void ЗаписатьИзПлашки(object? о, RoutedEventArgs а)
+    {
+        if (о is not Button { Tag: ЗаписьНапоминания н } || Модель is not { } м) return;
+        CybeRio.Core.Сущности.Срок? срок;
+        using (var база = м.СоздатьКонтекст()) срок = база.Сроки.Find(н.Ид);
+        if (срок is null) return;
+        if (await БыстраяЗапись.Открыть(this, CybeRio.Core.ВидОперации.Расход, срок.СчётИд, срок.СтатьяИд, в =>
+            {
+                if (срок.Сумма is > 0) в.Сколько = CybeRio.Core.Деньги.Показать(срок.Сумма.Value, в.Знаков);
+                в.Примечание = срок.Название;
+            }) is not null)
+            Сообщить(м.ОтметитьПлатёж(н.Ид, DateOnly.FromDateTime(DateTime.Today)));
+    }
+
     private void ПоказатьИзПлашки(object? о, RoutedEventArgs а)
     {
         if (о is not Button { Tag: ЗаписьНапоминания н } || Модель is not { } м) return;

@@ -36,13 +36,30 @@ public partial class РазделГаража
         var карточка = ид is { } правим ? КарточкаМашины.Правка(база, правим) : КарточкаМашины.Новая(база);
         var пробег = РазделСроков.ПодписанноеПоле("Пробег, км", РазделСроков.Поле("Пробег"));
         пробег.IsVisible = карточка.ЭтоНовая;
+        // Фото машины — файлом с диска; «Убрать» — пока оно есть.
+        var выбрать = new Button { Content = "Фото…" };
+        выбрать.Click += async (_, _) =>
+        {
+            var файлы = await TopLevel.GetTopLevel(this)!.StorageProvider.OpenFilePickerAsync(
+                new Avalonia.Platform.Storage.FilePickerOpenOptions { Title = "Фото машины", FileTypeFilter = [Avalonia.Platform.Storage.FilePickerFileTypes.ImageAll] });
+            if (файлы.Count == 0) return;
+            await using var поток = await файлы[0].OpenReadAsync();
+            using var память = new System.IO.MemoryStream();
+            await поток.CopyToAsync(память);
+            карточка.ПоставитьФото(память.ToArray());
+        };
+        var убрать = new Button { Content = "Убрать фото", [!IsVisibleProperty] = new Binding("ЕстьФото") };
+        убрать.Click += (_, _) => карточка.УбратьФото();
+        var фото = new StackPanel { Orientation = Avalonia.Layout.Orientation.Horizontal, Spacing = 6 };
+        фото.Children.AddRange([new Image { MaxHeight = 90, [!Image.SourceProperty] = new Binding("Фото") }, выбрать, убрать]);
         if (await РазделСроков.ДиалогКарточки(карточка.Заголовок, карточка, карточка.Сохранить,
                 РазделСроков.ПодписанноеПоле("Название", РазделСроков.Поле("Название")),
                 РазделСроков.ПодписанноеПоле("Госномер", РазделСроков.Поле("Госномер")),
                 пробег,
                 РазделСроков.ПодписанноеПоле("Счёт трат", РазделСроков.Выбор("Счета", "СчётВыбор")),
                 РазделСроков.ПодписанноеПоле("Проект", РазделСроков.Выбор("Проекты", "ПроектВыбор")),
-                РазделСроков.ПодписанноеПоле("Примечание", РазделСроков.Поле("Примечание"))))
+                РазделСроков.ПодписанноеПоле("Примечание", РазделСроков.Поле("Примечание")),
+                РазделСроков.ПодписанноеПоле("Фото", фото)))
             модель.Перечитать(карточка.Записан);
     }
 

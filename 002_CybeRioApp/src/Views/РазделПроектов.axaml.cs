@@ -18,11 +18,8 @@ public partial class РазделПроектов : UserControl
     private ПроектыМодель? Модель => DataContext as ПроектыМодель;
 
     /// <summary>Возражение службы проектов выводится в подсказке и строке состояния дерева.</summary>
-    private void Показать(ИтогЗаписи? итог)
-    {
-        if (итог is { Удалось: false })
-            ToolTip.SetTip(Дерево, string.Join(" ", итог.Возражения.Select(в => в.Текст)));
-    }
+    private void Показать(ИтогЗаписи? итог) =>
+        ToolTip.SetTip(Дерево, итог is { Удалось: false } ? string.Join(" ", итог.Возражения.Select(в => в.Текст)) : null);
 
     private void Переключить(object? о, RoutedEventArgs а)
     {

@@ -24,6 +24,8 @@ public partial class РазделСроков
             SelectedDate = СлужбаСроков.ПовторПосле(срок, сегодня)?.ToDateTime(TimeOnly.MinValue),
         };
         var км = new TextBox { IsVisible = срок.МашинаИд is not null };
+        var строкаКм = ПодписанноеПоле("Пробег, км", км);
+        строкаКм.IsVisible = км.IsVisible;
         var примечание = new TextBox();
         var беда = new TextBlock { TextWrapping = Avalonia.Media.TextWrapping.Wrap, IsVisible = false };
         var диалог = new FAContentDialog
@@ -36,7 +38,7 @@ public partial class РазделСроков
                 {
                     ПодписанноеПоле("День отметки", день),
                     ПодписанноеПоле("Следующий срок", новыйДо),
-                    ПодписанноеПоле("Пробег, км", км),
+                    строкаКм,
                     ПодписанноеПоле("Примечание", примечание),
                     беда,
                 },
