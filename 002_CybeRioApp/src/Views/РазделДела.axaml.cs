@@ -102,7 +102,7 @@ public partial class РазделДела : UserControl
         var карточка = КарточкаСделки.Новая(база, вид, модель.Выбранный?.Ид);
         Control Дерево(string путь) => new ПолеВыбора { [!DataContextProperty] = new Binding(путь) };
         var сторона = РазделСроков.Поле("Сторона");
-        сторона.Bind(TextBox.WatermarkProperty, new Binding("ПриглашениеСтороны"));
+        сторона.Bind(TextBox.PlaceholderTextProperty, new Binding("ПриглашениеСтороны"));
         // Удержания площадки — у продажи: своя статья и сумма у каждого, «×» убирает.
         var удержания = new StackPanel { Spacing = 4, IsVisible = карточка.ЭтоПродажа };
         удержания.Children.Add(new ItemsControl
