@@ -81,6 +81,7 @@ public partial class РазделДела : UserControl
         if (Модель is not { } модель || СписокМест.SelectedItem is not CybeRio.Data.ПунктМеста { Ид: { } ид }) return;
         using (var база = модель.СоздатьКонтекст()) Показать(что(new CybeRio.Data.СлужбаТоваров(база), ид));
         модель.ПеречитатьЗаново();
+        СписокМест.SelectedItem = null;
     }
 
     /// <summary>Карточка места: новое или правка.</summary>
