@@ -122,8 +122,8 @@ public sealed partial class ЧитательВыписки1С : IЧитател�
             continue;
          }
          string назначение = Regex.Replace(string.Join(" ",
-               new[] { Поле(д, "Назначение") }
-                  .Concat(Enumerable.Range(1, 6).Select(i => Поле(д, "НазначениеПлатежа" + i)))
+               new[] { Поле(д, "Назначение"), Поле(д, "НазначениеПлатежа") }
+                  .Concat(Поле(д, "НазначениеПлатежа").Length > 0 ? [] : Enumerable.Range(1, 6).Select(i => Поле(д, "НазначениеПлатежа" + i)))
                   .Where(ч => ч.Length > 0)),
             @"\s+", " ").Trim();
          // «Собственные средства» — перевод между своими счетами.
