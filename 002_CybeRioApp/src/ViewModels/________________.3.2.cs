@@ -23,7 +23,7 @@ public sealed class КарточкаСчётчика : ObservableObject
         _правим = правим?.Ид;
 
         var своя = правим?.ЕдиницаИзмеренияИд;
-        Виды = Enum.GetValues<ВидСчётчика>()
+        Виды = Enum.GetValues<ВидСчётчика>().Distinct()
             .Select(в => new ПунктВидаСчётчика(в, Первая(СправкаСчётчика.Название(в)))).ToList();
 
         Меры = new System.Collections.ObjectModel.ObservableCollection<ПунктМерыСчётчика>(

@@ -42,6 +42,7 @@ public partial class РазделКвартиры
         var карточка = ид is { } правим ? КарточкаСчётчика.Правка(база, правим) : КарточкаСчётчика.Новый(база);
         var зоны = РазделСроков.ПодписанноеПоле("Зоны", РазделСроков.Выбор("Зоны", "ЗоныВыбор"));
         зоны.Bind(IsVisibleProperty, new Binding("ЗоныВидны"));
+        зоны.Bind(IsEnabledProperty, new Binding("ЗоныМожно"));
         var завести = new Button { Content = "Завести единицу" };
         завести.Click += (_, _) => карточка.ЗавестиМеру();
         var новаяМера = new StackPanel { Spacing = 6, Children =
