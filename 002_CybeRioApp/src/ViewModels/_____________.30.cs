@@ -1135,6 +1135,7 @@ public sealed partial class МастерВыписки : ObservableObject
         {
             SetProperty(ref _готово, value);
             OnPropertyChanged(nameof(НеГотово));
+            OnPropertyChanged(nameof(ШагТаблицы));
         }
     }
 

@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using Avalonia.Controls;
 using Avalonia.Layout;
 using Avalonia.Media;
+using Avalonia.Styling;
 using Avalonia.Threading;
 using FluentAvalonia.UI.Controls;
 using CybeRio.App.ViewModels;
@@ -337,6 +338,7 @@ public static class МастераЗагрузки
             CloseButtonText = "Отмена",
             DefaultButton = FAContentDialogButton.Primary,
         };
+        ПрятатьПустыеКнопки(диалог);
         // Окно шире и выше обычного: шаги мастера не помещаются в стандартный размер.
         диалог.Resources["ContentDialogMaxWidth"] = 940d;
         диалог.Resources["ContentDialogMaxHeight"] = Math.Max(560, высота - 60);
@@ -454,6 +456,15 @@ public static class МастераЗагрузки
         return мастер.Готово;
     }
 
+    /// <summary>Мастер стирает тексты кнопок в открытом окне, а FAContentDialog прячет пустую кнопку
+    /// только при открытии: кнопка без текста прячется сама.</summary>
+    private static void ПрятатьПустыеКнопки(FAContentDialog диалог) =>
+        диалог.Styles.Add(new Style(x => x.OfType<FAContentDialog>().Template().OfType<Button>())
+        {
+            Setters = { new Setter(Avalonia.Visual.IsVisibleProperty, new Avalonia.Data.Binding("Content")
+                { RelativeSource = new Avalonia.Data.RelativeSource(Avalonia.Data.RelativeSourceMode.Self), Converter = Avalonia.Data.Converters.StringConverters.IsNotNullOrEmpty }) },
+        });
+
     /// <summary>Не прочитался файл: причина показывается сразу, с названием файла, если оно есть.</summary>
     internal static async Task НеПрочитался(TopLevel верх, string? путь, string причина)
     {
@@ -556,6 +567,7 @@ public static class МастераЗагрузки
             CloseButtonText = "Отмена",
             DefaultButton = FAContentDialogButton.Primary,
         };
+        ПрятатьПустыеКнопки(диалог);
         // Как у банковской выписки — иначе мастер не влезает в низкое окно.
         диалог.Resources["ContentDialogMaxWidth"] = 820d;
         диалог.Resources["ContentDialogMaxHeight"] = Math.Max(560, высота - 60);
