@@ -366,6 +366,11 @@ public partial class РазделКвартиры : UserControl
         поверка.Bind(Visual.IsVisibleProperty, new Binding("ЕстьПоверка"));
         поверка.BindClass("минус", new Binding("ПоверкаТревога"), null);
 
+        var передача = new TextBlock { TextWrapping = TextWrapping.Wrap, FontSize = 12.5 };
+        передача.Bind(TextBlock.TextProperty, new Binding("Передача"));
+        передача.Bind(Visual.IsVisibleProperty, new Binding("ЕстьПередача"));
+        передача.BindClass("минус", new Binding("ПередачаТревога"), null);
+
         var кнопкаПоказание = new Button
         {
             Content = "Показание…",
@@ -448,7 +453,7 @@ public partial class РазделКвартиры : UserControl
             {
                 new StackPanel { Children = { название, описание } },
                 new StackPanel { Children = { последнее, датаПоследнего, предупреждение } },
-                new StackPanel { Spacing = 4, Children = { расход, поверка } },
+                new StackPanel { Spacing = 4, Children = { расход, передача, поверка } },
                 кнопкаПоказание,
                 блокГрафика,
                 new StackPanel
