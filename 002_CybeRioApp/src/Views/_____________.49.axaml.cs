@@ -12,6 +12,7 @@ using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
+using FluentAvalonia.UI.Controls;
 
 
 using CybeRio.App.ViewModels;
@@ -151,6 +152,33 @@ public partial class РазделРеестра : UserControl
     private void ВыгрузитьПакет(object? отправитель, RoutedEventArgs аргументы)
     {
         ВыгрузитьПакетОбмена();
+    }
+
+    /// <summary>«Отменить загрузку…»: выбранная загрузка выписки или чеков убирается целиком (ГлавнаяМодель.ОтменитьЗагрузку).</summary>
+    private async void ОтменитьЗагрузку(object? отправитель, RoutedEventArgs аргументы)
+    {
+        if (DataContext is not ГлавнаяМодель модель) return;
+        var загрузки = модель.ЗагрузкиДляОтмены();
+        if (загрузки.Count == 0) { await Сказать("Отменять нечего", "Загрузок выписок и чеков, которые можно отменить, нет."); return; }
+        var список = new ListBox
+        {
+            ItemsSource = загрузки.Select(з => $"{з.Загрузка.КогдаUtc.ToLocalTime():dd.MM.yyyy HH:mm} · {з.Загрузка.Что} · {з.Загрузка.Откуда} · записей: {з.Осталось}"
+                + (з.Правили > 0 ? $", из них правили: {з.Правили}" : string.Empty)).ToList(),
+            SelectedIndex = 0,
+            MaxHeight = 360,
+        };
+        var ответ = await new FAContentDialog
+        {
+            Title = "Отменить загрузку",
+            Content = список,
+            PrimaryButtonText = "Отменить загрузку",
+            CloseButtonText = "Закрыть",
+            DefaultButton = FAContentDialogButton.Close,
+        }.ShowAsync(TopLevel.GetTopLevel(this));
+        if (ответ != FAContentDialogResult.Primary || список.SelectedIndex < 0) return;
+        var (итог, ошибка) = модель.ОтменитьЗагрузку(загрузки[список.SelectedIndex].Загрузка.Ид);
+        await Сказать(ошибка is null ? "Загрузка отменена" : "Не получилось", ошибка ?? $"Убрано записей: {итог!.Записей}, счетов: {итог.Счетов}, сверок: {итог.Сверок}."
+            + (итог.ОставленыСчета.Count > 0 ? " Оставлены счета с другими записями: " + string.Join(", ", итог.ОставленыСчета) + "." : string.Empty));
     }
 
     private void МенюЛентыОткрылось(object? отправитель, EventArgs аргументы)
