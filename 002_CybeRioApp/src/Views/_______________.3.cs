@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 using Avalonia.Controls;
 using Avalonia.Layout;
 using Avalonia.Media;
-using Avalonia.Styling;
+using Avalonia.VisualTree;
 using Avalonia.Threading;
 using FluentAvalonia.UI.Controls;
 using CybeRio.App.ViewModels;
@@ -338,7 +338,6 @@ public static class МастераЗагрузки
             CloseButtonText = "Отмена",
             DefaultButton = FAContentDialogButton.Primary,
         };
-        ПрятатьПустыеКнопки(диалог);
         // Окно шире и выше обычного: шаги мастера не помещаются в стандартный размер.
         диалог.Resources["ContentDialogMaxWidth"] = 940d;
         диалог.Resources["ContentDialogMaxHeight"] = Math.Max(560, высота - 60);
@@ -425,6 +424,7 @@ public static class МастераЗагрузки
                 { } име => $"Следующий счёт: {име}",
                 _ => string.Empty,
             } : string.Empty;
+            ПрятатьПустыеКнопки(диалог);
         };
         диалог.SecondaryButtonClick += (_, событие) =>
         {
@@ -440,6 +440,7 @@ public static class МастераЗагрузки
             диалог.PrimaryButtonText = "Загрузить";
             диалог.SecondaryButtonText = ТолькоСверить;
             диалог.CloseButtonText = "Отмена";
+            ПрятатьПустыеКнопки(диалог);
         };
         ПеретаскиваниеКарточки.Подключить(диалог);
         await диалог.ShowAsync(верх);
@@ -457,13 +458,13 @@ public static class МастераЗагрузки
     }
 
     /// <summary>Мастер стирает тексты кнопок в открытом окне, а FAContentDialog прячет пустую кнопку
-    /// только при открытии: кнопка без текста прячется сама.</summary>
-    private static void ПрятатьПустыеКнопки(FAContentDialog диалог) =>
-        диалог.Styles.Add(new Style(x => x.OfType<FAContentDialog>().Template().OfType<Button>())
-        {
-            Setters = { new Setter(Avalonia.Visual.IsVisibleProperty, new Avalonia.Data.Binding("Content")
-                { RelativeSource = new Avalonia.Data.RelativeSource(Avalonia.Data.RelativeSourceMode.Self), Converter = Avalonia.Data.Converters.StringConverters.IsNotNullOrEmpty }) },
-        });
+    /// только при открытии: кнопка без текста прячется здесь.</summary>
+    private static void ПрятатьПустыеКнопки(FAContentDialog диалог)
+    {
+        foreach (var кнопка in диалог.GetVisualDescendants().OfType<Button>())
+            if (кнопка.Name is "SecondaryButton" or "CloseButton")
+                кнопка.IsVisible = (кнопка.Name == "CloseButton" ? диалог.CloseButtonText : диалог.SecondaryButtonText) is { Length: > 0 };
+    }
 
     /// <summary>Не прочитался файл: причина показывается сразу, с названием файла, если оно есть.</summary>
     internal static async Task НеПрочитался(TopLevel верх, string? путь, string причина)
@@ -567,7 +568,6 @@ public static class МастераЗагрузки
             CloseButtonText = "Отмена",
             DefaultButton = FAContentDialogButton.Primary,
         };
-        ПрятатьПустыеКнопки(диалог);
         // Как у банковской выписки — иначе мастер не влезает в низкое окно.
         диалог.Resources["ContentDialogMaxWidth"] = 820d;
         диалог.Resources["ContentDialogMaxHeight"] = Math.Max(560, высота - 60);
@@ -610,6 +610,7 @@ public static class МастераЗагрузки
                     + "Записано, но ленту перечитать не удалось — перейдите в другой раздел и обратно.");
             диалог.PrimaryButtonText = "Готово";
             диалог.CloseButtonText = string.Empty;
+            ПрятатьПустыеКнопки(диалог);
         };
         // Кнопка следует за мастером; событие может прийти не из потока окна.
         void ОбновитьКнопку()
