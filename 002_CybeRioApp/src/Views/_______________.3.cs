@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using Avalonia.Controls;
 using Avalonia.Layout;
 using Avalonia.Media;
+using Avalonia.VisualTree;
 using Avalonia.Threading;
 using FluentAvalonia.UI.Controls;
 using CybeRio.App.ViewModels;
@@ -423,6 +424,7 @@ public static class МастераЗагрузки
                 { } име => $"Следующий счёт: {име}",
                 _ => string.Empty,
             } : string.Empty;
+            ПрятатьПустыеКнопки(диалог);
         };
         диалог.SecondaryButtonClick += (_, событие) =>
         {
@@ -438,6 +440,7 @@ public static class МастераЗагрузки
             диалог.PrimaryButtonText = "Загрузить";
             диалог.SecondaryButtonText = ТолькоСверить;
             диалог.CloseButtonText = "Отмена";
+            ПрятатьПустыеКнопки(диалог);
         };
         ПеретаскиваниеКарточки.Подключить(диалог);
         await диалог.ShowAsync(верх);
@@ -452,6 +455,15 @@ public static class МастераЗагрузки
         await ПредложитьРаскрыть(верх, модель,
             мастер.Готово ? мастер.СтарейшаяЗагруженная : null, "Часть загруженных записей старше показанных в ленте");
         return мастер.Готово;
+    }
+
+    /// <summary>Мастер стирает тексты кнопок в открытом окне, а FAContentDialog прячет пустую кнопку
+    /// только при открытии: кнопка без текста прячется здесь.</summary>
+    private static void ПрятатьПустыеКнопки(FAContentDialog диалог)
+    {
+        foreach (var кнопка in диалог.GetVisualDescendants().OfType<Button>())
+            if (кнопка.Name is "SecondaryButton" or "CloseButton")
+                кнопка.IsVisible = (кнопка.Name == "CloseButton" ? диалог.CloseButtonText : диалог.SecondaryButtonText) is { Length: > 0 };
     }
 
     /// <summary>Не прочитался файл: причина показывается сразу, с названием файла, если оно есть.</summary>
@@ -598,6 +610,7 @@ public static class МастераЗагрузки
                     + "Записано, но ленту перечитать не удалось — перейдите в другой раздел и обратно.");
             диалог.PrimaryButtonText = "Готово";
             диалог.CloseButtonText = string.Empty;
+            ПрятатьПустыеКнопки(диалог);
         };
         // Кнопка следует за мастером; событие может прийти не из потока окна.
         void ОбновитьКнопку()
