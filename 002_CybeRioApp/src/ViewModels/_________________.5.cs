@@ -552,7 +552,7 @@ public sealed partial class СправочникиМодель : ObservableObjec
 
     private static List<СтрокаСправочника> СобратьЕдиницы(КонтекстБазы база)
     {
-        var счетов = база.Счета.AsNoTracking().GroupBy(с => с.ЕдиницаИд)
+        var счетов = база.Счета.AsNoTracking().Where(с => !с.ЭтоГруппа).GroupBy(с => с.ЕдиницаИд)
             .Select(г => new { г.Key, Сколько = г.Count() }).ToList().ToDictionary(с => с.Key, с => с.Сколько);
         var курсов = база.ЦеныЕдиниц.AsNoTracking().GroupBy(ц => ц.ЕдиницаИд)
             .Select(г => new { г.Key, Сколько = г.Count() }).ToList().ToDictionary(с => с.Key, с => с.Сколько);
@@ -632,6 +632,7 @@ public sealed partial class СправочникиМодель : ObservableObjec
                 х.Запись.Название,
                 (х.Запись.Вид == ВидКонтакта.Человек ? "человек" : "организация")
                     + " · " + Использовано(операций.GetValueOrDefault(х.Запись.Ид), "операций")
+                    + (х.Запись.Примечание is { Length: > 0 } пр ? " · " + пр : string.Empty)
                     + Группа(вложено, х.Запись.Ид)
                     + (х.Запись.Архивный ? " · в архиве" : string.Empty),
                 ЗначокСтроки: Значки.Найти(Значки.Контакты, х.Запись.Значок),

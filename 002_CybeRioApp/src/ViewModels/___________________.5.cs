@@ -79,6 +79,8 @@ public sealed partial class КарточкаСправочника : ObservableO
         };
         // A new card starts with the first palette colour.
         _цвет = Палитра[0];
+        // A new shop starts with the shop icon (a kept one replaces it below).
+        if (вид == ВидСправочника.Магазины) _значок = "shop";
         // каталог и «своя бумагой» — только для новой единицы: у существующей про это говорить нечего
         if (вид == ВидСправочника.Единицы)
         {

@@ -162,6 +162,22 @@ internal static class ДиалогОбъединения
         return await диалог.ShowAsync() == FAContentDialogResult.Primary;
     }
 
+    /// <summary>«Объединить…» разделов: цель, вопрос по предпросмотру (если он есть), объединение; отказ или рассказ — сказать.</summary>
+    public static async Task Провести(string пояснение, IReadOnlyList<ЦельОбъединения> цели,
+        Func<Guid, ЧтоОбъединится?>? предпросмотр, Func<Guid, (ИтогЗаписи Итог, string Рассказ)> объединить)
+    {
+        if (цели.Count == 0) { await Сказать("Объединить", "Объединить не с чем."); return; }
+        if (await ВыбратьЦель(пояснение, цели) is not { } цель) return;
+        if (предпросмотр?.Invoke(цель.Ид) is { } что)
+        {
+            if (!что.Можно) { await Сказать("Объединить нельзя", что.Отказ!); return; }
+            if (!await Подтвердить(что)) return;
+        }
+        var (итог, рассказ) = объединить(цель.Ид);
+        if (!итог.Удалось) await Сказать("Не объединилось", string.Join(" ", итог.Возражения.Select(в => в.Текст)));
+        else if (рассказ.Length > 0) await Сказать("Объединено", рассказ);
+    }
+
     public static Task Сказать(string заголовок, string текст)
     {
         var диалог = new FAContentDialog { Title = заголовок };
