@@ -149,7 +149,7 @@ public sealed partial class СправочникиМодель : ObservableObjec
                      {
                          nameof(ЭтоЕдиницы), nameof(ЭтоМеры), nameof(ЭтоМагазины), nameof(ЭтоКонтакты),
                          nameof(ЭтоУчастники), nameof(МожноГруппы),
-                         nameof(Заголовок), nameof(Пояснение), nameof(ПодписьДобавления), nameof(МожноОбъединять),
+                         nameof(Заголовок), nameof(Пояснение), nameof(ПолеОткрытого), nameof(ПодписьДобавления), nameof(МожноОбъединять),
                          nameof(МожноНазначитьБазовой), nameof(МожноПереставлять), nameof(МожноПеретаскивать),
                          nameof(МожноОбъединитьВыбранное),
                      })

@@ -342,7 +342,7 @@ public sealed partial class КарточкаСправочника : ObservableO
     /// Input that does not parse as a whole number keeps the previous value. No range check is made
     /// here.
     /// </summary>
-    public string Знаков { get => _знаков.ToString(); set => SetProperty(ref _знаков, int.TryParse(value, out var знаков) ? знаков : _знаков); }
+    public string Знаков { get => _знаков.ToString(); set { if (SetProperty(ref _знаков, int.TryParse(value, out var знаков) ? знаков : _знаков)) OnPropertyChanged(nameof(МеняетТочностьМеры)); } }
 
     /// <summary>
     /// Setting false does nothing. Only the option being switched on changes the kind, as with a

@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
 using Avalonia.Data;
 using Avalonia.Layout;
 using Avalonia.Platform.Storage;
@@ -29,7 +30,7 @@ public static class ОкноСверки
         if (ОтменаВОкне.Модель(откуда) is not { } модель || TopLevel.GetTopLevel(откуда) is not { } верх)
             return new(false);
         using var база = модель.СоздатьКонтекст();
-        var сверка = new СверкаСчёта(база, счётИд);
+        var сверка = new СверкаСчёта(база, счётИд) { СнятьКопию = () => модель.Сессия.СнятьКопию() };
         var диалог = new FAContentDialog
         {
             Title = "Сверка: " + сверка.Название,
@@ -140,6 +141,22 @@ public static class ОкноСверки
         var найти = new Button { Content = "Найти расхождение…" };
         найти.Bind(Visual.IsVisibleProperty, new Binding(nameof(СверкаСчёта.Расхождение)));
         найти.Click += (_, _) => сверка.НайтиРасхождение();
+        // Прошлая сверка: «Убрать…» спрашивает, что уйдёт с ней; «Убрать» или «Оставить».
+        var убрать = new Button { Content = "Убрать прошлую сверку…" };
+        убрать.Bind(Visual.IsVisibleProperty, new Binding(nameof(СверкаСчёта.МожноУбрать)));
+        убрать.Click += (_, _) => сверка.СпроситьУбрать();
+        var поправка = new CheckBox { [!ContentControl.ContentProperty] = new Binding(nameof(СверкаСчёта.ПодписьПоправкиКУбору)),
+            [!ToggleButton.IsCheckedProperty] = new Binding(nameof(СверкаСчёта.УбратьИПоправку)) { Mode = BindingMode.TwoWay },
+            [!Visual.IsVisibleProperty] = new Binding(nameof(СверкаСчёта.ЕстьПоправкаКУбору)) };
+        var да = new Button { Content = "Убрать" };
+        да.Click += (_, _) => сверка.УбратьСверку();
+        var нет = new Button { Content = "Оставить" };
+        нет.Click += (_, _) => сверка.НеУбирать();
+        var вопрос = new StackPanel { Spacing = 6, Children = { Текст(nameof(СверкаСчёта.ВопросУбрать)), поправка,
+            new StackPanel { Orientation = Orientation.Horizontal, Spacing = 6, Children = { да, нет } } } };
+        вопрос.Bind(Visual.IsVisibleProperty, new Binding(nameof(СверкаСчёта.СпрашиваемУбрать)));
+        var убрано = Текст(nameof(СверкаСчёта.Убрано), "тускло");
+        убрано.Bind(Visual.IsVisibleProperty, new Binding(nameof(СверкаСчёта.ЕстьУбрано)));
         return new StackPanel
         {
             Spacing = 8,
@@ -152,6 +169,10 @@ public static class ОкноСверки
                 Текст(nameof(СверкаСчёта.Сравнение)),
                 Текст(nameof(СверкаСчёта.СоветРасхождения), "тускло"),
                 найти,
+                Текст(nameof(СверкаСчёта.ПрошлаяПодпись), "тускло"),
+                убрать,
+                вопрос,
+                убрано,
                 беда,
             },
         };

@@ -59,6 +59,8 @@ public sealed class ПолеВыбора : UserControl
         рамка.Bind(Border.BorderBrushProperty, рамка.GetResourceObservable("Черта"));
         всплывающее.Child = рамка;
         всплывающее.Bind(Popup.IsOpenProperty, new Binding(nameof(ВыборВДереве.Открыт)) { Mode = BindingMode.TwoWay });
+        // Ушли из поля, не выбрав: набранное закрепляет пункт с тем же именем, иначе стирается.
+        всплывающее.Closed += (_, _) => Выбор?.ЗакрепитьПоТексту();
         Content = new Panel { Children = { _поле, всплывающее } };
     }
 

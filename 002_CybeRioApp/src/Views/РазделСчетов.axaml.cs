@@ -103,12 +103,27 @@ public partial class РазделСчетов : UserControl
         остаток.Bind(IsVisibleProperty, new Binding(nameof(КарточкаСчёта.ПоказатьОстаток)));
         var вид = РазделСроков.ПодписанноеПоле("Вид", РазделСроков.Выбор(nameof(КарточкаСчёта.Виды), nameof(КарточкаСчёта.Вид)));
         вид.Bind(IsVisibleProperty, new Binding(nameof(КарточкаСчёта.ПоказатьВид)));
-        if (await РазделСроков.ДиалогКарточки(карточка.Заголовок, карточка, карточка.Сохранить,
+        var единица = РазделСроков.Выбор(nameof(КарточкаСчёта.Единицы), nameof(КарточкаСчёта.Единица));
+        единица.Bind(IsEnabledProperty, new Binding(nameof(КарточкаСчёта.МожноМенятьЕдиницу)));
+        var банк = РазделСроков.ПодписанноеПоле("Банк", new AutoCompleteBox { [!AutoCompleteBox.TextProperty] = new Binding(nameof(КарточкаСчёта.Банк)) { Mode = BindingMode.TwoWay },
+            [!AutoCompleteBox.ItemsSourceProperty] = new Binding(nameof(КарточкаСчёта.ИзвестныеБанки)) });
+        банк.Bind(IsVisibleProperty, new Binding(nameof(КарточкаСчёта.ЭтоСчёт)));
+        var внеИтогов = new CheckBox { Content = "Вне итогов", [!CheckBox.IsCheckedProperty] = new Binding(nameof(КарточкаСчёта.ВнеИтогов)) { Mode = BindingMode.TwoWay },
+            [!IsEnabledProperty] = new Binding(nameof(КарточкаСчёта.ВнеИтоговМеняется)), [!ToolTip.TipProperty] = new Binding(nameof(КарточкаСчёта.ПояснениеВнеИтогов)) };
+        var справка = new TextBlock { TextWrapping = Avalonia.Media.TextWrapping.Wrap, [!TextBlock.TextProperty] = new Binding(nameof(КарточкаСчёта.НачальныйОстатокСправка)),
+            [!IsVisibleProperty] = new Binding(nameof(КарточкаСчёта.ЕстьНачальныйОстатокСправка)) };
+        // Название занято архивным счётом — галка «переименовать архивный» и «Сохранить» ещё раз.
+        var освободить = new CheckBox { [!ContentProperty] = new Binding(nameof(КарточкаСчёта.ПодписьОсвобождения)), [!IsVisibleProperty] = new Binding(nameof(КарточкаСчёта.МожноОсвободитьИмя)) };
+        if (await РазделСроков.ДиалогКарточки(карточка.Заголовок, карточка, () => освободить.IsChecked == true ? карточка.ОсвободитьИмяИСохранить() : карточка.Сохранить(),
                 РазделСроков.ПодписанноеПоле("Название", РазделСроков.Поле(nameof(КарточкаСчёта.Название))),
                 РазделСроков.ПодписанноеПоле("В группе", РазделСроков.Выбор(nameof(КарточкаСчёта.Группы), nameof(КарточкаСчёта.Родитель))),
-                РазделСроков.ПодписанноеПоле("Единица", РазделСроков.Выбор(nameof(КарточкаСчёта.Единицы), nameof(КарточкаСчёта.Единица))),
+                РазделСроков.ПодписанноеПоле("Единица", единица),
                 вид,
-                остаток)
+                банк,
+                остаток,
+                справка,
+                внеИтогов,
+                освободить)
             && карточка.Записан is { } записан)
             м.Перечитать(записан);
     }
