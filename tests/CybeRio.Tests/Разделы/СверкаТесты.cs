@@ -46,7 +46,7 @@ public sealed class СверкаТесты : БазаСНабором
             var тексты = окно.GetVisualDescendants().OfType<TextBlock>().Select(т => т.Text).ToList();
 
             Assert.Single(модель.Совпало);
-            Assert.Contains("В банке есть, у вас нет", тексты);
+            Assert.Contains("В банке есть, у вас нет — 1", тексты);
             Assert.Contains("Кафе", тексты);
             Assert.Equal(-30000, модель.Картина.Осталось);
             Assert.False(модель.ЗаписатьСверку());
