@@ -48,13 +48,20 @@ public sealed class ПолеВыбора : UserControl
         завести.Bind(ContentProperty, new Binding(nameof(ВыборВДереве.ПодписьКнопкиЗаведения)));
         завести.Bind(IsVisibleProperty, new Binding(nameof(ВыборВДереве.МожноЗавести)));
         завести.Click += (_, _) => Выбор?.ЗавестиИВыбрать();
+        // Есть ветки — их можно свернуть все разом (и развернуть обратно).
+        var свернуть = new Button { Content = "Свернуть всё", Margin = new Thickness(4) };
+        свернуть.Click += (_, _) => Выбор?.СвернутьВсе(true);
+        var развернуть = new Button { Content = "Развернуть всё", Margin = new Thickness(4) };
+        развернуть.Click += (_, _) => Выбор?.СвернутьВсе(false);
+        var ветки = new StackPanel { Orientation = Avalonia.Layout.Orientation.Horizontal, Children = { свернуть, развернуть } };
+        ветки.Bind(IsVisibleProperty, new Binding(nameof(ВыборВДереве.ЕстьВетки)));
         var всплывающее = new Popup
         {
             PlacementTarget = _поле,
             Placement = PlacementMode.BottomEdgeAlignedLeft,
             IsLightDismissEnabled = true,
         };
-        var рамка = new Border { MinWidth = 260, BorderThickness = new Thickness(1), Child = new StackPanel { Children = { список, пусто, завести } } };
+        var рамка = new Border { MinWidth = 260, BorderThickness = new Thickness(1), Child = new StackPanel { Children = { список, пусто, завести, ветки } } };
         рамка.Bind(Border.BackgroundProperty, рамка.GetResourceObservable("ФонПанели"));
         рамка.Bind(Border.BorderBrushProperty, рамка.GetResourceObservable("Черта"));
         всплывающее.Child = рамка;
