@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
 using Avalonia.Data;
 using Avalonia.Layout;
 using Avalonia.Platform.Storage;
@@ -29,7 +30,7 @@ public static class ОкноСверки
         if (ОтменаВОкне.Модель(откуда) is not { } модель || TopLevel.GetTopLevel(откуда) is not { } верх)
             return new(false);
         using var база = модель.СоздатьКонтекст();
-        var сверка = new СверкаСчёта(база, счётИд);
+        var сверка = new СверкаСчёта(база, счётИд) { СнятьКопию = () => модель.Сессия.СнятьКопию() };
         var диалог = new FAContentDialog
         {
             Title = "Сверка: " + сверка.Название,
@@ -43,7 +44,7 @@ public static class ОкноСверки
         сверка.Закрыть = диалог.Hide;
         await диалог.ShowAsync(верх);
         if (сверка.ИскатьРасхождение && сверка.БанкВОстатке(out var банк)) await ИскатьРасхождение(верх, модель, база, сверка, банк);
-        if (сверка.Записано) { модель.Перечитать(); модель.Справочник.Перечитать(счётИд); }
+        if (сверка.Записано || сверка.СверкаУбрана) { модель.Перечитать(); модель.Справочник.Перечитать(счётИд); }
         return new(сверка.Записано);
     }
 
@@ -101,15 +102,26 @@ public static class ОкноСверки
         if (верх.DataContext is not ГлавнаяМодель модель) return;
         using var база = модель.СоздатьКонтекст();
         var счёт = new СверкаСчёта(база, счётИд);
-        var сверка = new СверкаПоВыпискеМодель(база, счётИд, счёт.Название, выписка, System.IO.Path.GetFileName(файл), счёт.Знаков, счёт.Символ);
-        await new FAContentDialog
+        var сверка = new СверкаПоВыпискеМодель(база, счётИд, счёт.Название, выписка, System.IO.Path.GetFileName(файл), счёт.Знаков, счёт.Символ,
+            string.Join(" ", выписка.Замечания));
+        var диалог = new FAContentDialog
         {
             Title = "Сверка по выписке: " + счёт.Название,
             Content = new ДиалогСверкиПоВыписке { DataContext = сверка },
             CloseButtonText = "Закрыть",
             Resources = { ["ContentDialogMaxWidth"] = 860.0 },
-        }.ShowAsync(верх);
+        };
+        сверка.Закрыть = диалог.Hide;
+        await диалог.ShowAsync(верх);
         модель.Перечитать();
+        if (сверка.ПоказатьВЛенте is { } ид) модель.ПоказатьЗаписьВЛенте(ид);
+        if (сверка.ЗаписатьСтроку is { } оп)
+            await БыстраяЗапись.Открыть(верх, оп.Сумма < 0 ? CybeRio.Core.ВидОперации.Расход : CybeRio.Core.ВидОперации.Доход, счётИд, настроить: ввод =>
+            {
+                ввод.Когда = оп.Дата.ToDateTime(TimeOnly.MinValue);
+                ввод.Сколько = CybeRio.Core.Деньги.Показать(Math.Abs(оп.Сумма), счёт.Знаков);
+                ввод.Примечание = оп.Описание;
+            });
     }
 
     /// <summary>Остаток по банку, сравнение с программой и беда — привязаны к <see cref="СверкаСчёта"/>.</summary>
@@ -129,6 +141,22 @@ public static class ОкноСверки
         var найти = new Button { Content = "Найти расхождение…" };
         найти.Bind(Visual.IsVisibleProperty, new Binding(nameof(СверкаСчёта.Расхождение)));
         найти.Click += (_, _) => сверка.НайтиРасхождение();
+        // Прошлая сверка: «Убрать…» спрашивает, что уйдёт с ней; «Убрать» или «Оставить».
+        var убрать = new Button { Content = "Убрать прошлую сверку…" };
+        убрать.Bind(Visual.IsVisibleProperty, new Binding(nameof(СверкаСчёта.МожноУбрать)));
+        убрать.Click += (_, _) => сверка.СпроситьУбрать();
+        var поправка = new CheckBox { [!ContentControl.ContentProperty] = new Binding(nameof(СверкаСчёта.ПодписьПоправкиКУбору)),
+            [!ToggleButton.IsCheckedProperty] = new Binding(nameof(СверкаСчёта.УбратьИПоправку)) { Mode = BindingMode.TwoWay },
+            [!Visual.IsVisibleProperty] = new Binding(nameof(СверкаСчёта.ЕстьПоправкаКУбору)) };
+        var да = new Button { Content = "Убрать" };
+        да.Click += (_, _) => сверка.УбратьСверку();
+        var нет = new Button { Content = "Оставить" };
+        нет.Click += (_, _) => сверка.НеУбирать();
+        var вопрос = new StackPanel { Spacing = 6, Children = { Текст(nameof(СверкаСчёта.ВопросУбрать)), поправка,
+            new StackPanel { Orientation = Orientation.Horizontal, Spacing = 6, Children = { да, нет } } } };
+        вопрос.Bind(Visual.IsVisibleProperty, new Binding(nameof(СверкаСчёта.СпрашиваемУбрать)));
+        var убрано = Текст(nameof(СверкаСчёта.Убрано), "тускло");
+        убрано.Bind(Visual.IsVisibleProperty, new Binding(nameof(СверкаСчёта.ЕстьУбрано)));
         return new StackPanel
         {
             Spacing = 8,
@@ -141,6 +169,10 @@ public static class ОкноСверки
                 Текст(nameof(СверкаСчёта.Сравнение)),
                 Текст(nameof(СверкаСчёта.СоветРасхождения), "тускло"),
                 найти,
+                Текст(nameof(СверкаСчёта.ПрошлаяПодпись), "тускло"),
+                убрать,
+                вопрос,
+                убрано,
                 беда,
             },
         };

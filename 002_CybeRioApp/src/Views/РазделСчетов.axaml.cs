@@ -47,6 +47,13 @@ public partial class РазделСчетов : UserControl
     {
         if (Модель is { } м && await ДиалогКредита.Показать(м.СоздатьКонтекст) is { } кредит) м.Перечитать(кредит.СчётИд);
     }
+    private void Объединить(object? о, RoutedEventArgs а)
+    {
+        if (Модель is { Выбранный: { } узел } м)
+            _ = ДиалогОбъединения.Провести($"Записи «{узел.Название}» перейдут на выбранный счёт, а сам он уйдёт из списка.",
+                м.КудаМожноОбъединить(), м.ПредпросмотрОбъединения, ид => (м.Объединить(ид), ""));
+    }
+
     private void Поднять(object? о, RoutedEventArgs а) => Показать(Модель?.Сдвинуть(-1));
     private void Опустить(object? о, RoutedEventArgs а) => Показать(Модель?.Сдвинуть(1));
 
@@ -96,7 +103,7 @@ public partial class РазделСчетов : UserControl
         остаток.Bind(IsVisibleProperty, new Binding(nameof(КарточкаСчёта.ПоказатьОстаток)));
         var вид = РазделСроков.ПодписанноеПоле("Вид", РазделСроков.Выбор(nameof(КарточкаСчёта.Виды), nameof(КарточкаСчёта.Вид)));
         вид.Bind(IsVisibleProperty, new Binding(nameof(КарточкаСчёта.ПоказатьВид)));
-        // Ставка и начисления, банк и срок вклада — у счёта вида «Деньги» или «Вложение» (КарточкаСчёта.ПоказатьСтавку).
+        // Ставка и начисления, срок вклада — у счёта вида «Деньги» или «Вложение» (КарточкаСчёта.ПоказатьСтавку).
         var ставка = new StackPanel { Spacing = 6, [!IsVisibleProperty] = new Binding(nameof(КарточкаСчёта.ПоказатьСтавку)), Children =
         {
             РазделСроков.ПодписанноеПоле("Ставка, % годовых", РазделСроков.Поле(nameof(КарточкаСчёта.Ставка))),
@@ -105,16 +112,30 @@ public partial class РазделСчетов : UserControl
             РазделСроков.ПодписанноеПоле("День начисления", new TextBox { PlaceholderText = "пусто — последний день", [!TextBox.TextProperty] = new Binding(nameof(КарточкаСчёта.ДеньНачисления)) { Mode = BindingMode.TwoWay }, [!IsEnabledProperty] = new Binding(nameof(КарточкаСчёта.МожноДеньНачисления)) }),
             new CheckBox { Content = "Проценты приходят на другой счёт", [!CheckBox.IsCheckedProperty] = new Binding(nameof(КарточкаСчёта.ПроцентыНаДругой)) },
             new Border { Child = new ПолеВыбора { [!DataContextProperty] = new Binding(nameof(КарточкаСчёта.СчётПроцентов)) }, [!IsVisibleProperty] = new Binding(nameof(КарточкаСчёта.ПроцентыНаДругой)) },
-            РазделСроков.ПодписанноеПоле("Банк", РазделСроков.Поле(nameof(КарточкаСчёта.Банк))),
             РазделСроков.ПодписанноеПоле("Срок вклада до", new CalendarDatePicker { [!CalendarDatePicker.SelectedDateProperty] = new Binding(nameof(КарточкаСчёта.ДатаОкончания)) { Mode = BindingMode.TwoWay } }),
         } };
-        if (await РазделСроков.ДиалогКарточки(карточка.Заголовок, карточка, карточка.Сохранить,
+        var единица = РазделСроков.Выбор(nameof(КарточкаСчёта.Единицы), nameof(КарточкаСчёта.Единица));
+        единица.Bind(IsEnabledProperty, new Binding(nameof(КарточкаСчёта.МожноМенятьЕдиницу)));
+        var банк = РазделСроков.ПодписанноеПоле("Банк", new AutoCompleteBox { [!AutoCompleteBox.TextProperty] = new Binding(nameof(КарточкаСчёта.Банк)) { Mode = BindingMode.TwoWay },
+            [!AutoCompleteBox.ItemsSourceProperty] = new Binding(nameof(КарточкаСчёта.ИзвестныеБанки)) });
+        банк.Bind(IsVisibleProperty, new Binding(nameof(КарточкаСчёта.ЭтоСчёт)));
+        var внеИтогов = new CheckBox { Content = "Вне итогов", [!CheckBox.IsCheckedProperty] = new Binding(nameof(КарточкаСчёта.ВнеИтогов)) { Mode = BindingMode.TwoWay },
+            [!IsEnabledProperty] = new Binding(nameof(КарточкаСчёта.ВнеИтоговМеняется)), [!ToolTip.TipProperty] = new Binding(nameof(КарточкаСчёта.ПояснениеВнеИтогов)) };
+        var справка = new TextBlock { TextWrapping = Avalonia.Media.TextWrapping.Wrap, [!TextBlock.TextProperty] = new Binding(nameof(КарточкаСчёта.НачальныйОстатокСправка)),
+            [!IsVisibleProperty] = new Binding(nameof(КарточкаСчёта.ЕстьНачальныйОстатокСправка)) };
+        // Название занято архивным счётом — галка «переименовать архивный» и «Сохранить» ещё раз.
+        var освободить = new CheckBox { [!ContentProperty] = new Binding(nameof(КарточкаСчёта.ПодписьОсвобождения)), [!IsVisibleProperty] = new Binding(nameof(КарточкаСчёта.МожноОсвободитьИмя)) };
+        if (await РазделСроков.ДиалогКарточки(карточка.Заголовок, карточка, () => освободить.IsChecked == true ? карточка.ОсвободитьИмяИСохранить() : карточка.Сохранить(),
                 РазделСроков.ПодписанноеПоле("Название", РазделСроков.Поле(nameof(КарточкаСчёта.Название))),
                 РазделСроков.ПодписанноеПоле("В группе", РазделСроков.Выбор(nameof(КарточкаСчёта.Группы), nameof(КарточкаСчёта.Родитель))),
-                РазделСроков.ПодписанноеПоле("Единица", РазделСроков.Выбор(nameof(КарточкаСчёта.Единицы), nameof(КарточкаСчёта.Единица))),
+                РазделСроков.ПодписанноеПоле("Единица", единица),
                 вид,
+                банк,
                 остаток,
-                ставка)
+                справка,
+                внеИтогов,
+                ставка,
+                освободить)
             && карточка.Записан is { } записан)
             м.Перечитать(записан);
     }
