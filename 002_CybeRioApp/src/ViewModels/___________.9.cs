@@ -55,7 +55,7 @@ public sealed class ПунктОтбора : ObservableObject
 	}
 
 	/// <summary>Ставит галочку без пересоздания отбора.</summary>
-	internal void Поставить(bool отмечен) => SetProperty(ref _отмечен, отмечен);
+	internal void Поставить(bool отмечен) => SetProperty(ref _отмечен, отмечен, nameof(Отмечен));
 }
 
 /// <summary>Модель выбора счетов и участников.</summary>
