@@ -58,6 +58,7 @@ public sealed partial class СлужбаВыгрузки
         .Append("За год").ToArray());
 
       var итогМесяцев = new decimal[13];
+      decimal ветви(Guid ид, int месяц) => суммы.GetValueOrDefault((ид, месяц)) + статьи.Where(д => д.РодительИд == ид).Sum(д => ветви(д.Ид, месяц));
       void ветвь(Guid? родитель, int глубина)
       {
         foreach (var с in статьи.Where(с => с.Тип == вид && с.РодительИд == родитель).OrderBy(с => с.Порядок))
@@ -65,13 +66,14 @@ public sealed partial class СлужбаВыгрузки
           var ячейки = new List<object?> { new string(' ', глубина * 3) + с.Название };
           for (var м = 0; м < 12; м++)
           {
-            // A row shows only its category's own sums, and each category is visited once, so the
-            // grand total counts nothing twice.
-            if (суммы.GetValueOrDefault((с.Ид, м + 1)) is var сумма && сумма != 0) итогМесяцев[м] += сумма;
+            // A row shows its branch (own sums and nested categories'); the grand total takes only
+            // each category's own sums, and each category is visited once, so it counts nothing twice.
+            итогМесяцев[м] += суммы.GetValueOrDefault((с.Ид, м + 1));
+            var сумма = ветви(с.Ид, м + 1);
             // Zero months stay blank, but the yearly column is always filled, even with zero.
             ячейки.Add(сумма == 0 ? null : Целых(сумма, знаков));
           }
-          ячейки.Add(Целых(Enumerable.Range(0, 12).Sum(м => суммы.GetValueOrDefault((с.Ид, м + 1))), знаков));
+          ячейки.Add(Целых(Enumerable.Range(1, 12).Sum(м => ветви(с.Ид, м)), знаков));
           лист.Строка(true, ячейки.ToArray());
           ветвь(с.Ид, глубина + 1);
         }
