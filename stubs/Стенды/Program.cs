@@ -1,5 +1,6 @@
 // Запуск стендов (stubs/) из командной строки — чтобы направить на них саму программу:
 //   dotnet run --project stubs/Стенды -- курсы USD=92,5 EUR=99,1 XAU=7500   курс каждой валюты на каждый из последних 400 дней
+//   … курсы ethereum/rub=250000                                             цена монеты (CoinGecko) в валюте — так же по дням
 //   dotnet run --project stubs/Стенды -- telegram КЛЮЧ                       каждая строка ввода — сообщение боту из чата 1
 using System.Globalization;
 using CybeRio.Стенды;
@@ -12,9 +13,11 @@ if (args is ["курсы", .. var курсы])
     foreach (var пара in курсы)
     {
         var (код, значение) = (пара.Split('=')[0], decimal.Parse(пара.Split('=')[1], CultureInfo.GetCultureInfo("ru-RU")));
-        ц.Курсы[код] = new(Enumerable.Range(0, 400).ToDictionary(д => сегодня.AddDays(-д), _ => значение));
+        var ряд = new SortedDictionary<DateOnly, decimal>(Enumerable.Range(0, 400).ToDictionary(д => сегодня.AddDays(-д), _ => значение));
+        if (код.Split('/') is [var монета, var валюта]) ц.Цены[(монета, валюта)] = ряд; else ц.Курсы[код] = ряд;
     }
     Console.WriteLine($"CYBERIO_CBR_URL={ц.Адрес}");
+    Console.WriteLine($"CYBERIO_COINGECKO_URL={ц.Адрес}");
     стенд = ц;
 }
 else if (args is ["telegram", var ключ])
