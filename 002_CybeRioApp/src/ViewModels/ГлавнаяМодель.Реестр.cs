@@ -74,7 +74,9 @@ public sealed partial class ГлавнаяМодель : ObservableObject
         СтрокаРеестра строка(Операция о)
         {
             var (расход, доход, перевод) = Суммы(о);
-            var знаков = о.Движения.Select(д => единицы.GetValueOrDefault(д.ЕдиницаИд)?.ЗнаковПослеЗапятой).FirstOrDefault(з => з is not null) ?? 2;
+            var ед = о.Движения.Select(д => единицы.GetValueOrDefault(д.ЕдиницаИд)).FirstOrDefault(е => е is not null);
+            var знаков = ед?.ЗнаковПослеЗапятой ?? 2;
+            long вБазовой(long сумма) => ед is null || сумма == 0 ? 0 : Деньги.ДоМинорной(курсы.ВБазовой(сумма, ед.Ид, о.Дата) ?? 0);
             var первая = о.Разбиение.OrderBy(р => р.Порядок).FirstOrDefault();
             var статья = первая is null ? "—" : о.Разбиение.Select(р => р.СтатьяИд).Distinct().Count() > 1 ? "Несколько статей"
                 : статьи.GetValueOrDefault(первая.СтатьяИд)?.Название ?? "—";
@@ -104,6 +106,8 @@ public sealed partial class ГлавнаяМодель : ObservableObject
                 Правило: о.ПовторениеИд is { } пи ? правила.GetValueOrDefault(пи)?.Название ?? string.Empty : string.Empty,
                 СуммаУточняется: о.ПовторениеИд is { } пу && правила.GetValueOrDefault(пу)?.СуммаУточняется == true,
                 ЕстьВремя: о.Время is not null, Знаков: знаков,
+                Единица: ед is null ? string.Empty : ед.Символ.Length > 0 ? ед.Символ : ед.Код,
+                РасходВБазовой: вБазовой(расход), ДоходВБазовой: вБазовой(доход), ПереводВБазовой: вБазовой(перевод),
                 ЗначокСтатьи: первая is null ? null : статьи.GetValueOrDefault(первая.СтатьяИд)?.Значок, МестоПодЗначок: true)
             {
                 Порядок = о.ПорядокВДне,
