@@ -50,7 +50,7 @@ public sealed partial class ПрогнозМодель : ObservableObject
         foreach (var блок in (Настройки.ВидОтчётов.Прочитать(база, null) ?? string.Empty)
             .Split(',', StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries))
             _свёрнуto.Add(блок);
-        _основаниеОткрыто = Настройки.ВидОтчётов.Прочитать(база, null) is "да";
+        _основаниеОткрыто = Настройки.ВидОтчётов.Прочитать(база, "интерфейс.отчёт.дальше.основание") is "да";
     }
 
     // Свёртка блоков: название блока — текст, раскрытый блок — как было.
