@@ -1,6 +1,7 @@
 // Запуск стендов (stubs/) из командной строки — чтобы направить на них саму программу:
 //   dotnet run --project stubs/Стенды -- курсы USD=92,5 EUR=99,1 XAU=7500   курс каждой валюты на каждый из последних 400 дней
 //   dotnet run --project stubs/Стенды -- telegram КЛЮЧ                       каждая строка ввода — сообщение боту из чата 1
+//   dotnet run --project stubs/Стенды -- vk КЛЮЧ                             каждая строка ввода — сообщение сообществу от человека 1
 using System.Globalization;
 using CybeRio.Стенды;
 
@@ -31,7 +32,21 @@ else if (args is ["telegram", var ключ])
     }
     return;
 }
-else { Console.WriteLine("курсы КОД=значение … | telegram КЛЮЧ"); return; }
+else if (args is ["vk", var ключВК])
+{
+    var в = new СтендВКонтакте(ключВК);
+    Console.WriteLine($"CYBERIO_VK_URL={в.Адрес}");
+    стенд = в;
+    for (string? строка; (строка = Console.ReadLine()) is not null;)
+    {
+        в.Написать(1, "Стенд", строка);
+        await Task.Delay(3000);
+        lock (в.Отправлено) foreach (var (кому, текст) in в.Отправлено) Console.WriteLine($"бот → {кому}: {текст}");
+        lock (в.Отправлено) в.Отправлено.Clear();
+    }
+    return;
+}
+else { Console.WriteLine("курсы КОД=значение … | telegram КЛЮЧ | vk КЛЮЧ"); return; }
 Console.WriteLine("Остановить — Ctrl+C.");
 var конец = new TaskCompletionSource();
 Console.CancelKeyPress += (_, e) => { e.Cancel = true; конец.TrySetResult(); };

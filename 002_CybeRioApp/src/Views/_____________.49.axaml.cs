@@ -148,6 +148,11 @@ public partial class РазделРеестра : UserControl
             модель.РаскрытьПанельДоУровня(уровень);
     }
 
+    private void СкрытьСкоро(object? отправитель, RoutedEventArgs аргументы)
+    {
+        if (DataContext is ГлавнаяМодель модель) модель.СкрытьСкоро();
+    }
+
     private void ВыгрузитьПакет(object? отправитель, RoutedEventArgs аргументы)
     {
         ВыгрузитьПакетОбмена();

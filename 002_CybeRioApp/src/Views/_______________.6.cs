@@ -228,6 +228,7 @@ public sealed partial class НастройкиДиалог
         foreach (var (мессенджер, тг) in new[] { ("Telegram", true), ("ВКонтакте", false) })
         {
             var кнопка = new ToggleButton { Content = мессенджер };
+            кнопка.PointerEntered += (_, _) => ToolTip.SetTip(кнопка, модель.СостояниеБотаДля(мессенджер) is { Length: > 0 } с ? с : null);
             кнопкиМессенджеров.Add(кнопка);
             переключатели.Children.Add(кнопка);
             var блок = блокМессенджера(мессенджер, тг);

@@ -60,9 +60,14 @@ public static partial class СлужбаОбмена
     /// <summary>Читает пакет из потока .дфп (ZIP с «пакет.json»).</summary>
     private static Пакет Прочитать(Stream поток)
     {
-        using var архив = new ZipArchive(поток, ZipArchiveMode.Read, leaveOpen: true);
-        using Stream json = (архив.GetEntry("пакет.json") ?? throw new InvalidDataException("Это не пакет обмена: в нём нет «пакет.json».")).Open();
-        return JsonSerializer.Deserialize<Пакет>(json, Настройки) ?? throw new InvalidDataException("Пакет пуст.");
+        ZipArchive архив;
+        try { архив = new ZipArchive(поток, ZipArchiveMode.Read, leaveOpen: true); }
+        catch (InvalidDataException) { throw new InvalidDataException("Это не пакет обмена: файл не читается как архив .дфп."); }
+        using (архив)
+        {
+            using Stream json = (архив.GetEntry("пакет.json") ?? throw new InvalidDataException("Это не пакет обмена: в нём нет «пакет.json».")).Open();
+            return JsonSerializer.Deserialize<Пакет>(json, Настройки) ?? throw new InvalidDataException("Пакет пуст.");
+        }
     }
 
     /// <summary>Короткое описание пакета для вопроса «принять?».</summary>
