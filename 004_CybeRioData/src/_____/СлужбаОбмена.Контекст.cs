@@ -188,6 +188,8 @@ public static partial class СлужбаОбмена
             foreach (ВложениеП в in пакет.Вложения)
                 ImportAttachment(в);
 
+            ПринятьРазделы();
+
             foreach (УдалениеП у in пакет.Удаления ?? [])
                 if (база.Операции.FirstOrDefault(x => x.Ид == у.Ид) is { } своя && своя.РевизияUtc <= у.Когда)
                 {
