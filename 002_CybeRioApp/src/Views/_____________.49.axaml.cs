@@ -341,7 +341,12 @@ public partial class РазделРеестра : UserControl
     private bool _раскладкаЗаказана;
 
     /// <summary>Раздел реестра: лента записей с шапкой, поиском и кнопками записи.</summary>
-    public РазделРеестра() => InitializeComponent();
+    public РазделРеестра()
+    {
+        InitializeComponent();
+        // Tunnel: the mode switches before the row takes the click, so Ctrl or Shift marks it at once.
+        this.FindControl<ListBox>("СписокРеестра")?.AddHandler(PointerPressedEvent, КлавишаВыделения, RoutingStrategies.Tunnel);
+    }
 
     private void InitializeComponent() => AvaloniaXamlLoader.Load(this);
 

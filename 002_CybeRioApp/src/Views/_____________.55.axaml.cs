@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using Avalonia.Controls;
+using Avalonia.Input;
 using CybeRio.App.ViewModels;
 using CybeRio.Core;
 
@@ -8,6 +9,17 @@ namespace CybeRio.App.Views;
 
 public partial class РазделРеестра : UserControl
 {
+    /// <summary>Ctrl+D на ленте: новая запись по образцу выбранной — того же вида и с её статьёй.</summary>
+    private void КлавишаЛенты(object? отправитель, KeyEventArgs аргументы)
+    {
+        if (аргументы.Key != Key.D || !КлавишаКоманды.Ровно(аргументы.KeyModifiers)
+            || DataContext is not ГлавнаяМодель модель || модель.Выбранная?.ОперацияИд is not { } ид) return;
+        using var база = модель.СоздатьКонтекст();
+        if (СнимокОперации.Прочитать(база, ид) is not { СтатьяИд: { } статья } снимок) return;
+        аргументы.Handled = true;
+        _ = ОткрытьБыструюЗапись(снимок.Вид, статья, модель);
+    }
+
     /// <summary>
     /// Открывает быструю запись операции указанного вида с предвыбранной статьёй;
     /// после закрытия перечитывает реестр и выделяет записанную операцию.
