@@ -115,10 +115,11 @@ public sealed class ВиджетМодель : ObservableObject
         set
         {
             if (!SetProperty(ref _показ, value)) return;
-            // ЕстьВторое and ЕстьДоля are derived from _показ, so bound controls need their own
-            // notifications.
+            // ЕстьВторое, ЕстьДоля and КольцоНеПоДелу are derived from _показ, so bound controls need
+            // their own notifications.
             OnPropertyChanged(nameof(ЕстьВторое));
             OnPropertyChanged(nameof(ЕстьДоля));
+            OnPropertyChanged(nameof(КольцоНеПоДелу));
             Пересчитать();
         }
     }
