@@ -34,6 +34,7 @@ public partial class РазделПроектов : UserControl
         {
             Title = заголовок, Content = поле,
             PrimaryButtonText = "Сохранить", CloseButtonText = "Отмена",
+            DefaultButton = FAContentDialogButton.Primary,
         };
         return await диалог.ShowAsync() == ContentDialogResult.Primary ? поле.Text ?? string.Empty : null;
     }
