@@ -26,13 +26,7 @@ else if (args is ["telegram", var ключ])
     var т = new СтендTelegram(ключ);
     Console.WriteLine($"CYBERIO_TELEGRAM_URL={т.Адрес}");
     стенд = т;
-    for (string? строка; (строка = Console.ReadLine()) is not null;)
-    {
-        т.Написать(1, "Стенд", строка);
-        await Task.Delay(3000);
-        lock (т.Отправлено) foreach (var (кому, текст) in т.Отправлено) Console.WriteLine($"бот → {кому}: {текст}");
-        lock (т.Отправлено) т.Отправлено.Clear();
-    }
+    await Беседа(строка => т.Написать(1, "Стенд", строка), т.Отправлено);
     return;
 }
 else if (args is ["vk", var ключВК])
@@ -40,13 +34,7 @@ else if (args is ["vk", var ключВК])
     var в = new СтендВКонтакте(ключВК);
     Console.WriteLine($"CYBERIO_VK_URL={в.Адрес}");
     стенд = в;
-    for (string? строка; (строка = Console.ReadLine()) is not null;)
-    {
-        в.Написать(1, "Стенд", строка);
-        await Task.Delay(3000);
-        lock (в.Отправлено) foreach (var (кому, текст) in в.Отправлено) Console.WriteLine($"бот → {кому}: {текст}");
-        lock (в.Отправлено) в.Отправлено.Clear();
-    }
+    await Беседа(строка => в.Написать(1, "Стенд", строка), в.Отправлено);
     return;
 }
 else { Console.WriteLine("курсы КОД=значение … | telegram КЛЮЧ | vk КЛЮЧ"); return; }
@@ -55,3 +43,15 @@ var конец = new TaskCompletionSource();
 Console.CancelKeyPress += (_, e) => { e.Cancel = true; конец.TrySetResult(); };
 await конец.Task;
 GC.KeepAlive(стенд);
+
+// Каждая строка ввода уходит боту сообщением; через 3 с печатается, что бот ответил.
+static async Task Беседа(Action<string> написать, List<(string Кому, string Текст)> отправлено)
+{
+    for (string? строка; (строка = Console.ReadLine()) is not null;)
+    {
+        написать(строка);
+        await Task.Delay(3000);
+        lock (отправлено) foreach (var (кому, текст) in отправлено) Console.WriteLine($"бот → {кому}: {текст}");
+        lock (отправлено) отправлено.Clear();
+    }
+}
