@@ -229,7 +229,7 @@ public sealed partial class ГлавнаяМодель : ObservableObject
 	    }
 
             /// <summary>Перечитать то, что открыто сейчас.</summary>
-            private void ПеречитатьОткрытый()
+            public void ПеречитатьОткрытый()
 	    {
 	        if (_раздел == Раздел.Главная) { Доска.Перечитать(); return; }
 	        if (_раздел != Раздел.Отчёты || _отчёт < 4)

@@ -394,6 +394,7 @@ public sealed partial class ГлавнаяМодель : ObservableObject
         Классификатор.Перечитать(null);
         Дела.Перечитать(null);
         Справочники.Перечитать(null, null);
+        ПеречитатьОткрытый();
     }
 
     public string СтаршеОкна
