@@ -348,6 +348,7 @@ public partial class РазделКвартиры : UserControl
             FontSize = 24,
             FontWeight = FontWeight.SemiBold,
             FontFamily = new FontFamily("Cascadia Mono, Consolas, monospace"),
+            TextWrapping = TextWrapping.Wrap,
         };
         последнее.Bind(TextBlock.TextProperty, new Binding("Последнее"));
         var датаПоследнего = new TextBlock { FontSize = 12, Classes = { "тускло" } };

@@ -1,9 +1,12 @@
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Media;
+using CybeRio.App.ViewModels;
+using CybeRio.Data;
 
 namespace CybeRio.App.Views;
 
@@ -22,7 +25,17 @@ public partial class РазделКвартиры
             Children =
             {
                 new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8, Children = { ЗначокВида(), new TextBlock { FontSize = 15, FontWeight = FontWeight.SemiBold, TextTrimming = TextTrimming.CharacterEllipsis, [!TextBlock.TextProperty] = new Binding("Название") } } },
-                new TextBlock { FontSize = 20, FontFamily = new FontFamily("Cascadia Mono, Consolas, monospace"), [!TextBlock.TextProperty] = new Binding("Последнее") },
+                new TextBlock { FontSize = 20, FontFamily = new FontFamily("Cascadia Mono, Consolas, monospace"), TextWrapping = TextWrapping.Wrap, [!TextBlock.TextProperty] = new Binding("Последнее"), [!Visual.IsVisibleProperty] = new Binding("ОдноТабло") },
+                // У счётчика с зонами — по строке на зону: подпись и число, как в карточке счётчика.
+                new ItemsControl { [!ItemsControl.ItemsSourceProperty] = new Binding("Зоны"), [!Visual.IsVisibleProperty] = new Binding("МногоЗон"), ItemTemplate = new FuncDataTemplate<ЗонаТабло>((з, _) => new Grid
+                {
+                    ColumnDefinitions = new ColumnDefinitions("58,Auto"),
+                    Children =
+                    {
+                        new TextBlock { FontSize = 11.5, Classes = { "тускло" }, VerticalAlignment = VerticalAlignment.Center, Text = з.Подпись },
+                        new TextBlock { [Grid.ColumnProperty] = 1, FontSize = 20, FontFamily = new FontFamily("Cascadia Mono, Consolas, monospace"), Text = з.Значение is { } ч ? СлужбаСчётчиков.Показать(ч, з.Знаков) : "—" },
+                    },
+                }) },
                 new TextBlock { FontSize = 12, Classes = { "тускло" }, [!TextBlock.TextProperty] = new Binding("КогдаИМера") },
                 new TextBlock { FontSize = 12.5, [!TextBlock.TextProperty] = new Binding("Расход"), [!Visual.IsVisibleProperty] = new Binding("ЕстьРасход") },
                 внимание,

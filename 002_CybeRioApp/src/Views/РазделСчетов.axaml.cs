@@ -17,6 +17,8 @@ public partial class РазделСчетов : UserControl
     {
         InitializeComponent();
         Дерево.DoubleTapped += (_, _) => _ = ОткрытьКарточку(Модель?.Выбранный is { } у ? у.Ид : null, false);
+        // Строка отказа — о последнем действии: другой выбор (и перечитанное дерево) её прячет.
+        Дерево.SelectionChanged += (_, _) => Показать(null);
     }
 
     private СчетаМодель? Модель => DataContext as СчетаМодель;
@@ -123,10 +125,14 @@ public partial class РазделСчетов : UserControl
             [!IsEnabledProperty] = new Binding(nameof(КарточкаСчёта.ВнеИтоговМеняется)), [!ToolTip.TipProperty] = new Binding(nameof(КарточкаСчёта.ПояснениеВнеИтогов)) };
         var справка = new TextBlock { TextWrapping = Avalonia.Media.TextWrapping.Wrap, [!TextBlock.TextProperty] = new Binding(nameof(КарточкаСчёта.НачальныйОстатокСправка)),
             [!IsVisibleProperty] = new Binding(nameof(КарточкаСчёта.ЕстьНачальныйОстатокСправка)) };
+        // Переключатель «Группа»: у новой записи или у пустой — без движений и вложенных (КарточкаСчёта.МожноПереключать).
+        var вГруппу = new CheckBox { Content = "Группа", [!CheckBox.IsCheckedProperty] = new Binding(nameof(КарточкаСчёта.ЭтоГруппа)) { Mode = BindingMode.TwoWay },
+            [!IsEnabledProperty] = new Binding(nameof(КарточкаСчёта.МожноПереключать)), [!ToolTip.TipProperty] = new Binding(nameof(КарточкаСчёта.Пояснение)) };
         // Название занято архивным счётом — галка «переименовать архивный» и «Сохранить» ещё раз.
         var освободить = new CheckBox { [!ContentProperty] = new Binding(nameof(КарточкаСчёта.ПодписьОсвобождения)), [!IsVisibleProperty] = new Binding(nameof(КарточкаСчёта.МожноОсвободитьИмя)) };
         if (await РазделСроков.ДиалогКарточки(карточка.Заголовок, карточка, () => освободить.IsChecked == true ? карточка.ОсвободитьИмяИСохранить() : карточка.Сохранить(),
                 РазделСроков.ПодписанноеПоле("Название", РазделСроков.Поле(nameof(КарточкаСчёта.Название))),
+                вГруппу,
                 РазделСроков.ПодписанноеПоле("В группе", РазделСроков.Выбор(nameof(КарточкаСчёта.Группы), nameof(КарточкаСчёта.Родитель))),
                 РазделСроков.ПодписанноеПоле("Единица", единица),
                 вид,
