@@ -233,6 +233,8 @@ public sealed class КарточкаСчёта : ObservableObject, IПолеСу
             OnPropertyChanged(nameof(ЭтоСчёт));
             OnPropertyChanged(nameof(ПоказатьОстаток));
             OnPropertyChanged(nameof(ПоказатьВид));
+            OnPropertyChanged(nameof(ПоказатьСтавку));
+            OnPropertyChanged(nameof(ЕстьНачальныйОстатокСправка));
             OnPropertyChanged(nameof(ПодсказкаВида));
             OnPropertyChanged(nameof(ЕстьПодсказкаВида));
             OnPropertyChanged(nameof(Пояснение));
