@@ -41,6 +41,11 @@ public sealed record СтрокаДетёныша(
 {
     public bool Пора => Тон == ТонСрока.Пора;
     public bool Скоро => Тон == ТонСрока.Скоро;
+    // Имена, которые читает строка детёныша с меню статусов (РазделПитомцев.СтрокаДетёныша).
+    public Guid Запись => Ид;
+    public string Имя => Название;
+    public string Подробности => О;
+    public string Когда => Статус;
 }
 
 public sealed record СтрокаЗанятия(Guid Ид, string Дата, string Что, string Цена);

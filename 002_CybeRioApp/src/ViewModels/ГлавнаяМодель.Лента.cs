@@ -109,7 +109,7 @@ public sealed partial class ГлавнаяМодель : ObservableObject
     public bool РежимСроков { get => _режимСроков; set { if (SetProperty(ref _режимСроков, value)) ВБазу(б => Настройки.Сроки.Записать(б, value)); } }
     public bool РежимГаража { get => _режимГаража; set { if (SetProperty(ref _режимГаража, value)) ВБазу(б => Настройки.Гараж.Записать(б, value)); } }
     public bool РежимПитомцев { get => _режимПитомцев; set { if (SetProperty(ref _режимПитомцев, value)) ВБазу(б => Настройки.Питомцы.Записать(б, value)); } }
-    public bool РежимСемьи { get => _режимСемьи; set { if (SetProperty(ref _режимСемьи, value)) ВБазу(б => Настройки.Семья.Записать(б, value)); } }
+    public bool РежимСемьи { get => _режимСемьи; set { if (SetProperty(ref _режимСемьи, value)) ВБазу(б => { if (value) new СлужбаСемьи(б).Включить(); else Настройки.Семья.Записать(б, value); }); } }
     public bool РежимГлубины { get => _режимГлубины; set { if (SetProperty(ref _режимГлубины, value)) ВБазу(б => Настройки.Глубина.Записать(б, value)); } }
 
     /// <summary>

@@ -478,6 +478,7 @@ public partial class РазделГаража : UserControl
                 {
                     [!TextBlock.TextProperty] = Связь("СтоимостьНаКм"),
                     FontSize = 12.5,
+                    TextWrapping = TextWrapping.Wrap,
                 },
                 new TextBlock
                 {
@@ -490,6 +491,7 @@ public partial class РазделГаража : UserControl
                     [!TextBlock.TextProperty] = Связь("Проехала"),
                     FontSize = 11.5,
                     Classes = { "тускло" },
+                    TextWrapping = TextWrapping.Wrap,
                 },
                 new ItemsControl
                 {

@@ -22,6 +22,7 @@ public partial class РазделПитомцев : UserControl
     public РазделПитомцев()
     {
         InitializeComponent();
+        СписокДетёнышей.ItemTemplate = new Avalonia.Controls.Templates.FuncDataTemplate<СтрокаДетёныша>((_, _) => СтрокаДетёныша());
     }
 
     /// <summary>Модель этой вкладки.</summary>
