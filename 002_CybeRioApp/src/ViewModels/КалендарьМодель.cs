@@ -133,7 +133,12 @@ public sealed class КалендарьМодель : ObservableObject
     public string День
     {
         get => _карточка?.ДеньМесяца.ToString() ?? string.Empty;
-        set { if (_карточка is null || !int.TryParse(value, out var д) || д is < 0 or > 31 || д == _карточка.ДеньМесяца) return; _карточка.ДеньМесяца = д; Изменено(); }
+        set
+        {
+            // Неверное число не берётся, и поле возвращается к дню правила: сохраняется то, что видно.
+            if (_карточка is null || !int.TryParse(value, out var д) || д is < 0 or > 31) { OnPropertyChanged(nameof(День)); return; }
+            if (д != _карточка.ДеньМесяца) { _карточка.ДеньМесяца = д; Изменено(); }
+        }
     }
 
     public string Сумма
@@ -174,8 +179,10 @@ public sealed class КалендарьМодель : ObservableObject
             .Select(с => new ПунктСправочника(с.Ид, с.Название)).ToList();
         var начало = МесяцСетки.AddDays(-(((int)МесяцСетки.DayOfWeek + 6) % 7));
         var сетка = new СлужбаПовторений(база).Предстоящее(начало, начало.AddDays(41), true);
+        // Повторяющееся напоминание — и на следующие свои даты (ПовторПосле), с пометкой «следующий раз».
         var напоминания = база.Сроки.AsNoTracking()
-            .Where(с => !с.Архивный && с.ДействуетДо >= начало && с.ДействуетДо <= начало.AddDays(41)).ToList();
+            .Where(с => !с.Архивный && с.ДействуетДо <= начало.AddDays(41)).AsEnumerable()
+            .SelectMany(с => ДатыСрока(с, начало.AddDays(41)).Where(д => д >= начало).Select(д => (с, д))).ToList();
         string Итог(IEnumerable<long?> суммы) => суммы.Sum() is > 0 and var итог ? Деньги.ПоказатьЦелую(итог, 2) : string.Empty;
         ДниСетки = Enumerable.Range(0, 42).Select(н => начало.AddDays(н)).Select(д => new ДеньСетки
         {
@@ -186,11 +193,17 @@ public sealed class КалендарьМодель : ObservableObject
             ЕстьПлан = сетка.Any(с => с.Дата == д),
             ПланПросрочен = сетка.Any(с => с.Дата == д && с.Состояние == СостояниеСрока.Ждёт),
             ПланПодсказка = string.Join("\n", сетка.Where(с => с.Дата == д).Select(с => с.Название)),
-            Сроки = напоминания.Where(с => с.ДействуетДо == д).Select(с => new СрокДня(с.Ид, с.Название, с.Вид, д <= сегодня, false)).ToList(),
+            Сроки = напоминания.Where(н => н.д == д).Select(н => new СрокДня(н.с.Ид, н.с.Название, н.с.Вид, д <= сегодня, д != н.с.ДействуетДо)).ToList(),
         }).ToList();
         var ид = выбрать ?? (_изменено ? null : _карточка?.Ид);
         if (ид is not null || !_изменено) Карточка = _правила.FirstOrDefault(п => п.Ид == ид);
         else OnPropertyChanged(nameof(ЭтоНовое));
+    }
+
+    /// <summary>Даты напоминания до <paramref name="до"/>: его срок и повторы за ним.</summary>
+    private static IEnumerable<DateOnly> ДатыСрока(CybeRio.Core.Сущности.Срок с, DateOnly до)
+    {
+        for (var д = с.ДействуетДо; д <= до; д = СлужбаСроков.ПовторПосле(с, д!.Value)) yield return д!.Value;
     }
 
     /// <summary>Открыть правило списка в карточке; несохранённая карточка бросается лишь с согласия <see cref="Страж"/>.</summary>

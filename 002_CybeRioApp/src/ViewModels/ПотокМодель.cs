@@ -97,7 +97,9 @@ public sealed class ПотокМодель : ObservableObject
     public ШагОтчёта Шаг { get => _шаг; set { if (SetProperty(ref _шаг, value) && _активен) Перечитать(); } }
 
     /// <summary>За какой срок показывать.</summary>
-    public ОхватПотока Охват { get => _охват; set { if (SetProperty(ref _охват, value) && _активен) Перечитать(); } }
+    public ОхватПотока Охват { get => _охват; set { if (!SetProperty(ref _охват, value)) return;
+        foreach (var имя in new[] { nameof(ПолгодаВыбрано), nameof(ГодВыбрано), nameof(ДваГодаВыбрано), nameof(ВсеВыбрано) }) OnPropertyChanged(имя);
+        if (_активен) Перечитать(); } }
 
     /// <summary>Переключатели охвата и шага для группы кнопок раздела.</summary>
     public bool ПолгодаВыбрано { get => _охват == ОхватПотока.Полгода; set { if (value) Охват = ОхватПотока.Полгода; } }
