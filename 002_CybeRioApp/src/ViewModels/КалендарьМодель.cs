@@ -27,6 +27,7 @@ public sealed class КалендарьМодель : ObservableObject
     private IReadOnlyList<Срок> _предстоящее = [];
     private Повторение? _карточка;
     private bool _изменено;
+    private string? _деньНабран;
     private DateOnly _месяцСетки = new(DateTime.Today.Year, DateTime.Today.Month, 1);
     private IReadOnlyList<ДеньСетки> _дниСетки = [];
     private IReadOnlyList<ПунктСправочника> _счета = [];
@@ -132,11 +133,16 @@ public sealed class КалендарьМодель : ObservableObject
     /// <summary>Число месяца; 0 — последний день.</summary>
     public string День
     {
-        get => _карточка?.ДеньМесяца.ToString() ?? string.Empty;
+        get => _деньНабран ?? _карточка?.ДеньМесяца.ToString() ?? string.Empty;
         set
         {
-            // Неверное число не берётся, и поле возвращается к дню правила: сохраняется то, что видно.
-            if (_карточка is null || !int.TryParse(value, out var д) || д is < 0 or > 31) { OnPropertyChanged(nameof(День)); return; }
+            // Неверное число не берётся, и поле возвращается к дню правила (набранное — и тут же день правила,
+            // иначе привязка не заметит перемены): сохраняется то, что видно.
+            if (_карточка is null || !int.TryParse(value, out var д) || д is < 0 or > 31)
+            {
+                Avalonia.Threading.Dispatcher.UIThread.Post(() => { _деньНабран = value; OnPropertyChanged(nameof(День)); _деньНабран = null; OnPropertyChanged(nameof(День)); });
+                return;
+            }
             if (д != _карточка.ДеньМесяца) { _карточка.ДеньМесяца = д; Изменено(); }
         }
     }
