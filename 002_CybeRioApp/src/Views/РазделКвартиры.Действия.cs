@@ -152,8 +152,8 @@ public partial class РазделКвартиры
             for (var з = 0; з < с.Зон; з++)
             {
                 var поле = new TextBox { Width = 150, HorizontalAlignment = HorizontalAlignment.Left };
-                var прошлое = new TextBlock { FontSize = 12, Opacity = .8 };
-                var расход = new TextBlock { FontSize = 12, IsVisible = false };
+                var прошлое = new TextBlock { FontSize = 12, Opacity = .8, TextWrapping = TextWrapping.Wrap };
+                var расход = new TextBlock { FontSize = 12, IsVisible = false, TextWrapping = TextWrapping.Wrap };
                 var подпись = с.Зон > 1 ? $"{с.Название} · {названия[з]}" : с.Название;
                 var история = ПодключитьЗону(с, з, ввод.дата, одного, поле, новый, прошлое, расход);
                 ввод.поля.Add((с.Ид, подпись, з, с.Зон, поле, новый, история));

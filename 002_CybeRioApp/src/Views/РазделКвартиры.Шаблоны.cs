@@ -2,6 +2,7 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
+using Avalonia.Data.Converters;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Media;
@@ -25,7 +26,8 @@ public partial class РазделКвартиры
             Children =
             {
                 new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8, Children = { ЗначокВида(), new TextBlock { FontSize = 15, FontWeight = FontWeight.SemiBold, TextTrimming = TextTrimming.CharacterEllipsis, [!TextBlock.TextProperty] = new Binding("Название") } } },
-                new TextBlock { FontSize = 20, FontFamily = new FontFamily("Cascadia Mono, Consolas, monospace"), TextWrapping = TextWrapping.Wrap, [!TextBlock.TextProperty] = new Binding("Последнее"), [!Visual.IsVisibleProperty] = new Binding("ОдноТабло") },
+                // Одно табло — число без даты (Значение, Знаков), как у зон: дата — строкой «КогдаИМера» ниже.
+                new TextBlock { FontSize = 20, FontFamily = new FontFamily("Cascadia Mono, Consolas, monospace"), TextWrapping = TextWrapping.Wrap, [!TextBlock.TextProperty] = new Binding { Converter = new FuncValueConverter<СтрокаСчётчика?, string>(с => с?.Значение is { } ч ? СлужбаСчётчиков.Показать(ч, с.Знаков) : "—") }, [!Visual.IsVisibleProperty] = new Binding("ОдноТабло") },
                 // У счётчика с зонами — по строке на зону: подпись и число, как в карточке счётчика.
                 new ItemsControl { [!ItemsControl.ItemsSourceProperty] = new Binding("Зоны"), [!Visual.IsVisibleProperty] = new Binding("МногоЗон"), ItemTemplate = new FuncDataTemplate<ЗонаТабло>((з, _) => new Grid
                 {
@@ -37,7 +39,7 @@ public partial class РазделКвартиры
                     },
                 }) },
                 new TextBlock { FontSize = 12, Classes = { "тускло" }, [!TextBlock.TextProperty] = new Binding("КогдаИМера") },
-                new TextBlock { FontSize = 12.5, [!TextBlock.TextProperty] = new Binding("Расход"), [!Visual.IsVisibleProperty] = new Binding("ЕстьРасход") },
+                new TextBlock { FontSize = 12.5, TextWrapping = TextWrapping.Wrap, [!TextBlock.TextProperty] = new Binding("Расход"), [!Visual.IsVisibleProperty] = new Binding("ЕстьРасход") },
                 внимание,
             },
         };

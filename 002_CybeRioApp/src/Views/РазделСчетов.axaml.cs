@@ -105,6 +105,9 @@ public partial class РазделСчетов : UserControl
         остаток.Bind(IsVisibleProperty, new Binding(nameof(КарточкаСчёта.ПоказатьОстаток)));
         var вид = РазделСроков.ПодписанноеПоле("Вид", РазделСроков.Выбор(nameof(КарточкаСчёта.Виды), nameof(КарточкаСчёта.Вид)));
         вид.Bind(IsVisibleProperty, new Binding(nameof(КарточкаСчёта.ПоказатьВид)));
+        // Портфель — у счёта вида «Вложение» (КарточкаСчёта.ПоказатьПортфель): сохранение ставит его на портфель (ОформитьПортфель).
+        var портфель = new CheckBox { Content = "Портфель", [!CheckBox.IsCheckedProperty] = new Binding(nameof(КарточкаСчёта.Портфель)) { Mode = BindingMode.TwoWay },
+            [!IsVisibleProperty] = new Binding(nameof(КарточкаСчёта.ПоказатьПортфель)) };
         // Ставка и начисления, срок вклада — у счёта вида «Деньги» или «Вложение» (КарточкаСчёта.ПоказатьСтавку).
         var ставка = new StackPanel { Spacing = 6, [!IsVisibleProperty] = new Binding(nameof(КарточкаСчёта.ПоказатьСтавку)), Children =
         {
@@ -136,6 +139,7 @@ public partial class РазделСчетов : UserControl
                 РазделСроков.ПодписанноеПоле("В группе", РазделСроков.Выбор(nameof(КарточкаСчёта.Группы), nameof(КарточкаСчёта.Родитель))),
                 РазделСроков.ПодписанноеПоле("Единица", единица),
                 вид,
+                портфель,
                 банк,
                 остаток,
                 справка,
