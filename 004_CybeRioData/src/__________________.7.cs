@@ -6,13 +6,13 @@ using Microsoft.EntityFrameworkCore;
 namespace CybeRio.Data;
 public sealed partial class СлужбаИтоговМесяца
 {
-#if ПОВТОР // built copy: ItogiMesyaca.cs
+#if ПОВТОР // built copy: Ру, Месяцы in ItogiMesyaca.cs
     private static readonly CultureInfo Ру = CultureInfo.GetCultureInfo("ru-RU");
     public static readonly string[] Месяцы = ["январь", "февраль", "март", "апрель", "май", "июнь", "июль", "август", "сентябрь", "октябрь", "ноябрь", "декабрь"];
 #endif
     public static readonly string[] МесяцыРод = ["января", "февраля", "марта", "апреля", "мая", "июня", "июля", "августа", "сентября", "октября", "ноября", "декабря"];
     public static readonly string[] МесяцыПредл = ["январе", "феврале", "марте", "апреле", "мае", "июне", "июле", "августе", "сентябре", "октябре", "ноябре", "декабре"];
-#if ПОВТОР // built copy: ItogiMesyaca.cs
+#if ПОВТОР // built copy: Правдоподобно in ItogiMesyaca.cs
     private static readonly DateOnly Правдоподобно = new(1900, 1, 1);
 #endif
     private static string ПерваяСтрока(string? текст)

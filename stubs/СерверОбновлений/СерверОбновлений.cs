@@ -69,6 +69,7 @@ public sealed class СерверОбновлений : IDisposable
             catch (Exception e) when (e is HttpListenerException or ObjectDisposedException) { return; }
             var имя = Uri.UnescapeDataString(запрос.Request.Url!.AbsolutePath)["/cyberio/".Length..];
             using var ответ = запрос.Response;
+            Console.WriteLine($"{DateTime.Now:HH:mm:ss} {запрос.Request.HttpMethod} {имя}");
             if (!_файлы.TryGetValue(имя, out var тело))
             {
                 ответ.StatusCode = 404;

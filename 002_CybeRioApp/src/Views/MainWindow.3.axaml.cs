@@ -340,9 +340,11 @@ public partial class MainWindow : Window
         событие.Handled = true;
     }
 
-#if ПОВТОР // построено: та же подписка лямбдами в конструкторе MainWindow.axaml.cs
+#if ПОВТОР // построено: та же подписка лямбдами в конструкторе MainWindow (MainWindow.axaml.cs); у каждого — его лямбда
+    // построено: AddHandler(ТекстСПоиском.ТегНажатEvent, …) в конструкторе MainWindow (MainWindow.axaml.cs)
     private void ТегНажат(object? отправитель, ТегНажатАргументы е) => Модель?.ОткрытьТег(е.Тег);
 
+    // построено: SizeChanged += … в конструкторе MainWindow (MainWindow.axaml.cs)
     /// <summary>Низкому окну шапка раздела не нужна.</summary>
     private void РазмерСменился(object? отправитель, SizeChangedEventArgs е)
     {
@@ -350,10 +352,13 @@ public partial class MainWindow : Window
         if (шапка is not null) шапка.IsVisible = е.NewSize.Height >= ВысотаБезШапкиРаздела;
     }
 
+    // построено: Рельса.LayoutUpdated += … в конструкторе MainWindow (MainWindow.axaml.cs)
     private void РельсаСменилась(object? отправитель, EventArgs аргументы) => УложитьРельсу();
 
+    // построено: ПрокруткаРельсы.ScrollChanged += … в конструкторе MainWindow (MainWindow.axaml.cs)
     private void ПрокруткаРельсыСменилась(object? отправитель, ScrollChangedEventArgs аргументы) => ПоказатьСтрелкиРельсы();
 
+    // построено: первая DataContextChanged += … в конструкторе MainWindow (MainWindow.axaml.cs) (там же и ПоказатьРазделыВида)
     /// <summary>Следить за сменой раздела у текущей модели окна.</summary>
     private void КонтекстСменился(object? отправитель, EventArgs аргументы)
     {
@@ -362,17 +367,22 @@ public partial class MainWindow : Window
         if (_модельРельсы is not null) _модельРельсы.PropertyChanged += РазделСменился;
     }
 
+    // построено: Closing += (_, _) => ЗапомнитьСостояниеОкна() в конструкторе MainWindow (MainWindow.axaml.cs)
     private void ЗапомнитьПриЗакрытии(object? отправитель, WindowClosingEventArgs аргументы) => ЗапомнитьСостояниеОкна();
 
+    // построено: DataContextChanged += (_, _) => ПодключитьСпутник() в конструкторе MainWindow (MainWindow.axaml.cs)
     private void ПодключитьСпутникПриОткрытии(object? отправитель, EventArgs аргументы) => ПодключитьСпутник();
 
+    // построено: DataContextChanged += (_, _) => ПодключитьЗамок() в конструкторе MainWindow (MainWindow.axaml.cs)
     private void ПодключитьЗамокПриОткрытии(object? отправитель, EventArgs аргументы) => ПодключитьЗамок();
 
+    // построено: DataContextChanged += … КнопкаГлаза.Подключить в конструкторе MainWindow (MainWindow.axaml.cs)
     private void ПодключитьГлаз(object? отправитель, EventArgs аргументы)
     {
         if (DataContext is CybeRio.App.ViewModels.ГлавнаяМодель модель) КнопкаГлаза.Подключить(this, модель.ИтогиСкрыты);
     }
 
+    // построено: Closed += … (Спутник.Выключить, ОстановитьБота) в конструкторе MainWindow (MainWindow.axaml.cs)
     private void ВыключитьПриЗакрытии(object? отправитель, EventArgs аргументы)
     {
         if (DataContext is CybeRio.App.ViewModels.ГлавнаяМодель модель)
@@ -382,11 +392,13 @@ public partial class MainWindow : Window
         }
     }
 
+    // построено: Closing += … ОтказатьВЗакрытии() в конструкторе MainWindow (MainWindow.axaml.cs)
     private void НеЗакрыватьЕслиНельзя(object? отправитель, WindowClosingEventArgs аргументы)
     {
         if (ОтказатьВЗакрытии()) аргументы.Cancel = true;
     }
 
+    // построено: Closing += async … СнятьКопиюРазВДень в конструкторе MainWindow (MainWindow.axaml.cs)
     /// <summary>Перед первым закрытием снять дневную копию базы, пока окно ждёт, и закрыть окно снова.</summary>
     private async void ВСамомЗакрытии(object? отправитель, WindowClosingEventArgs аргументы)
     {
