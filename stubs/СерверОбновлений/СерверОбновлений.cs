@@ -1,5 +1,5 @@
 // Замена сервера обновлений программы (https://updates.example/cyberio/): настоящего здесь не достать.
-// Отдаёт на 127.0.0.1 описание версии (version.json), его подпись (version.json.sig) и пакет — tar.gz папки.
+// Отдаёт на 127.0.0.1 описание версии (version.json), его подпись (version.json.sig) и пакет — tar.gz папки. Каждый запрос пишет строкой в консоль.
 // Подписывает своим одноразовым ключом ECDSA P-256: закрытого ключа программы у замены нет, такую подпись программа не примет.
 // Программу направляет сюда переменная окружения CYBERIO_UPDATES_URL (см. НастройкиОбновлений.ПеременнаяВыкладки).
 using System.Formats.Tar;
@@ -69,6 +69,7 @@ public sealed class СерверОбновлений : IDisposable
             catch (Exception e) when (e is HttpListenerException or ObjectDisposedException) { return; }
             var имя = Uri.UnescapeDataString(запрос.Request.Url!.AbsolutePath)["/cyberio/".Length..];
             using var ответ = запрос.Response;
+            Console.WriteLine($"{DateTime.Now:HH:mm:ss} {запрос.Request.HttpMethod} {имя}");
             if (!_файлы.TryGetValue(имя, out var тело))
             {
                 ответ.StatusCode = 404;
