@@ -113,7 +113,10 @@ public sealed partial class ГлавнаяМодель : ObservableObject
                 ВидОперации.Переоценка => "ПЕРЕОЦЕНКА",
                 _ => о.Разбиение.Count > 1 ? "СОСТАВНОЙ" : string.Empty,
             };
-            return new СтрокаРеестра(о.Ид, false, о.Дата.ToString("dd.MM.yyyy"), о.Дата, false, string.Empty, false,
+            // Знаки даты строки — по ним ширина колонки даты (ЗнаковДаты).
+            var дата = о.Дата.ToString("dd.MM.yyyy");
+            _знаковДатыСобрано = Math.Max(_знаковДатыСобрано, дата.Length);
+            return new СтрокаРеестра(о.Ид, false, дата, о.Дата, false, string.Empty, false,
                 статья, о.МагазинИд is { } м ? магазины.GetValueOrDefault(м, "—") : "—", счёт.Length > 0 ? счёт : "—",
                 (о.ПроектИд ?? первая?.ПроектИд) is { } п ? проекты.GetValueOrDefault(п)?.Название ?? string.Empty : string.Empty,
                 вРасход != 0 ? Деньги.ПоказатьЦелую(вРасход, знаков) : string.Empty, вРасход != 0 ? Деньги.ПоказатьДробную(вРасход, знаков) : string.Empty,

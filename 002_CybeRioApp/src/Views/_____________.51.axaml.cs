@@ -80,6 +80,9 @@ public partial class РазделРеестра : UserControl
         полотно.Width = Math.Max(Math.Max(900, прокрутка.Viewport.Width), ЗапрошеннаяШирина(модель));
     }
 
+    /// <summary>Вид сменил размер — полотно ленты встаёт по новой ширине.</summary>
+    private void ПрокруткаСменилась(object? отправитель, SizeChangedEventArgs аргументы) => ОбновитьШиринуПолотна();
+
     private static double ЗапрошеннаяШирина(ГлавнаяМодель модель)
     {
         const double границаДаты = 30;
