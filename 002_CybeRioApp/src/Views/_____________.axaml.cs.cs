@@ -69,7 +69,6 @@ public partial class РазделРеестра : UserControl
     }
 #endif
 
-#if ПОВТОР // другая версия: зовёт имена, которых нет в дереве (или такой член); строится то, что подходит к ГлавнаяМодель
     /// <summary>
     /// Собирает отмеченные записи в одну составную: сперва показывает план сборки с его оговорками.
     /// </summary>
@@ -77,7 +76,7 @@ public partial class РазделРеестра : UserControl
     {
         if (DataContext is not ГлавнаяМодель модель || TopLevel.GetTopLevel(this) is not { } верх) return;
 
-        var отмеченные = await Отмеченные();
+        var отмеченные = await ВыбранныеЗаписиAsync();
         if (отмеченные.Count == 0) return;
         var иды = отмеченные.Where(с => с.ОперацияИд != null).Select(с => с.ОперацияИд!.Value).Distinct().ToList();
 
@@ -125,7 +124,7 @@ public partial class РазделРеестра : UserControl
         var итог = результат.Значение!;
         if (!итог.Удалось)
         {
-            await Сказать("Не собралось", string.Join(" ", итог.Возражения.Select(в => в.Описание)));
+            await Сказать("Не собралось", string.Join(" ", итог.Возражения.Select(в => в.Текст)));
             return;
         }
 
@@ -134,7 +133,6 @@ public partial class РазделРеестра : UserControl
         ГрупповойПодсчёт(false);
         модель.ПеречитатьИВыбрать(итог.Запись);
     }
-#endif
 
     private void ПоказатьДавние(object? отправитель, RoutedEventArgs аргументы) => (DataContext as ГлавнаяМодель)?.ПоказатьДавние(true);
 
