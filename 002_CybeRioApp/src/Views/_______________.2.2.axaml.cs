@@ -23,7 +23,6 @@ namespace CybeRio.App.Views;
 public partial class РазделКалендаря : UserControl
 {
     private КалендарьМодель? _подписана;
-    private ДеньСетки? _деньМеню;
 
     public РазделКалендаря()
     {
@@ -37,8 +36,6 @@ public partial class РазделКалендаря : UserControl
 
     private void ПовторитьОтменённое(object? отправитель, RoutedEventArgs аргументы)
         => ОтменаВОкне.Повторить(this, ОткудаОтмена.Меню);
-
-    private КалендарьМодель? Модель => DataContext as КалендарьМодель;
 
     /// <summary>Наименьшая ширина ряда, при которой расписание ещё читается рядом с карточкой.</summary>
     public const double НаименьшееПредстоящее = 540;
@@ -155,32 +152,6 @@ public partial class РазделКалендаря : UserControl
         }
     }
 
-    /// <summary>Несохранённую карточку не бросают молча: вопрос «сохранить, не сохранять или
-    /// остаться?». Возвращает, можно ли уйти с карточки.</summary>
-    private async Task<bool> ОтпуститьКарточку()
-    {
-        var м = Модель;
-        if (м is null || !м.ЕстьНесохранённое)
-            return true;
-        var диалог = new FAContentDialog
-        {
-            Title = "Правка не сохранена",
-            Content = new TextBlock
-            {
-                Text = "В карточке правила есть несохранённые изменения. Сохранить их перед переходом?",
-                TextWrapping = TextWrapping.Wrap, MaxWidth = 420,
-            },
-            PrimaryButtonText = "Сохранить и перейти",
-            SecondaryButtonText = "Не сохранять",
-            CloseButtonText = "Остаться",
-            DefaultButton = FAContentDialogButton.Primary,
-        };
-        var ответ = await диалог.ShowAsync();
-        if (ответ == FAContentDialogResult.Primary)
-            return м.Сохранить();
-        return ответ == FAContentDialogResult.Secondary;
-    }
-
     private async Task СпроситьИПерейти(ПравилоПоказ куда)
     {
         var м = Модель;
@@ -188,22 +159,6 @@ public partial class РазделКалендаря : UserControl
             return;
         if (await ОтпуститьКарточку())
             м.ПерейтиК(куда);
-    }
-
-    /// <summary>Коротко подсветить карточку.</summary>
-    private void Вспыхнуть()
-    {
-        var карточка = this.FindControl<Border>("Карточка");
-        if (карточка is null)
-            return;
-        карточка.Classes.Add("вспышка");
-        var таймер = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(350) };
-        таймер.Tick += (_, _) =>
-        {
-            таймер.Stop();
-            карточка.Classes.Remove("вспышка");
-        };
-        таймер.Start();
     }
 
     // ---------------------------------------------------------------- расписание сеткой
@@ -258,19 +213,6 @@ public partial class РазделКалендаря : UserControl
     }
 
     // ---------------------------------------------------------------- день сеткой
-
-    private void МенюДняОткрывается(object? о, EventArgs а)
-    {
-        if (о is not MenuFlyout { Target: { Tag: ДеньСетки день } } меню)
-            return;
-        _деньМеню = день;
-        // Пункты сроков видны только в режиме сроков главного окна.
-        var редактор = TopLevel.GetTopLevel(this)?.DataContext as ГлавнаяМодель;
-        var режим = редактор?.РежимСроков == true;
-        foreach (var пункт in меню.Items.OfType<MenuItem>())
-            if (пункт.Tag is "срок")
-                пункт.IsVisible = режим;
-    }
 
     private void РазбитьНаЧасти(object? о, RoutedEventArgs а) => Модель?.РазбитьНаЧасти();
 

@@ -3,6 +3,7 @@ using Avalonia.Controls.Primitives;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Media;
+using Avalonia.Threading;
 using FluentAvalonia.UI.Controls;
 using CybeRio.App.ViewModels;
 using CybeRio.Core;
@@ -11,7 +12,9 @@ namespace CybeRio.App.Views;
 
 public partial class РазделКалендаря : UserControl
 {
-#if ПОВТОР // другая версия: обработчики дня и строк зовут КалендарьМодель.НовоеСДня/НовоеПослеОтвета, ВыставитьКарточку, _деньМеню и ДеньСетки, которых нет в дереве; строится только СпроситьСумму
+    private ДеньСетки? _деньМеню;
+    private КалендарьМодель? Модель => DataContext as КалендарьМодель;
+
     private async void ЗаписатьДеньКлик(object? отправитель, RoutedEventArgs e)
     {
         // The menu item's Tag picks the action. The day comes from the cell whose menu was opened.
@@ -54,7 +57,7 @@ public partial class РазделКалендаря : UserControl
         }
     }
 
-    private async void КарточкаПоля_Открыта(object? отправитель, EventArgs e)
+    private async void КарточкаПоля_Открыта(object? отправитель, RoutedEventArgs e)
     {
         if (Модель is null)
             return;
@@ -93,6 +96,7 @@ public partial class РазделКалендаря : UserControl
         Вспыхнуть();
     }
 
+#if ПОВТОР // ждёт СтрокаКалендаря и КалендарьМодель.Провести
     private async void ИсполнитьСтроку_Нажато(object? отправитель, RoutedEventArgs e)
     {
         if (отправитель is not Button { Tag: СтрокаКалендаря строка } || Модель is not { } модель)
@@ -124,6 +128,8 @@ public partial class РазделКалендаря : UserControl
         }
     }
 
+#endif
+
     private async void ДеньЛента_Нажато(object? sender, RoutedEventArgs e)
     {
         if (sender is not Button { Tag: ДеньСетки день } || Модель is not { } модель)
@@ -139,11 +145,72 @@ public partial class РазделКалендаря : UserControl
     {
         if (отправитель is not Button { Tag: Guid id } || Модель is not { } модель)
             return;
+        // Строка напоминания лежит в кнопке дня: щелчок по ней не идёт дальше, в реестр.
+        e.Handled = true;
         if (await ДиалогНапоминанияПлатежа.Показать(модель.СоздатьКонтекст, id))
             модель.Перечитать();
     }
 
-#endif
+    private void МенюДняОткрывается(object? о, EventArgs а)
+    {
+        if (о is not MenuFlyout { Target: { Tag: ДеньСетки день } } меню)
+            return;
+        _деньМеню = день;
+        // Пункты сроков видны только в режиме сроков главного окна.
+        var редактор = TopLevel.GetTopLevel(this)?.DataContext as ГлавнаяМодель;
+        var режим = редактор?.РежимСроков == true;
+        foreach (var пункт in меню.Items.OfType<MenuItem>())
+            if (пункт.Tag is "срок")
+                пункт.IsVisible = режим;
+    }
+
+    /// <summary>Несохранённую карточку не бросают молча: вопрос «сохранить, не сохранять или
+    /// остаться?». Возвращает, можно ли уйти с карточки.</summary>
+    private async Task<bool> ОтпуститьКарточку()
+    {
+        var м = Модель;
+        if (м is null || !м.ЕстьНесохранённое)
+            return true;
+        var диалог = new FAContentDialog
+        {
+            Title = "Правка не сохранена",
+            Content = new TextBlock
+            {
+                Text = "В карточке правила есть несохранённые изменения. Сохранить их перед переходом?",
+                TextWrapping = TextWrapping.Wrap, MaxWidth = 420,
+            },
+            PrimaryButtonText = "Сохранить и перейти",
+            SecondaryButtonText = "Не сохранять",
+            CloseButtonText = "Остаться",
+            DefaultButton = FAContentDialogButton.Primary,
+        };
+        var ответ = await диалог.ShowAsync();
+        if (ответ == FAContentDialogResult.Primary)
+        {
+            м.Сохранить();
+            return true;
+        }
+        return ответ == FAContentDialogResult.Secondary;
+    }
+
+    /// <summary>Поставить карточку на виду: в этой вёрстке она всегда на месте, над сеткой.</summary>
+    private void ВыставитьКарточку() => this.FindControl<TextBox>("ПолеНазвания")?.BringIntoView();
+
+    /// <summary>Коротко подсветить карточку.</summary>
+    private void Вспыхнуть()
+    {
+        var карточка = this.FindControl<Border>("Карточка");
+        if (карточка is null)
+            return;
+        карточка.Classes.Add("вспышка");
+        var таймер = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(350) };
+        таймер.Tick += (_, _) =>
+        {
+            таймер.Stop();
+            карточка.Classes.Remove("вспышка");
+        };
+        таймер.Start();
+    }
 
     /// <summary>Одна сумма уточняющегося платежа: подставлена прошлая; null — закрыто без подтверждения.</summary>
     internal static async Task<string?> СпроситьСумму(long прошлая, int знаков, string единица, string название)
