@@ -14,7 +14,6 @@ public sealed record ПравилоПоказ(Guid Ид, string Название
     public bool ЕстьПометка => Пометка.Length > 0;
 }
 
-#if ПОВТОР // другая версия: строка списка календаря — СостояниеСрока.НаглотШаг/Уточняется/Пропущен нет в дереве; ничто собранное её не зовёт
 public sealed class СтрокаКалендаря
 {
     public bool ЭтоГруппа { get; init; }
@@ -37,29 +36,28 @@ public sealed class СтрокаКалендаря
     public string Состояние { get; init; } = string.Empty;
 
     /// <summary>
-    /// Posting needs a linked operation id as well as a waiting or НаглотШаг state, so an
-    /// Уточняется item can be skipped but not posted.
+    /// Posting needs a linked operation id as well as a waiting or expected state, so a
+    /// НеЗаведено item (no record yet) can be skipped but not posted.
     /// </summary>
     public bool МожноПровести => Срок is { ОперацияИд: not null } s
-        && s.Состояние is Data.Повторения.СостояниеСрока.Ждёт
-            or Data.Повторения.СостояниеСрока.НаглотШаг;
+        && s.Состояние is Data.СостояниеСрока.Ждёт
+            or Data.СостояниеСрока.Ожидается;
 
     /// <summary>
-    /// Unlike posting, skipping has no operation id check and also accepts Уточняется.
+    /// Unlike posting, skipping has no operation id check and also accepts НеЗаведено.
     /// </summary>
-    public bool МожноПропустить => Срок is { } s and ({ Состояние: Data.Повторения.СостояниеСрока.Ждёт }
-        or { Состояние: Data.Повторения.СостояниеСрока.НаглотШаг }
-        or { Состояние: Data.Повторения.СостояниеСрока.Уточняется });
+    public bool МожноПропустить => Срок is { } s and ({ Состояние: Data.СостояниеСрока.Ждёт }
+        or { Состояние: Data.СостояниеСрока.Ожидается }
+        or { Состояние: Data.СостояниеСрока.НеЗаведено });
 
     /// <summary>
     /// Only a skipped item can be restored. Any other state, or no Срок at all, hides the action.
     /// </summary>
-    public bool МожноВернуть => Срок is { Состояние: Data.Повторения.СостояниеСрока.Пропущен };
+    public bool МожноВернуть => Срок is { Состояние: Data.СостояниеСрока.Пропущено };
 
     public bool ЕстьОстаток => Остаток.Length > 0;
     public bool ЕстьЧто => Что.Length > 0;
 }
-#endif
 
 public sealed class ДеньСетки
 {
@@ -103,9 +101,7 @@ public sealed record СрокДня(Guid Ид, string Название, Core.С�
 
 public sealed record ПунктРасписания(Core.ВидРасписания Вид, string Название);
 public sealed record ПунктПереноса(Core.ПереносСВыходного Перенос, string Название);
-#if ПОВТОР // другая версия: Data.Настройки.Горизонт нет в дереве (Горизонт — в CybeRio.Data)
-public sealed record ПунктГоризонта(Data.Настройки.Горизонт? Горизонт, string Название);
-#endif
+public sealed record ПунктГоризонта(Data.Горизонт? Горизонт, string Название);
 public sealed record ПунктМесяца(int Номер, string Название);
 
 public sealed class ДеньГалочкой : ObservableObject

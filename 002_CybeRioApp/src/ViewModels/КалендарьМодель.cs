@@ -52,6 +52,10 @@ public sealed class КалендарьМодель : ObservableObject
     /// <summary>Сроки по правилам на ближайшие месяцы.</summary>
     public IReadOnlyList<Срок> Предстоящее { get => _предстоящее; private set => SetProperty(ref _предстоящее, value); }
 
+    /// <summary>Строки списка «Предстоящее»: сроки с тем, что можно с ними сделать.</summary>
+    public IReadOnlyList<СтрокаКалендаря> Строки { get => _строки; private set => SetProperty(ref _строки, value); }
+    private IReadOnlyList<СтрокаКалендаря> _строки = [];
+
     /// <summary>Первое число месяца, показанного сеткой.</summary>
     public DateOnly МесяцСетки { get => _месяцСетки; set { if (SetProperty(ref _месяцСетки, value)) OnPropertyChanged(nameof(ПодписьМесяца)); } }
 
@@ -181,6 +185,7 @@ public sealed class КалендарьМодель : ObservableObject
         Правила = база.Повторения.AsNoTracking().OrderBy(п => п.Название).ToList();
         var сегодня = DateOnly.FromDateTime(DateTime.Today);
         Предстоящее = new СлужбаПовторений(база).Предстоящее(сегодня, сегодня.AddMonths(МесяцевВперёд), false);
+        Строки = Предстоящее.Select(с => new СтрокаКалендаря { Срок = с, Название = с.Название, Уточняется = с.СуммаУточняется, Сценарий = с.ЭтоСценарий }).ToList();
         Счета = база.Счета.AsNoTracking().Where(с => !с.ЭтоГруппа && !с.Архивный).OrderBy(с => с.Название)
             .Select(с => new ПунктСправочника(с.Ид, с.Название)).ToList();
         var начало = МесяцСетки.AddDays(-(((int)МесяцСетки.DayOfWeek + 6) % 7));
@@ -269,6 +274,20 @@ public sealed class КалендарьМодель : ObservableObject
             СчётКудаИд = счётИд,
             Сумма = долг,
         };
+    }
+
+    /// <summary>
+    /// Провести запись срока: уточнённые <paramref name="суммы"/> — строкам разбиения, <paramref name="дата"/> —
+    /// провести этим числом (null — своей датой).
+    /// </summary>
+    public ИтогЗаписи Провести(СтрокаКалендаря строка, IReadOnlyList<long>? суммы, DateOnly? дата)
+    {
+        var ид = строка.Срок!.ОперацияИд!.Value;
+        using var база = _сессия.СоздатьКонтекст();
+        var итог = суммы is null ? new СлужбаОпераций(база).ПровестиСоСроком(ид) : new СлужбаПовторений(база).ПодтвердитьСуммами(ид, суммы);
+        if (итог.Удалось && дата is { } д) итог = new СлужбаОпераций(база).ПеренестиДату(ид, д);
+        if (итог.Удалось) Перечитать();
+        return итог;
     }
 
     /// <summary>Показать день в реестре (ставит главное окно).</summary>

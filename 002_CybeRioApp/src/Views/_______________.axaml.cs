@@ -7,6 +7,7 @@ using Avalonia.Threading;
 using FluentAvalonia.UI.Controls;
 using CybeRio.App.ViewModels;
 using CybeRio.Core;
+using CybeRio.Data;
 
 namespace CybeRio.App.Views;
 
@@ -96,7 +97,6 @@ public partial class РазделКалендаря : UserControl
         Вспыхнуть();
     }
 
-#if ПОВТОР // ждёт СтрокаКалендаря и КалендарьМодель.Провести
     private async void ИсполнитьСтроку_Нажато(object? отправитель, RoutedEventArgs e)
     {
         if (отправитель is not Button { Tag: СтрокаКалендаря строка } || Модель is not { } модель)
@@ -127,8 +127,6 @@ public partial class РазделКалендаря : UserControl
             Пожаловаться(модель.Провести(строка, суммы, дата));
         }
     }
-
-#endif
 
     private async void ДеньЛента_Нажато(object? sender, RoutedEventArgs e)
     {
@@ -210,6 +208,29 @@ public partial class РазделКалендаря : UserControl
             карточка.Classes.Remove("вспышка");
         };
         таймер.Start();
+    }
+
+    /// <summary>Показать короткое сообщение в диалоговом окне.</summary>
+    private static Task Сказать(string заголовок, string текст)
+    {
+        // MaxWidth keeps long objection text wrapping within a narrow dialog.
+        FAContentDialog окно = new()
+        {
+            Title = заголовок,
+            Content = new TextBlock { Text = текст, TextWrapping = Avalonia.Media.TextWrapping.Wrap, MaxWidth = 420 },
+            CloseButtonText = "Понятно",
+        };
+        return окно.ShowAsync();
+    }
+
+    /// <summary>Показать возражения, если запись не удалась.</summary>
+    private void Пожаловаться(ИтогЗаписи итог)
+    {
+        // A successful record shows nothing.
+        if (итог.Удалось) return;
+        // The returned task is not awaited, so the dialog opens and this method returns at once;
+        // all objection texts are joined with single spaces into one message.
+        Сказать("Не получилось", string.Join(" ", итог.Возражения.Select(в => в.Текст)));
     }
 
     /// <summary>Одна сумма уточняющегося платежа: подставлена прошлая; null — закрыто без подтверждения.</summary>
