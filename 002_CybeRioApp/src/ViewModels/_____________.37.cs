@@ -218,6 +218,21 @@ public sealed partial class ПрогнозМодель : ObservableObject
     }
     private IReadOnlyList<МесяцГодаГрафика> _графикГода = [];
 
+    /// <summary>Строки месяцев окна года: итог показателя, его доля и подсказка графика; щелчок — записи месяца.</summary>
+    public IReadOnlyList<СтрокаМесяцаГода> МесяцыГода
+    {
+        get => _месяцыГода;
+        private set => SetProperty(ref _месяцыГода, value);
+    }
+    private IReadOnlyList<СтрокаМесяцаГода> _месяцыГода = [];
+
+    /// <summary>Показать записи отрезка в реестре (ставит главное окно).</summary>
+    public Action<Отрезок>? ПоказатьОтрезок { get; set; }
+
+    /// <summary>Провалиться из строки месяца в его записи.</summary>
+    public void Провалиться(СтрокаМесяцаГода месяц) =>
+        ПоказатьОтрезок?.Invoke(Отрезок.Свой(месяц.Начало, месяц.Начало.AddMonths(1).AddDays(-1)));
+
     /// <summary>Блок «Год целиком» выведен: год посчитан.</summary>
     public bool ЕстьГод => _год is not null;
 
@@ -252,6 +267,7 @@ public sealed partial class ПрогнозМодель : ObservableObject
             _капиталГода = null;
             OnPropertyChanged(nameof(ЕстьГод));
             ГрафикГода = [];
+            МесяцыГода = [];
             return;
         }
 
@@ -361,6 +377,12 @@ public sealed partial class ПрогнозМодель : ObservableObject
                 всплывашка, доУчёта, знач_п == 0 || доУчёта ? null : (long?)_показать(знач),
                 !доУчёта && примерка?.ДеньгиСПримеркой[i] < 0);
         }).ToList();
+        long всегоЗаГод = Math.Max(1, ГрафикГода.Sum(г => Math.Abs(г.Значение)));
+        long наибольший = Math.Max(1, ГрафикГода.Max(г => Math.Abs(г.Значение)));
+        МесяцыГода = ГрафикГода.Select((г, i) => new СтрокаМесяцаГода(год.Месяцы[i].Начало, г.Полностью,
+            Деньги.Показать(г.Значение, Знаков, true) + " " + Единица, г.Подсказка,
+            Math.Round(100.0 * Math.Abs(г.Значение) / всегоЗаГод).ToString("0", Русская) + " %",
+            Math.Max(2, Math.Round(160.0 * Math.Abs(г.Значение) / наибольший)))).ToList();
 
         DateOnly первый = год.Месяцы[0].Начало;
         DateOnly последний = год.Месяцы[год.Месяцы.Count - 1].Начало;
@@ -1136,3 +1158,6 @@ public sealed partial class ПрогнозМодель : ObservableObject
 
     private static readonly CultureInfo Русская = CultureInfo.GetCultureInfo("ru-RU");
 }
+
+/// <summary>Строка месяца окна года: название, итог показателя, подсказка, доля от года и ширина полосы.</summary>
+public sealed record СтрокаМесяцаГода(DateOnly Начало, string Название, string Итог, string Подсказка, string Доля, double ШиринаПолосы);

@@ -3,6 +3,7 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
+using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Media.Immutable;
@@ -57,7 +58,6 @@ public partial class РазделПрогноза : UserControl
         }
     }
 
-#if ПОВТОР // другая версия: шаблоны строк зовут РазделПрогноза.Провалиться, которого нет в дереве; строки прогноза строит РазделПрогноза.axaml
     private static FuncDataTemplate ШаблонСтроки() => new FuncDataTemplate<object>((_, _) => new Grid
     {
         ColumnDefinitions = new ColumnDefinitions("*,Auto"),
@@ -152,5 +152,11 @@ public partial class РазделПрогноза : UserControl
         строка.Tapped += Провалиться;
         return строка;
     });
-#endif
+
+    /// <summary>Щелчок по строке месяца — записи этого месяца в реестре.</summary>
+    private void Провалиться(object? отправитель, TappedEventArgs e)
+    {
+        if (отправитель is Control { Tag: СтрокаМесяцаГода месяц } && DataContext is ПрогнозМодель модель)
+            модель.Провалиться(месяц);
+    }
 }

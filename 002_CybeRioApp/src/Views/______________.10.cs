@@ -24,6 +24,7 @@ public partial class РазделПрогноза : UserControl
     public РазделПрогноза()
     {
         InitializeComponent();
+        МесяцыГода.ItemTemplate = ШаблонМесяца();
     }
 
     // Строка таблицы прогноза: название статьи с подписью и пять колонок сумм.
