@@ -103,6 +103,9 @@ public sealed class ПрогнозТесты : IDisposable
             var окно = new Window { Width = 1200, Height = 900, Styles = { new FluentAvalonia.Styling.FluentAvaloniaTheme() }, Content = new РазделПрогноза { DataContext = модель } };
             окно.Show();
             var строка = окно.GetLogicalDescendants().OfType<Border>().First(б => б.Tag is СтрокаПрогнозаПоказ { Название: "Продукты" });
+            // Под графиком года стоят строки месяцев: строку статьи сначала прокручивают на вид.
+            строка.BringIntoView();
+            окно.UpdateLayout();
             Point точка = строка.TranslatePoint(new Point(5, 5), окно)!.Value;
             окно.MouseDown(точка, MouseButton.Left);
             окно.MouseUp(точка, MouseButton.Left);
