@@ -295,6 +295,50 @@ public partial class РазделСемьи: UserControl
             });
     }
 
+    // Справка для вычета: детям — занятия «обучение» и «спорт», родителям — лечение; «Скопировать» — в буфер.
+    private async void Справка(object? о, RoutedEventArgs а)
+    {
+        if (Модель is not { Выбранная: { } строка } модель) return;
+        // The year selector offers only the current and the previous year.
+        var год = DateTime.Today.Year;
+        var родитель = модель.НаРодителях;
+        string Итог(int г)
+        {
+            using var база = модель.СоздатьКонтекст();
+            var служба = new СлужбаСемьи(база);
+            return родитель
+                ? СлужбаСемьи.ЛечениеТекстом(строка.Название, г, служба.ВычетЛечения(строка.Ид, г), ПитомцыМодель.Рубли(база))
+                : СлужбаСемьи.ВычетТекстом(строка.Название, г, служба.Вычет(строка.Ид, г), ПитомцыМодель.Рубли(база));
+        }
+        var текст = new SelectableTextBlock { Text = Итог(год),
+            TextWrapping = Avalonia.Media.TextWrapping.Wrap, MaxWidth = 460, FontSize = 13 };
+        текст.Classes.Add("сумма");
+        // Глазок закрыт сегодня — в справке тоже размытый слой: по умолчанию суммы
+        // скрыты, «Скопировать» — с настоящими; по Закрыть ничего не уходит
+        var скрыто = TopLevel.GetTopLevel(this)?.Classes.Contains("итогиСкрыты") == true;
+        var годы = new ComboBox
+        {
+            ItemsSource = new[] { $"{год} год", $"{год - 1} год" }, SelectedIndex = 0,
+            Margin = new Thickness(0, 0, 0, 10)
+        };
+        годы.SelectionChanged += (_, _) => текст.Text = Итог(годы.SelectedIndex == 1 ? год - 1 : год);
+        var диалог = new FluentAvalonia.UI.Controls.FAContentDialog
+        {
+            Title = "Справка для вычета — " + строка.Название,
+            Content = new StackPanel { Children = { годы, текст,
+                new TextBlock { Text = "Глазок закрыт — на экране справка размыта; «Скопировать» — с настоящими суммами.",
+                    IsVisible = скрыто, FontSize = 11.5, Opacity = 0.75, MaxWidth = 460, TextWrapping = TextWrapping.Wrap,
+                    Margin = new Thickness(0, 10, 0, 0) } } },
+            PrimaryButtonText = "Скопировать", CloseButtonText = "Закрыть", DefaultButton = FluentAvalonia.UI.Controls.FAContentDialogButton.Primary
+        };
+        // Only the primary button copies. Closing the dialog puts nothing on the clipboard,
+        // even though the text was readable on screen.
+        if (await диалог.ShowAsync() != FluentAvalonia.UI.Controls.FAContentDialogResult.Primary) return;
+        // The text is copied from the block itself, which holds the real sums. Blurring is
+        // done by the "сумма" class, not by the text content.
+        if (TopLevel.GetTopLevel(this)?.Clipboard is { } буфер) await Avalonia.Input.Platform.ClipboardExtensions.SetTextAsync(буфер, текст.Text ?? "");
+    }
+
     private async void ДобавитьСрок(object? о, RoutedEventArgs а)
     {
         if (Модель is not { Выбранная: { } строка } модель)

@@ -17,6 +17,13 @@ public partial class РазделСроков
         var срок = база.Сроки.AsNoTracking().FirstOrDefault(с => с.Ид == срокИд);
         if (срок is null)
             return;
+        // Срок «Купить …» лекарства закрывается покупкой лекарства, а не этой отметкой.
+        if (new СлужбаСемьи(база).ЛекарствоСрока(срокИд) is { } лекарство)
+        {
+            if (await ДиалогЛекарства.Купил(контекст, лекарство))
+                после();
+            return;
+        }
         var сегодня = DateOnly.FromDateTime(DateTime.Today);
         var день = new CalendarDatePicker { SelectedDate = DateTime.Today };
         var новыйДо = new CalendarDatePicker
