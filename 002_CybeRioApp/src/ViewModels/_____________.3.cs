@@ -146,6 +146,9 @@ public sealed partial record СтрокаРеестра(
     /// <summary>Уголок составной записи.</summary>
     public bool ЕстьУголокСостава => Составной && !Заголовок;
 
+    /// <summary>Уголок свёртки: у заголовка дня и групп «Запланировано» и «Вперёд».</summary>
+    public bool ЕстьУголок => Заголовок && День is not null;
+
     /// <summary>Запись из сценария.</summary>
     public bool ИзСценария => Сценарий.Length > 0;
 
