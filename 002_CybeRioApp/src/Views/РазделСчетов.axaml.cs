@@ -19,6 +19,8 @@ public partial class РазделСчетов : UserControl
         Дерево.DoubleTapped += (_, _) => _ = ОткрытьКарточку(Модель?.Выбранный is { } у ? у.Ид : null, false);
         // Строка отказа — о последнем действии: другой выбор (и перечитанное дерево) её прячет.
         Дерево.SelectionChanged += (_, _) => Показать(null);
+        // Отбор по группе: пункты с отступом по уровню (СоздатьПодпись в РазделСчетов.5).
+        Группы.ItemTemplate = new Avalonia.Controls.Templates.FuncDataTemplate<ПунктГруппы>((_, _) => СоздатьПодпись());
     }
 
     private СчетаМодель? Модель => DataContext as СчетаМодель;
@@ -115,6 +117,26 @@ public partial class РазделСчетов : UserControl
             new CheckBox { Content = "Проценты приходят на другой счёт", [!CheckBox.IsCheckedProperty] = new Binding(nameof(КарточкаСчёта.ПроцентыНаДругой)) },
             new Border { Child = new ПолеВыбора { [!DataContextProperty] = new Binding(nameof(КарточкаСчёта.СчётПроцентов)) }, [!IsVisibleProperty] = new Binding(nameof(КарточкаСчёта.ПроцентыНаДругой)) },
             РазделСроков.ПодписанноеПоле("Срок вклада до", new CalendarDatePicker { [!CalendarDatePicker.SelectedDateProperty] = new Binding(nameof(КарточкаСчёта.ДатаОкончания)) { Mode = BindingMode.TwoWay } }),
+            new TextBlock { Text = "Ставка задана, а денег на счёте нет.", Opacity = 0.7, [!IsVisibleProperty] = new Binding(nameof(КарточкаСчёта.ПустоПриСтавке)) },
+        } };
+        // Кредитный лимит и день платежа — у денежного счёта (КарточкаСчёта.ПоказатьКредитку); день и «вычесть» — при лимите.
+        var кредитка = new StackPanel { Spacing = 6, [!IsVisibleProperty] = new Binding(nameof(КарточкаСчёта.ПоказатьКредитку)), Children =
+        {
+            РазделСроков.ПодписанноеПоле("Кредитный лимит", РазделСроков.Поле(nameof(КарточкаСчёта.КредитныйЛимит))),
+            РазделСроков.ПодписанноеПоле("День платежа", new TextBox { [!TextBox.TextProperty] = new Binding(nameof(КарточкаСчёта.ДеньПлатежа)) { Mode = BindingMode.TwoWay }, [!IsEnabledProperty] = new Binding(nameof(КарточкаСчёта.ЕстьЛимит)) }),
+            new TextBlock { TextWrapping = Avalonia.Media.TextWrapping.Wrap, [!TextBlock.TextProperty] = new Binding(nameof(КарточкаСчёта.ЛимитПоверхОстатка)), [!IsVisibleProperty] = new Binding(nameof(КарточкаСчёта.ЕстьЛимитПоверхОстатка)) },
+            new CheckBox { [!ContentProperty] = new Binding(nameof(КарточкаСчёта.ПодписьВычесть)), [!CheckBox.IsCheckedProperty] = new Binding(nameof(КарточкаСчёта.ВычестьЛимит)), [!IsVisibleProperty] = new Binding(nameof(КарточкаСчёта.ЕстьЛимитПоверхОстатка)) },
+        } };
+        // «Чей счёт» / «Чьи счета группы» и пояснение к нему (КарточкаСчёта.ЕстьЗонаЧей).
+        var хозяин = РазделСроков.Выбор(nameof(КарточкаСчёта.Хозяева), nameof(КарточкаСчёта.Чей));
+        хозяин.Bind(IsEnabledProperty, new Binding(nameof(КарточкаСчёта.ПоказатьЧей)));
+        var чей = new Grid { ColumnDefinitions = new ColumnDefinitions("170,*"), [!IsVisibleProperty] = new Binding(nameof(КарточкаСчёта.ЕстьЗонаЧей)), [!ToolTip.TipProperty] = new Binding(nameof(КарточкаСчёта.ПояснениеЧей)),
+            Children = { new TextBlock { VerticalAlignment = Avalonia.Layout.VerticalAlignment.Center, [!TextBlock.TextProperty] = new Binding(nameof(КарточкаСчёта.ПодписьЧей)) }, РазделСроков.ВоВторойСтолбец(хозяин) } };
+        // Проект — у вложения и имущества; «завести» — пока выбрано «— без проекта —» (КарточкаСчёта.МожноЗавестиПроект).
+        var проект = new StackPanel { Spacing = 6, [!IsVisibleProperty] = new Binding(nameof(КарточкаСчёта.ПоказатьПроект)), Children =
+        {
+            РазделСроков.ПодписанноеПоле("Проект", РазделСроков.Выбор(nameof(КарточкаСчёта.Проекты), nameof(КарточкаСчёта.Проект))),
+            new CheckBox { Content = "Завести проект с именем счёта", [!CheckBox.IsCheckedProperty] = new Binding(nameof(КарточкаСчёта.ЗавестиПроект)), [!IsVisibleProperty] = new Binding(nameof(КарточкаСчёта.МожноЗавестиПроект)) },
         } };
         var единица = РазделСроков.Выбор(nameof(КарточкаСчёта.Единицы), nameof(КарточкаСчёта.Единица));
         единица.Bind(IsEnabledProperty, new Binding(nameof(КарточкаСчёта.МожноМенятьЕдиницу)));
@@ -141,6 +163,9 @@ public partial class РазделСчетов : UserControl
                 справка,
                 внеИтогов,
                 ставка,
+                кредитка,
+                чей,
+                проект,
                 освободить)
             && карточка.Записан is { } записан)
             м.Перечитать(записан);
