@@ -158,6 +158,16 @@ public static class ОкноСверки
         вопрос.Bind(Visual.IsVisibleProperty, new Binding(nameof(СверкаСчёта.СпрашиваемУбрать)));
         var убрано = Текст(nameof(СверкаСчёта.Убрано), "тускло");
         убрано.Bind(Visual.IsVisibleProperty, new Binding(nameof(СверкаСчёта.ЕстьУбрано)));
+        var сравнение = Текст(nameof(СверкаСчёта.Сравнение));
+        сравнение.Bind(Visual.IsVisibleProperty, new Binding(nameof(СверкаСчёта.ЕстьЧтоСравнивать)));
+        // Галочки, которых ждёт «Записать»: разница — записью-поправкой; знак верный — когда похоже на перепутанный.
+        var согласие = new CheckBox { Content = "Разницу — отдельной записью-поправкой", [!ToggleButton.IsCheckedProperty] = new Binding(nameof(СверкаСчёта.ПоправкаСогласована)) { Mode = BindingMode.TwoWay },
+            [!Visual.IsVisibleProperty] = new Binding(nameof(СверкаСчёта.Расхождение)) };
+        var знак = new CheckBox { Content = "Знак верный", [!ToggleButton.IsCheckedProperty] = new Binding(nameof(СверкаСчёта.ЗнакВерный)) { Mode = BindingMode.TwoWay },
+            [!Visual.IsVisibleProperty] = new Binding(nameof(СверкаСчёта.ПохожеПерепутан)) };
+        var прошлая = Текст(nameof(СверкаСчёта.ПрошлаяПодпись), "тускло");
+        прошлая.Bind(Visual.IsVisibleProperty, new Binding(nameof(СверкаСчёта.ЕстьПрошлая)));
+        прошлая.BindClass("приход", new Binding(nameof(СверкаСчёта.ПрошлаяСходится)), null);
         return new StackPanel
         {
             Spacing = 8,
@@ -165,12 +175,15 @@ public static class ОкноСверки
             Children =
             {
                 Текст(nameof(СверкаСчёта.Вступление)),
+                Текст(nameof(СверкаСчёта.РасчётныйТекст), "тускло"),
                 Текст(nameof(СверкаСчёта.ПодписьВвода), "подпись"),
                 остаток,
-                Текст(nameof(СверкаСчёта.Сравнение)),
+                сравнение,
+                знак,
+                согласие,
                 Текст(nameof(СверкаСчёта.СоветРасхождения), "тускло"),
                 найти,
-                Текст(nameof(СверкаСчёта.ПрошлаяПодпись), "тускло"),
+                прошлая,
                 убрать,
                 вопрос,
                 убрано,
