@@ -26,6 +26,8 @@ public sealed class ПолеВыбора : UserControl
     {
         _поле.Bind(TextBox.TextProperty, new Binding(nameof(ВыборВДереве.Запрос)) { Mode = BindingMode.TwoWay });
         _поле.Bind(TextBox.PlaceholderTextProperty, new Binding(nameof(ВыборВДереве.Приглашение)));
+        // Подсказка поля — полное имя выбранного (или набранное); пустое подсказку не открывает.
+        _поле.Bind(ToolTip.TipProperty, new Binding(nameof(ВыборВДереве.ПодсказкаПоля)) { Converter = new Avalonia.Data.Converters.FuncValueConverter<string?, string?>(т => string.IsNullOrEmpty(т) ? null : т) });
         _поле.GotFocus += (_, _) => { if (Выбор is { } выбор) выбор.Открыт = true; };
         _поле.KeyDown += (_, е) =>
         {
