@@ -750,6 +750,7 @@ public sealed partial class МастерВыписки : ObservableObject
         _строкиСчёта = _все.Where(с => _картаСчетов is { } карта
             ? карта.ContainsKey(с.Опер.СчётВыписки)
             : СчётВыписки is null || с.Опер.СчётВыписки == СчётВыписки).ToList();
+        OnPropertyChanged(nameof(ЕстьПометкиПрограммы));
         // When no flagged rows remain, the filter turns off through the field, not the setter,
         // because the setter would call this method again.
         if (_толькоПомеченные && !_строкиСчёта.Any(с => с.ПомеченаПрограммой))
