@@ -47,6 +47,7 @@ public sealed class ОкноИмпорта : Window
         беда[!TextBlock.ForegroundProperty] = new DynamicResourceExtension("Минус");
         var перенести = Кнопка("Перенести", null, () => _ = мастер.ПеренестиAsync());
         перенести.Name = "Перенести";
+        перенести[!ContentProperty] = new Binding(nameof(МастерИмпорта.ПодписьДействия));
         перенести.Classes.Add("accent");
         var отчёт = new TextBox { IsReadOnly = true, TextWrapping = TextWrapping.Wrap, [!TextBox.TextProperty] = new Binding(nameof(МастерИмпорта.Отчёт)) };
         var открыть = Кнопка("Открыть новую базу", null, Close);
@@ -62,6 +63,9 @@ public sealed class ОкноИмпорта : Window
                 new StackPanel { Orientation = Orientation.Horizontal, Children = { папка, Кнопка("Папка…", null, () => _ = ВыбратьПапку()), Кнопка("Копия…", null, () => _ = ВыбратьКопию()) } },
                 Текст(nameof(МастерИмпорта.Найдено), nameof(МастерИмпорта.ЕстьНайденное)),
                 new StackPanel { Orientation = Orientation.Horizontal, Spacing = 12, [!IsVisibleProperty] = new Binding(nameof(МастерИмпорта.ЕстьПароль)), Children = { пароль, безПароля } },
+                // «Комментарий» старой базы похож на места — флажок переносит его в место (мастер ставит сам).
+                new CheckBox { Content = Текст(nameof(МастерИмпорта.ПодсказкаКомментария)), [!CheckBox.IsCheckedProperty] = new Binding(nameof(МастерИмпорта.КомментарийВМесто)) { Mode = BindingMode.TwoWay },
+                    [!IsVisibleProperty] = new Binding(nameof(МастерИмпорта.ЕстьКомментарии)) },
                 new TextBlock { Text = "Как назвать новую базу" },
                 имя,
                 Текст(nameof(МастерИмпорта.Путь)),
