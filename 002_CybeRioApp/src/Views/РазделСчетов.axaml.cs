@@ -132,6 +132,15 @@ public partial class РазделСчетов : UserControl
         хозяин.Bind(IsEnabledProperty, new Binding(nameof(КарточкаСчёта.ПоказатьЧей)));
         var чей = new Grid { ColumnDefinitions = new ColumnDefinitions("170,*"), [!IsVisibleProperty] = new Binding(nameof(КарточкаСчёта.ЕстьЗонаЧей)), [!ToolTip.TipProperty] = new Binding(nameof(КарточкаСчёта.ПояснениеЧей)),
             Children = { new TextBlock { VerticalAlignment = Avalonia.Layout.VerticalAlignment.Center, [!TextBlock.TextProperty] = new Binding(nameof(КарточкаСчёта.ПодписьЧей)) }, РазделСроков.ВоВторойСтолбец(хозяин) } };
+        // «Цвет и значок»: «Изменить» раскрывает выбор, «Свернуть» прячет (КарточкаСчёта.ПодписьОформления); значка у группы нет.
+        var цвет = new ComboBox { MinWidth = 120, [!ItemsControl.ItemsSourceProperty] = new Binding(nameof(КарточкаСчёта.Палитра)), [!ComboBox.SelectedItemProperty] = new Binding(nameof(КарточкаСчёта.ВыбранныйЦвет)) { Mode = BindingMode.TwoWay },
+            ItemTemplate = new Avalonia.Controls.Templates.FuncDataTemplate<ЦветМетки>((_, _) => new Border { Width = 60, Height = 14, CornerRadius = new Avalonia.CornerRadius(3), [!Border.BackgroundProperty] = new Binding(nameof(ЦветМетки.Кисть)) }) };
+        var значок = new ComboBox { MinWidth = 160, [!ItemsControl.ItemsSourceProperty] = new Binding(nameof(КарточкаСчёта.Значки)), [!ComboBox.SelectedItemProperty] = new Binding(nameof(КарточкаСчёта.ВыбранныйЗначок)) { Mode = BindingMode.TwoWay }, [!IsVisibleProperty] = new Binding(nameof(КарточкаСчёта.ЭтоСчёт)) };
+        var оформление = РазделСроков.ПодписанноеПоле("Цвет и значок", new StackPanel { Spacing = 6, Children =
+        {
+            new Avalonia.Controls.Primitives.ToggleButton { [!ContentProperty] = new Binding(nameof(КарточкаСчёта.ПодписьОформления)), [!Avalonia.Controls.Primitives.ToggleButton.IsCheckedProperty] = new Binding(nameof(КарточкаСчёта.ПоказатьОформление)) { Mode = BindingMode.TwoWay } },
+            new StackPanel { Orientation = Avalonia.Layout.Orientation.Horizontal, Spacing = 8, [!IsVisibleProperty] = new Binding(nameof(КарточкаСчёта.ПоказатьОформление)), Children = { цвет, значок } },
+        } });
         // Проект — у вложения и имущества; «завести» — пока выбрано «— без проекта —» (КарточкаСчёта.МожноЗавестиПроект).
         var проект = new StackPanel { Spacing = 6, [!IsVisibleProperty] = new Binding(nameof(КарточкаСчёта.ПоказатьПроект)), Children =
         {
@@ -166,6 +175,7 @@ public partial class РазделСчетов : UserControl
                 кредитка,
                 чей,
                 проект,
+                оформление,
                 освободить)
             && карточка.Записан is { } записан)
             м.Перечитать(записан);
