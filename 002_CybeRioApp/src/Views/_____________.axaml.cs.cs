@@ -18,12 +18,14 @@ namespace CybeRio.App.Views;
 
 public partial class РазделРеестра : UserControl
 {
-#if ПОВТОР // вне сборки, копии нет: нужен МастерКоличества (ViewModels/________________.6.cs, вне сборки), а ему — разбор КоличествоИзПримечания.Найти и вид МастерКоличества, которых нет нигде; это новый разбор и новый вид, не починка
+    /// <summary>
+    /// Проставляет отмеченным записям количество, найденное в их примечаниях числом перед мерой.
+    /// </summary>
     private async void КоличествоИзПримечания(object? отправитель, RoutedEventArgs аргументы)
     {
         if (DataContext is not ГлавнаяМодель модель || TopLevel.GetTopLevel(this) is not { } верх) return;
 
-        var отмеченные = await Отмеченные();
+        var отмеченные = await ВыбранныеЗаписиAsync();
         if (отмеченные.Count == 0) return;
         // Several marked rows can belong to one operation, so ids are deduplicated. Rows without
         // an operation id are skipped.
@@ -67,7 +69,6 @@ public partial class РазделРеестра : UserControl
         };
         await диалог.ShowAsync(верх);
     }
-#endif
 
     /// <summary>
     /// Собирает отмеченные записи в одну составную: сперва показывает план сборки с его оговорками.
