@@ -152,39 +152,4 @@ public partial class РазделСемьи : UserControl
                     чекНеПриложен + "\n\nПриложите его скрепкой у траты в списке сбора.");
             ПослеКассы(касса.Выбранный?.Ид);
         }
-        async void Справка()
-        {
-            if (Модель is not { Выбранная: { } строка } модель) return;
-            // The year selector offers only the current and the previous year.
-            var год = DateTime.Today.Year;
-            var родитель = модель.НаРодителях;
-            var текст = new SelectableTextBlock { Text = Итог(год),
-                TextWrapping = Avalonia.Media.TextWrapping.Wrap, MaxWidth = 460, FontSize = 13 };
-            текст.Classes.Add("сумма");
-            // Глазок закрыт сегодня — в справке тоже размытый слой: по умолчанию суммы
-            // скрыты, «Скопировать» — с настоящими; по Закрыть ничего не уходит
-            var скрыто = Avalonia.Controls.TopLevel.GetTopLevel(this)?.Classes.Contains("итогиСкрыты") == true;
-            var годы = new ComboBox
-            {
-                ItemsSource = new[] { $"{год} год", $"{год - 1} год" }, SelectedIndex = 0,
-                Margin = new Thickness(0, 0, 0, 10)
-            };
-            годы.SelectionChanged += (_, _) => текст.Text = Итог(годы.SelectedIndex == 1 ? год - 1 : год);
-            var диалог = new FAContentDialog
-            {
-                Title = "Справка для вычета — " + строка.Название,
-                Content = new StackPanel { Children = { годы, текст,
-                    new Avalonia.Controls.TextBlock { Text = "Глазок закрыт — на экране справка размыта; «Скопировать» — с настоящими суммами.",
-                        IsVisible = скрыто, FontSize = 11.5, Opacity = 0.75, MaxWidth = 460, TextWrapping = Avalonia.Media.TextWrapping.Wrap,
-                        Margin = new Thickness(0, 10, 0, 0) } } },
-                PrimaryButtonText = "Скопировать", CloseButtonText = "Закрыть", DefaultButton = FAContentDialogButton.Primary
-            };
-            // Only the primary button copies. Closing the dialog puts nothing on the clipboard,
-            // even though the text was readable on screen.
-            if (await диалог.ShowAsync() != FAContentDialogResult.Primary) return;
-            var буфер = Avalonia.Controls.TopLevel.GetTopLevel(this)?.Clipboard;
-            // The text is copied from the block itself, which holds the real sums. Blurring is
-            // done by the "сумма" class, not by the text content.
-            if (буфер is not null) await Avalonia.Input.Platform.ClipboardExtensions.SetTextAsync(буфер, текст.Text ?? "");
-        }
     }
