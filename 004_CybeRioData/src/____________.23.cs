@@ -555,9 +555,9 @@ public sealed class СлужбаСтатей
 		HashSet<Guid> видели = [];
 		Guid? прежний = null;
 
-		for (Guid? след = ПамятьСлияний.Куда(база, string.Empty, ид);
+		for (Guid? след = ПамятьСлияний.Куда(база, ПамятьСлияний.ПрефиксСтатей, ид);
 		 след is not null && видели.Add(след.Value);
-		 след = ПамятьСлияний.Куда(база, string.Empty, след.Value))
+		 след = ПамятьСлияний.Куда(база, ПамятьСлияний.ПрефиксСтатей, след.Value))
 			прежний = след;
 
 		return прежний is not null && база.Статьи.Any(с => с.Ид == прежний) ? прежний : null;
@@ -571,7 +571,7 @@ public sealed class СлужбаСтатей
 		if (название.Length == 0)
 			return null;
 
-		List<Guid> слитые = ПамятьСлияний.Все(база, string.Empty).Keys.ToList();
+		List<Guid> слитые = ПамятьСлияний.Все(база, ПамятьСлияний.ПрефиксСтатей).Keys.ToList();
 
 		if (слитые.Count == 0)
 			return null;
@@ -608,7 +608,7 @@ public sealed class СлужбаСтатей
 	{
 		Dictionary<string, Guid> карта = [];
 
-		Dictionary<Guid, Guid> слитые = ПамятьСлияний.Все(база, string.Empty);
+		Dictionary<Guid, Guid> слитые = ПамятьСлияний.Все(база, ПамятьСлияний.ПрефиксСтатей);
 
 		if (слитые.Count == 0)
 			return карта;

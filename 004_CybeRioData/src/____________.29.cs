@@ -44,11 +44,11 @@ public sealed partial class СлужбаСчетов
     {
         var посещённые = new HashSet<System.Guid>();
         System.Guid? цель = null;
-        System.Guid? шаг = ПамятьСлияний.Куда(dbContext, "", ид);
+        System.Guid? шаг = ПамятьСлияний.Куда(dbContext, ПамятьСлияний.ПрефиксСчетов, ид);
         while (шаг is { } ц && посещённые.Add(ц))
         {
             цель = ц;
-            шаг = ПамятьСлияний.Куда(dbContext, "", ц);
+            шаг = ПамятьСлияний.Куда(dbContext, ПамятьСлияний.ПрефиксСчетов, ц);
         }
 
         return цель is { } и && dbContext.Счета.Any(с => с.Ид == и) ? и : null;
@@ -63,7 +63,7 @@ public sealed partial class СлужбаСчетов
         название = (название ?? string.Empty).Trim();
         if (название.Length == 0) return null;
 
-        var живыеКлючи = ПамятьСлияний.Все(dbContext, "").Keys.ToList();
+        var живыеКлючи = ПамятьСлияний.Все(dbContext, ПамятьСлияний.ПрефиксСчетов).Keys.ToList();
         if (живыеКлючи.Count == 0) return null;
 
         // живые цели слияний удалённых счетов с этим именем
