@@ -138,6 +138,7 @@ public sealed partial class МастерВыписки : ObservableObject
     /// <summary>Заново отмечает строки под выбранный счёт и пересчитывает итог.</summary>
     private void ОтметитьОжидания()
     {
+        if (Счёт.Выбранная is { } счёт) ОтметитьВстречныеПереводы(счёт.Ид);
         ОтметитьОжиданияПоСчёту();
         ВспомнитьВторыеСчета();
         // ПоказатьСтроки rebuilds the filtered list and counts the total itself.
