@@ -20,8 +20,8 @@ public sealed partial class СлужбаОтчётаКуда
         if (_строкиОтрезков.TryGetValue((отрезок.С, отрезок.По), out var кэш))
             return кэш;
         var единицы = ЕдиницаЗаписи.За(dbContext, отрезок.С, отрезок.По);
-        // Only confirmed expense and income operations are read. Income rows enter a total only
-        // through the sign that Возврат.ЗнакРасхода gives them.
+        // Only confirmed expense and income operations are read. In expense totals income rows enter
+        // only through the sign that Возврат.ЗнакРасхода gives them.
         var строки = (from р in dbContext.Разбиения.AsNoTracking()
                       join о in dbContext.Операции.AsNoTracking() on р.ОперацияИд equals о.Ид
                       where о.Дата >= отрезок.С && о.Дата <= отрезок.По && о.Подтверждена
@@ -112,7 +112,7 @@ public sealed partial class СлужбаОтчётаКуда
                 .Select(строка => строка.Ид).Distinct().Count();
             месяцы.Add(new МесяцСтатей(началоОборота, конецОборота,
                 СложитьПоСтатьям(оборот, единицы,
-                    с => Возврат.ЗнакРасхода(с.Вид, с.СтатьяИд, расходные)), количество));
+                    с => Возврат.ЭтоДоход(с.Вид, с.СтатьяИд, расходные) ? 1 : Возврат.ЗнакРасхода(с.Вид, с.СтатьяИд, расходные)), количество));
             if (конец >= по) break;
             месяц = конец.AddDays(1);
         }
