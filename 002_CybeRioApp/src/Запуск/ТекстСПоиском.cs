@@ -1,10 +1,10 @@
-using System.Text.RegularExpressions;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Documents;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Media;
+using CybeRio.Core;
 
 namespace CybeRio.App.Views;
 
@@ -20,8 +20,6 @@ public sealed class ТегНажатДанные(RoutedEvent событие, str
 /// </summary>
 public class ТекстСПоиском : TextBlock
 {
-    private static readonly Regex Тег = new(@"(?<![\p{L}\p{Nd}_-])#(?!\d)[\p{L}\p{Nd}_-]+", RegexOptions.Compiled);
-
     public static readonly StyledProperty<string?> ЧтоProperty = AvaloniaProperty.Register<ТекстСПоиском, string?>(nameof(Что));
     public static readonly StyledProperty<string?> ИскомоеProperty = AvaloniaProperty.Register<ТекстСПоиском, string?>(nameof(Искомое));
     public static readonly RoutedEvent<ТегНажатДанные> ТегНажатEvent =
@@ -47,15 +45,15 @@ public class ТекстСПоиском : TextBlock
         Inlines.Clear();
         var текст = Что ?? string.Empty;
         var искомое = Искомое?.Trim() ?? string.Empty;
-        var теги = Тег.Matches(текст).ToList();
+        var теги = Хештеги.Места(текст);
         for (var н = 0; н < текст.Length;)
         {
-            var тег = теги.FirstOrDefault(т => т.Index <= н && н < т.Index + т.Length);
+            var тег = теги.FirstOrDefault(т => т.Место <= н && н < т.Место + т.Длина);
             var найдено = искомое.Length > 0 && string.Compare(текст, н, искомое, 0, искомое.Length, StringComparison.CurrentCultureIgnoreCase) == 0;
-            var длина = найдено ? искомое.Length : тег is not null ? тег.Index + тег.Length - н : 1;
+            var длина = найдено ? искомое.Length : тег.Тег is not null ? тег.Место + тег.Длина - н : 1;
             var run = new Run(текст.Substring(н, Math.Min(длина, текст.Length - н)));
             if (найдено) run.Background = Brushes.Gold;
-            if (тег is not null) run.TextDecorations = Avalonia.Media.TextDecorations.Underline;
+            if (тег.Тег is not null) run.TextDecorations = Avalonia.Media.TextDecorations.Underline;
             Inlines.Add(run);
             н += run.Text!.Length;
         }
@@ -67,9 +65,9 @@ public class ТекстСПоиском : TextBlock
         var текст = Что ?? string.Empty;
         var место = TextLayout.HitTestPoint(событие.GetPosition(this) - new Point(Padding.Left, Padding.Top));
         if (!место.IsInside) return;
-        var тег = Тег.Matches(текст).FirstOrDefault(т => т.Index <= место.TextPosition && место.TextPosition < т.Index + т.Length);
+        var тег = Хештеги.ТегНа(текст, место.TextPosition);
         if (тег is null) return;
-        RaiseEvent(new ТегНажатДанные(ТегНажатEvent, тег.Value));
+        RaiseEvent(new ТегНажатДанные(ТегНажатEvent, тег));
         событие.Handled = true;
     }
 }
