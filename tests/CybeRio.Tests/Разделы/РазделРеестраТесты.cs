@@ -21,7 +21,7 @@ public class РазделРеестраТесты : БазаСНабором
     /// <summary>Лента без выбора периода показывает этот месяц — записи тестов ставятся на сегодня.</summary>
     private static DateOnly Сегодня => DateOnly.FromDateTime(DateTime.Today);
 
-    /// <summary>Реестр показывает записи базы строками; поиск оставляет только найденную; удаление отменяется.</summary>
+    /// <summary>Реестр показывает записи базы строками, а панель — список счетов; поиск оставляет только найденную; удаление отменяется.</summary>
     [Fact]
     public async Task Реестр_показывает_записи_поиск_сужает_удаление_отменяется()
     {
@@ -40,6 +40,7 @@ public class РазделРеестраТесты : БазаСНабором
             модель.Перечитать();
             var окно = new Window { Styles = { new FluentAvalonia.Styling.FluentAvaloniaTheme() }, Content = new РазделРеестра { DataContext = модель } };
             окно.Show();
+            Assert.True(окно.GetLogicalDescendants().OfType<ListBox>().Single(с => с.ItemsSource == модель.Счета).IsVisible);
             var список = окно.GetLogicalDescendants().OfType<ListBox>().Single(с => с.Name == "СписокРеестра");
             string[] Примечания() => список.GetLogicalDescendants().OfType<TextBlock>().Select(т => т.Text ?? "")
                 .Where(н => н is "молоко" or "хлеб").Order().ToArray();
