@@ -107,7 +107,7 @@ public partial class РазделКвартиры
             Children =
             {
                 new TextBlock { FontSize = 12, VerticalAlignment = VerticalAlignment.Center, [!TextBlock.TextProperty] = new Binding("Дата") },
-                new TextBlock { [Grid.ColumnProperty] = 1, Classes = { "число" }, HorizontalAlignment = HorizontalAlignment.Left, [!TextBlock.TextProperty] = new Binding("Значение") },
+                new TextBlock { [Grid.ColumnProperty] = 1, Classes = { "число" }, HorizontalAlignment = HorizontalAlignment.Left, TextWrapping = TextWrapping.Wrap, [!TextBlock.TextProperty] = new Binding("Значение") },
                 new TextBlock { [Grid.ColumnProperty] = 2, Classes = { "число" }, [!TextBlock.TextProperty] = new Binding("Расход") },
                 new TextBlock { [Grid.ColumnProperty] = 3, FontSize = 11, Classes = { "тускло" }, Margin = new Thickness(8, 0, 0, 0), VerticalAlignment = VerticalAlignment.Center, [!TextBlock.TextProperty] = new Binding("Примечание") },
                 убрать,
