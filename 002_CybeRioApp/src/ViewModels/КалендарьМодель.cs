@@ -31,6 +31,7 @@ public sealed class КалендарьМодель : ObservableObject
     private DateOnly _месяцСетки = new(DateTime.Today.Year, DateTime.Today.Month, 1);
     private IReadOnlyList<ДеньСетки> _дниСетки = [];
     private IReadOnlyList<ПунктСправочника> _счета = [];
+    private ВыборСтатьи? _статья;
 
     public КалендарьМодель(СессияБазы сессия)
     {
@@ -76,6 +77,7 @@ public sealed class КалендарьМодель : ObservableObject
         {
             if (!SetProperty(ref _карточка, value)) return;
             _изменено = false;
+            Статья = value is null || value.Вид == ВидОперации.Перевод || value.СценарийИд is not null ? null : ВыборСтатьиПравила(value);
             OnPropertyChanged(nameof(ЕстьКарточка));
             OnPropertyChanged(nameof(ЭтоНовое));
             OnPropertyChanged(nameof(Название));
@@ -166,6 +168,23 @@ public sealed class КалендарьМодель : ObservableObject
         set { if (_карточка is null || value is null || _карточка.СчётИд == value.Ид) return; _карточка.СчётИд = value.Ид; Изменено(); }
     }
 
+    /// <summary>Статья правила — что заводить (у дохода — из доходных); у перевода и сценария её нет.</summary>
+    public ВыборСтатьи? Статья { get => _статья; private set => SetProperty(ref _статья, value); }
+
+    private ВыборСтатьи ВыборСтатьиПравила(Повторение п)
+    {
+        using var база = _сессия.СоздатьКонтекст();
+        var выбор = new ВыборСтатьи(база, п.Вид == ВидОперации.Доход ? ТипСтатьи.Доход : ТипСтатьи.Расход);
+        if (п.СтатьяИд is { } было) выбор.ВстатьНа(было, дажеВетку: true);
+        выбор.PropertyChanged += (_, е) =>
+        {
+            if (е.PropertyName != nameof(ВыборВДереве.Выбранная) || выбор.Статья?.Ид is not { } ид || ид == п.СтатьяИд) return;
+            п.СтатьяИд = ид;
+            Изменено();
+        };
+        return выбор;
+    }
+
     /// <summary>Расписание правила словами.</summary>
     public string Словами => _карточка is null ? string.Empty : CybeRio.Data.Повторения.Расписание.Словами(_карточка);
 
@@ -231,7 +250,11 @@ public sealed class КалендарьМодель : ObservableObject
         if (_карточка is null) return;
         using var база = _сессия.СоздатьКонтекст();
         if (ЭтоНовое) база.Повторения.Add(_карточка); else база.Повторения.Update(_карточка);
+        // Правило, не заведшее ещё ни одной записи (записано без статьи или счёта), заводит их с начала.
+        if (!база.Операции.Any(о => о.ПовторениеИд == _карточка.Ид)) _карточка.ЗаведеноПо = null;
         база.SaveChanges();
+        // Записи по плану — сразу, не с завтрашним перечитыванием ленты.
+        new СлужбаПовторений(база).Довести(DateOnly.FromDateTime(DateTime.Today));
         _изменено = false;
         Перечитать(_карточка.Ид);
     }
