@@ -348,10 +348,10 @@ public enum ВычетЗанятия
 {
     /// <summary>Без вычета.</summary>
     Нет = 0,
-    /// <summary>Обычное.</summary>
-    Обычное = 1,
+    /// <summary>Другое имя <see cref="Нет"/>.</summary>
+    Обычное = Нет,
     /// <summary>Обучение.</summary>
-    Обучение = 2,
+    Обучение = 1,
     /// <summary>Спорт.</summary>
-    Спорт = 3
+    Спорт = 2
 }
