@@ -28,6 +28,8 @@ public abstract class ВводОперации : ObservableObject, IПолеСу
         {
             OnPropertyChanged(nameof(Составной));
             OnPropertyChanged(nameof(Обычный));
+            OnPropertyChanged(nameof(Плотно));
+            foreach (var часть in Части) часть.Плотно = Плотно;
         };
     }
 
