@@ -295,6 +295,8 @@ public sealed partial class ГлавнаяМодель : ObservableObject
         OnPropertyChanged(nameof(ОтборСчёта));
         OnPropertyChanged(nameof(ОтборСтатьи));
         OnPropertyChanged(nameof(ОтборПроекта));
+        // Списки панели, сменив строку, пишут в отбор null — плашки отбора объявляются заново, как в Перечитать.
+        Оповестить();
     }
 
     /// <summary>

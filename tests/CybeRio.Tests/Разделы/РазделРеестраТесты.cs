@@ -21,9 +21,9 @@ public class РазделРеестраТесты : БазаСНабором
     /// <summary>Лента без выбора периода показывает этот месяц — записи тестов ставятся на сегодня.</summary>
     private static DateOnly Сегодня => DateOnly.FromDateTime(DateTime.Today);
 
-    /// <summary>Реестр показывает записи базы строками, а панель — список счетов; поиск оставляет только найденную; удаление отменяется.</summary>
+    /// <summary>Реестр показывает записи базы строками, а панель — список счетов; поиск оставляет только найденную и подсвечивает её; удаление отменяется; свёртка панели оставляет плашку отбора.</summary>
     [Fact]
-    public async Task Реестр_показывает_записи_поиск_сужает_удаление_отменяется()
+    public async Task Реестр_показывает_записи_поиск_сужает_и_подсвечивает_удаление_отменяется()
     {
         using (var база = _сессия.СоздатьКонтекст())
         {
@@ -42,7 +42,7 @@ public class РазделРеестраТесты : БазаСНабором
             окно.Show();
             Assert.True(окно.GetLogicalDescendants().OfType<ListBox>().Single(с => с.ItemsSource == модель.Счета).IsVisible);
             var список = окно.GetLogicalDescendants().OfType<ListBox>().Single(с => с.Name == "СписокРеестра");
-            string[] Примечания() => список.GetLogicalDescendants().OfType<TextBlock>().Select(т => т.Text ?? "")
+            string[] Примечания() => список.GetLogicalDescendants().OfType<TextBlock>().Select(т => т is ТекстСПоиском с ? с.Что ?? "" : т.Text ?? "")
                 .Where(н => н is "молоко" or "хлеб").Order().ToArray();
             Assert.Equal(["молоко", "хлеб"], Примечания());
 
@@ -50,6 +50,9 @@ public class РазделРеестраТесты : БазаСНабором
             модель.Перечитать();
             окно.UpdateLayout();
             Assert.Equal(["молоко"], Примечания());
+            // Найденное подсвечено в примечании строки.
+            Assert.Contains(список.GetLogicalDescendants().OfType<ТекстСПоиском>().Where(т => т.Что == "молоко").SelectMany(т => т.Inlines!),
+                р => р.Background == Avalonia.Media.Brushes.Gold);
 
             using (ЖурналОтмены.Начать("удаление записи"))
             using (var база = _сессия.СоздатьКонтекст())
@@ -60,6 +63,12 @@ public class РазделРеестраТесты : БазаСНабором
             модель.Перечитать();
             окно.UpdateLayout();
             Assert.Equal(["молоко"], Примечания());
+
+            // Свёртка панели («1») оставляет плашку отбора счёта.
+            модель.ОтборСчёта = модель.Счета.Single(с => с.Название == "Карта");
+            модель.РаскрытьПанельДоУровня(1);
+            окно.UpdateLayout();
+            Assert.Contains(окно.GetLogicalDescendants().OfType<Button>(), к => к.IsEffectivelyVisible && к.Content is string т && т.StartsWith("Счёт: "));
         }, CancellationToken.None);
     }
 
