@@ -109,7 +109,7 @@ public sealed partial class ГлавнаяМодель : ObservableObject
             var откуда = о.Движения.FirstOrDefault(д => д.Сумма < 0);
             var куда = о.Движения.FirstOrDefault(д => д.Сумма > 0);
             string имя(ДвижениеПоСчёту? д) => д is null ? string.Empty : поИд.GetValueOrDefault(д.СчётИд)?.Название ?? string.Empty;
-            var счёт = о.Вид is ВидОперации.Перевод or ВидОперации.Обмен ? имя(откуда) + " → " + имя(куда)
+            var счёт = о.Вид is ВидОперации.Перевод or ВидОперации.Обмен ? ПутьПеревода(о.Движения.ToList(), поИд, д => д.СчётИд, д => д.Сумма).Путь!
                 : string.Join(", ", о.Движения.Select(имя).Distinct());
             var метка = о.Вид switch
             {
@@ -177,7 +177,7 @@ public sealed partial class ГлавнаяМодель : ObservableObject
         {
             var записи = день.OrderByDescending(о => о.Время ?? TimeOnly.MinValue).ThenByDescending(о => о.ПорядокВДне).Select(строка).ToList();
             if (!ПоДням) { прочие.AddRange(записи); continue; }
-            итог.Add(заголовок(день.Key, день.Key.ToString("d MMMM, dddd", Ру), записи));
+            итог.Add(заголовок(день.Key, ЗаголовокДня(день.Key, false), записи));
             if (_свёрнутыеДни.Contains(день.Key)) _спрятанныеДни[день.Key] = записи;
             else итог.AddRange(записи);
         }

@@ -364,7 +364,7 @@ public partial class РазделРеестра : UserControl
             строка.IsVisible = false;
             // The row is shown again as soon as it gets a new record. This lets a recycled
             // container come back visible.
-            строка.DataContextChanged += (_, _) => строка.IsVisible = true;
+            строка.DataContextChanged += ПоказатьПослеСменыКонтекста;
             снято++;
         }
         return снято;
