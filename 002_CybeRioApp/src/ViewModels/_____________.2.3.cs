@@ -236,7 +236,7 @@ public sealed partial class ГлавнаяМодель : ObservableObject
     private void ПрочитатьКартинкуБазы(КонтекстБазы база)
     {
         var байты = CybeRio.Data.Настройки.КартинкаБазы.Прочитать(база);
-        КистьКартинкиБазы = КистьИзКартинки(байты);
+        КистьКартинкиБазы = КистьИзБайтов(байты!);
     }
     /// <summary>
     /// Returns an empty string on success or a user-facing message when the bytes do not decode as

@@ -266,14 +266,6 @@ public sealed partial class ГлавнаяМодель : ObservableObject
     /// <summary>Ключи тегов в тексте примечания.</summary>
     private static IEnumerable<string> ПрочитатьТеги(string текст) => Хештеги.Разобрать(текст).Select(Хештеги.Ключ);
 
-    /// <summary>Кисть из картинки базы; без картинки — нет кисти.</summary>
-    private static IBrush? КистьИзКартинки(byte[]? байты)
-    {
-        if (байты is not { Length: > 0 }) return null;
-        using var поток = new MemoryStream(байты);
-        return new ImageBrush(new Bitmap(поток)) { Stretch = Stretch.UniformToFill };
-    }
-
     /// <summary>Настройки питомцев сменились: раздел перечитывается.</summary>
     public void ПитомцыИзменились() => Питомцы.Перечитать();
 
