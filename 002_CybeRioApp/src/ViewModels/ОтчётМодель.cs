@@ -73,6 +73,9 @@ public sealed class ОтчётМодель : ObservableObject
     /// <summary>В какой валюте показывать суммы.</summary>
     public ПунктСправочника? ВЧём { get => _вЧём; set => SetProperty(ref _вЧём, value); }
 
+    /// <summary>Записи статьи строки за отрезок отчёта — в ленте (двойной щелчок по строке).</summary>
+    public Action<Guid, Отрезок, bool>? ПоказатьСтатью { get; set; }
+
     private static DateOnly Сегодня => DateOnly.FromDateTime(DateTime.Today);
 
     /// <summary>Показать месяц, в который входит дата.</summary>

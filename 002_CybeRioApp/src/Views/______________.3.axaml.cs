@@ -10,7 +10,16 @@ namespace CybeRio.App.Views;
 
 public partial class РазделОтчёта : UserControl
 {
-    public РазделОтчёта() => InitializeComponent();
+    public РазделОтчёта()
+    {
+        InitializeComponent();
+        // Двойной щелчок по строке статьи — её записи за отрезок отчёта в ленте.
+        DoubleTapped += (_, е) =>
+        {
+            if ((е.Source as Control)?.DataContext is CybeRio.Data.СтатьяПотока статья && DataContext is ОтчётМодель м)
+                м.ПоказатьСтатью?.Invoke(статья.Ид, м.Отрезок, false);
+        };
+    }
 
     /// <summary>
     /// Builds one report row. The bindings have no Source, so they read from the row's DataContext.
