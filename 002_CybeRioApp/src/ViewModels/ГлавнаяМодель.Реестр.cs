@@ -10,7 +10,6 @@ namespace CybeRio.App.ViewModels;
 /// <summary>Главная модель: строки реестра ленты.</summary>
 public sealed partial class ГлавнаяМодель : ObservableObject
 {
-    private static readonly CultureInfo Ру = CultureInfo.GetCultureInfo("ru-RU");
 
     /// <summary>
     /// Строки ленты: записи отрезка, прошедшие все отборы и воронки, по дням от новых к старым, у каждого
