@@ -62,6 +62,12 @@ public sealed class ГрафикПотока : Control
     /// <summary>Двойной щелчок по столбцу — «Куда всё делось» за этот месяц (F3.16), ⏱ 10.</summary>
     public event EventHandler<int>? МесяцНажат;
 
+    public ГрафикПотока()
+    {
+        Tapped += Нажат;
+        DoubleTapped += ДвойноеНажатие;
+    }
+
     static ГрафикПотока()
     {
         AffectsRender<ГрафикПотока>(ДанныеProperty, КистьДоходаProperty, КистьРасходаProperty,
