@@ -28,7 +28,7 @@ public sealed class ГрафикСтатей : Control
     public static readonly StyledProperty<IBrush?> КистьФонаProperty = AvaloniaProperty.Register<ГрафикСтатей, IBrush?>(nameof(КистьФона));
 
     /// <summary>Поле слева под шкалу, снизу под подписи периодов, сверху над наибольшим столбиком.</summary>
-    private const double Слева = 64, Снизу = 20, Сверху = 8;
+    private const double Слева = 64, Снизу = 34, Сверху = 8;
 
     static ГрафикСтатей() => AffectsRender<ГрафикСтатей>(ПериодыProperty, РядыProperty, ЛинииProperty, ЗнаковProperty,
         ЗнакЕдиницыProperty, КистьТекстаProperty, КистьОсиProperty, КистьФонаProperty);
@@ -64,7 +64,13 @@ public sealed class ГрафикСтатей : Control
         // Подписи периодов — не теснее 48 точек.
         var через = Math.Max(1, (int)Math.Ceiling(48 / ш));
         for (var п = 0; п < ЧислоПериодов; п += через)
-            рисунок.DrawText(Текст(Периоды![п].Подпись), new Point(Слева + п * ш + 2, Bounds.Height - Снизу + 4));
+        {
+            var период = Периоды![п];
+            рисунок.DrawText(Текст(период.Подпись), new Point(Слева + п * ш + 2, Bounds.Height - Снизу + 4));
+            // Год — под первым периодом, январём и первым кварталом; у идущего периода — «идёт» (как у ГрафикПотока).
+            var год = период.Идёт ? "идёт" : п == 0 || период.Подпись == "янв" || период.НачалоГода ? период.Год : string.Empty;
+            if (год.Length > 0) рисунок.DrawText(Текст(год), new Point(Слева + п * ш + 2, Bounds.Height - Снизу + 18));
+        }
         for (var р = 0; р < ряды.Count; р++)
         {
             var суммы = ряды[р].Суммы;
