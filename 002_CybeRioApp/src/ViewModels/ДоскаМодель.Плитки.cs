@@ -224,9 +224,10 @@ public sealed partial class ДоскаМодель : ObservableObject
     }
 
     public void Открыть(Раздел раздел) => Перейти?.Invoke(раздел);
-    public void ОткрытьОстатки() => ОткрытьОтчёт?.Invoke(3);
-    public void ОткрытьПрочность() => ОткрытьОтчёт?.Invoke(5);
-    public void ОткрытьРитм() => ОткрытьОтчёт?.Invoke(6);
+    /// <summary>Переходы плиток остатков, прочности и ритма; их ставит главная модель.</summary>
+    public Action? ОткрытьОстатки { get; set; }
+    public Action? ОткрытьПрочность { get; set; }
+    public Action? ОткрытьРитм { get; set; }
     public void ОткрытьТовары() => Открыть(Раздел.Дело);
 
     // ---- напоминания ----
