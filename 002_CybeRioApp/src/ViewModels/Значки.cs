@@ -1,4 +1,5 @@
 using System.Reflection;
+using CybeRio.Core;
 
 namespace CybeRio.App.ViewModels;
 
@@ -33,6 +34,10 @@ public static class Значки
 {
     private static Значок З(string имя, string знак = "") => new(имя, имя, знак);
     private static Значок К(string код, string название) => new(код, название);
+
+    /// <summary>Набор значков из кодов КодыЗначков: код — значение постоянной, подпись — её имя.</summary>
+    private static IReadOnlyList<Значок> ИзКодов(Type набор) =>
+        [.. набор.GetFields(BindingFlags.Public | BindingFlags.Static).Where(п => п.IsLiteral).Select(п => К((string)п.GetRawConstantValue()!, п.Name))];
 
     public static Значок Пакет { get; } = З("Пакет");
     public static Значок Папка { get; } = З("Папка");
@@ -134,18 +139,10 @@ public static class Значки
     }
 
     /// <summary>Значки статей (и всего, что выбирает значок из того же набора).</summary>
-    public static IReadOnlyList<Значок> Статьи { get; } =
-    [
-        К("home", "Дом"), К("family", "Семья"), К("travel", "Путешествия"), К("garden", "Сад"),
-        К("health", "Здоровье"), К("study", "Учёба"), К("gift", "Подарки"), К("pet", "Животные"),
-        К("kids", "Дети"), К("flowers", "Цветы"), К("sport", "Спорт"), К("tools", "Инструменты"),
-        К("hobby", "Хобби"), К("faucet", "Вода"), К("electricity", "Электричество"), К("flame", "Газ"),
-        К("другое", "Другое"),
-    ];
+    public static IReadOnlyList<Значок> Статьи { get; } = ИзКодов(typeof(КодыЗначков.Статьи));
 
     /// <summary>Значки счетов.</summary>
-    public static IReadOnlyList<Значок> Счета { get; } =
-        [К("wallet", "Кошелёк"), К("piggy", "Копилка"), К("bank", "Банк"), К("car", "Машина"), К("business", "Дело")];
+    public static IReadOnlyList<Значок> Счета { get; } = ИзКодов(typeof(КодыЗначков.Счета));
 
     /// <summary>Значки папок счетов.</summary>
     public static IReadOnlyList<Значок> Папки { get; } = [Папка];
@@ -154,7 +151,7 @@ public static class Значки
     public static IReadOnlyList<Значок> ВсеДляСчёта { get; } = [.. Счета, .. Статьи];
 
     /// <summary>Значки мест и контактов.</summary>
-    public static IReadOnlyList<Значок> Контакты { get; } = [К("shop", "Магазин"), К("person", "Человек"), К("bank", "Банк")];
+    public static IReadOnlyList<Значок> Контакты { get; } = ИзКодов(typeof(КодыЗначков.Контакты));
 
     /// <summary>Значки смыслов.</summary>
     public static IReadOnlyList<Значок> ДляСмыслов { get; } = Статьи;

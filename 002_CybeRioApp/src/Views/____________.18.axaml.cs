@@ -204,7 +204,7 @@ public partial class РазделСроков : UserControl
     internal static Control ПодписанноеПоле(string подпись, Control поле)
     {
         var сетка = new Grid { ColumnDefinitions = new ColumnDefinitions("170,*") };
-        сетка.Children.Add(new TextBlock { Text = подпись, VerticalAlignment = VerticalAlignment.Center });
+        сетка.Children.Add(new TextBlock { Text = подпись, TextWrapping = TextWrapping.Wrap, VerticalAlignment = VerticalAlignment.Center });
         сетка.Children.Add(ВоВторойСтолбец(поле));
         return сетка;
     }

@@ -72,6 +72,18 @@ public partial class МастерВыписки : UserControl
         м.УбратьБеду();
     }
 
+    private void НазначитьПроект(object? о, Avalonia.Interactivity.RoutedEventArgs а) => ПроектВыделенным("Назначить проект", false);
+
+    private void БезПроекта(object? о, Avalonia.Interactivity.RoutedEventArgs а) => ПроектВыделенным("Без проекта", true);
+
+    /// <summary>Проект из поля слева — выделенным строкам; «Без проекта» снимает его.</summary>
+    private void ПроектВыделенным(string кнопка, bool убрать)
+    {
+        if (DataContext is not ViewModels.МастерВыписки м) return;
+        if (Выделенные is not { Count: > 0 } строки) { м.СказатьБеду(ViewModels.МастерВыписки.НичегоНеВыделено(кнопка)); return; }
+        м.НазначитьПроект(строки, убрать);
+    }
+
     private void СчётПозже(object? о, Avalonia.Interactivity.RoutedEventArgs а)
     {
         if (DataContext is not ViewModels.МастерВыписки м) return;

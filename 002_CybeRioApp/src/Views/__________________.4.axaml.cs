@@ -34,6 +34,12 @@ public partial class РазделСправочников : UserControl {
     private static Task Пачка(ИтогПачки итог) =>
         итог.Отказы.Count == 0 ? Task.CompletedTask : РазделСроков.Сказать("", string.Join("\n", итог.Отказы));
 
+    /// <summary>Кнопка уровня: дерево групп раскрывается до этого уровня.</summary>
+    private void КУровню(object? о, RoutedEventArgs а)
+    {
+        if ((о as Control)?.Tag is int уровень) Модель?.РаскрытьДоУровня(уровень);
+    }
+
     private void Поднять(object? о, RoutedEventArgs а) => Сказать(Модель?.Сдвинуть(-1));
     private void Опустить(object? о, RoutedEventArgs а) => Сказать(Модель?.Сдвинуть(1));
     private void ПоАлфавиту(object? о, RoutedEventArgs а) => Модель?.ПоАлфавиту();

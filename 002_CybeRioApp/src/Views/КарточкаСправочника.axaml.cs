@@ -1,5 +1,6 @@
 using Avalonia.Controls;
 using Avalonia.Interactivity;
+using Avalonia.Platform.Storage;
 
 namespace CybeRio.App.Views;
 
@@ -15,6 +16,22 @@ public partial class КарточкаСправочника : UserControl
     private void УбратьЦену(object? о, RoutedEventArgs а)
     {
         if ((о as Control)?.Tag is ViewModels.СтрокаЦены строка) Модель?.УбратьЦену(строка);
+    }
+
+    private void СнятьЗначок(object? о, RoutedEventArgs а) => Модель?.СнятьЗначок();
+
+    /// <summary>«Выбрать файл…»: картинка участника из файла; непригодную карточка называет сразу (Беда).</summary>
+    private async void ВыбратьАватар(object? о, RoutedEventArgs а)
+    {
+        if (Модель is not { } модель || TopLevel.GetTopLevel(this)?.StorageProvider is not { } провайдер) return;
+        var файлы = await провайдер.OpenFilePickerAsync(new()
+        {
+            Title = "Картинка участника",
+            AllowMultiple = false,
+            FileTypeFilter = [new("Картинка") { Patterns = ["*.png", "*.jpg", "*.jpeg", "*.bmp", "*.gif", "*.webp"] }],
+        });
+        if (файлы.Count > 0 && файлы[0].TryGetLocalPath() is { } путь)
+            модель.ПоставитьАватар(await System.IO.File.ReadAllBytesAsync(путь));
     }
 
     private void УбратьАватар(object? о, RoutedEventArgs а) => Модель?.УбратьАватар();

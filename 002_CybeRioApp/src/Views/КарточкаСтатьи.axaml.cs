@@ -1,4 +1,5 @@
 using Avalonia.Controls;
+using Avalonia.Interactivity;
 
 namespace CybeRio.App.Views;
 
@@ -6,4 +7,10 @@ namespace CybeRio.App.Views;
 public partial class КарточкаСтатьи : UserControl
 {
     public КарточкаСтатьи() => InitializeComponent();
+
+    private ViewModels.КарточкаСтатьи? Модель => DataContext as ViewModels.КарточкаСтатьи;
+
+    private void СнятьЦвет(object? о, RoutedEventArgs а) => Модель?.СнятьЦвет();
+
+    private void СнятьЗначок(object? о, RoutedEventArgs а) => Модель?.СнятьЗначок();
 }

@@ -108,9 +108,11 @@ public static class ОкноСверки
         {
             Title = "Сверка по выписке: " + счёт.Название,
             Content = new ДиалогСверкиПоВыписке { DataContext = сверка },
+            PrimaryButtonText = "Записать сверку",
             CloseButtonText = "Закрыть",
             Resources = { ["ContentDialogMaxWidth"] = 860.0 },
         };
+        диалог.PrimaryButtonClick += (_, событие) => событие.Cancel = !сверка.ЗаписатьСверку();
         сверка.Закрыть = диалог.Hide;
         await диалог.ShowAsync(верх);
         модель.Перечитать();

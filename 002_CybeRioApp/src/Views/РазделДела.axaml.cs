@@ -35,6 +35,12 @@ public partial class РазделДела : UserControl
     private void Показать(CybeRio.Data.ИтогЗаписи? итог) =>
         Ошибка.Text = итог is { Удалось: false } ? string.Join(" ", итог.Возражения.Select(в => в.Текст)) : "";
 
+    /// <summary>«✕» у строки движения в справке товара: движение уходит из журнала, товары пересчитываются.</summary>
+    private void ДвижениеУдалить(object? о, RoutedEventArgs а)
+    {
+        if ((о as Control)?.Tag is СтрокаДвиженияПоказ { ДвижениеИд: { } ид }) Показать(Модель?.УдалитьДвижение(ид));
+    }
+
     private void НовыйТовар(object? о, RoutedEventArgs а) => _ = Товар(null);
 
     /// <summary>Двойной щелчок по товару открывает его карточку.</summary>

@@ -159,7 +159,7 @@ public partial class РазделКвартиры
                 ввод.поля.Add((с.Ид, подпись, з, с.Зон, поле, новый, история));
                 var ряд = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8, Children = { поле } };
                 if (з == 0) ряд.Children.Add(новый);
-                поля.Children.Add(new Grid { ColumnDefinitions = new ColumnDefinitions("170,*"), Children = { new TextBlock { Text = подпись, TextWrapping = TextWrapping.Wrap, VerticalAlignment = VerticalAlignment.Center }, РазделСроков.ВоВторойСтолбец(ряд) } });
+                поля.Children.Add(РазделСроков.ПодписанноеПоле(подпись, ряд));
                 var подсказка = РазделСроков.ВоВторойСтолбец(new StackPanel { Children = { прошлое, расход } });
                 поля.Children.Add(new Grid { ColumnDefinitions = new ColumnDefinitions("170,*"), Children = { подсказка } });
             }

@@ -150,10 +150,15 @@ public partial class РазделСчетов : UserControl
         var цвет = new ComboBox { MinWidth = 120, [!ItemsControl.ItemsSourceProperty] = new Binding(nameof(КарточкаСчёта.Палитра)), [!ComboBox.SelectedItemProperty] = new Binding(nameof(КарточкаСчёта.ВыбранныйЦвет)) { Mode = BindingMode.TwoWay },
             ItemTemplate = new Avalonia.Controls.Templates.FuncDataTemplate<ЦветМетки>((_, _) => new Border { Width = 60, Height = 14, CornerRadius = new Avalonia.CornerRadius(3), [!Border.BackgroundProperty] = new Binding(nameof(ЦветМетки.Кисть)) }) };
         var значок = new ComboBox { MinWidth = 160, [!ItemsControl.ItemsSourceProperty] = new Binding(nameof(КарточкаСчёта.Значки)), [!ComboBox.SelectedItemProperty] = new Binding(nameof(КарточкаСчёта.ВыбранныйЗначок)) { Mode = BindingMode.TwoWay }, [!IsVisibleProperty] = new Binding(nameof(КарточкаСчёта.ЭтоСчёт)) };
+        var безЦвета = new Button { Content = "Без цвета", [!IsVisibleProperty] = new Binding(nameof(КарточкаСчёта.ЕстьЦвет)) };
+        безЦвета.Click += (_, _) => карточка.СнятьЦвет();
+        var безЗначка = new Button { Content = "Без значка", [!IsVisibleProperty] = new Binding(nameof(КарточкаСчёта.ЕстьЗначок)) };
+        безЗначка.Click += (_, _) => карточка.СнятьЗначок();
         var оформление = РазделСроков.ПодписанноеПоле("Цвет и значок", new StackPanel { Spacing = 6, Children =
         {
             new Avalonia.Controls.Primitives.ToggleButton { [!ContentProperty] = new Binding(nameof(КарточкаСчёта.ПодписьОформления)), [!Avalonia.Controls.Primitives.ToggleButton.IsCheckedProperty] = new Binding(nameof(КарточкаСчёта.ПоказатьОформление)) { Mode = BindingMode.TwoWay } },
             new StackPanel { Orientation = Avalonia.Layout.Orientation.Horizontal, Spacing = 8, [!IsVisibleProperty] = new Binding(nameof(КарточкаСчёта.ПоказатьОформление)), Children = { цвет, значок } },
+            new StackPanel { Orientation = Avalonia.Layout.Orientation.Horizontal, Spacing = 8, [!IsVisibleProperty] = new Binding(nameof(КарточкаСчёта.ПоказатьОформление)), Children = { безЦвета, безЗначка } },
         } });
         // Проект — у вложения и имущества; «завести» — пока выбрано «— без проекта —» (КарточкаСчёта.МожноЗавестиПроект).
         var проект = new StackPanel { Spacing = 6, [!IsVisibleProperty] = new Binding(nameof(КарточкаСчёта.ПоказатьПроект)), Children =
