@@ -29,7 +29,7 @@ public partial class РазделПитомцев : UserControl
             VerticalAlignment = VerticalAlignment.Center
         };
         Grid.SetColumn(дата, 0);
-        дата.Bind(TextBlock.TextProperty, new Binding("DateText"));
+        дата.Bind(TextBlock.TextProperty, new Binding("Дата"));
         строка.Children.Add(дата);
 
         var вес = new TextBlock
@@ -37,7 +37,7 @@ public partial class РазделПитомцев : UserControl
             HorizontalAlignment = HorizontalAlignment.Left
         };
         Grid.SetColumn(вес, 1);
-        вес.Bind(TextBlock.TextProperty, new Binding("WeightText"));
+        вес.Bind(TextBlock.TextProperty, new Binding("Вес"));
         // The style classes "число" and "тускло" apply only if matching styles exist in the
         // surrounding resources.
         вес.Classes.Add("число");
@@ -49,7 +49,7 @@ public partial class РазделПитомцев : UserControl
             VerticalAlignment = VerticalAlignment.Center
         };
         Grid.SetColumn(изменение, 2);
-        изменение.Bind(TextBlock.TextProperty, new Binding("ChangeText"));
+        изменение.Bind(TextBlock.TextProperty, new Binding("Изменение"));
         изменение.Classes.Add("тускло");
         строка.Children.Add(изменение);
 

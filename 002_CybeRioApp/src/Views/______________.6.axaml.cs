@@ -23,6 +23,7 @@ public partial class РазделПитомцев : UserControl
     {
         InitializeComponent();
         СписокДетёнышей.ItemTemplate = new Avalonia.Controls.Templates.FuncDataTemplate<СтрокаДетёныша>((_, _) => СтрокаДетёныша());
+        ИсторияВеса.ItemTemplate = new Avalonia.Controls.Templates.FuncDataTemplate<СтрокаВеса>((_, _) => СоздатьСтрокуВеса());
     }
 
     /// <summary>Модель этой вкладки.</summary>
