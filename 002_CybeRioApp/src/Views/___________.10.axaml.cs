@@ -15,6 +15,8 @@ public partial class РазделСемьи : UserControl
     public РазделСемьи()
     {
         InitializeComponent();
+        СписокКасс.ItemTemplate = ШаблонКассы();
+        СписокКасс.ItemsPanel = ПанельКасс();
     }
 
     /// <summary>Карточка занятия: название с меню действий, расписание, цена и ближайший день,

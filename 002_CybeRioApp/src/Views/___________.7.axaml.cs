@@ -14,13 +14,13 @@ public partial class РазделСемьи : UserControl
 	/// </summary>
 	private IDataTemplate ШаблонКассы() => new FuncDataTemplate<object>((_, _) =>
 	{
-		// Both menu items and the pill carry the owner's id in Tag through the same binding, so
+		// Both menu items and the pill carry the cash box's id in Tag through the same binding, so
 		// the click handlers can tell which cash box was meant without reaching for the data
 		// context.
 		var изменить = new MenuItem
 		{
 			Header = "Изменить…",
-			[!Control.TagProperty] = new Binding("Владелец.Ид"),
+			[!Control.TagProperty] = new Binding("Касса.Ид"),
 			Icon = new Значок
 			{
 				Размер = 14,
@@ -33,7 +33,7 @@ public partial class РазделСемьи : UserControl
 		var вАрхив = new MenuItem
 		{
 			Header = "В архив",
-			[!Control.TagProperty] = new Binding("Владелец.Ид"),
+			[!Control.TagProperty] = new Binding("Касса.Ид"),
 			Icon = new Значок
 			{
 				Размер = 14,
@@ -48,7 +48,7 @@ public partial class РазделСемьи : UserControl
 		var кнопка = new Button
 		{
 			Classes = { "пилюля" },
-			[!Control.TagProperty] = new Binding("Владелец.Ид"),
+			[!Control.TagProperty] = new Binding("Касса.Ид"),
 			ContextFlyout = new MenuFlyout { Items = { изменить, вАрхив } },
 			Content = new StackPanel
 			{
@@ -79,7 +79,7 @@ public partial class РазделСемьи : UserControl
 		};
 		// The "выбрана" class follows the item's flag through a binding, so the highlight updates
 		// without the template being rebuilt.
-		кнопка.BindClass("выбрана", new Binding("выбрана"), null);
+		кнопка.BindClass("выбрана", new Binding("Выбрана"), null);
 		кнопка.Click += ВыбратьКассу;
 		кнопка.DoubleTapped += КассаДвойнойЩелчок;
 		ToolTip.SetTip(кнопка, "Щелчок — эта касса; дважды или правой кнопкой — изменить");
