@@ -17,6 +17,8 @@ public partial class РазделСемьи : UserControl
         InitializeComponent();
         СписокКасс.ItemTemplate = ШаблонКассы();
         СписокКасс.ItemsPanel = ПанельКасс();
+        СписокЛюдей.ItemTemplate = new FuncDataTemplate<СтрокаЧеловека>((_, _) => (Control)ШаблоныРаздела.ПостроитьКарточкуЧеловека(null!));
+        СписокЛюдей.ItemsPanel = new FuncTemplate<Panel?>(() => (Panel)ШаблоныРаздела.ПостроитьСписок(null!));
     }
 
     /// <summary>Карточка занятия: название с меню действий, расписание, цена и ближайший день,

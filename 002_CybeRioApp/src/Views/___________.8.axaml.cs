@@ -32,7 +32,7 @@ public partial class РазделСемьи : UserControl
             карточка.Child = сетка;
 
             var лицо = new ЛицоЧеловека();
-            лицо.Bind(ЛицоЧеловека.ИмяProperty, new Binding("Имя"));
+            лицо.Bind(ЛицоЧеловека.ИмяProperty, new Binding("Название"));
             лицо.Bind(ЛицоЧеловека.ЦветProperty, new Binding("Цвет"));
             лицо.Bind(ЛицоЧеловека.ФотоProperty, new Binding("Фото"));
             лицо.Размер = 52;
@@ -43,24 +43,24 @@ public partial class РазделСемьи : UserControl
             сетка.Children.Add(подписи);
 
             var имя = new TextBlock();
-            имя.Bind(TextBlock.TextProperty, new Binding("Имя"));
+            имя.Bind(TextBlock.TextProperty, new Binding("Название"));
             имя.FontSize = 15;
             имя.FontWeight = FontWeight.SemiBold;
             имя.TextTrimming = TextTrimming.CharacterEllipsis;
             подписи.Children.Add(имя);
 
             var описание = new TextBlock();
-            описание.Bind(TextBlock.TextProperty, new Binding("Описание"));
+            описание.Bind(TextBlock.TextProperty, new Binding("О"));
             описание.FontSize = 12;
             описание.Classes.Add("тускло");
             описание.TextWrapping = TextWrapping.Wrap;
             подписи.Children.Add(описание);
 
             var напоминание = new TextBlock();
-            напоминание.Bind(TextBlock.TextProperty, new Binding("Напоминание"));
-            // The line is hidden unless ЕстьНапоминание is true, so a card with no reminder leaves
+            напоминание.Bind(TextBlock.TextProperty, new Binding("Срок"));
+            // The line is hidden unless ЕстьСрок is true, so a card with no reminder leaves
             // no empty row.
-            напоминание.Bind(Visual.IsVisibleProperty, new Binding("ЕстьНапоминание"));
+            напоминание.Bind(Visual.IsVisibleProperty, new Binding("ЕстьСрок"));
             напоминание.Classes.Add("когда");
             напоминание.Classes.Add("сумма");
             // The "скоро" and "пора" classes follow their flags independently and can both be set
