@@ -48,6 +48,7 @@ public partial class РазделСемьи : UserControl
 		var кнопка = new Button
 		{
 			Classes = { "пилюля" },
+			Margin = new Thickness(0, 0, 6, 0),
 			[!Control.TagProperty] = new Binding("Касса.Ид"),
 			ContextFlyout = new MenuFlyout { Items = { изменить, вАрхив } },
 			Content = new StackPanel
