@@ -38,6 +38,7 @@ public sealed class ВводОперацииТесты : БазаСНаборо�
         var строки = база.Разбиения.AsNoTracking().Where(с => с.ОперацияИд == ввод.Записана).Select(с => с.Сумма).ToList();
         Assert.Equal(new[] { 20000L, 30000L }, строки.Order());
         Assert.Equal(-50000L, Остаток(база, "Карта"));
+        Assert.Equal("500,00", ВводРасхода.Открыть(база, ввод.Записана!.Value, true).Сколько);
     }
 
     [Fact]
