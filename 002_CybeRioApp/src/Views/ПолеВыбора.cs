@@ -28,7 +28,7 @@ public sealed class ПолеВыбора : UserControl
         _поле.Bind(TextBox.PlaceholderTextProperty, new Binding(nameof(ВыборВДереве.Приглашение)));
         // Подсказка поля — полное имя выбранного (или набранное); пустое подсказку не открывает.
         _поле.Bind(ToolTip.TipProperty, new Binding(nameof(ВыборВДереве.ПодсказкаПоля)) { Converter = new Avalonia.Data.Converters.FuncValueConverter<string?, string?>(т => string.IsNullOrEmpty(т) ? null : т) });
-        _поле.GotFocus += (_, _) => Выбор?.ПоказатьВсё();
+        _поле.GotFocus += (_, _) => { if (Выбор is { } выбор) выбор.Открыт = true; };
         _поле.KeyDown += (_, е) =>
         {
             if (е.Key != Key.Enter || Выбор is not { } выбор) return;
