@@ -179,19 +179,7 @@ public partial class РазделРеестра : UserControl
     }
 
     /// <summary>Карточка закрылась — ввод фокуса возвращается раскладкой, его надо перебить.</summary>
-    private void ВернутьФокусЛенте()
-        => Dispatcher.UIThread.Post(() =>
-        {
-            if (this.FindControl<ListBox>("СписокРеестра") is not { } список) return;
-            if (список.SelectedItem is { } выбранный)
-            {
-                список.ScrollIntoView(выбранный);
-                // If the container is not realised or refuses focus, focus falls back to the list
-                // itself.
-                if (список.ContainerFromItem(выбранный) is { } контейнер && контейнер.Focus()) return;
-            }
-            список.Focus();
-        }, DispatcherPriority.Background);
+    private void ВернутьФокусЛенте() => Dispatcher.UIThread.Post(ФокусНаВыбранное, DispatcherPriority.Background);
 
     private void Подтвердить(object? отправитель, RoutedEventArgs аргументы)
     {

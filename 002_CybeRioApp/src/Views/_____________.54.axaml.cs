@@ -22,13 +22,8 @@ public partial class РазделРеестра : UserControl
 	/// </summary>
 	private static readonly double ШиринаРучки = OperatingSystem.IsAndroid() ? 24 : 14;
 
-	private void Подвести()
-	{
-		var list = this.FindControl<ListBox>("СписокРеестра");
-		if (list is null || list.SelectedItem is null) return;
-		list.ScrollIntoView(list.SelectedItem);
-		list.Focus();
-	}
+	// Подвести к выбранной записи: лента прокручивается к ней, и фокус встаёт на её строку (ФокусНаВыбранное).
+	private void Подвести() => ФокусНаВыбранное();
 
 	private void ПриПодгонкеПоиска(object? a, EventArgs b) => ПодогнатьПоиск();
 

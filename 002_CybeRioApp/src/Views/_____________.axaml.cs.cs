@@ -312,7 +312,8 @@ public partial class РазделРеестра : UserControl
             || модель.Выбранная is not { } строка
             || this.FindControl<ListBox>("СписокРеестра") is not { } список) return;
 
-        список.ScrollIntoView(строка);
+        // Прокрутка к выбранной и фокус на её строке — ФокусНаВыбранное: стрелки ходят от показанной записи.
+        ФокусНаВыбранное();
         // The highlight is posted again after ScrollIntoView because the row's container exists
         // only once the scroll has been laid out.
         Avalonia.Threading.Dispatcher.UIThread.Post(() => Моргнуть(список, строка), Avalonia.Threading.DispatcherPriority.Background);
