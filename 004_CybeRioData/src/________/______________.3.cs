@@ -28,9 +28,9 @@ public sealed partial class СлужбаВыгрузки
                    о.Ид, о.Вид, р.СтатьяИд, р.Сумма, о.Дата,
                    о.Примечание, ПримечаниеСтроки = р.Примечание
                  };
-    // Only records with an entry in единицы are exported; the rest are dropped without notice.
+    // Only records with an entry in единицы and no #неучитывать tag are exported; the rest are dropped without notice.
     var выгружено = строки.ToList()
-                    .Where(с => единицы.ContainsKey(с.Ид))
+                    .Where(с => единицы.ContainsKey(с.Ид) && !НеУчитывать.Строка(с.Примечание, с.ПримечаниеСтроки))
                     .Select(с => new { с.Вид, с.СтатьяИд, с.Сумма, с.Дата, ЕдиницаИд = единицы[с.Ид] })
                     .ToList();
     var расходные = Возврат.РасходныеСтатьи(database);
