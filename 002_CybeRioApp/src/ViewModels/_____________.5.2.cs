@@ -87,8 +87,9 @@ public sealed partial class ГлавнаяМодель : ObservableObject
 		if (воронка is not null) воронка.ТолькоТихо(ключ!);
 		_перечитываем = false;
 		OnPropertyChanged(nameof(Поиск));
-		OnPropertyChanged(nameof(ОтборСчёта));
-		OnPropertyChanged(nameof(ОтборСтатьи));
+		// Заготовку до перечитывания не объявляют, как при переходе по счёту: список панели, не найдя её, записал бы в отбор пустое.
+		if (!счётЕсть) OnPropertyChanged(nameof(ОтборСчёта));
+		if (типЕсть is null) OnPropertyChanged(nameof(ОтборСтатьи));
 		OnPropertyChanged(nameof(ОтборПроекта));
 		OnPropertyChanged(nameof(ОтборВида));
 		OnPropertyChanged(nameof(ОтборДат));
