@@ -239,7 +239,8 @@ public sealed partial class ГлавнаяМодель
         IReadOnlyDictionary<Guid, long> остаткиНаДату = служба.ОстаткиНаДату(день);
         _вперёд = new CybeRio.Data.СлужбаОстатков(ctx).ВперёдПоСчетам(день);
 
-        Guid? стоялиНаСчёте = ОтборСчёта?.Ид;
+        // При открытии — счёт, выбранный в прошлый раз.
+        Guid? стоялиНаСчёте = _отборСчёта is null ? ОтборСчётаРеестра.Прочитать(ctx) : _отборСчёта.Ид;
         // Set before the three filter fields are reassigned and cleared only after all of them
         // are. Their change notices are raised after that.
         _перечитываем = true;

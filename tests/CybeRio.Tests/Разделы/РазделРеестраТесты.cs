@@ -101,9 +101,10 @@ public class РазделРеестраТесты : БазаСНабором
         }, CancellationToken.None);
     }
 
-    /// <summary>Лента показывает этот месяц; «Период» → «Прошлый месяц» показывает записи прошлого.</summary>
+    /// <summary>Лента показывает этот месяц; «Период» → «Прошлый месяц» показывает записи прошлого;
+    /// с «Запоминать выбранный период» новый запуск открывает ленту на том же периоде и счёте.</summary>
     [Fact]
-    public async Task Период_ленты_показывает_прошлый_месяц()
+    public async Task Период_ленты_показывает_прошлый_месяц_и_запоминается()
     {
         var прошлый = DateOnly.FromDateTime(DateTime.Today).AddMonths(-1);
         using (var база = _сессия.СоздатьКонтекст())
@@ -121,6 +122,13 @@ public class РазделРеестраТесты : БазаСНабором
             меню.Items.OfType<MenuItem>().Single(п => Equals(п.Tag, "прошлыйМесяц")).RaiseEvent(new Avalonia.Interactivity.RoutedEventArgs(MenuItem.ClickEvent));
             Avalonia.Threading.Dispatcher.UIThread.RunJobs();
             Assert.Contains(модель.Реестр, с => с.ЭтоЗапись && с.День == прошлый);
+
+            модель.ПомнитьПериод = true;
+            модель.ОтборСчёта = модель.Счета.Single(с => с.Название == "Карта");
+            Avalonia.Threading.Dispatcher.UIThread.RunJobs();
+            var снова = new ГлавнаяМодель(_сессия);
+            Assert.Equal(("прошлыйМесяц", "Карта"), (снова.ПериодВыбран, снова.ОтборСчёта?.Название));
+            Assert.Contains(снова.Реестр, с => с.ЭтоЗапись && с.День == прошлый);
         }, CancellationToken.None);
     }
 
