@@ -113,8 +113,8 @@ public partial class РазделДела : UserControl
         using var база = модель.СоздатьКонтекст();
         var карточка = КарточкаСделки.Новая(база, вид, модель.Выбранный?.Ид);
         Control Дерево(string путь) => new ПолеВыбора { [!DataContextProperty] = new Binding(путь) };
-        var сторона = РазделСроков.Поле("Сторона");
-        сторона.Bind(TextBox.PlaceholderTextProperty, new Binding("ПриглашениеСтороны"));
+        var сторона = new AutoCompleteBox { ItemsSource = карточка.Стороны, MinimumPrefixLength = 0, [!AutoCompleteBox.TextProperty] = new Binding("Сторона") { Mode = BindingMode.TwoWay } };
+        сторона.Bind(AutoCompleteBox.PlaceholderTextProperty, new Binding("ПриглашениеСтороны"));
         // Удержания площадки — у продажи: своя статья и сумма у каждого, «×» убирает.
         var удержания = new StackPanel { Spacing = 4, IsVisible = карточка.ЭтоПродажа };
         удержания.Children.Add(new ItemsControl
