@@ -15,7 +15,7 @@ namespace CybeRio.Tests.Планы;
 [Collection("Окна")]
 public class РазделБюджетаТесты
 {
-    /// <summary>Бюджет показывает статью строкой; план, набранный в строке с Enter, записывается в базу.</summary>
+    /// <summary>Бюджет показывает статью строкой; план, набранный в строке с Enter, записывается в базу и входит в итог под таблицей.</summary>
     [Fact]
     public async Task План_в_строке_записывается_по_Enter()
     {
@@ -37,6 +37,7 @@ public class РазделБюджетаТесты
             поле.RaiseEvent(new KeyEventArgs { RoutedEvent = InputElement.KeyDownEvent, Key = Key.Enter, Source = поле });
             Assert.Equal("1 500,00", модель.Строки.Single(с => с.Название == "Еда").ЗаписанныйПлан.Replace('\u00a0', ' '));
             Assert.True(модель.ЕстьПлан);
+            Assert.Contains(окно.GetLogicalDescendants().OfType<TextBlock>(), т => т.Text?.Replace('\u00a0', ' ') == "· останется 1 500,00" && т.IsEffectivelyVisible && !т.Classes.Contains("минус"));
         }, CancellationToken.None);
     }
 
