@@ -50,13 +50,14 @@ public sealed class ПолеВыбора : UserControl
         завести.Bind(ContentProperty, new Binding(nameof(ВыборВДереве.ПодписьКнопкиЗаведения)));
         завести.Bind(IsVisibleProperty, new Binding(nameof(ВыборВДереве.МожноЗавести)));
         завести.Click += (_, _) => Выбор?.ЗавестиИВыбрать();
-        // Есть ветки — их можно свернуть все разом (и развернуть обратно).
+        // Есть ветки — их можно свернуть все разом (и развернуть обратно); в найденном по запросу свёртки нет.
         var свернуть = new Button { Content = "Свернуть всё", Margin = new Thickness(4) };
         свернуть.Click += (_, _) => Выбор?.СвернутьВсе(true);
         var развернуть = new Button { Content = "Развернуть всё", Margin = new Thickness(4) };
         развернуть.Click += (_, _) => Выбор?.СвернутьВсе(false);
         var ветки = new StackPanel { Orientation = Avalonia.Layout.Orientation.Horizontal, Children = { свернуть, развернуть } };
-        ветки.Bind(IsVisibleProperty, new Binding(nameof(ВыборВДереве.ЕстьВетки)));
+        ветки.Bind(IsVisibleProperty, new MultiBinding { Converter = Avalonia.Data.Converters.BoolConverters.And,
+            Bindings = { new Binding(nameof(ВыборВДереве.ЕстьВетки)), new Binding("!" + nameof(ВыборВДереве.ПоказанПоиск)) } });
         var всплывающее = new Popup
         {
             PlacementTarget = _поле,
