@@ -6,6 +6,8 @@ using Avalonia;
 using Avalonia.Collections;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
+using Avalonia.Data;
+using Avalonia.Data.Converters;
 using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Media;
@@ -257,6 +259,11 @@ public sealed partial class НастройкиДиалог
             };
         }
 
+        // Что боты говорят о связи — обеими строкой (СостояниеБота); пусто — строки нет.
+        var состояние = Тускло(string.Empty);
+        состояние.Bind(TextBlock.TextProperty, new Binding("СостояниеБота") { Source = модель, StringFormat = "Связь: {0}" });
+        состояние.Bind(Visual.IsVisibleProperty, new Binding("СостояниеБота") { Source = модель, Converter = StringConverters.IsNotNullOrEmpty });
+
         // Код привязки: телефон отправляет боту эти 4 цифры (ПривязкиБота.ДействующийКод), и бот привязывает его.
         var код = new TextBlock { FontSize = 26, FontWeight = FontWeight.Bold };
         var показатьКод = Кнопка("Показать код привязки");
@@ -269,7 +276,7 @@ public sealed partial class НастройкиДиалог
         return new StackPanel
         {
             Spacing = 8,
-            Children = { переключатели, блоки, new StackPanel { Orientation = Orientation.Horizontal, Spacing = 12, Children = { показатьКод, код } }, суммы, люди, обновить },
+            Children = { переключатели, состояние, блоки, new StackPanel { Orientation = Orientation.Horizontal, Spacing = 12, Children = { показатьКод, код } }, суммы, люди, обновить },
         };
     }
 
