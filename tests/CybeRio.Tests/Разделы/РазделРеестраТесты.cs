@@ -41,6 +41,8 @@ public class РазделРеестраТесты : БазаСНабором
             var окно = new Window { Styles = { new FluentAvalonia.Styling.FluentAvaloniaTheme() }, Content = new РазделРеестра { DataContext = модель } };
             окно.Show();
             Assert.True(окно.GetLogicalDescendants().OfType<ListBox>().Single(с => с.ItemsSource == модель.Счета).IsVisible);
+            // Доли капитала меряются полосой панели (230 без рамки), а не шапкой колонок.
+            Assert.Equal(226, модель.ШиринаПолосы);
             var список = окно.GetLogicalDescendants().OfType<ListBox>().Single(с => с.Name == "СписокРеестра");
             string[] Примечания() => список.GetLogicalDescendants().OfType<TextBlock>().Select(т => т is ТекстСПоиском с ? с.Что ?? "" : т.Text ?? "")
                 .Where(н => н is "молоко" or "хлеб").Order().ToArray();
