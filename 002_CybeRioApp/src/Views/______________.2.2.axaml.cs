@@ -407,7 +407,7 @@ public partial class РазделКвартиры : UserControl
         блокГрафика.Bind(Visual.IsVisibleProperty, new Binding("ЕстьСтолбики"));
 
         var пояснениеСверки = new TextBlock { TextWrapping = TextWrapping.Wrap, FontSize = 11.5, Classes = { "тускло" } };
-        пояснениеСверки.Bind(TextBlock.TextProperty, new Binding("ТекстСверки"));
+        пояснениеСверки.Bind(TextBlock.TextProperty, new Binding("СтатьяУслуги"));
 
         var заголовкиСверки = new Grid
         {

@@ -68,11 +68,11 @@ public partial class РазделКвартиры
         return строка;
     }
 
-    /// <summary>Значок вида счётчика цветом акцента.</summary>
+    /// <summary>Значок вида счётчика цветом его вида.</summary>
     private static Значок ЗначокВида()
     {
         var значок = new Значок { Размер = 15, VerticalAlignment = VerticalAlignment.Center, [!Значок.ЧтоProperty] = new Binding("Значок") };
-        значок.Bind(Значок.КистьProperty, значок.GetResourceObservable("Акцент"));
+        значок.Bind(Значок.КистьProperty, new Binding("КистьВида"));
         return значок;
     }
 

@@ -72,6 +72,8 @@ public class РазделыГаражаИКвартирыТесты
             Assert.Equal(["Вода", "Свет"], Видно(окно, "Вода", "Свет"));
 
             модель.Выбранный = модель.Строки.Single(с => с.Название == "Вода");
+            окно.UpdateLayout();
+            Assert.Single(Видно(окно, модель.Справка!.СтатьяУслуги));
             окно.GetLogicalDescendants().OfType<Button>().Single(к => Equals(к.Content, "В архив"))
                 .RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
             окно.UpdateLayout();
