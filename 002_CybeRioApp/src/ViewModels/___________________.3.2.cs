@@ -343,6 +343,5 @@ public sealed record СправкаЧеловека
   /// <summary>Дата первой операции по проектам ветки человека.
   /// Нет ни одной записи в проекте — <c>null</c>.</summary>
   private static DateOnly? НачалоПроекта(КонтекстБазы база, List<Guid> ветка)
-      => ветка.Count == 0 ? null
-          : база.Операции.AsNoTracking().Where(о => о.ПроектИд != null && ветка.Contains(о.ПроектИд!.Value)).Min(о => (DateOnly?)о.Дата);
+      => ТратыПроектов.ПерваяЗапись(база, ветка, DateOnly.MinValue, DateOnly.MaxValue);
 }
