@@ -171,7 +171,7 @@ public static class ДиалогВыгрузкиКалендаря
             ColumnDefinitions = new ColumnDefinitions("90,*"),
             ColumnSpacing = 8
         };
-        строка.Children.Add(new TextBlock { Text = подпись, VerticalAlignment = VerticalAlignment.Center });
+        строка.Children.Add(new TextBlock { Text = подпись, TextWrapping = TextWrapping.Wrap, VerticalAlignment = VerticalAlignment.Center });
 
         Grid.SetColumn(поле, 1);
         поле.HorizontalAlignment = HorizontalAlignment.Left;

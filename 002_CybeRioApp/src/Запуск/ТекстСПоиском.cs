@@ -50,7 +50,7 @@ public class ТекстСПоиском : TextBlock
         {
             var тег = теги.FirstOrDefault(т => т.Место <= н && н < т.Место + т.Длина);
             var найдено = искомое.Length > 0 && string.Compare(текст, н, искомое, 0, искомое.Length, StringComparison.CurrentCultureIgnoreCase) == 0;
-            var длина = найдено ? искомое.Length : тег.Тег is not null ? тег.Место + тег.Длина - н : 1;
+            var длина = найдено ? искомое.Length : 1;
             var run = new Run(текст.Substring(н, Math.Min(длина, текст.Length - н)));
             if (найдено) run.Background = Brushes.Gold;
             if (тег.Тег is not null) run.TextDecorations = Avalonia.Media.TextDecorations.Underline;

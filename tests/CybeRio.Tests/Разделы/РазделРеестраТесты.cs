@@ -53,6 +53,9 @@ public class РазделРеестраТесты : БазаСНабором
             // Найденное подсвечено в примечании строки.
             Assert.Contains(список.GetLogicalDescendants().OfType<ТекстСПоиском>().Where(т => т.Что == "молоко").SelectMany(т => т.Inlines!),
                 р => р.Background == Avalonia.Media.Brushes.Gold);
+            // Найденное внутри тега («дача» в «#дача») тоже подсвечено и остаётся подчёркнутым.
+            Assert.Contains(new ТекстСПоиском { Что = "молоко #дача", Искомое = "дача" }.Inlines!,
+                р => р.Background == Avalonia.Media.Brushes.Gold && р.TextDecorations is { Count: > 0 } && р is Avalonia.Controls.Documents.Run { Text: "дача" });
 
             using (ЖурналОтмены.Начать("удаление записи"))
             using (var база = _сессия.СоздатьКонтекст())
