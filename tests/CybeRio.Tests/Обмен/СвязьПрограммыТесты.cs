@@ -44,6 +44,29 @@ public class КурсыСправочниковТесты
         await модель.ОбновитьКурсы();
         Assert.Contains("не удалось соединиться", модель.СостояниеКурсов);
     }
+
+    /// <summary>С галкой «Обновлять при открытии базы» курсы читаются при открытии базы, без «Обновить курсы».</summary>
+    [Fact]
+    public async Task С_галкой_курсы_обновляются_при_открытии_базы()
+    {
+        using var т = new БазаДляТеста();
+        using (var база = т.Сессия.СоздатьКонтекст())
+        {
+            база.Единицы.Add(new ЕдиницаУчёта { Ид = Guid.NewGuid(), Код = "USD", Название = "Доллар", Символ = "$", Вид = ВидЕдиницы.Валюта });
+            база.SaveChanges();
+        }
+        using var стенд = new СтендКурсов();
+        стенд.Курсы["USD"] = new() { [DateOnly.FromDateTime(DateTime.Today)] = 92.5m };
+        Environment.SetEnvironmentVariable("CYBERIO_CBR_URL", стенд.Адрес);
+        new СправочникиМодель(т.Сессия).ОбновлятьПриОткрытии = true;
+        using var сеанс = HeadlessUnitTestSession.StartNew(typeof(Application));
+        await сеанс.Dispatch(() =>
+        {
+            var главная = new ГлавнаяМодель(т.Сессия);
+            while (главная.Справочники.ОбновляемКурсы) Dispatcher.UIThread.RunJobs();
+            Assert.StartsWith("Обновлены курсы", главная.Справочники.СостояниеКурсов);
+        }, CancellationToken.None);
+    }
 }
 
 /// <summary>Главная модель и настройки бота в окне.</summary>
