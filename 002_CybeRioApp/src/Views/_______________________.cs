@@ -161,14 +161,14 @@ public static class ДиалогВыгрузкиКалендаря
     ];
 
     /// <summary>
-    /// Builds a row with a fixed 90-wide label column, with the field placed left-aligned in the
+    /// Builds a row with a fixed 110-wide label column (wide enough for «Напоминания»), with the field placed left-aligned in the
     /// second column.
     /// </summary>
     private static Control Строка(string подпись, Control поле)
     {
         Grid строка = new()
         {
-            ColumnDefinitions = new ColumnDefinitions("90,*"),
+            ColumnDefinitions = new ColumnDefinitions("110,*"),
             ColumnSpacing = 8
         };
         строка.Children.Add(new TextBlock { Text = подпись, TextWrapping = TextWrapping.Wrap, VerticalAlignment = VerticalAlignment.Center });
