@@ -21,7 +21,7 @@ public class СтатьиИСправочникиТесты
         return окно;
     }
 
-    /// <summary>Статьи: карточка без названия не пишет, с названием — статья встаёт под выбранной; раскрывалка прячет её.</summary>
+    /// <summary>Статьи: карточка без названия не пишет, с названием — статья встаёт под выбранной, рядом её разбор; раскрывалка прячет её.</summary>
     [Fact]
     public async Task Раздел_статей_заводит_статью_под_выбранной_и_сворачивает_ветку()
     {
@@ -47,6 +47,7 @@ public class СтатьиИСправочникиТесты
             окно.UpdateLayout();
             Assert.Equal("Сыр", модель.Выбранная?.Название);
             Assert.Contains("Сыр", Названия());
+            Assert.Contains(окно.GetLogicalDescendants().OfType<TextBlock>(), т => т.Text == "Записей за этот отрезок нет" && т.IsEffectivelyVisible);
 
             var еда = модель.Строки.Single(у => у.Название == "Еда");
             окно.GetLogicalDescendants().OfType<Button>().Single(к => к.Classes.Contains("раскрывалка") && к.Tag == еда)
