@@ -189,8 +189,13 @@ public sealed partial class ГлубинаМодель : ObservableObject
     public IReadOnlyList<КлеткаПогоды> КлеткиПогоды
     {
         get => _клетки;
-        private set => SetProperty(ref _клетки, value);
+        private set { SetProperty(ref _клетки, value); OnPropertyChanged(nameof(ЗнакиКалендаря)); }
     }
+
+    /// <summary>Клетки календаря для вида: по одной на месяц.</summary>
+    public IReadOnlyList<ЗнакКлеткиПогоды> ЗнакиКалендаря => КлеткиПогоды.Select(к => new ЗнакКлеткиПогоды(
+        МесяцыИм[к.Месяц - 1][..3] + " " + к.Год, Кратко(к.Факт), Слой(ЦветВида(к.Вид, к.Отклонение), 38),
+        new ImmutableSolidColorBrush(ЦветВида(к.Вид, к.Отклонение)))).ToList();
 
     public string ПодписьКалендаря => _статьяКалендаря is { } ид
         && _карта?.Единицы.FirstOrDefault(е => е.Ид == ид) is { } е

@@ -7,3 +7,6 @@ namespace CybeRio.App.ViewModels;
 /// </summary>
 public sealed record ЗнакСмыслаПогоды(
     string Название, IBrush Кисть, string Слово, IBrush Рамка);
+
+/// <summary>Клетка календаря погоды: месяц, его траты (как суммы строк) и цвет вида (как знак строки).</summary>
+public sealed record ЗнакКлеткиПогоды(string Месяц, string Факт, IBrush Фон, IBrush Текст);
