@@ -30,6 +30,8 @@ public sealed partial class ГлавнаяМодель : ObservableObject
         var статьи = база.Статьи.AsNoTracking().ToDictionary(с => с.Ид);
         var проекты = база.Проекты.AsNoTracking().ToDictionary(п => п.Ид);
         var магазины = база.Магазины.AsNoTracking().ToDictionary(м => м.Ид, м => м.Название);
+        var участники = база.Участники.AsNoTracking().ToDictionary(у => у.Ид, у => у.Название);
+        var контакты = база.Контакты.AsNoTracking().ToDictionary(к => к.Ид, к => к.Название);
         var единицы = база.Единицы.AsNoTracking().ToDictionary(е => е.Ид);
         var правила = база.Повторения.AsNoTracking().ToDictionary(п => п.Ид);
         var именаСтатей = статьи.ToDictionary(с => с.Key, с => с.Value.Название);
@@ -144,7 +146,9 @@ public sealed partial class ГлавнаяМодель : ObservableObject
                 Направление: переносом && путьСчёта is not null ? Math.Sign(движение) : 0,
                 Единица: ед is null ? string.Empty : ед.Символ.Length > 0 ? ед.Символ : ед.Код,
                 РасходВБазовой: вБазовой(расход), ДоходВБазовой: вБазовой(доход), ПереводВБазовой: вБазовой(перевод),
-                ЗначокСтатьи: первая is null ? null : статьи.GetValueOrDefault(первая.СтатьяИд)?.Значок, МестоПодЗначок: true)
+                ЗначокСтатьи: первая is null ? null : статьи.GetValueOrDefault(первая.СтатьяИд)?.Значок, МестоПодЗначок: true,
+                Кто: о.УчастникИд is { } у ? участники.GetValueOrDefault(у, string.Empty) : string.Empty,
+                Кому: о.КонтактИд is { } к ? контакты.GetValueOrDefault(к, string.Empty) : string.Empty)
             {
                 Порядок = о.ПорядокВДне,
             };

@@ -2,6 +2,7 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Headless;
 using Avalonia.LogicalTree;
+using Avalonia.VisualTree;
 using CybeRio.App.ViewModels;
 using CybeRio.App.Views;
 using CybeRio.Core;
@@ -74,10 +75,21 @@ public class РазделРеестраТесты : БазаСНабором
             модель.РаскрытьПанельДоУровня(1);
             окно.UpdateLayout();
             Assert.Contains(окно.GetLogicalDescendants().OfType<Button>(), к => к.IsEffectivelyVisible && к.Content is string т && т.StartsWith("Счёт: "));
+
+            // Над полосой — число «Капитал» из отмеченных частей; снятые «Деньги» уходят из числа, их значок гаснет.
+            string Капитал() => string.Concat(окно.GetLogicalDescendants().OfType<TextBlock>()
+                .Single(т => т.Inlines?.LastOrDefault()?.Classes.Contains("копейкиКапитала") == true).Inlines!.OfType<Avalonia.Controls.Documents.Run>().Select(р => р.Text));
+            Assert.Equal("Капитал на сегодня", модель.ПодписьКапитала);
+            Assert.StartsWith("−350", Капитал().Replace("-", "−"));
+            модель.ЧастиКапитала[0].Включён = false;
+            окно.UpdateLayout();
+            Assert.StartsWith("0", Капитал());
+            Assert.Single(окно.GetVisualDescendants().OfType<Panel>(), п => п.Classes.Contains("выключен") && п.Opacity < 1);
         }, CancellationToken.None);
     }
 
     /// <summary>Щелчок по заголовку «Статья»: лента по статье без заголовков дней, ещё щелчок — в другую сторону;
+    /// «Кто» и «Кому» показывают участника и контакт записи и сортируют по ним;
     /// «Дата» — снова по дням от новых, и сортировка записана в базе.</summary>
     [Fact]
     public async Task Сортировка_по_столбцу_и_обратно_по_дням()
@@ -86,7 +98,12 @@ public class РазделРеестраТесты : БазаСНабором
         {
             var операции = new СлужбаОпераций(база);
             var карта = база.Счета.Single(с => с.Название == "Карта").Ид;
-            операции.ЗаписатьРасход(Сегодня, карта, [new СтрокаВвода(база.Статьи.First(с => с.Название == "Продукты").Ид, 100)], примечание: "п");
+            var аня = new Участник { Название = "Аня" };
+            var борис = new Контакт { Название = "Борис" };
+            база.AddRange(аня, борис);
+            база.SaveChanges();
+            операции.ЗаписатьРасход(Сегодня, карта, [new СтрокаВвода(база.Статьи.First(с => с.Название == "Продукты").Ид, 100)], примечание: "п",
+                участникИд: аня.Ид, контактИд: борис.Ид);
             операции.ЗаписатьРасход(Сегодня, карта, [new СтрокаВвода(база.Статьи.First(с => с.Название == "Аренда").Ид, 200)], примечание: "а");
         }
         using var сеанс = HeadlessUnitTestSession.StartNew(typeof(Application));
@@ -99,6 +116,12 @@ public class РазделРеестраТесты : БазаСНабором
             Assert.DoesNotContain(модель.Реестр, с => с.ЗаголовокДня);
             модель.СортироватьПо(ПолеСортировки.Статья);
             Assert.Equal(["Продукты", "Аренда"], Статьи());
+            // «Кто» и «Кому» — имена участника и контакта записи; по ним лента тоже сортируется.
+            Assert.Contains(модель.Реестр, с => с is { Примечание: "п", Кто: "Аня", Кому: "Борис" });
+            модель.СортироватьПо(ПолеСортировки.Кто);
+            Assert.Equal(["а", "п"], модель.Реестр.Where(с => с.Примечание is "п" or "а").Select(с => с.Примечание));
+            модель.СортироватьПо(ПолеСортировки.Кому);
+            Assert.Equal(["а", "п"], модель.Реестр.Where(с => с.Примечание is "п" or "а").Select(с => с.Примечание));
             модель.СортироватьПо(ПолеСортировки.Дата);
             Assert.Contains(модель.Реестр, с => с.ЗаголовокДня);
             using var база = _сессия.СоздатьКонтекст();
