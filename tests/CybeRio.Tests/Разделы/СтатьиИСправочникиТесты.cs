@@ -21,7 +21,7 @@ public class СтатьиИСправочникиТесты
         return окно;
     }
 
-    /// <summary>Статьи: карточка без названия не пишет, с названием — статья встаёт под выбранной; раскрывалка прячет её.</summary>
+    /// <summary>Статьи: карточка без названия не пишет, с названием — статья встаёт под выбранной; раскрывалка прячет её; ★ видна, когда статья в избранном.</summary>
     [Fact]
     public async Task Раздел_статей_заводит_статью_под_выбранной_и_сворачивает_ветку()
     {
@@ -53,6 +53,19 @@ public class СтатьиИСправочникиТесты
                 .RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
             окно.UpdateLayout();
             Assert.DoesNotContain("Сыр", Названия());
+
+            // ★ по стилям App.axaml: прозрачна, пока статья не в избранном, после щелчка видна
+            var приложение = new App.App();
+            приложение.Initialize();
+            var стили = приложение.Styles.ToList();
+            приложение.Styles.Clear();
+            окно.Styles.AddRange(стили);
+            окно.UpdateLayout();
+            Button Звезда() => окно.GetLogicalDescendants().OfType<Button>().Single(к => к.Classes.Contains("звезда") && к.Tag is УзелСтатьи { Название: "Еда" });
+            Assert.Equal(0, Звезда().Opacity);
+            Звезда().RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+            окно.UpdateLayout();
+            Assert.Equal(1, Звезда().Opacity);
         }, CancellationToken.None);
     }
 
