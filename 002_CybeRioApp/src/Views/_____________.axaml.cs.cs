@@ -325,6 +325,15 @@ public partial class РазделРеестра : UserControl
         if (DataContext is ГлавнаяМодель модель) модель.ШиринаПолосы = аргументы.NewSize.Width - 4;
     }
 
+    /// <summary>Щелчок по числу «Капитал» — настройки на «Ленте», где выбирают, что в него входит.</summary>
+    private async void СоставКапитала(object? отправитель, PointerPressedEventArgs аргументы)
+    {
+        if (DataContext is not ГлавнаяМодель модель || TopLevel.GetTopLevel(this) is not Window окно) return;
+        var настройки = new НастройкиДиалог(модель, окно);
+        настройки.Выбран = настройки.Разделы.ToList().FindIndex(р => р.Название == "Лента");
+        await настройки.Показать(окно);
+    }
+
     /// <summary>На узкой шапке прячет подписи у кнопок выгрузки в Excel и загрузки.</summary>
     private void ШапкаСжалась(object? отправитель, SizeChangedEventArgs аргументы)
     {
