@@ -113,7 +113,7 @@ public sealed class ПрогнозТесты : IDisposable
         }, CancellationToken.None);
     }
 
-    /// <summary>Разбор статьи закрывается кнопкой «Закрыть» у его заголовка.</summary>
+    /// <summary>Разбор статьи переключается полем над ним и закрывается кнопкой «Закрыть» у его заголовка.</summary>
     [Fact]
     public async Task Разбор_статьи_закрывается_кнопкой()
     {
@@ -126,6 +126,12 @@ public sealed class ПрогнозТесты : IDisposable
             окно.Show();
             модель.Выбрать(модель.Расходы.First(с => с.Название == "Продукты"));
             окно.UpdateLayout();
+            // Выбор в поле над разбором: разбор встаёт на статью, и поле её показывает.
+            var поле = окно.GetLogicalDescendants().OfType<ComboBox>().Single(к => к.ItemsSource == модель.СтатьиДляЛупы);
+            поле.SelectedItem = модель.Доходы.First(с => с.Название == "Зарплата");
+            Avalonia.Threading.Dispatcher.UIThread.RunJobs();
+            Assert.Equal("Зарплата", модель.Разбор!.Заголовок);
+            Assert.Equal("Зарплата", (поле.SelectionBoxItem as СтрокаПрогнозаПоказ)?.Название);
             var закрыть = окно.GetLogicalDescendants().OfType<Button>().Single(к => к.Content is "Закрыть");
             Assert.True(закрыть.IsEffectivelyVisible);
             закрыть.Command!.Execute(null);
