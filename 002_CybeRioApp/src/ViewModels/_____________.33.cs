@@ -305,8 +305,8 @@ public sealed class ПитомцыМодель : ObservableObject
         var встал = Строки.FirstOrDefault(с => с.Ид == стояли) ?? Строки.FirstOrDefault();
         Выбранная = встал;
         // With no rows the setter sees null replaced by null and does nothing, so the stale
-        // summary is cleared here.
-        if (встал is null) ОбновитьСправку();
+        // summary is cleared and the lost selection announced here.
+        if (встал is null) { ОбновитьСправку(); OnPropertyChanged(nameof(ЕстьВыбор)); }
     }
 
     private static string Склонить(int n, string один, string два, string пять)
