@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Presenters;
+using Avalonia.Controls.Templates;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
@@ -332,6 +333,7 @@ public partial class РазделРеестра : UserControl
         InitializeComponent();
         // Tunnel: the mode switches before the row takes the click, so Ctrl or Shift marks it at once.
         this.FindControl<ListBox>("СписокРеестра")?.AddHandler(PointerPressedEvent, КлавишаВыделения, RoutingStrategies.Tunnel);
+        this.FindControl<ItemsControl>("КнопкиУровней")!.ItemTemplate = new FuncDataTemplate<УровеньДерева>((_, _) => СоздатьКнопкуУровня());
     }
 
     private void InitializeComponent() => AvaloniaXamlLoader.Load(this);

@@ -17,10 +17,10 @@ public partial class РазделРеестра : UserControl
         кнопка.Classes.Add("уровень");
         // Adds the "текущий" class only while Текущий is true.
         кнопка.BindClass("текущий", new Binding("Текущий"), null);
-        кнопка[!ContentControl.ContentProperty] = new Binding("Уровень");
-        кнопка[!Control.TagProperty] = new Binding("Уровень");
+        кнопка[!ContentControl.ContentProperty] = new Binding("Номер");
+        кнопка[!Control.TagProperty] = new Binding("Номер");
         кнопка.AddHandler(Button.ClickEvent, КУровнюПанели, RoutingStrategies.Direct | RoutingStrategies.Bubble);
-        кнопка[!ToolTip.TipProperty] = new Binding("Описание");
+        кнопка[!ToolTip.TipProperty] = new Binding("Подсказка");
         return кнопка;
     }
 }

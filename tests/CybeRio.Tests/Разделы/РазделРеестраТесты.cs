@@ -75,6 +75,11 @@ public class РазделРеестраТесты : БазаСНабором
             модель.РаскрытьПанельДоУровня(1);
             окно.UpdateLayout();
             Assert.Contains(окно.GetLogicalDescendants().OfType<Button>(), к => к.IsEffectivelyVisible && к.Content is string т && т.StartsWith("Счёт: "));
+            // Кнопка текущего уровня отмечена, отметка переходит на щёлкнутый.
+            Assert.Single(окно.GetVisualDescendants().OfType<Button>(), к => к.Classes.Contains("текущий") && Equals(к.Content, 1));
+            модель.РаскрытьПанельДоУровня(2);
+            окно.UpdateLayout();
+            Assert.Single(окно.GetVisualDescendants().OfType<Button>(), к => к.Classes.Contains("текущий") && Equals(к.Content, 2));
 
             // Над полосой — число «Капитал» из отмеченных частей; снятые «Деньги» уходят из числа, их значок гаснет.
             string Капитал() => string.Concat(окно.GetLogicalDescendants().OfType<TextBlock>()
