@@ -19,7 +19,7 @@ public sealed partial class СлужбаОтчётаКуда
         var идиВзятых = ВзятыеЗаписи(отрезок);
         if (отбор is not null && !отбор.Пусто) {
             var отсчёты = отбор.ЗаписиСчетов(dbContext, отрезок.С, отрезок.По);
-            записи = записи.Where(с => отсчёты == null || отсчёты.Contains(с.Ид)).ToList();
+            записи = записи.Where(с => (отсчёты == null || отсчёты.Contains(с.Ид)) && отбор.ПоКто(с.УчастникИд)).ToList();
             // Taken ids are rebuilt from the filtered rows, so the non-money amounts below cover
             // only operations that passed the filter.
             идиВзятых = записи.Select(с => с.Ид).ToHashSet();
