@@ -230,8 +230,8 @@ public partial class РазделСроков : UserControl
     internal static async Task<bool> ДиалогКарточки(string заголовок, object карточка, Func<bool> сохранить, params Control[] поля)
     {
         var форма = new StackPanel { Spacing = 6, MinWidth = 460, DataContext = карточка };
-        форма.Children.AddRange(поля);
         форма.Children.Add(new TextBlock { Foreground = Brushes.IndianRed, TextWrapping = TextWrapping.Wrap, [!TextBlock.TextProperty] = new Binding("Беда"), [!TextBlock.IsVisibleProperty] = new Binding("ЕстьБеда") { FallbackValue = true } });
+        форма.Children.AddRange(поля);
         return await ДиалогПредставления(заголовок, форма, сохранить, ВыборВДереве.ЗакрытьРаскрытый);
     }
 
