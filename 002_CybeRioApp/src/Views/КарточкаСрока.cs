@@ -60,7 +60,7 @@ public sealed class КарточкаСрока : UserControl
                 new TextBlock
                 {
                     TextWrapping = Avalonia.Media.TextWrapping.Wrap,
-                    Classes = { "ошибка" },
+                    Foreground = Avalonia.Media.Brushes.IndianRed,
                     [!TextBlock.TextProperty] = new Binding(nameof(ViewModels.КарточкаСрока.Беда)),
                     [!IsVisibleProperty] = new Binding(nameof(ViewModels.КарточкаСрока.ЕстьБеда)),
                 },

@@ -34,7 +34,7 @@ public partial class РазделСроков
         var строкаКм = ПодписанноеПоле("Пробег, км", км);
         строкаКм.IsVisible = км.IsVisible;
         var примечание = new TextBox();
-        var беда = new TextBlock { TextWrapping = Avalonia.Media.TextWrapping.Wrap, IsVisible = false };
+        var беда = new TextBlock { TextWrapping = Avalonia.Media.TextWrapping.Wrap, Foreground = Avalonia.Media.Brushes.IndianRed, IsVisible = false };
         var диалог = new FAContentDialog
         {
             Title = "Сделано: " + срок.Название,
