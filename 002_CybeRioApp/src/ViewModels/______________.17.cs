@@ -5,6 +5,7 @@ using CybeRio.Core;
 using CybeRio.Core.Сущности;
 using CybeRio.Data;
 using CybeRio.Data.Открытие;
+using CybeRio.Data.Повторения;
 using CybeRio.Data.Сценарии;
 using Microsoft.EntityFrameworkCore;
 
@@ -478,6 +479,12 @@ public sealed class СценарииМодель : ObservableObject
         {
             Беда = string.Join(" ", итог.Возражения.Select(в => в.Текст));
             return false;
+        }
+
+        // Правила на этом сценарии: непроведённые записи с сегодня заводятся заново — с новыми суммами.
+        foreach (Guid правилоИд in база.Повторения.Where(п => п.СценарийИд == ид).Select(п => п.Ид).ToList())
+        {
+            new СлужбаПовторений(база).Перестроить(правилоИд, DateOnly.FromDateTime(DateTime.Today));
         }
 
         _отпечатокЗагрузки = null; // записанное уже не считается несохранённым, Перечитать загрузит его заново
