@@ -84,6 +84,7 @@ public sealed class СценарииТесты : IDisposable
             .ToDictionary(о => о.ДатаПовторения!.Value, о => CybeRio.Data.Повторения.СлужбаПовторений.ДвижениеПравила(о)!.Сумма);
         Assert.Equal(3000_00, доходы[сегодня]);
         Assert.Equal(2000_00, доходы.Single(д => д.Key > сегодня).Value);
+        Assert.DoesNotContain(new СлужбаСценариев(после).Запуски(ид), з => з.Записей == 0);
     }
 
     [Fact]
