@@ -105,6 +105,9 @@ public sealed class СправкаМашины
 
     public bool ЕстьТраты => Траты.Count > 0;
 
+    /// <summary>Считать нечего: итог «—» — у трат нет источника и нет потери стоимости.</summary>
+    public bool ТратНет => СтоимостьВсего == "—";
+
     public bool ЕстьПотеря => Потеря.Length > 0;
 
     public bool ЕстьВСреднем => ВСреднем.Length > 0;

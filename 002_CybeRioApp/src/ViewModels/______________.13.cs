@@ -107,6 +107,8 @@ public sealed record СправкаПитомца
     public IReadOnlyList<ДокументПитомца> ФайлыДокументов { get; init; } = [];
     public bool ЕстьФайлыДокументов => ФайлыДокументов.Count > 0;
     public bool ЕстьТраты => Траты.Count > 0;
+    /// <summary>Считать нечего: итог «—» — у трат нет источника.</summary>
+    public bool ТратНет => СтоимостьВсего == "—";
     public bool ЕстьОбщее => ОбщееНаВсех.Length > 0;
     public bool ЕстьСроки => Сроки.Count > 0;
     public bool ЕстьИстория => История.Count > 0;

@@ -455,7 +455,7 @@ public partial class РазделГаража : UserControl
                             FontSize = 12,
                             MinHeight = 26,
                             Padding = new Thickness(8, 2),
-                            [!Visual.IsVisibleProperty] = Связь("ЕстьТраты"),
+                            [!Visual.IsVisibleProperty] = Связь("!ТратНет"),
                             [!SelectingItemsControl.SelectedIndexProperty] = СвязьРаздела("Отрезок", BindingMode.TwoWay),
                         },
                     },
