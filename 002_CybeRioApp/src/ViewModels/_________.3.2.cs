@@ -576,15 +576,25 @@ public sealed class ЧастьЧека : ObservableObject
         }
 
         // With a zero or unparseable quantity, only the unit is switched.
+        decimal? ценаТовара = null;
         if (РазобратьКоличество(out long количество) && количество != 0)
         {
             decimal число = (decimal)количество / Деньги.Множитель(своя.Знаков) * коэффициент;
+            if (_ценаГлавная && РазобратьЦену(out decimal цена))
+            {
+                ценаТовара = цена / коэффициент;
+            }
+
             КоличествоВвод = число.ToString("0.####", System.Globalization.CultureInfo.GetCultureInfo("ru-RU"));
         }
 
         // The unit is switched last, because the quantity above was parsed with the places of the
         // line's own unit.
         Мера = товара;
+        if (ценаТовара is { } ц)
+        {
+            ЦенаВвод = Деньги.ПоказатьЦену(ц, _знаков);
+        }
     }
 
     /// <summary>
