@@ -385,10 +385,13 @@ public sealed class СемьяМодель : ObservableObject
         // the first row.
         var взятая = Строки.FirstOrDefault(с => встатьНа is not null && с.Ид == встатьНа) ?? Строки.FirstOrDefault();
         Выбранная = взятая;
-        // With an empty list the setter sees null over null and returns early, so the summary is
-        // cleared here.
+        // With an empty list the setter sees null over null and returns early, so the selection is
+        // re-announced and the summary is cleared here.
         if (взятая is null)
         {
+            OnPropertyChanged(nameof(Выбранная));
+            OnPropertyChanged(nameof(ЕстьВыбор));
+            OnPropertyChanged(nameof(ПодписьАрхива));
             ОбновитьСправку();
         }
     }
