@@ -20,6 +20,7 @@ public abstract class ВыборВДереве: CommunityToolkit.Mvvm.ComponentM
         OnPropertyChanged(nameof(ЕстьВыбор));
         OnPropertyChanged(nameof(ПодсказкаПоля));
         OnPropertyChanged(nameof(МожноЗавестиРядом));
+        OnPropertyChanged(nameof(ПодписьВыбранной));
       }
     }
   }
