@@ -31,7 +31,7 @@ public sealed class СтрокаВыписки : ObservableObject
     public bool Брать
     {
         get => _брать;
-        set => SetProperty(ref _брать, value);
+        set { if (SetProperty(ref _брать, value)) OnPropertyChanged(nameof(НужнаСтатья)); }
     }
     /// <summary>Статья, на которую программа относит операцию.</summary>
     public Guid? СтатьяИд
@@ -68,7 +68,7 @@ public sealed class СтрокаВыписки : ObservableObject
                 return;
             // Галочку снимаем сами и запоминаем это, чтобы вернуть её, когда отметка пропадёт.
             if (value && Брать) { _галочкуСнялиМы = true; Брать = false; }
-            else if (!value && _галочкуСнялиМы) { _галочкуСнялиМы = false; Брать = !УжеЕсть; }
+            else if (!value && _галочкуСнялиМы) { _галочкуСнялиМы = false; if (_сведено.Length > 0) _галочкуСнялиСведением = true; else Брать = !УжеЕсть; }
             OnPropertyChanged(nameof(Подробности));
             OnPropertyChanged(nameof(ЕстьПодробности));
         }
