@@ -269,7 +269,7 @@ public sealed class КарточкаМашины : ObservableObject
         // Spaces are stripped first so "87 450" parses as 87450.
         var пробег = new string(Пробег.Where(з => !char.IsWhiteSpace(з)).ToArray());
         // Starting mileage is taken only for a new car; on an existing car the field is ignored.
-        if (ЭтоНовая && пробег.Length > 0)
+        if (ЭтоНовая && Записан is null && пробег.Length > 0)
         {
             if (!long.TryParse(пробег, out var км) || км < 0)
             {
@@ -283,7 +283,7 @@ public sealed class КарточкаМашины : ObservableObject
         var данные = new ДанныеМашины(Название, Госномер, СчётВыбор.Ид, ПроектВыбор.Ид, Примечание,
             Кузов, Цвет);
         СлужбаГаража гараж = new(_база);
-        var итог = _правим is Guid ид ? гараж.Изменить(ид, данные) : гараж.Создать(данные);
+        var итог = (_правим ?? Записан) is Guid ид ? гараж.Изменить(ид, данные) : гараж.Создать(данные);
         if (итог.Удалось && начальныйПробег is long стартовый)
         {
             // The mileage entry needs the new car's id, so it is written only after a successful
@@ -293,6 +293,7 @@ public sealed class КарточкаМашины : ObservableObject
 
         if (итог.Удалось && _фотоМенялось)
         {
+            Записан = итог.Запись;
             // A cleared photo sends a null type; a new one without a detected type is sent as
             // image/jpeg.
             итог = гараж.ПоставитьФото(итог.Запись!.Value, _фото, _фото is null ? null : _типФото ?? "image/jpeg");
