@@ -289,6 +289,8 @@ public sealed class КарточкаТовара : ObservableObject
     {
         var все = база.Товары.AsNoTracking().Where(т => !т.Архивный).ToList();
         var поИд = все.ToDictionary(т => т.Ид);
+        // The branch is traced through every product, archived ones included.
+        var всеПоИд = база.Товары.AsNoTracking().ToDictionary(т => т.Ид);
 
         Родители.Clear();
         // null — верхний уровень
@@ -300,7 +302,7 @@ public sealed class КарточкаТовара : ObservableObject
         {
             // This skips the product itself and every item whose chain of parents passes through
             // it.
-            if (свой != null && ВВетви(т, свой.Value, поИд)) continue;
+            if (свой != null && ВВетви(т, свой.Value, всеПоИд)) continue;
             Родители.Add(new ПунктСправочника(т.Ид, ПолноеИмя(т, поИд)));
         }
     }
