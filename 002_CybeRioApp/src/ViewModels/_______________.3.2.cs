@@ -430,7 +430,7 @@ public sealed partial class КарточкаПитомца : CommunityToolkit.Mv
             // The weight and the reminders both start from today's date.
             var день = DateOnly.FromDateTime(DateTime.Today);
             if (мерка is { } грамм) служба.ЗаписатьВес(итог.Запись!.Value, день, грамм);
-            var отмеченные = Сроки.Where(с => с.Отмечен).Select(с => с.Шаблон).ToList();
+            var отмеченные = Сроки.Where(с => ЕстьСроки && с.Отмечен).Select(с => с.Шаблон).ToList();
             if (отмеченные.Count > 0)
             {
                 var срочно = служба.ЗавестиСроки(итог.Запись!.Value, отмеченные, день);
