@@ -283,7 +283,7 @@ public sealed partial class ДоскаМодель : ObservableObject
                     рады.Add(new СтрокаПрочности("Долги", $"{ПоказатьПроцент(д)} дохода",
                         Math.Min(1, (double)д / 0.5), д > 0.3333333333333333333333333333m));
                 else
-                    рады.Add(new СтрокаПрочности("Долги", "нет", 0, false));
+                    рады.Add(new СтрокаПрочности("Долги", запас.ЕстьДолги ? "без дохода" : "нет", 0, false));
                 // The sign is shown separately and the bar uses the absolute rate, full at 50%. A
                 // negative rate warns.
                 if (запас.НормаСбережений is { } н)
