@@ -538,6 +538,11 @@ public sealed class ДвижениеСчетовМодель : ObservableObject
         Выбранная = Строки.FirstOrDefault(с => был is { } ид
             ? с.СчётИд == ид
             : былаГруппа is not null && с.СчётИд is null && с.Название == былаГруппа);
+        if (_выбранная is null)
+        {
+            Справка = null;
+            OnPropertyChanged(nameof(Выбранная));
+        }
     }
 
     /// <summary>Строки листа — те же, что на экране, суммы числами.</summary>
