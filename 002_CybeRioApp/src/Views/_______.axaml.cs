@@ -43,7 +43,7 @@ public partial class ВидЛист : UserControl
 
     private void ЯчейкиОбновлены(object? отправитель, System.EventArgs аргументы)
     {
-        // Самый большой day-of-week — для LastIndexOf на не-монотонном массиве
+        // Последний понедельник — для LastIndexOf на не-монотонном массиве
         int? пнИндекс = null;
         if (ТаблицаДней.Ячейки is { Length: > 0 } все)
         {
@@ -51,7 +51,7 @@ public partial class ВидЛист : UserControl
             for (int i = 0; i < все.Length; i++)
             {
                 int день = ((int)все[i].Дата.DayOfWeek + 6) % 7;
-                if (день >= лучший) { лучший = день; пнИндекс = i; }
+                if (день == 0) { лучший = день; пнИндекс = i; }
             }
         }
         КарточкиНедели.AreHorizontalSnapPointsRegular =
