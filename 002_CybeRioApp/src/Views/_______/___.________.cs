@@ -106,7 +106,7 @@ public sealed class ПредметКонтрол : Control
         Плавность(false);
         Opacity = 0;
         Масштаб.ScaleX = Масштаб.ScaleY = 0.55;
-        Плавность(true);
+        Плавность(_поле.Анимация);
         // The target values are posted at render priority so the start state gets drawn first; set
         // in the same pass, the transition would have nothing to animate from. Player items grow
         // to 1.1.
