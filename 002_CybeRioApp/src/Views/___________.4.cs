@@ -131,22 +131,22 @@ public partial class РазделСемьи : UserControl
                 using var база = касса.СоздатьКонтекст();
                 var служба = new СлужбаКассы(база);
                 // The form values are indexed in the order the fields were added: 0 amount, 1
-                // category, 2 text, 3 collection, 4 date. Collection index 0 means no collection,
+                // category, 2 text, 3 date, 4 collection. Collection index 0 means no collection,
                 // so the rest map to сборы[i-1].
-                var сбор = форма.Значения[3] >= 1 ? сборы[форма.Значения[3] - 1] : null;
+                var сбор = форма.Значения[4] >= 1 ? сборы[форма.Значения[4] - 1] : null;
                 var операция = служба.Оформить(база.Счета.Single(с => с.Ид == своя.Ид),
                     Сделка.Расход, статьи[форма.Значения[1]].Ид,
-                    форма.Значения[0]!.Value, форма.Даты[4]!.Value, форма.Тексты[2], сбор?.Ид);
-                // Only the first file is attached; any others are only counted in the message. An
-                // empty string prefix means success, but a message is still shown naming the file.
-                if (чеки.Count > 0) чекНеПриложен = (служба.Чек(операция!, чеки[0]).Ok ? "" : "не вышло: ") + чеки[0].Имя
+                    форма.Значения[0]!.Value, форма.Даты[3]!.Value, форма.Тексты[2], сбор?.Ид);
+                // Only the first file is attached; any others are only counted in the message. On
+                // success no message is set.
+                if (чеки.Count > 0) чекНеПриложен = служба.Чек(операция!, чеки[0]).Ok ? null : "не вышло: " + чеки[0].Имя
                     + (чеки.Count > 1 ? " и ещё " + (чеки.Count - 1).ToString() : "");
                 // Saving happens after the receipt attempt, so a failed receipt does not undo the
                 // expense.
                 база.SaveChanges();
                 return null;
             })) return;
-            // Null only when no files were picked.
+            // Null when no files were picked or the receipt was attached.
             if (чекНеПриложен is not null)
                 await РазделСроков.Сказать("Трата записана, а чек — нет",
                     чекНеПриложен + "\n\nПриложите его скрепкой у траты в списке сбора.");
