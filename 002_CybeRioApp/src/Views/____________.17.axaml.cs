@@ -84,7 +84,7 @@ public partial class РазделПотока : UserControl
 
     private void ОткрытьМесяц(object? sender, TappedEventArgs e)
     {
-        if (DataContext is not СтрокаОборотов с) return;
+        if ((sender as Control)?.DataContext is not СтрокаОборотов с) return;
         // Only month and year rows open the flow view; rows of any other type ignore the gesture.
         if (с.ТипОборота is not ("месяц" or "год")) return;
         // The period end is exclusive, so one day is subtracted to pass an inclusive last day; a
@@ -96,7 +96,7 @@ public partial class РазделПотока : UserControl
 
     private void ОткрытьМесяцСтрелкой(object? sender, RoutedEventArgs e)
     {
-        if (DataContext is not СтрокаОборотов с) return;
+        if ((sender as Control)?.DataContext is not СтрокаОборотов с) return;
         if (с.ТипОборота is not ("месяц" or "год")) return;
         ГлавноеОкно.ОткрытьРазделПоПериоду("потоки",
             начало: с.Начало.ToString("yyyy-MM-dd"),
