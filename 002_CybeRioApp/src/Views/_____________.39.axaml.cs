@@ -164,7 +164,7 @@ public partial class РазделГлубины : UserControl
                 // An empty field counts as 0, and a trailing percent sign and spaces are allowed,
                 // so "25 %" parses. Any value outside 0..100 or not an integer rejects the whole
                 // form with a message, and no share is saved.
-                if (!int.TryParse((поле.Text ?? "0").Trim().TrimEnd('%').Trim(),
+                if (!int.TryParse((string.IsNullOrWhiteSpace(поле.Text) ? "0" : поле.Text).Trim().TrimEnd('%').Trim(),
                     System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out var число)
                     || число < 0 || число > 100) return "Доля — целое число от 0 до 100.";
                 // The shares are not required to add up to 100; each is checked only on its own
