@@ -110,7 +110,7 @@ public static class ДиалогРоликов
         Task<FAContentDialogResult> Показ(FAContentDialog д) =>
             владелец is null ? д.ShowAsync() : д.ShowAsync(владелец);
 
-        var полоса = new ProgressBar { MaxWidth = 380, HorizontalAlignment = HorizontalAlignment.Left };
+        var полоса = new ProgressBar { Minimum = 0, Maximum = 1, MaxWidth = 380, HorizontalAlignment = HorizontalAlignment.Left };
         var строка = new TextBlock { TextTrimming = TextTrimming.CharacterEllipsis };
         var содержимое = new StackPanel
         {
