@@ -349,6 +349,7 @@ public partial class РазделРеестра : UserControl
         if (DataContext is not ГлавнаяМодель модель) return;
         using var контекст = модель.СоздатьКонтекст();
         var очередь = await new СлужбаКалендаря(контекст).ПлановыеОчередьюАсинхр(DateTime.Today);
+        if (!очередь.Any()) return;
         // Only the head of today's due queue is offered for applying.
         await ДиалогНаступивших.ПоказатьПрименение(this, очередь[0], контекст, модель);
     }
