@@ -92,7 +92,7 @@ public partial class МастерВыписки : UserControl
 
             var categoryText = new TextBlock();
             categoryPanel.Children.Add(categoryText);
-            categoryText.Bind(TextBlock.TextProperty, new Binding("Сумма"));
+            categoryText.Bind(TextBlock.TextProperty, new Binding("РажСчёт"));
             categoryText.FontSize = 12.0;
             categoryText.TextTrimming = TextTrimming.CharacterEllipsis;
             // A dynamic resource lets the colour follow theme changes without rebuilding the row.
@@ -108,7 +108,7 @@ public partial class МастерВыписки : UserControl
             var amountText = new TextBlock();
             grid.Children.Add(amountText);
             Grid.SetColumn(amountText, 4);
-            amountText.Bind(TextBlock.TextProperty, new Binding("РажСчёт"));
+            amountText.Bind(TextBlock.TextProperty, new Binding("Сумма"));
             amountText.FontSize = 12.5;
             amountText.VerticalAlignment = VerticalAlignment.Center;
             amountText.HorizontalAlignment = HorizontalAlignment.Right;
