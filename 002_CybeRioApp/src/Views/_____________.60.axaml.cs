@@ -17,7 +17,7 @@ public partial class РазделРеестра : UserControl
     {
         var строка = new Grid
         {
-            ColumnDefinitions = new ColumnDefinitions("0,0,*,0"),
+            ColumnDefinitions = new ColumnDefinitions("Auto,Auto,*,Auto"),
         };
         строка.Classes.Add("строкаПанели");
         строка.Bind(Layoutable.MarginProperty, new Binding("Отступ"));
