@@ -16,7 +16,7 @@ namespace CybeRio.App.Views
         {
             /// <summary>
             /// Builds one deadline row. The row, the "done" button and each menu item carry the
-            /// row's DataContext in Tag, so the shared handlers on the root control can tell which
+            /// deadline's Ид in Tag, so the shared handlers on the root control can tell which
             /// deadline was acted on.
             /// </summary>
             public static object Build_11(IServiceProvider провайдер)
@@ -37,9 +37,9 @@ namespace CybeRio.App.Views
                     Margin = new Thickness(0d, 3d, 0d, 3d),
                     Background = new ImmutableSolidColorBrush(0x00FFFFFFu),
                 };
-                // Binding to "DataContext" copies the current item into Tag and keeps it in step
-                // when the row is reused for another item.
-                строка.Bind(Control.TagProperty, new Binding("DataContext"));
+                // Binding to "Ид" copies the item's deadline id (the Guid the handlers read) into
+                // Tag and keeps it in step when the row is reused for another item.
+                строка.Bind(Control.TagProperty, new Binding("Ид"));
                 строка.AddHandler(InputElement.DoubleTappedEvent, корень.СрокДвойнойЩелчок,
                     RoutingStrategies.Direct | RoutingStrategies.Bubble);
                 ToolTip.SetTip(строка, "Двойной щелчок — карточка срока");
@@ -84,7 +84,7 @@ namespace CybeRio.App.Views
                 Grid.SetColumn(сделано, 2);
                 сделано.AddHandler(Button.ClickEvent, корень.ОтметитьСрок,
                     RoutingStrategies.Direct | RoutingStrategies.Bubble);
-                сделано.Bind(Control.TagProperty, new Binding("DataContext"));
+                сделано.Bind(Control.TagProperty, new Binding("Ид"));
                 ToolTip.SetTip(сделано, "Сделали прививку, обработку, подмену воды — срок сдвинется на следующий");
                 строка.Children.Add(сделано);
 
@@ -129,7 +129,7 @@ namespace CybeRio.App.Views
                     RoutingStrategies.Direct | RoutingStrategies.Bubble);
                 // Tag is bound on the menu item itself, because the handler reads the deadline
                 // from the sender rather than from the row.
-                пункт.Bind(Control.TagProperty, new Binding("DataContext"));
+                пункт.Bind(Control.TagProperty, new Binding("Ид"));
 
                 var значок = new Значок
                 {
