@@ -133,6 +133,7 @@ public partial class РазделКвартиры
         }
 
         поле.TextChanged += (_, _) => Обновить();
+        дата.SelectedDateChanged += (_, _) => Обновить();
         замена.IsCheckedChanged += (_, _) => Обновить();
         // The per-zone history is returned so the checks on saving use the same list.
         return история;

@@ -89,6 +89,29 @@ public class РазделыГаражаИКвартирыТесты
         }, CancellationToken.None);
     }
 
+    /// <summary>Ввод показаний: смена даты пересчитывает подсказку о прошлом показании, даже если текст поля прежний.</summary>
+    [Fact]
+    public async Task Квартира_подсказка_показания_следует_за_датой()
+    {
+        using var сеанс = HeadlessUnitTestSession.StartNew(typeof(Application));
+        await сеанс.Dispatch(() =>
+        {
+            var история = new List<(DateOnly, decimal[], bool)> { (new DateOnly(2025, 1, 10), [100m], false), (new DateOnly(2025, 3, 10), [200m], false) };
+            (Guid, string, int, string, int, List<(DateOnly, decimal[], bool)>, int?) вода = (Guid.NewGuid(), "Вода", 0, "м³", 1, история, null);
+            var дата = new CalendarDatePicker { SelectedDate = new DateTime(2025, 4, 1) };
+            var поле = new TextBox();
+            var прошлое = new TextBlock();
+            typeof(РазделКвартиры).GetMethod("ПодключитьЗону", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)!
+                .Invoke(null, [вода, 0, дата, null, поле, new CheckBox(), прошлое, new TextBlock()]);
+            поле.Text = "150";
+            Avalonia.Threading.Dispatcher.UIThread.RunJobs();
+            Assert.StartsWith("прошлое: 200 м³ · 10.03.2025", прошлое.Text);
+            дата.SelectedDate = new DateTime(2025, 2, 1);
+            Avalonia.Threading.Dispatcher.UIThread.RunJobs();
+            Assert.StartsWith("прошлое: 100 м³ · 10.01.2025", прошлое.Text);
+        }, CancellationToken.None);
+    }
+
     /// <summary>Карточка счётчика: пункт «+ Новая единица измерения…» раскрывает поля, «Завести единицу» ставит новую меру.</summary>
     [Fact]
     public void Карточка_счётчика_заводит_новую_единицу()
