@@ -83,7 +83,9 @@ public static class КлиентСпутника
                 // The loop ends only through cancellation, which is swallowed below, so even
                 // caller cancellation returns the devices found so far.
                 var ответ = await udp.ReceiveAsync(часы.Token);
-                var устройство = JsonSerializer.Deserialize<УстройствоОбмена>(ответ.Buffer);
+                УстройствоОбмена? устройство;
+                try { устройство = JsonSerializer.Deserialize<УстройствоОбмена>(ответ.Buffer); }
+                catch (JsonException) { continue; }
                 if (устройство?.Версия == "1")
                 {
                     журнал?.Invoke($"откликнулся «{устройство.Имя}» ({ответ.RemoteEndPoint.Address}:{устройство.Порт})"
