@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text;
 using System.Text.RegularExpressions;
 using CybeRio.Core.Models;
@@ -193,7 +194,7 @@ public sealed partial class StatementParcer
         // A missing balance line gives 0. The comparisons in Parse then report it as a mismatch,
         // unless the real balance is also zero.
         if (balns is null || !balns.Any() || string.IsNullOrEmpty(balns.First())) return 0;
-        return decimal.Parse(balns.First().Replace(" ", ""));
+        return decimal.Parse(balns.First().Replace(" ", ""), CultureInfo.InvariantCulture);
     }
 
     /// <summary>
