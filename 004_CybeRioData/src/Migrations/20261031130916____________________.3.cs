@@ -7,8 +7,6 @@ using CybeRio.Data;
 namespace CybeRio.Data.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(КонтекстБазы))]
-    [Migration("20261031130916_НапоминаниеОПлатеже")]
     public partial class НапоминаниеОПлатеже : Migration
     {
         /// <summary>
