@@ -86,7 +86,11 @@ public static class РазрядыТабло
         if (настройка is null)
             база.Настройки.Add(new Настройка { Ключ = ключ, Значение = текст });
         else
+        {
             настройка.Значение = текст;
+            if (база.Entry(настройка).State == EntityState.Deleted)
+                база.Entry(настройка).State = EntityState.Modified;
+        }
     }
 
     /// Знаков в целой части.
