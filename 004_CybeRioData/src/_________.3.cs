@@ -302,7 +302,7 @@ public sealed class ПодсказкиРасхождения
 
         // Continues only when this account paid the shop exactly once in the year while another
         // account paid it at least ОбычноСДругого times.
-        foreach (var скрыто in свои.Where(з => з.Сумма == разница).OrderByDescending(з => з.Дата))
+        foreach (var скрыто in свои.Where(з => з.Сумма == -разница).OrderByDescending(з => з.Дата))
         {
             Dictionary<Guid, int> поСчетам = хождения
                 .Where(и => скрыто.МагазинИд is not null && и.Место == скрыто.МагазинИд.Value)
