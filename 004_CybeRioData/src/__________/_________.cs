@@ -153,7 +153,8 @@ public sealed class ПриёмБота(
   {
     OperationCanceledException or HttpRequestException or TimeoutException => true,
     БедаМессенджера б => б.Повторить,
-    БазаЗанята or SqliteException => true,
+    БазаЗанята => true,
+    SqliteException { SqliteErrorCode: 5 or 6 } => true,
     _ => false
   };
 

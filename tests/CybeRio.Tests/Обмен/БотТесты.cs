@@ -61,6 +61,24 @@ public class БотТесты : IDisposable
         Directory.Delete(корень, true);
     }
 
+    [Fact]
+    public async Task Приём_бота_на_стойкую_ошибку_базы_отвечает_и_берёт_следующее()
+    {
+        var корень = Directory.CreateTempSubdirectory("cyberio-бот-").FullName;
+        var канал = new КаналTelegram("123:ключ", _сеть) { Ждать = 0 };
+        int раз = 0;
+        await using var приём = new ПриёмБота(канал, new ОбработчикБота(канал.Мессенджер, new ОчередьСпутника("база", корень)),
+            дело => раз++ == 0 ? throw new Microsoft.Data.Sqlite.SqliteException("UNIQUE constraint failed", 19)
+                : Task.FromResult(new ОтветБота("42", "Записал")), "база", корень);
+        _стенд.Написать(42, "Аня", "кофе 250");
+        _стенд.Написать(42, "Аня", "кофе 300");
+
+        Assert.Equal(2, await приём.Заход(default));
+        Assert.StartsWith("Не получилось записать", _стенд.Отправлено[0].Item2);
+        Assert.Equal("Записал", _стенд.Отправлено[1].Item2);
+        Directory.Delete(корень, true);
+    }
+
     [Theory]
     [InlineData("+85000 зарплата", ВидЗаписиБота.Доход, 8500000, null)]
     [InlineData("перевод 5000 карта наличные", ВидЗаписиБота.Перевод, 500000, "наличные")]
