@@ -255,7 +255,7 @@ public static partial class РазборЧекаPdf
                 {
                     var имя = поз.Groups["имя"].Value.Trim();
                     if (Сумма(поз.Groups["цена"].Value) is { } цена &&
-                        decimal.TryParse(поз.Groups["кол"].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var количество) &&
+                        decimal.TryParse(поз.Groups["кол"].Value.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out var количество) &&
                         Сумма(поз.Groups["сумма"].Value) is { } сс)
                     {
                         текущая = new ПозицияЧека(имя, цена, количество, сс);
