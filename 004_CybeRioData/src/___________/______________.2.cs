@@ -102,10 +102,11 @@ public static partial class РазборЧекаСтраницы
                 continue;
             }
 
-            // These checks run before the in-table check, so a prepayment line inside the table is
-            // read as a payment and closes the table.
-            if (строка.StartsWith("Предоплат", StringComparison.OrdinalIgnoreCase) ||
-                строка.StartsWith("Аванс", StringComparison.OrdinalIgnoreCase))
+            // Inside the table a prepayment line is an item attribute, so only a line outside the
+            // table is read as a payment.
+            if (!внутриТоваров &&
+                (строка.StartsWith("Предоплат", StringComparison.OrdinalIgnoreCase) ||
+                 строка.StartsWith("Аванс", StringComparison.OrdinalIgnoreCase)))
             {
                 предоплатой = Сумма(строка) ?? 0;
                 внутриТоваров = false;
