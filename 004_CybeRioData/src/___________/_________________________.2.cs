@@ -43,7 +43,7 @@ public static partial class РазборСчётаЭлектроэнергии
         // When no benefit line is found and no advance or debt wording appears, the whole gap
         // between charged and due is treated as the benefit. With an advance or debt present, only
         // the explicit benefit sum counts.
-        long скидка = !авансИлиДолг && начислено > кОплате && кОплате > 0 ? начислено - кОплате : льгота;
+        long скидка = льгота == 0 && !авансИлиДолг && начислено > кОплате && кОплате > 0 ? начислено - кОплате : льгота;
         if (авансИлиДолг && начислено > кОплате && кОплате > 0)
             замечания.Add($"К оплате на {Деньги.Показать(начислено - кОплате)} меньше начисленного, а льготы в счёте не видно — похоже, это аванс или переплата; проверьте сумму.");
         else if (начислено > 0 && начислено - скидка == кОплате)
