@@ -139,7 +139,7 @@ public sealed partial class СлужбаСмыслов
             Guid? учтённыйПриёмника = основа.Счета.GetValueOrDefault(принятие.СчётИд).Item1;
             // This is true when the two accounts have different categories, or when both have
             // none. A failed conversion here is skipped without marking the operation.
-            if (учтённыйПриёмника is null ? учтённый is null : учтённый != учтённыйПриёмника)
+            if (учтённыйПриёмника is null || учтённый != учтённыйПриёмника)
             {
                 if (курсы.ВБазовой(принятие.Сумма, принятие.ЕдиницаИд, принятие.Дата) is { } поступило)
                 {
