@@ -412,7 +412,7 @@ public sealed class СлужбаБюджета
         using var транзакция = _база.Database.CurrentTransaction == null ? _база.Database.BeginTransaction() : null;
         int k = 0;
         // k counts every row passed to Поставить, whatever the result of that call.
-        foreach (var с in б.Строки.Where(с => с.Обычно > 0 && (переписать || !с.ЕстьПлан)))
+        foreach (var с in б.Строки.Where(с => с.Обычно > 0 && !с.БезУточнения && (переписать || !с.ЕстьПлан)))
         {
             Поставить(б.С, б.По, с.Вид, с.Ид, с.Обычно);
             k++;
