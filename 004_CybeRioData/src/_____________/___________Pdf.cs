@@ -108,10 +108,11 @@ public sealed partial class ЧитательВтбPdf : IЧитательВып�
     /// A decimal comma becomes a dot before parsing, so "1234,50" is read as "1234.50".
     /// </summary>
     private static long? Сумма(string текст, int знаков) => ПомощникВыписок.Деньги(текст.Replace(",", "."), знаков);
-    private static DateOnly? ТолькоДата(СтрокаPdf строка) => строка.Слова is [{ Лево: < 60 } д, ..] && ДатаРегекс().IsMatch(д.Текст) ? ПомощникВыписок.ДатаИзСтроки(д.Текст) : null;
+    private static DateOnly? ТолькоДата(СтрокаPdf строка) => строка.Слова is [{ Лево: < 60 } д, ..] && ДатаРегекс().IsMatch(д.Текст) && !РядРегекс().IsMatch(строка.Текст) ? ПомощникВыписок.ДатаИзСтроки(д.Текст) : null;
     private static string ТолькоВремя(СтрокаPdf строка) => строка.Слова is [{ Лево: < 60 } д, ..] && ВремяРегекс().IsMatch(д.Текст) ? д.Текст : "";
     private static string Дописать(string описание, СтрокаPdf соседняя)
     {
+        if (РядРегекс().IsMatch(соседняя.Текст)) return описание;
         var холодные = соседняя.Слова.Where(с => с.Лево >= 300).Select(с => с.Текст).ToList();
         return холодные.Count > 0 ? описание + " " + string.Join(" ", холодные) : описание;
     }
