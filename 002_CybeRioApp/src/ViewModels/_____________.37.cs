@@ -942,7 +942,8 @@ public sealed partial class ПрогнозМодель : ObservableObject
             _перечитываем = false;
         }
 
-        Прогноз прогноз = new СлужбаПрогноза(база).Посчитать(якорь, _отрезок?.С);
+        // Only a past range from the header limits the history; a current one keeps the usual twelve months.
+        Прогноз прогноз = new СлужбаПрогноза(база).Посчитать(якорь, прошлое ? _отрезок?.С : null);
         string месяц = якорь.ToString("MMMM", Русская);
         ЗаголовокМесяца = char.ToUpper(месяц[0], Русская) + месяц[1..] + " " + якорь.Year
             + (прошлое ? " · отрезок из шапки" : string.Empty);
