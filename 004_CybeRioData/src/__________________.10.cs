@@ -1089,11 +1089,11 @@ public sealed class СлужбаСправочников
     /// <summary>В скольких строках разбиения записана единица — для подсказки при удалении.</summary>
     public int КоличествУМеры(Guid ид) => hge.Разбиения.Count(р => р.ЕдиницаИзмеренияИд == ид);
 
-    /// <summary>Где ещё стоит запись: правила календаря, сценарии, а у контакта — и семья. <c>null</c>, если нигде.</summary>
+    /// <summary>Где ещё стоит запись: правила календаря, сценарии, а у контакта и магазина — и семья. <c>null</c>, если нигде.</summary>
     private string? ГдеНужен(Поле поле, Guid ид)
     {
-        // Only rules and scenarios are checked for shops and participants; family references are
-        // checked only for contacts.
+        // Only rules and scenarios are checked for participants; family references are checked
+        // for contacts and shops.
         IQueryable<Повторение> повторения = поле switch
         {
             Поле.Магазин => hge.Повторения.AsNoTracking().Where(п => п.МагазинИд == ид),
@@ -1132,6 +1132,17 @@ public sealed class СлужбаСправочников
             if (врачи.Count > 0) { где.Add("карточке " + Имена(врачи) + " в «Семье» (лечащий врач)"); }
             if (плательщики.Count > 0) { где.Add("карточке " + Имена(плательщики) + " в «Семье» (кто платит за ученика)"); }
             if (кассы.Count > 0) { где.Add("списке общей кассы " + Имена(кассы)); }
+        }
+        if (поле == Поле.Магазин)
+        {
+            int питомцев = hge.Питомцы.AsNoTracking().Count(п => п.КлиникаИд == ид);
+            var люди = hge.ЛюдиСемьи.AsNoTracking().Where(ч => ч.МестоИд == ид)
+                .Select(ч => ч.Название).Distinct().ToList();
+            var занятия = hge.ЗанятияСемьи.AsNoTracking().Where(з => з.МестоИд == ид)
+                .Select(з => з.Название).Distinct().ToList();
+            if (питомцев > 0) { где.Add((питомцев == 1 ? "карточке питомца" : $"карточках питомцев ({питомцев})") + " в «Питомцах» (клиника)"); }
+            if (люди.Count > 0) { где.Add("карточке " + Имена(люди) + " в «Семье»"); }
+            if (занятия.Count > 0) { где.Add((занятия.Count == 1 ? "занятии " : "занятиях ") + Имена(занятия) + " в «Семье»"); }
         }
         // The places are joined with " и " into one message; null means the record is free.
         return где.Count > 0 ? string.Join(" и ", где) : null;
