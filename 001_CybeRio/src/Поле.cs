@@ -334,6 +334,6 @@ public sealed class Поле
 }
 
 #if ПОВТОР
-// Повтор: в сборке запись Следствие из _________.cs
+// Повтор: в сборке запись Следствие из Следствие.cs
 public readonly record struct Следствие(int Id, int X, int Y, List<string> Прибыло, List<string> Убыло);
 #endif
