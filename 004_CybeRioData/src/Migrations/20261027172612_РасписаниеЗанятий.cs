@@ -7,7 +7,7 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace CybeRio.Data.Migrations
 {
     /// <inheritdoc />
-    // Атрибуты — в 20261027172612__________________.Designer.cs.
+    // Атрибуты — в 20261027172612_РасписаниеЗанятий.Designer.cs.
 #if ПОВТОР
     [DbContext(typeof(КонтекстБазы))]
     [Migration("20261027172612_РасписаниеЗанятий")]

@@ -6,7 +6,7 @@ using CybeRio.Data;
 
 namespace CybeRio.Data.Migrations
 {
-    // Атрибуты — в ______________.Designer.cs.
+    // Атрибуты — в 20260901054613_КредитнаяКарта.Designer.cs.
 #if ПОВТОР
     [DbContext(typeof(КонтекстБазы))]
     [Migration("20260901054613_КредитнаяКарта")]

@@ -7,7 +7,7 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace CybeRio.Data.Migrations
 {
     /// <inheritdoc />
-    // Атрибуты — в ________.Designer.cs.
+    // Атрибуты — в 20260819164629_Сценарии.Designer.cs.
 #if ПОВТОР
     [DbContext(typeof(КонтекстБазы))]
     [Migration("20260819164629_Сценарии")]

@@ -9,7 +9,7 @@ namespace CybeRio.Data.Migrations
     /// <inheritdoc />
     public partial class Семья : Migration
     {
-        // Построенные Up и Down — в 20261026154528______.cs и 20261026154528______.2.cs.
+        // Построенные Up и Down — в 20261026154528_Семья.cs и 20261026154528_Семья.Down.cs.
 #if ПОВТОР
         /// <inheritdoc />
         protected override void Up(MigrationBuilder migrationBuilder)

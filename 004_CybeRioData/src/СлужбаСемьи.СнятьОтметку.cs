@@ -155,7 +155,7 @@ public sealed partial class СлужбаСемьи
     }
 }
 
-#if ПОВТОР // built copy: ________________.14.cs
+#if ПОВТОР // built copy: ЗаписьДляЗанятия.cs
 /// <summary>Строка кандидата на оплату занятия: сумма по модулю, счёт и сторона.</summary>
 public sealed record ЗаписьДляЗанятия(Guid Ид, DateOnly Дата, long Сумма, string Счёт, string? Сторона, string? Примечание, bool Похожа);
 #endif

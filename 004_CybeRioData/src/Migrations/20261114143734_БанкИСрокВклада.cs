@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore.Infrastructure;
 
 namespace CybeRio.Data.Migrations
 {
-    // Атрибуты — в 20261114143734________________.Designer.cs.
+    // Атрибуты — в 20261114143734_БанкИСрокВклада.Designer.cs.
 #if ПОВТОР
     [DbContext(typeof(КонтекстБазы))]
     [Migration("20261114143734_БанкИСрокВклада")]

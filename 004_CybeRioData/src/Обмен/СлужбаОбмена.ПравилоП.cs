@@ -8,7 +8,7 @@ public static partial class СлужбаОбмена
 {
     public sealed partial record ПравилоП
     {
-#if ПОВТОР // повтор параметров ПравилоП: построена позиционная запись в ____________.5.cs
+#if ПОВТОР // повтор параметров ПравилоП: построена позиционная запись в СлужбаОбмена.СценарийП.cs
         /// <summary>
         /// Unlike the members below it, ДатаНачала is not nullable and always carries a date, even
         /// when an instance is built without setting it.
@@ -39,7 +39,7 @@ public static partial class СлужбаОбмена
 #endif
         public string? Время { get; init; }
 
-#if ПОВТОР // Deconstruct повторяет созданный позиционной записью в ____________.5.cs
+#if ПОВТОР // Deconstruct повторяет созданный позиционной записью в СлужбаОбмена.СценарийП.cs
         /// <summary>
         /// Positional deconstruction binds by this out-parameter order. Adding or removing an out
         /// breaks every existing deconstruction at compile time. Swapping two outs of the same type

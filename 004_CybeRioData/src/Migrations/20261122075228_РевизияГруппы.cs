@@ -7,7 +7,7 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace CybeRio.Data.Migrations;
 
 /// <inheritdoc />
-// Атрибуты — в 20261122075228______________.Designer.cs.
+// Атрибуты — в 20261122075228_РевизияГруппы.Designer.cs.
 #if ПОВТОР
 [DbContext(typeof(КонтекстБазы))]
 [Migration("20261122075228_РевизияГруппы")]

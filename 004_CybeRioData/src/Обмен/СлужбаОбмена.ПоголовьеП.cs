@@ -4,7 +4,7 @@ namespace CybeRio.Data.Обмен;
 
 public static partial class СлужбаОбмена
 {
-#if ПОВТОР // повтор ПродукцияП; построена ____________.7.cs
+#if ПОВТОР // повтор ПродукцияП; построена СлужбаОбмена.ПитомецП.cs
 /// <summary>
 /// Количество is decimal, so it can be fractional, while ЦенаЗаЕдиницу is a whole long.
 /// </summary>
