@@ -232,7 +232,7 @@ public sealed class НапоминаниеПлатежаМодель : Observabl
     }
 }
 
-#if ПОВТОР // собранная копия — в ViewModels/______________ViewModel.cs
+#if ПОВТОР // собранная копия — в ViewModels/ПунктПовтораПлатежа.cs
 /// <summary>Пункт «как часто» — повтор через столько-то месяцев или дней; без обоих — один раз.</summary>
 public sealed record ПунктПовтораПлатежа(int? Месяцев, string? Название, int? Дней = null);
 

@@ -8,7 +8,7 @@ using Microsoft.EntityFrameworkCore;
 
 namespace CybeRio.App.ViewModels;
 
-#if ПОВТОР // собранная копия — в ViewModels/________.3.cs (СтрокаСрока), ViewModels/______________.12.cs (СтрокаВеса)
+#if ПОВТОР // собранная копия — в ViewModels/ИтогПачки.cs (СтрокаСрока), ViewModels/СтрокаПитомца.cs (СтрокаВеса)
 /// <summary>Срок, строкой включения в справке (а не виджетом).</summary>
 public sealed record СтрокаСрока(Guid Ид, string Название, string Значок, string Детали, string Когда, ТонСрока Тон, bool Архивный);
 

@@ -103,7 +103,7 @@ public sealed partial class ГлавнаяМодель : ObservableObject
     private DateOnly _деньЗаведения;
     private bool _перечитатьОтложено;
     private int _перечитано;
-#if ПОВТОР // построено: _лентаПрочитана в _____________.______.cs
+#if ПОВТОР // построено: _лентаПрочитана в ГлавнаяМодель.ПосчитатьВыделенное.cs
     private (long Кол, DateOnly Макс)? _лентаПрочитана;
 #endif
     private ДанныеПоиска? _данныеПоиска;
@@ -135,7 +135,7 @@ public sealed partial class ГлавнаяМодель : ObservableObject
     private string _подписьПоискаПанели;
     private string _символПанели;
     private string _переходНеНашёл;
-#if ПОВТОР // построено: _боты, _состояния в _____________.6.2.cs
+#if ПОВТОР // построено: _боты, _состояния в ГлавнаяМодель.ОтобратьПоПлашке.cs
     private readonly Dictionary<string, ПриёмБота> _боты = [];
     private readonly Dictionary<string, string> _состояния = [];
 #endif

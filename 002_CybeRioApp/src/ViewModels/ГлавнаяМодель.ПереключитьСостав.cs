@@ -218,7 +218,7 @@ public sealed partial class ГлавнаяМодель : ObservableObject
     public static string ПодсказкаПовтораВМеню { get; } = OperatingSystem.IsMacOS()
         ? "Сделать снова то, что отменено последним; Cmd+Z снова отменит" : "Сделать снова то, что отменено последним; Ctrl+Z снова отменит";
 
-#if ПОВТОР // построено: _кисти в _____________.______.cs
+#if ПОВТОР // построено: _кисти в ГлавнаяМодель.ПосчитатьВыделенное.cs
     // Кисти строк реестра по #RRGGBB цвета — один объект на цвет на всё приложение.
     private static readonly Dictionary<string, IBrush> _кисти = [];
 #endif
@@ -324,7 +324,7 @@ public sealed partial class ГлавнаяМодель : ObservableObject
     private void ПриВыбореЕдиницы(Guid? ид)
         => Отчёт.ВЧём = Отчёт.Единицы.FirstOrDefault(е => е.Ид == ид) ?? Отчёт.ВЧём;
 
-#if ПОВТОР // построено: ПриСменеОтчёта в _____________.15.cs
+#if ПОВТОР // построено: ПриСменеОтчёта в ГлавнаяМодель.ПриСменеШага.cs
     private void ПриСменеОтчёта(object? отправитель, PropertyChangedEventArgs е)
     {
         // The report name and section caption depend on the step, so both are refreshed when it

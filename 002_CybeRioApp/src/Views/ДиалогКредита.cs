@@ -38,7 +38,7 @@ public partial class ДиалогКредита: Avalonia.Controls.UserControl
         ["ContentDialogMaxWidth"] = (double)840,
       },
     };
-#if ПОВТОР // другая версия (Проверить/Открыть); в сборке — ЗаведениеКредита (_____________.2.4.axaml.cs)
+#if ПОВТОР // другая версия (Проверить/Открыть); в сборке — ЗаведениеКредита (ДиалогКредита.ШаблонСтрокиПлатежа.cs)
     ОткрытыйКредит заведён = null;
     // Clicking the primary button when the form fails validation sets Cancel, so the dialog stays
     // open for correction; no loan is created.

@@ -27,7 +27,7 @@ public partial class РазделРеестра : UserControl
 
 	private void ПриПодгонкеПоиска(object? a, EventArgs b) => ПодогнатьПоиск();
 
-#if ПОВТОР // повтор: ручку тянет РучкуТянут (_____________.51.axaml.cs), её вешает на каждую ручку РазложитьРучки
+#if ПОВТОР // повтор: ручку тянет РучкуТянут (РазделРеестра.cs), её вешает на каждую ручку РазложитьРучки
 	/// <summary>Тянется граница шапки: ширина колонки следует за указателем.</summary>
 	private void ПриДвиженииУказателя(object? a, PointerEventArgs е)
 	{
@@ -36,7 +36,7 @@ public partial class РазделРеестра : UserControl
 	}
 #endif
 
-#if ПОВТОР // повтор: ручку отпускает РучкуОтпустили (_____________.51.axaml.cs)
+#if ПОВТОР // повтор: ручку отпускает РучкуОтпустили (РазделРеестра.cs)
 	private void ПриОтпусканииУказателя(object? a, PointerReleasedEventArgs _2)
 	{
 		if (_тянем is null) return;
@@ -51,7 +51,7 @@ public partial class РазделРеестра : UserControl
 			шапка.LayoutUpdated += (_, _) => РазложитьРучкиЕслиГраницыСдвинулись(шапка);
 	}
 
-#if ПОВТОР // повтор: потерю захвата ручки берёт PointerCaptureLost в РазложитьРучки (_____________.51.axaml.cs)
+#if ПОВТОР // повтор: потерю захвата ручки берёт PointerCaptureLost в РазложитьРучки (РазделРеестра.cs)
 	/// <summary>Захват указателя потерян: перетаскивание границы завершается.</summary>
 	private void ПриПотереЗахвата(object? a, PointerCaptureLostEventArgs b)
 	{
