@@ -14,7 +14,7 @@ public sealed partial class ДоходностьВкладов
 {
     public const int ДнейВГоду = 365;
 
-    private КонтекстБазы fep;
+    private КонтекстБазы _база;
     private DateOnly с = default!;
     private DateOnly по = default!;
     private Dictionary<Guid, Счёт> счета = default!;
@@ -31,7 +31,7 @@ public sealed partial class ДоходностьВкладов
     private List<Guid> статьи = [];
     private Dictionary<Guid, long> ожидается = [];
 
-    public ДоходностьВкладов(КонтекстБазы база) => fep = база;
+    public ДоходностьВкладов(КонтекстБазы база) => _база = база;
 
     public ДоходностьЗаГод Посчитать(DateOnly сегодня)
     {
@@ -40,20 +40,20 @@ public sealed partial class ДоходностьВкладов
         // current month is partial.
         с = месяц.AddMonths(-11);                           // двенадцать месяцев, включая текущий
         по = сегодня;                                       // отчётная дата — за год «до сегодня»
-        курсы = new СлужбаКурсов(fep);                      // суммы — к базовой валюте
+        курсы = new СлужбаКурсов(_база);                      // суммы — к базовой валюте
         базовая = курсы.Базовая?.Ид;
-        счета = fep.Счета.AsNoTracking().ToList()
+        счета = _база.Счета.AsNoTracking().ToList()
                          .Where(х => !х.ЭтоГруппа && !х.ВнеИтогов
                                      && !х.Портфель
                                      && х.Вид is ВидСчёта.Деньги)
                          .ToDictionary(х => х.Ид);
-        var правила = fep.Повторения.AsNoTracking()         // начисления идут по правилу
+        var правила = _база.Повторения.AsNoTracking()         // начисления идут по правилу
             .Where(п => п.СтавкаСчётаИд != null)
             .Select(п => new { п.Ид, СчётИд = п.СтавкаСчётаИд!.Value })
             .ToList()
             .ToDictionary(п => п.Ид, п => п.СчётИд);
         идыПравил = правила.Keys.ToList();
-        var статьиПроцентов = fep.Статьи.AsNoTracking().Where(х => х.Тип == ТипСтатьи.Доход)
+        var статьиПроцентов = _база.Статьи.AsNoTracking().Where(х => х.Тип == ТипСтатьи.Доход)
                         .Select(х => new { х.Ид, х.Название })
                         .ToList().Where(х => СтатьяПроцентовВклада(х.Название)).Select(х => х.Ид).ToHashSet();
         // Each deposit's own accrual category counts as interest even if its name fails the word
@@ -81,8 +81,8 @@ public sealed partial class ДоходностьВкладов
         от = налогС.AddDays(-45);
         до = по.AddDays(45);
         проценты = [];
-        var поправила = fep.Операции.AsNoTracking()
-            .Join(fep.Разбиения.AsNoTracking(), о => о.Ид, р => р.ОперацияИд, (о, р) => new { о, р })
+        var поправила = _база.Операции.AsNoTracking()
+            .Join(_база.Разбиения.AsNoTracking(), о => о.Ид, р => р.ОперацияИд, (о, р) => new { о, р })
             .Where(h => h.о.Подтверждена && h.о.Вид == ВидОперации.Доход
                                          && h.о.ПовторениеИд != null
                                          && идыПравил.Contains(h.о.ПовторениеИд!.Value)
@@ -94,8 +94,8 @@ public sealed partial class ДоходностьВкладов
         статьи = статьиПроцентов.ToList();
         // Operations produced by deposit rules are excluded here because the loop above already
         // recorded them. Without this they would be counted twice.
-        var приходыОпераций = fep.Операции.AsNoTracking()
-            .Join(fep.Разбиения.AsNoTracking(), о => о.Ид, р => р.ОперацияИд,
+        var приходыОпераций = _база.Операции.AsNoTracking()
+            .Join(_база.Разбиения.AsNoTracking(), о => о.Ид, р => р.ОперацияИд,
                   (о, р) => new { о, р })
             .Where(h => h.о.Подтверждена && h.о.Вид == ВидОперации.Доход
                                          && статьи.Contains(h.р.СтатьяИд)
@@ -119,8 +119,8 @@ public sealed partial class ДоходностьВкладов
                     Запиши(идСчёта, о.Дата, сумма);
                 }
         ожидается = [];                                     // ожидаемые приходы, ещё не подтверждённые
-        var ожидаютсяОпераций = fep.Операции.AsNoTracking()
-            .Join(fep.Разбиения.AsNoTracking(), о => о.Ид, р => р.ОперацияИд,
+        var ожидаютсяОпераций = _база.Операции.AsNoTracking()
+            .Join(_база.Разбиения.AsNoTracking(), о => о.Ид, р => р.ОперацияИд,
                   (о, р) => new { о, р })
             .Where(h => !h.о.Подтверждена && h.о.Вид == ВидОперации.Доход && h.о.Дата > по
                         && (статьи.Contains(h.р.СтатьяИд)
@@ -146,7 +146,7 @@ public sealed partial class ДоходностьВкладов
                         ожидается[сч] = ожидается.GetValueOrDefault(сч) + су;
             }
         }
-        var начисления = new СлужбаНачислений(fep);
+        var начисления = new СлужбаНачислений(_база);
         var вклады = счета.Values.Where(ЕстьКого).ToList();
         var месяцы = new List<(int Год, int Месяц, DateOnly С, DateOnly По)>();
         for (var к = с; к <= по; к = к.AddMonths(1))
@@ -322,13 +322,13 @@ public sealed partial class ДоходностьВкладов
     /// <summary>Налог, уплаченный с по по статьям налогов или с пометкой об уплате налога.</summary>
     private long УплаченоНалога(DateOnly с, DateOnly по)
     {
-        var статьи = fep.Статьи.AsNoTracking().Where(х => х.Тип == ТипСтатьи.Расход)
+        var статьи = _база.Статьи.AsNoTracking().Where(х => х.Тип == ТипСтатьи.Расход)
                         .Select(х => new { х.Ид, х.Название })
                         .ToList()
                         .ToDictionary(х => х.Ид, х => х.Название);
         var налоговые = статьи.Where(х => НалогНаПроценты.СтатьяНалогов(х.Value)).Select(х => х.Key).ToList();
-        return fep.Операции.AsNoTracking()
-            .Join(fep.Разбиения.AsNoTracking(), о => о.Ид, р => р.ОперацияИд,
+        return _база.Операции.AsNoTracking()
+            .Join(_база.Разбиения.AsNoTracking(), о => о.Ид, р => р.ОперацияИд,
                   (о, р) => new { о, р })
             .Where(h => h.о.Подтверждена && h.о.Вид == ВидОперации.Расход
                         && h.о.Дата >= с && h.о.Дата <= по
@@ -343,7 +343,7 @@ public sealed partial class ДоходностьВкладов
 
     /// <summary>Приходы операций по счетам: ид операции → счета и суммы.</summary>
     private Dictionary<Guid, List<(Guid СчётИд, long Сумма)>> ПриходыОпераций(List<Guid> иды) =>
-        fep.Движения.AsNoTracking()
+        _база.Движения.AsNoTracking()
             .Where(д => иды.Contains(д.ОперацияИд) && д.Сумма > 0)
             .Select(д => new { д.ОперацияИд, д.СчётИд, д.Сумма })
             .ToList()
