@@ -43,11 +43,11 @@ public sealed class ГрупповаяПравка
         public string? ИмяМеста { get; init; }
     }
 
-    private КонтекстБазы fcy;
+    private КонтекстБазы _база;
 
     public ГрупповаяПравка(КонтекстБазы база)
     {
-        fcy = база;
+        _база = база;
     }
 
     /// <summary>
@@ -56,9 +56,9 @@ public sealed class ГрупповаяПравка
     /// </summary>
     public IReadOnlyList<string> Применить(IReadOnlyList<Guid> иды, Заказ заказ, Action<string, double>? ход = null)
     {
-        var с = new BulkEditState { иды = иды, Editor = this, ход = ход, строкиОтчёта = [], заказ = заказ, служба = new СлужбаОпераций(fcy) };
+        var с = new BulkEditState { иды = иды, Editor = this, ход = ход, строкиОтчёта = [], заказ = заказ, служба = new СлужбаОпераций(_база) };
         var цели = new EditTargets { State = с, кСтатье = заказ.СтатьяИд ?? Guid.Empty, кСчёту = заказ.СчётИд ?? Guid.Empty };
-        var теги = new TagEdit { хештеги = new СлужбаХештегов(fcy), Targets = цели };
+        var теги = new TagEdit { хештеги = new СлужбаХештегов(_база), Targets = цели };
         с.шагов = new[] { заказ.СнятьТеги.Count > 0, заказ.ДобавитьТеги.Count > 0, заказ.СтатьяИд != null, заказ.СчётИд != null,
             заказ.МенятьПроект, заказ.МенятьУчастника, заказ.МенятьКонтакта, заказ.МенятьМесто }.Count(д => д);
         if (заказ.СнятьТеги.Count > 0) с.RunAndReport($"Сняты теги {заказ.ПодписьСнятых}", теги.RemoveTags);
@@ -83,7 +83,7 @@ public sealed class ГрупповаяПравка
 
     private (Guid Ид, string Имя) НайтиИлиЗавестиКонтакт(string имя)
     {
-        var все = fcy.Контакты.Where(к => !к.Архивный).ToList();
+        var все = _база.Контакты.Where(к => !к.Архивный).ToList();
 
         // The exact, case-insensitive match wins first. Archived contacts are never matched, so an
         // archived name gets a fresh contact.
@@ -104,27 +104,27 @@ public sealed class ГрупповаяПравка
             {
                 Название = имя,
                 Вид = ВидКонтакта.Другое,
-                Порядок = СлужбаСправочников.ПорядокНового(fcy.Контакты.Select(к => к.Порядок))
+                Порядок = СлужбаСправочников.ПорядокНового(_база.Контакты.Select(к => к.Порядок))
             };
 
-            fcy.Контакты.Add(контакт);
+            _база.Контакты.Add(контакт);
 
             // The new contact is saved at once, so later per-record edits can refer to a stored
             // row.
-            fcy.SaveChanges();
+            _база.SaveChanges();
         }
 
         // Id and name are copied out before the tracker is cleared.
         var ид = (контакт.Ид, контакт.Название);
 
-        fcy.ChangeTracker.Clear();
+        _база.ChangeTracker.Clear();
 
         return ид;
     }
 
     private (Guid Ид, string Имя) НайтиИлиЗавестиМесто(string имя)
     {
-        var все = fcy.Магазины.Where(м => !м.Архивный).ToList();
+        var все = _база.Магазины.Where(м => !м.Архивный).ToList();
 
         var магазин = все.FirstOrDefault(м => string.Equals(м.Название, имя, StringComparison.OrdinalIgnoreCase));
 
@@ -141,17 +141,17 @@ public sealed class ГрупповаяПравка
             магазин = new Магазин
             {
                 Название = имя,
-                Порядок = СлужбаСправочников.ПорядокНового(fcy.Магазины.Select(м => м.Порядок))
+                Порядок = СлужбаСправочников.ПорядокНового(_база.Магазины.Select(м => м.Порядок))
             };
 
-            fcy.Магазины.Add(магазин);
+            _база.Магазины.Add(магазин);
 
-            fcy.SaveChanges();
+            _база.SaveChanges();
         }
 
         var ид = (магазин.Ид, магазин.Название);
 
-        fcy.ChangeTracker.Clear();
+        _база.ChangeTracker.Clear();
 
         return ид;
     }
@@ -180,7 +180,7 @@ public sealed class ГрупповаяПравка
 
                 // The tracker is cleared after every record so tracked entities don't pile up
                 // across the selection and each edit reads fresh state.
-                Editor.fcy.ChangeTracker.Clear();
+                Editor._база.ChangeTracker.Clear();
 
                 // Progress is reported on the first record, every 50th record and the last one. An
                 // empty selection reports nothing.
