@@ -7,12 +7,12 @@ namespace CybeRio.Data;
 
 public sealed class ПоискРасхождения
 {
-    private readonly КонтекстБазы fla;
-    public ПоискРасхождения(КонтекстБазы база) { fla = база; }
+    private readonly КонтекстБазы _база;
+    public ПоискРасхождения(КонтекстБазы база) { _база = база; }
     public КартинаПоиска Собрать(Guid счётИд, DateOnly день, long банк, int знаков, string символ)
     {
-        СлужбаОстатков службаОстатков = new(fla);
-        var (начало, свер, следПоказания) = ПодсказкиРасхождения.Период(fla, счётИд, день);
+        СлужбаОстатков службаОстатков = new(_база);
+        var (начало, свер, следПоказания) = ПодсказкиРасхождения.Период(_база, счётИд, день);
         long левый; var расходится = false;
         if (свер is not null)
         {
@@ -24,8 +24,8 @@ public sealed class ПоискРасхождения
         long правый = службаОстатков.НаДату(счётИд, день);
         // Movements are summed per operation, so an operation that nets to zero on this account
         // drops out of the list (for example +500 and −500).
-        var записи = (from д in fla.Движения.AsNoTracking()
-                      join о in fla.Операции.AsNoTracking() on д.ОперацияИд equals о.Ид
+        var записи = (from д in _база.Движения.AsNoTracking()
+                      join о in _база.Операции.AsNoTracking() on д.ОперацияИд equals о.Ид
                       where д.СчётИд == счётИд && о.Подтверждена && о.Дата >= начало && о.Дата <= день
                       select new { о.Ид, о.Дата, о.ПорядокВДне, о.Вид, о.МагазинИд, о.КонтактИд, о.Примечание, Сумма = д.Сумма })
             .ToList()
@@ -35,11 +35,11 @@ public sealed class ПоискРасхождения
         // Entries of this kind are folded into the opening balance and left out of the rows.
         левый += записи.Where(з => з.З.Вид == ВидОперации.НачальныйОстаток).Sum(з => з.Сумма);
         записи = записи.Where(з => з.З.Вид != ВидОперации.НачальныйОстаток).ToList();
-        Dictionary<Guid, ИменаЗаписей.Название> имена = ИменаЗаписей.Назвать(fla, счётИд,
+        Dictionary<Guid, ИменаЗаписей.Название> имена = ИменаЗаписей.Назвать(_база, счётИд,
             записи.Select(с => new ИменаЗаписей.Запись(с.З.Ид, с.З.Вид, с.З.МагазинИд, с.З.КонтактИд, с.З.Примечание, с.Сумма)).ToList());
         // Hints target the gap from the closing balance to the bank's: bank 10000 and closing 9500
         // give 500.
-        var подсказки = new ПодсказкиРасхождения(fla).Найти(счётИд, день, банк - правый, знаков, символ, 50);
+        var подсказки = new ПодсказкиРасхождения(_база).Найти(счётИд, день, банк - правый, знаков, символ, 50);
         var метки = подсказки.Where(п => п.ОперацияИд is not null && п.Метка.Length > 0)
             .GroupBy(п => п.ОперацияИд!.Value).ToDictionary(г => г.Key, г => г.First().Метка);
         var строки = new List<СтрокаПоиска>();
@@ -52,7 +52,7 @@ public sealed class ПоискРасхождения
         }
         var суммы = строки.ToDictionary(с => с.ОперацияИд, с => с.Сумма);
         // A saved tick counts only while its entry is still listed with the same net amount.
-        var отмеченные = ОтметкиСверки.Прочитать(fla, счётИд).Where(о => суммы.TryGetValue(о.И, out var s) && s == о.С).Select(о => о.И).ToHashSet();
+        var отмеченные = ОтметкиСверки.Прочитать(_база, счётИд).Where(о => суммы.TryGetValue(о.И, out var s) && s == о.С).Select(о => о.И).ToHashSet();
         return new КартинаПоиска(начало, день, левый, свер is not null, расходится, правый, строки, отмеченные, следПоказания,
             подсказки.Take(5).Select(п => п.Текст).ToList());
     }
@@ -61,7 +61,7 @@ public sealed class ПоискРасхождения
         var вОкне = строкиОкна.Select(с => с.ОперацияИд).ToHashSet();
         // Ticks for entries outside the current window are kept. Those inside are replaced by the
         // new set.
-        var старые = ОтметкиСверки.Прочитать(fla, счётИд).Where(о => !вОкне.Contains(о.И));
-        ОтметкиСверки.Записать(fla, счётИд, старые.Concat(отмеченные.Select(с => new ОтметкаСверки(с.ОперацияИд, с.Сумма))));
+        var старые = ОтметкиСверки.Прочитать(_база, счётИд).Where(о => !вОкне.Contains(о.И));
+        ОтметкиСверки.Записать(_база, счётИд, старые.Concat(отмеченные.Select(с => new ОтметкаСверки(с.ОперацияИд, с.Сумма))));
     }
 }
