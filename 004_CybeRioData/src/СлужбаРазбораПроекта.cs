@@ -7,15 +7,15 @@ namespace CybeRio.Data;
 /// <summary>Разбор расходов проекта или его ветви.</summary>
 public sealed class СлужбаРазбораПроекта
 {
-    private КонтекстБазы gst;
+    private КонтекстБазы _база;
 
     private readonly СлужбаКурсов _курсы;
 
     public СлужбаРазбораПроекта(КонтекстБазы база)
     {
-        gst = база;
+        _база = база;
         // Rates share this same database context.
-        _курсы = new СлужбаКурсов(gst);
+        _курсы = new СлужбаКурсов(_база);
     }
 
     /// <summary>
@@ -24,7 +24,7 @@ public sealed class СлужбаРазбораПроекта
     /// </summary>
     public РазборПроекта? Разобрать(Guid проектИд)
     {
-        var проекты = gst.Проекты.AsNoTracking().ToList();
+        var проекты = _база.Проекты.AsNoTracking().ToList();
         if (проекты.FirstOrDefault(п => п.Ид == проектИд) is not { } проект) return null;
         var ветвь = new HashSet<Guid> { проектИд };
         while (проекты.Where(п => п.РодительИд is { } р && ветвь.Contains(р)).Count(п => ветвь.Add(п.Ид)) > 0) { }
@@ -32,7 +32,7 @@ public sealed class СлужбаРазбораПроекта
         int безКурса = 0;
         var суммы = new List<(Операция о, long сумма)>();
         var план = new List<(Операция о, long сумма, bool безКурса)>();
-        foreach (var о in gst.Операции.AsNoTracking().Include(о => о.Движения).Include(о => о.Разбиение).ThenInclude(р => р.Статья).Include(о => о.Магазин).Include(о => о.Участник)
+        foreach (var о in _база.Операции.AsNoTracking().Include(о => о.Движения).Include(о => о.Разбиение).ThenInclude(р => р.Статья).Include(о => о.Магазин).Include(о => о.Участник)
                      .Where(о => (о.ПроектИд != null || о.Разбиение.Any(р => р.ПроектИд != null))
                                  && (о.Вид == ВидОперации.Доход || о.Вид == ВидОперации.Расход)).ToList())
         {
@@ -51,7 +51,7 @@ public sealed class СлужбаРазбораПроекта
         }
         // Плановые записи: вехи по сроку; в графике — по месяцу срока, просроченные — в текущем месяце.
         var сегодня = DateOnly.FromDateTime(DateTime.Today);
-        var сУточнением = gst.Повторения.AsNoTracking().Where(п => п.СуммаУточняется).Select(п => п.Ид).ToHashSet();
+        var сУточнением = _база.Повторения.AsNoTracking().Where(п => п.СуммаУточняется).Select(п => п.Ид).ToHashSet();
         var планСКурсом = план.Where(п => !п.безКурса).ToList();
         var расходы = суммы.Where(с => с.о.Вид == ВидОперации.Расход).ToList();
         var доходы = суммы.Where(с => с.о.Вид == ВидОперации.Доход).ToList();
