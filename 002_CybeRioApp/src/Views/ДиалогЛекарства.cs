@@ -37,24 +37,24 @@ internal static class ДиалогЛекарства
         decimal? запас = null;
         List<(Guid Ид, string Название)> статьи = [];
         // The context is closed before the form opens. Each save opens a fresh one.
-        using (var базa = контекст())
+        using (var база = контекст())
         {
             if (ид is { } и)
             {
-                л = базa.ЛекарстваСемьи.AsNoTracking().FirstOrDefault(x => x.Ид == и);
+                л = база.ЛекарстваСемьи.AsNoTracking().FirstOrDefault(x => x.Ид == и);
                 // Stock shrinks daily, so it is shown as of today.
                 if (л is not null) запас = СлужбаСемьи.Запас(л, DateOnly.FromDateTime(DateTime.Today)).Сейчас;
             }
 
-            if (СлужбаСемьи.ВеткаРодители(базa) is { } ветка)
-                статьи = базa.Статьи.AsNoTracking().Where(с => с.РодительИд == ветка.Ид && !с.Архивная)
+            if (СлужбаСемьи.ВеткаРодители(база) is { } ветка)
+                статьи = база.Статьи.AsNoTracking().Where(с => с.РодительИд == ветка.Ид && !с.Архивная)
                     .OrderBy(с => с.Порядок).ThenBy(с => с.Название).Select(с => new { с.Ид, с.Название })
                     .AsEnumerable().Select(с => (с.Ид, с.Название)).ToList();
             else статьи = [];
             // The medicine's own article may be archived or outside the branch. It is still added,
             // so the current choice shows and is kept on saving.
             if (л?.СтатьяИд is { } своя && статьи.All(с => с.Ид != своя) &&
-                базa.Статьи.AsNoTracking().Where(с => с.Ид == своя).Select(с => с.Название).FirstOrDefault()
+                база.Статьи.AsNoTracking().Where(с => с.Ид == своя).Select(с => с.Название).FirstOrDefault()
                     is { } имяСтатьи) статьи.Add((своя, имяСтатьи));
         }
 
@@ -79,11 +79,11 @@ internal static class ДиалогЛекарства
             if (!Число(осталось.Text, out var остаётся))
                 return "Сколько осталось — числом: «17» (пересчитайте таблетки).";
             if (!int.TryParse(заДней.Text?.Trim(), out var за)) return "Напомнить за — числом дней: «4».";
-            using var базa = контекст();
+            using var база = контекст();
             var данные = new ДанныеЛекарства(название.Text ?? string.Empty, д, упк, остаётся, за,
                 статья.SelectedIndex <= 0 ? null : статьи[статья.SelectedIndex - 1].Ид, л?.Примечание);
             var сегодня = DateOnly.FromDateTime(DateTime.Today);
-            var служба = new СлужбаСемьи(базa);
+            var служба = new СлужбаСемьи(база);
             return Беда(л is null
                 ? служба.СоздатьЛекарство(человекИд, данные, сегодня)
                 : служба.ИзменитьЛекарство(л.Ид, данные, сегодня));
@@ -96,12 +96,12 @@ internal static class ДиалогЛекарства
         ЛекарствоСемьи л;
         List<СчётДляБота> счета;
         int знаков;
-        using (var базa = контекст())
+        using (var база = контекст())
         {
-            л = базa.ЛекарстваСемьи.AsNoTracking().First(x => x.Ид == ид);
-            счета = ПодборДляБота.ХодовыеСчета(базa, 30);
+            л = база.ЛекарстваСемьи.AsNoTracking().First(x => x.Ид == ид);
+            счета = ПодборДляБота.ХодовыеСчета(база, 30);
             // Number of decimal places of the base currency, or 2 when there is none.
-            знаков = new СлужбаКурсов(базa).Базовая?.ЗнаковПослеЗапятой ?? 2;
+            знаков = new СлужбаКурсов(база).Базовая?.ЗнаковПослеЗапятой ?? 2;
         }
 
         var форма = new Форма();
@@ -123,8 +123,8 @@ internal static class ДиалогЛекарства
             // An account is needed only when money is actually spent.
             if (с > 0 && счета.Count == 0)
                 return "Нет счёта, с которого платить, — заведите его в «Счетах» или оставьте сумму пустой.";
-            using var базa = контекст();
-            return Беда(new СлужбаСемьи(базa).Купил(
+            using var база = контекст();
+            return Беда(new СлужбаСемьи(база).Купил(
                 ид, DateOnly.FromDateTime(дата.SelectedDate ?? DateTime.Today), у,
                 с <= 0 ? null : счета[Math.Max(0, счёт.SelectedIndex)].Ид, с));
         });
@@ -134,8 +134,8 @@ internal static class ДиалогЛекарства
     public static async Task<bool> Осталось(Func<КонтекстБазы> контекст, Guid ид)
     {
         ЛекарствоСемьи л;
-        using (var базa = контекст())
-            л = базa.ЛекарстваСемьи.AsNoTracking().First(x => x.Ид == ид);
+        using (var база = контекст())
+            л = база.ЛекарстваСемьи.AsNoTracking().First(x => x.Ид == ид);
 
         var форма = new Форма();
         var сколько = форма.Число("Осталось сейчас",
@@ -144,8 +144,8 @@ internal static class ДиалогЛекарства
         return await форма.Показать($"Осталось — {л.Название}", "Записать", () =>
         {
             if (!Число(сколько.Text, out var есть)) return "Сколько осталось — числом: «17».";
-            using var базa = контекст();
-            return Беда(new СлужбаСемьи(базa).Осталось(ид, есть, DateOnly.FromDateTime(DateTime.Today)));
+            using var база = контекст();
+            return Беда(new СлужбаСемьи(база).Осталось(ид, есть, DateOnly.FromDateTime(DateTime.Today)));
         });
     }
 }
