@@ -115,8 +115,8 @@ public sealed class КриваяМеры : Control
 		Color слабаяЦвет = слабая is ISolidColorBrush сб ? сб.Color : Colors.Gray;
 		Color текстЦвет = текст is ISolidColorBrush сб2 ? сб2.Color : Colors.Black;
 		// By default the grid uses the weak colour at an alpha of 48 out of 255.
-		var чеpта = КистьЧерты ?? new SolidColorBrush(Color.FromArgb(48, слабаяЦвет.R, слабаяЦвет.G, слабаяЦвет.B));
-		var линияСетки = new Pen(чеpта);
+		var черта = КистьЧерты ?? new SolidColorBrush(Color.FromArgb(48, слабаяЦвет.R, слабаяЦвет.G, слабаяЦвет.B));
+		var линияСетки = new Pen(черта);
 
 		// Сетка: месяцы слева на каждые полгода.
 		for (int м = 0; м <= 24; м += 6)
