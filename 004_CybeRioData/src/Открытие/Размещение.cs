@@ -167,11 +167,11 @@ public static class Размещение
                 StringSplitOptions.RemoveEmptyEntries))
             {
                 текущийпуть = Path.Combine(текущийпуть, звено);
-                var cтраница = new DirectoryInfo(текущийпуть);
+                var каталог = new DirectoryInfo(текущийпуть);
                 // Later segments are appended to the resolved target. If link points to D:\x, then
                 // C:\a\link\b becomes D:\x\b.
-                if (cтраница.LinkTarget is not null &&
-                    cтраница.ResolveLinkTarget(true) is { } разрешено)
+                if (каталог.LinkTarget is not null &&
+                    каталог.ResolveLinkTarget(true) is { } разрешено)
                     текущийпуть = Path.GetFullPath(разрешено.FullName);
             }
             return текущийпуть;
