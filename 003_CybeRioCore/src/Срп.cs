@@ -43,12 +43,12 @@ public static class Срп
         {
             throw new ArgumentOutOfRangeException(nameof(x), "Число длиннее группы.");
         }
-        var kуда = new byte[Длина];
+        var куда = new byte[Длина];
         // The number is written right-aligned so that leading zeros stay. For example, a 250-byte
         // value starts at offset 6 and bytes 0–5 stay zero.
-        x.TryWriteBytes(kуда.AsSpan(Длина - x.GetByteCount(isUnsigned: true)), out _,
+        x.TryWriteBytes(куда.AsSpan(Длина - x.GetByteCount(isUnsigned: true)), out _,
             isUnsigned: true, isBigEndian: true);
-        return kуда;
+        return куда;
     }
 
     /// <summary>Телефон сверяет полученное число с этой границей — нуль и всё, у чего общий множитель,
