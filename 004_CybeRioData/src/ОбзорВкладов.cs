@@ -151,7 +151,7 @@ public sealed class ОбзорВкладов
 
     private static IReadOnlyList<ПредложениеВклада> ИзНазваний(List<Счёт> все)
     {
-        var pоди = все.ToDictionary(с => с.Ид);
+        var поИд = все.ToDictionary(с => с.Ид);
 
         // Подразделения основного следуют за ним ровно потому, что одно слово их не
         // отличает: «Сбер 0036/48-70-157» и «Сбербанк 4276/…» — один договор.
@@ -177,7 +177,7 @@ public sealed class ОбзорВкладов
                 var предок = с.РодительИд;
                 // The visited set stops a parent cycle from looping forever. A missing parent ends
                 // the walk.
-                while (банк is null && предок is { } п && увиден.Add(п) && pоди.TryGetValue(п, out var родитель))
+                while (банк is null && предок is { } п && увиден.Add(п) && поИд.TryGetValue(п, out var родитель))
                 {
                     банк = БанкИзТекста(родитель.Название);
                     предок = родитель.РодительИд;
