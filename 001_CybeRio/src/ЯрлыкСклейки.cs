@@ -223,8 +223,8 @@ public static class РешательСклейки
       Решить(КомнатаСклейки комната, IReadOnlyDictionary<string, string[]> словарь,
          int предел = 400_000, bool ловушки = true)
    {
-      var началo = new ПолеСклейки(комната, словарь) { Ловушки = ловушки };
-      string начальный = началo.Ключ();
+      var начало = new ПолеСклейки(комната, словарь) { Ловушки = ловушки };
+      string начальный = начало.Ключ();
       // Each key maps to its parent key and the move that reached it; the start maps to null,
       // which ends the path walk.
       var пришёл = new Dictionary<string, (string родитель, string шаг, int dx, int dy)?>
@@ -232,7 +232,7 @@ public static class РешательСклейки
          [начальный] = null
       };
       var очередь = new Queue<ПолеСклейки>();
-      очередь.Enqueue(началo);
+      очередь.Enqueue(начало);
 
       while (очередь.Count > 0)
       {
