@@ -265,8 +265,8 @@ public static class Решатель
                 List<Предмет> тут;
                 do
                 {
-                    if (!at.TryGetValue((o.X, o.Y), out var lб)
-                        || !lб.Any(q => !ReferenceEquals(q, o) && rules.Есть(q, "Лёд"))) break;
+                    if (!at.TryGetValue((o.X, o.Y), out var наКлетке)
+                        || !наКлетке.Any(q => !ReferenceEquals(q, o) && rules.Есть(q, "Лёд"))) break;
                     var tgt = (o.X + mdx, o.Y + mdy);
                     if (tgt.Item1 < 0 || tgt.Item2 < 0 || tgt.Item1 >= т.Поле.Ширина || tgt.Item2 >= т.Поле.Высота
                         || (wallStop && wallset!.Contains(tgt))) break;
