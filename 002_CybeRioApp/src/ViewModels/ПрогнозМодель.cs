@@ -34,7 +34,7 @@ public sealed partial class ПрогнозМодель : ObservableObject
     /// <summary>Сколько наблюдений показывать сразу.</summary>
     public const int НаблюденийСразу = 5;
 
-    private readonly HashSet<string> _свёрнуto = new();
+    private readonly HashSet<string> _свёрнуто = new();
 
     public ПрогнозМодель(СессияБазы сессия)
     {
@@ -49,7 +49,7 @@ public sealed partial class ПрогнозМодель : ObservableObject
             _показательГода = показатель;
         foreach (var блок in (Настройки.ВидОтчётов.Прочитать(база, Настройки.ВидОтчётов.КлючСвёрнутыхДальше) ?? string.Empty)
             .Split(',', StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries))
-            _свёрнуto.Add(блок);
+            _свёрнуто.Add(блок);
         _основаниеОткрыто = Настройки.ВидОтчётов.Прочитать(база, Настройки.ВидОтчётов.КлючОснованияДальше) is "да";
     }
 
@@ -57,16 +57,16 @@ public sealed partial class ПрогнозМодель : ObservableObject
     // Помнится между запусками в настройках вида отчётов.
 
     /// <summary>Блок «Этот месяц» раскрыт.</summary>
-    public bool МесяцРазвёрнут => !_свёрнуto.Contains(БлокМесяца);
+    public bool МесяцРазвёрнут => !_свёрнуто.Contains(БлокМесяца);
 
     /// <summary>Блок «Что изменилось» раскрыт.</summary>
-    public bool ИзмененияРазвёрнуты => !_свёрнуto.Contains(БлокИзменений);
+    public bool ИзмененияРазвёрнуты => !_свёрнуто.Contains(БлокИзменений);
 
     /// <summary>Блок «Год целиком» раскрыт.</summary>
-    public bool ГодРазвёрнут => !_свёрнуto.Contains(БлокГода);
+    public bool ГодРазвёрнут => !_свёрнуто.Contains(БлокГода);
 
     /// <summary>Блок «Статьи» раскрыт.</summary>
-    public bool СтатьиРазвёрнуты => !_свёрнуto.Contains(БлокСтатей);
+    public bool СтатьиРазвёрнуты => !_свёрнуто.Contains(БлокСтатей);
 
     /// <summary>«Что изменилось» свёрнуто — для видимости сносок у заголовка.</summary>
     public bool ИзмененияСвёрнуты => !ИзмененияРазвёрнуты;
@@ -82,8 +82,8 @@ public sealed partial class ПрогнозМодель : ObservableObject
     {
         if (блок is not (БлокМесяца or БлокИзменений or БлокГода or БлокСтатей))
             return;
-        if (!_свёрнуto.Remove(блок))
-            _свёрнуto.Add(блок);
+        if (!_свёрнуто.Remove(блок))
+            _свёрнуто.Add(блок);
 
         // Несколько состояний толкают один заголовок.
         string[] связанные = блок switch
@@ -97,10 +97,10 @@ public sealed partial class ПрогнозМодель : ObservableObject
             OnPropertyChanged(имя);
 
         using var база = _сессия.СоздатьКонтекст();
-        string? значение = _свёрнуto.Count == 0
+        string? значение = _свёрнуто.Count == 0
             ? null
             : string.Join(',', new[] { БлокМесяца, БлокИзменений, БлокГода, БлокСтатей }
-                .Where(_свёрнуto.Contains));
+                .Where(_свёрнуто.Contains));
         Настройки.ВидОтчётов.Записать(база, Настройки.ВидОтчётов.КлючСвёрнутыхДальше, значение);
     }
 
