@@ -65,7 +65,7 @@ public sealed partial class СлужбаТоваров
                 // Quantities are stored as scaled integers. With 3 decimal places, 1500 becomes
                 // 1.5. A unit not found in the table falls back to 3 places.
                 decimal кол = (decimal)(х.Количество ?? 0) / (decimal)Math.Pow(10, поЗнаку);
-                var еРод = х.ЕдиницаИзмеренияИд != null && имяЕдиницы.TryGetValue(х.ЕдиницаИзмеренияИд.Value, out var еRод) ? еRод : едТов;
+                var еРод = х.ЕдиницаИзмеренияИд != null && имяЕдиницы.TryGetValue(х.ЕдиницаИзмеренияИд.Value, out var найденная) ? найденная : едТов;
                 var несовместимЕд = false;
                 if (кол != 0 && еТов != null && !string.Equals(еРод, еТов, StringComparison.OrdinalIgnoreCase))
                 {
