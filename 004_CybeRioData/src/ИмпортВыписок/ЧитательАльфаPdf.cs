@@ -147,11 +147,11 @@ public sealed partial class ЧитательАльфаPdf : IЧитательВ�
                 // gives merchant «d», address «c».
                 var места = картаM.Groups["место"].Value.Trim().Split('\\');
                 string торгТочка = места[^1].Trim();
-                if (МccРегекс().Match(торгТочка) is { Success: true } мccM)
+                if (МссРегекс().Match(торгТочка) is { Success: true } мссM)
                 {
-                    мсс = мccM.Groups[1].Value;
+                    мсс = мссM.Groups[1].Value;
                     // Everything from «MCC» onwards is cut from the merchant name.
-                    торгТочка = торгТочка[..мccM.Index].TrimEnd();
+                    торгТочка = торгТочка[..мссM.Index].TrimEnd();
                 }
                 точка = торгТочка;
                 string адрес = места.Length >= 4 ? места[2].Trim() : string.Empty;
@@ -319,7 +319,7 @@ public sealed partial class ЧитательАльфаPdf : IЧитательВ�
     private static partial Regex КартаРегекс();
 
     [GeneratedRegex(@"\bMCC(\d{4})\b")]
-    private static partial Regex МccРегекс();
+    private static partial Regex МссРегекс();
 
     [GeneratedRegex(@"(-?[\d\s]+,\d{2}) RUR")]
     private static partial Regex СуммаРегекс();
