@@ -191,7 +191,7 @@ public sealed partial class НастройкиДиалог
 
     /// <summary>Esc при непустом поиске стирает набранное и окну не достаётся;
     /// при пустом поиске Esc поднимается выше.</summary>
-    private void ЕscВПоиске(object? sender, KeyEventArgs е)
+    private void EscВПоиске(object? sender, KeyEventArgs е)
     {
         if (е.Key == Key.Escape && _гаситьEsc)
         {
