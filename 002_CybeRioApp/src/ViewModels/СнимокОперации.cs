@@ -43,7 +43,7 @@ public sealed record СнимокОперации(
         // then be the same item as [0].
         ДвижениеПоСчёту? второеДвижение = двухсчётная && движения.Count > 1 ? движения[^1] : null;
         ДвижениеПоСчёту? полученный = !двухсчётная && движения.Count > 1 ? большее[1] : null;
-        List<(Guid, long)> второиеОплаты = двухсчётная ? [] : большее.Skip(2).Select(д => (д.СчётИд, Math.Abs(д.Сумма))).ToList();
+        List<(Guid, long)> ещёОплаты = двухсчётная ? [] : большее.Skip(2).Select(д => (д.СчётИд, Math.Abs(д.Сумма))).ToList();
         // Without a second movement, the amount is the sum of the split lines rather than of the
         // movement. Abs keeps it positive either way.
         return new СнимокОперации(
@@ -63,7 +63,7 @@ public sealed record СнимокОперации(
             строки.Count == 1 ? строки[0].СкидкаСотых : null, о.УчастникИд,
             двухсчётная ? Math.Abs(главное.Сумма) : движения.Sum(д => Math.Abs(д.Сумма)),
             полученный?.СчётИд, полученный is null ? 0 : Math.Abs(полученный.Сумма),
-            о.ОбщаяСтатьяИд, второиеОплаты);
+            о.ОбщаяСтатьяИд, ещёОплаты);
     }
 
     /// <summary>Почему запись не разбирают на форме — или null, если разбирают.</summary>
