@@ -227,8 +227,8 @@ public static class Размещение
         var папка = Path.GetDirectoryName(низ) ?? string.Empty;
 
         // Признак должен совпасть с именем каталога целым словом, а не частью другого слова.
-        string[] делениы = папка.Split([Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar], StringSplitOptions.RemoveEmptyEntries);
-        foreach (var деление in делениы)
+        string[] деления = папка.Split([Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar], StringSplitOptions.RemoveEmptyEntries);
+        foreach (var деление in деления)
             foreach (var признак in ПризнакиОблака)
                 if (ЦелымСловом(деление, признак))
                     return true;
