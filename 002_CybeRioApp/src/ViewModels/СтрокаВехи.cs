@@ -351,8 +351,8 @@ public sealed class СправкаСчёта : ObservableObject
             {
                 var курсы = new СлужбаКурсов(контекст);
                 // First throws if the chosen unit is no longer in the table.
-                var еденица = контекст.Единицы.AsNoTracking().First(е => е.Ид == другая);
-                var метка = еденица.Символ.Length > 0 ? еденица.Символ : еденица.Код;
+                var единица = контекст.Единицы.AsNoTracking().First(е => е.Ид == другая);
+                var метка = единица.Символ.Length > 0 ? единица.Символ : единица.Код;
                 // With the ru-RU culture, the "d MMMM" pattern gives the month in the form used
                 // after a day number.
                 var дата = день.ToString("d MMMM", Русская);
@@ -362,7 +362,7 @@ public sealed class СправкаСчёта : ObservableObject
                 {
                     // The converted amount is shown with the target unit's number of decimal
                     // places, not the account's.
-                    ВДругой = $"≈ {Деньги.Показать(пересчитан, еденица.ЗнаковПослеЗапятой, нулиСкрыты: true)} {метка} по курсу на {дата}";
+                    ВДругой = $"≈ {Деньги.Показать(пересчитан, единица.ЗнаковПослеЗапятой, нулиСкрыты: true)} {метка} по курсу на {дата}";
                     return;
                 }
 
