@@ -295,20 +295,20 @@ public sealed class СлужбаИмпортаВыписок(КонтекстБ�
             .Concat(сырые.Select(о => ПрефиксЧека + о))
             .Concat(сырые.Select(о => "спутник:" + ПрефиксЧека + о)).ToList();
 
-        var спротданными = new HashSet<string>();
+        var загруженные = new HashSet<string>();
         // The query goes in chunks of 500 so the IN list sent to SQLite stays bounded; 1 200
         // candidates make three queries: 500, 500, 200.
         for (var с = 0; с < кандидаты.Count; с += 500)
         {
             var кусок = кандидаты.GetRange(с, Math.Min(500, кандидаты.Count - с));
-            спротданными.UnionWith(
+            загруженные.UnionWith(
                 _база.Операции.AsNoTracking().Where(о => о.ОтпечатокИмпорта != null && кусок.Contains(о.ОтпечатокИмпорта))
                     .Select(о => о.ОтпечатокИмпорта!)
                     .AsEnumerable()
                     .Select(Голый));
         }
 
-        return спротданными;
+        return загруженные;
     }
 
     /// <summary>Записывает строку выписки доходом или расходом; проценты банка сперва закрывают ожидание начисления.</summary>
