@@ -85,18 +85,18 @@ public static class ЦелиНакоплений
                 Прогноз: $"Копилка в {код}, а цель — в основной валюте: внесите курс {код} в справочнике «Валюты и единицы», и прогресс посчитается.",
                 Достигнута: false, ПрогнозТревожный: true);
         }
-        long собранаяСумма = Math.Max(0, собрано.Value);
+        long собраннаяСумма = Math.Max(0, собрано.Value);
         // A zero or negative target gives share 0 instead of dividing by zero. A negative balance
         // already counts as 0.
-        double доля = цель.Сумма <= 0 ? 0 : Math.Clamp((double)собранаяСумма / цель.Сумма, 0, 1);
+        double доля = цель.Сумма <= 0 ? 0 : Math.Clamp((double)собраннаяСумма / цель.Сумма, 0, 1);
 
         // Drops the space some cultures put before the percent sign.
-        var прогресс = $"{Деньги.Показать(собранаяСумма, знаков)} из {Деньги.Показать(цель.Сумма, знаков)} — {доля:P0}".Replace(" %", "%");
+        var прогресс = $"{Деньги.Показать(собраннаяСумма, знаков)} из {Деньги.Показать(цель.Сумма, знаков)} — {доля:P0}".Replace(" %", "%");
         // A zero target is never reported as reached.
-        if (собранаяСумма >= цель.Сумма && цель.Сумма > 0)
+        if (собраннаяСумма >= цель.Сумма && цель.Сумма > 0)
             return new ИтогЦели(прогресс, 1, "Цель достигнута — можно тратить!", Достигнута: true, ПрогнозТревожный: false);
 
-        long осталось = цель.Сумма - собранаяСумма;
+        long осталось = цель.Сумма - собраннаяСумма;
         var месяцы = Enumerable.Range(0, 7).Select(н => new { Остаток = служба.НаДату(цель.СчётИд, н == 6 ? сегодня : new DateOnly(сегодня.Year, сегодня.Month, 1).AddMonths(н - 5).AddDays(-1)) }).ToList();                     // текущий + 6 назад
         // Average monthly growth, taken from the first to the last of up to seven month balances.
         // Example: 10 000 to 16 000 over 7 entries gives 6000 / 6 = 1000. A failed conversion or
