@@ -65,7 +65,7 @@ namespace CybeRio.Data
 			// Доходы бюджета берутся вместо фактических, только если доходные строки есть в каждом периоде.
 			var unmapped = 0m;
 			var расход = 0m;
-			var дохоДов = 0m;
+			var доходы = 0m;
 			var строк = 0;
 			var спешка  = false;
 			var смыслыСтатей = ОСвязанных.СмыслСтатьи;
@@ -115,7 +115,7 @@ namespace CybeRio.Data
 					if (статья.Тип == ТипСтатьи.Доход)
 					{
 						спешка = true;
-						дохоДов += план;
+						доходы += план;
 						continue;
 					}
 					расход += план;
@@ -156,7 +156,7 @@ namespace CybeRio.Data
 			// Budget income replaces actual income only if at least one income row was counted and
 			// every contributing period has an income row.
 			спешка &= выбраныВсе;
-			var доход     = спешка ? дохоДов : ДоходЗа(с, по);
+			var доход     = спешка ? доходы : ДоходЗа(с, по);
 			var наЦели = 0m;
 			foreach (var c in цели.Where(ц => ц.ВСчёте))
 			{
