@@ -186,11 +186,11 @@ public sealed partial class ГлавнаяМодель
     public int ЧтенийЛенты { get; private set; }
 
     /// <summary>Версия данных и день последнего чтения ленты.</summary>
-    private (long Версия, DateOnly Деньдня)? _лентаПрочитана;
+    private (long Версия, DateOnly День)? _лентаПрочитана;
 
     /// <summary>Лента прочитана при нынешней версии данных и в нынешний день.</summary>
-    private bool ЛентаСвежа => _лентаПрочитана is var (версия, деньдня)
-        && версия == Сессия.ВерсияДанных && деньдня == DateOnly.FromDateTime(DateTime.Today);
+    private bool ЛентаСвежа => _лентаПрочитана is var (версия, день)
+        && версия == Сессия.ВерсияДанных && день == DateOnly.FromDateTime(DateTime.Today);
 
     /// <summary>Перечитать ленту только если она устарела.</summary>
     public void ОсвежитьЛенту() { if (!ЛентаСвежа) Перечитать(); }
