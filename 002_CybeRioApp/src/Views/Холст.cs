@@ -26,8 +26,8 @@ internal sealed class Холст
             ? new Pen(Кисть("#9A9890"), 0.8)
             : тёмныйКузов ? new Pen(Кисть("#6E7378"), 0.8) : null;
         // светотень кузова: на тёмном — полупрозрачный белый, на остальных — полупрозрачный чёрный.
-        Лн = new SolidColorBrush(тёмныйКузов ? Color.FromArgb(56, 255, 255, 255) : Color.FromArgb(71, 0, 0, 0));
-        Лн7 = new SolidColorBrush(тёмныйКузов ? Color.FromArgb(39, 255, 255, 255) : Color.FromArgb(50, 0, 0, 0));
+        Светотень = new SolidColorBrush(тёмныйКузов ? Color.FromArgb(56, 255, 255, 255) : Color.FromArgb(71, 0, 0, 0));
+        СветотеньСлабая = new SolidColorBrush(тёмныйКузов ? Color.FromArgb(39, 255, 255, 255) : Color.FromArgb(50, 0, 0, 0));
     }
 
     public IBrush К { get; }
@@ -62,8 +62,8 @@ internal sealed class Холст
 
     public IPen? Контур { get; }
 
-    public IBrush Лн { get; }
-    public IBrush Лн7 { get; }
+    public IBrush Светотень { get; }
+    public IBrush СветотеньСлабая { get; }
 
     /// <summary>
     /// Color.Parse throws on a malformed code, and the static brushes call it during type
