@@ -72,7 +72,7 @@ public static class КнигаДляПечати
             <div class="титул">
               <p class="имя">Домашние финансы</p>
               <p class="что">Справка</p>
-              <p class="версия-книги">Версия {Экр(версия)} · {DateTime.Today:dd.MM.yyyy}</p>
+              <p class="версия-книги">Версия {Экранировать(версия)} · {DateTime.Today:dd.MM.yyyy}</p>
               <p class="лид">Разделы программы, вопросы и ответы по темам, словарь и история версий. В программе те же слова — кнопка
               «Что здесь делать?» (F1) в каждом разделе; свежая справка — на сайте fin-docs.example/cyberio, страница «Справка».</p>
             </div>
@@ -87,7 +87,7 @@ public static class КнигаДляПечати
         // The contents and the section pages walk the same КнигаСправки.Порядок, so each href #код
         // matches a section id further down.
         foreach (var (раздел, код) in КнигаСправки.Порядок)
-            кн.Append($"        <li><a href=\"#{код}\">{Экр(Путеводитель.Для(раздел).Название)}</a></li>\n");
+            кн.Append($"        <li><a href=\"#{код}\">{Экранировать(Путеводитель.Для(раздел).Название)}</a></li>\n");
         кн.Append("""
                     <li><a href="#данные">Защита данных</a></li>
                   </ol>
@@ -100,7 +100,7 @@ public static class КнигаДляПечати
         // the questions part applies when it skips empty themes.
         foreach (var тема in Enum.GetValues<ТемаВопроса>().Where(т =>
                      Путеводитель.ВсеВопросы().Any(в => в.Тема == т)))
-            кн.Append($"        <li><a href=\"#тема-{тема.ToString().ToLowerInvariant()}\">{Экр(Путеводитель.Название(тема))}</a></li>\n");
+            кн.Append($"        <li><a href=\"#тема-{тема.ToString().ToLowerInvariant()}\">{Экранировать(Путеводитель.Название(тема))}</a></li>\n");
         кн.Append("""
                   </ol>
                 </li>
@@ -123,10 +123,10 @@ public static class КнигаДляПечати
         foreach (var (раздел, код) in КнигаСправки.Порядок)
         {
             var к = Путеводитель.Для(раздел);
-            кн.Append($"<section class=\"раздел\" id=\"{код}\">\n  <h2>{Экр(к.Название)}</h2>\n");
-            кн.Append($"  <p class=\"зачем\">{Экр(к.Зачем)}</p>\n  <p>{Экр(к.Просто)}</p>\n");
+            кн.Append($"<section class=\"раздел\" id=\"{код}\">\n  <h2>{Экранировать(к.Название)}</h2>\n");
+            кн.Append($"  <p class=\"зачем\">{Экранировать(к.Зачем)}</p>\n  <p>{Экранировать(к.Просто)}</p>\n");
             кн.Append("  <p class=\"подзаг\">Что можно сделать</p>\n  <ul>\n");
-            foreach (var пункт in к.ЧтоДелать) кн.Append($"    <li>{Экр(пункт)}</li>\n");
+            foreach (var пункт in к.ЧтоДелать) кн.Append($"    <li>{Экранировать(пункт)}</li>\n");
             кн.Append("  </ul>\n");
             // The word list and the question list are printed only when non-empty, so no heading
             // is left standing over an empty list.
@@ -134,7 +134,7 @@ public static class КнигаДляПечати
             {
                 кн.Append("  <p class=\"подзаг\">Слова раздела</p>\n  <dl class=\"слова\">\n");
                 foreach (var (слово, значение) in к.Слова)
-                    кн.Append($"    <div><dt>{Экр(слово)}</dt><dd>{Экр(значение)}</dd></div>\n");
+                    кн.Append($"    <div><dt>{Экранировать(слово)}</dt><dd>{Экранировать(значение)}</dd></div>\n");
                 кн.Append("  </dl>\n");
             }
             if (к.Вопросы.Length > 0)
@@ -143,10 +143,10 @@ public static class КнигаДляПечати
                 // Only the question and its anchor are used here. Answers are printed once,
                 // grouped by theme, and these entries link to them.
                 foreach (var (вопрос, _, _, гиперссылка) in к.Вопросы)
-                    кн.Append($"    <li><a href=\"#{гиперссылка}\">{Экр(вопрос)}</a></li>\n");
+                    кн.Append($"    <li><a href=\"#{гиперссылка}\">{Экранировать(вопрос)}</a></li>\n");
                 кн.Append("  </ul>\n");
             }
-            кн.Append($"  <p class=\"начать\"><b>С чего начать:</b> {Экр(к.СЧегоНачать)}</p>\n</section>\n\n");
+            кн.Append($"  <p class=\"начать\"><b>С чего начать:</b> {Экранировать(к.СЧегоНачать)}</p>\n</section>\n\n");
         }
         // защита данных — отдельным блоком
         кн.Append("""
@@ -181,10 +181,10 @@ public static class КнигаДляПечати
         {
             var темы = все.Where(х => х.Тема == тема).ToList();
             if (темы.Count == 0) continue;
-            кн.Append($"<section class=\"тема\" id=\"тема-{тема.ToString().ToLowerInvariant()}\">\n  <h2>{Экр(Путеводитель.Название(тема))}</h2>\n");
+            кн.Append($"<section class=\"тема\" id=\"тема-{тема.ToString().ToLowerInvariant()}\">\n  <h2>{Экранировать(Путеводитель.Название(тема))}</h2>\n");
             foreach (var х in темы)
-                кн.Append($"  <div class=\"вопрос\" id=\"{х.Ссылка}\"><h3>{Экр(х.Вопрос)}</h3><p>{Экр(х.Ответ)}</p>"
-                    + $"<p class=\"где\">В программе — раздел «{Экр(х.Раздел)}», кнопка «Что здесь делать?»</p></div>\n");
+                кн.Append($"  <div class=\"вопрос\" id=\"{х.Ссылка}\"><h3>{Экранировать(х.Вопрос)}</h3><p>{Экранировать(х.Ответ)}</p>"
+                    + $"<p class=\"где\">В программе — раздел «{Экранировать(х.Раздел)}», кнопка «Что здесь делать?»</p></div>\n");
             кн.Append("</section>\n\n");
         }
 
@@ -193,7 +193,7 @@ public static class КнигаДляПечати
             .Select(х => (х.Слово, х.Значение, Раздел: Путеводитель.Для(п.Раздел).Название)))
             .OrderBy(х => х.Слово, StringComparer.Create(new System.Globalization.CultureInfo("ru-RU"), true)).ToList();
         foreach (var (слово, значение, раздел) in словарь)
-            кн.Append($"  <div><dt>{Экр(слово)}</dt><dd>{Экр(значение)} <span class=\"где\">· раздел «{Экр(раздел)}»</span></dd></div>\n");
+            кн.Append($"  <div><dt>{Экранировать(слово)}</dt><dd>{Экранировать(значение)} <span class=\"где\">· раздел «{Экранировать(раздел)}»</span></dd></div>\n");
         кн.Append("</dl>\n\n");
 
         if (свежие.Count > 0)
@@ -211,6 +211,6 @@ public static class КнигаДляПечати
     }
 
     /// <summary>Экранирование текста для HTML.</summary>
-    private static string Экр(string текст) =>
+    private static string Экранировать(string текст) =>
         текст.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
 }

@@ -37,7 +37,7 @@ public static class КаталогРоликов
          + $"    <img src=\"{папка}{р.Имя}.jpg\" alt=\"\" width=\"1280\" height=\"764\" loading=\"lazy\">\n"
          + $"    <span>▶ Смотреть на сайте</span>\n"
          + $"  </a>\n"
-         + $"  <figcaption class=\"ролик__подпись\"><b>{Экр(р.Заголовок)}</b> · {р.Секунд} с — {Экр(р.Что)}</figcaption>\n"
+         + $"  <figcaption class=\"ролик__подпись\"><b>{Экранировать(р.Заголовок)}</b> · {р.Секунд} с — {Экранировать(р.Что)}</figcaption>\n"
          + $"</figure>";
 
     /// <summary>Блок ролика с видео; источник webm добавляется только для сайта.</summary>
@@ -49,7 +49,7 @@ public static class КаталогРоликов
          + $"    <source src=\"{папка}{р.Имя}.mp4\" type=\"video/mp4\">\n"
          + $"  </video>\n"
          + $"  <button class=\"ролик__пуск\" type=\"button\" aria-label=\"Смотреть ролик\">▶</button>\n"
-         + $"  <figcaption class=\"ролик__подпись\"><b>{Экр(р.Заголовок)}</b> · {р.Секунд} с — {Экр(р.Что)}</figcaption>\n"
+         + $"  <figcaption class=\"ролик__подпись\"><b>{Экранировать(р.Заголовок)}</b> · {р.Секунд} с — {Экранировать(р.Что)}</figcaption>\n"
          + $"</figure>";
 
     /// <summary>
@@ -91,7 +91,7 @@ public static class КаталогРоликов
 
     /// <summary>Сырой HTML: подпись может быть какой угодно, не ломаем документ и не даём ввести
     /// тег.</summary>
-    private static string Экр(string т)
+    private static string Экранировать(string т)
         => т.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\"", "&quot;");
 
     /// <summary>Главы в том порядке, в каком их изучают.</summary>
