@@ -43,15 +43,15 @@ public static class Решатель
                 parent[nk] = (key, ход);
                 if (победа)
                 {
-                    var sb = new List<char>();
+                    var ходы = new List<char>();
                     string? k2 = nk;
                     while (parent[k2] is var p && p != null)
                     {
-                        sb.Add(p.Value.hod);
+                        ходы.Add(p.Value.hod);
                         k2 = p.Value.prev;
                     }
-                    sb.Reverse();
-                    return (new string(sb.ToArray()), parent.Count);
+                    ходы.Reverse();
+                    return (new string(ходы.ToArray()), parent.Count);
                 }
                 if (продолжим && (!back || патчил))
                     queue.Enqueue(nk);
