@@ -231,16 +231,16 @@ public sealed record РаскладкаПотока(
         }
 
         // Ещё не покрытая лентами часть каждого входящего узла.
-        var balcony = входящие.ToDictionary(g => g.Ключ, g => g.Сумма);
-        void LentaZ(string откуда, long сумма, IEnumerable<string> порядок)
+        var непокрыто = входящие.ToDictionary(g => g.Ключ, g => g.Сумма);
+        void ПроложитьЛенты(string откуда, long сумма, IEnumerable<string> порядок)
         {
             foreach (var куда in порядок)
             {
                 if (сумма <= 0) { break; }
-                var часть = Math.Min(сумма, balcony.GetValueOrDefault(куда));
+                var часть = Math.Min(сумма, непокрыто.GetValueOrDefault(куда));
                 if (часть <= 0) { continue; }
                 Лента(откуда, куда, часть);
-                balcony[куда] -= часть; сумма -= часть;
+                непокрыто[куда] -= часть; сумма -= часть;
             }
         }
         // Outgoing sources (returns, borrowing, withdrawals) are matched to expenses first, and
@@ -249,10 +249,10 @@ public sealed record РаскладкаПотока(
         // returns go 10 to expenses, and incomes go 30 to savings and 70 to expenses.
         var за_статьи = new[] { КлючРасходы, КлючВещи, КлючДолги, КлючДалиВДолг, КлючСбережения, КлючОсталось };
         var знакомый = new[] { КлючСбережения, КлючДолги, КлючДалиВДолг, КлючВещи, КлючРасходы, КлючОсталось };
-        foreach (var (ключ, _, сумма2, _) in исходящие) { LentaZ(ключ, сумма2, за_статьи); }
+        foreach (var (ключ, _, сумма2, _) in исходящие) { ПроложитьЛенты(ключ, сумма2, за_статьи); }
 
         // Доходы распределяются после исходящих узлов.
-        if (доходыИтого > 0) { LentaZ(КлючДоходы, доходыИтого, знакомый); }
+        if (доходыИтого > 0) { ПроложитьЛенты(КлючДоходы, доходыИтого, знакомый); }
 
         // The same rule applies to branches: with more than СтатейВетки, the first five stay and
         // the rest go to «Прочее».
