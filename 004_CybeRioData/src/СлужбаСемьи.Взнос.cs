@@ -98,14 +98,14 @@ public sealed partial class СлужбаСемьи
         var sql = from р in dbContext.Разбиения.AsNoTracking() where расходы.Contains(р.ОперацияИд) select р;
         // Sums every split of those expense operations, not just the pot's share. Each category
         // shows the number of distinct operations, and "—" when its name is unknown.
-        var помаду = sql.Select(р => new { р.СтатьяИд, р.Сумма, р.ОперацияИд }).ToList().GroupBy(р => р.СтатьяИд)
+        var поСтатьям = sql.Select(р => new { р.СтатьяИд, р.Сумма, р.ОперацияИд }).ToList().GroupBy(р => р.СтатьяИд)
             .Select(г => new СтатьяТратМашины(г.Key, названия.GetValueOrDefault(г.Key) ?? "—",
                 г.Sum(р => р.Сумма), г.Select(р => р.ОперацияИд).Distinct().Count()))
             .OrderByDescending(х => х.Сумма).ToList();
         // Only outgoing pot movements of expense operations count, with the sign flipped:
         // movements of -300 and -200 give 500.
         var ушло = -он.Where(x => x.Сумма < 0 && x.Вид == ВидОперации.Расход).Sum(x => x.Сумма);
-        return new КотёлЗаОтрезок(счёт.Название, вложили, ушло, помаду,
+        return new КотёлЗаОтрезок(счёт.Название, вложили, ушло, поСтатьям,
             new СлужбаОпераций(dbContext).Остаток(котёл));
     }
 
