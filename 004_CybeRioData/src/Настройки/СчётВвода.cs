@@ -5,7 +5,7 @@ using Microsoft.EntityFrameworkCore;
 namespace CybeRio.Data.Настройки;
 
 /// Счёт, выбранный в ленте для новой записи: только действующий, не группа
-/// и не картридж.
+/// и не долг.
 public static class СчётВвода
 {
     public const string Ключ = "ввод.счёт";
@@ -15,7 +15,7 @@ public static class СчётВвода
         var значение = база.Настройки.AsNoTracking()
             .FirstOrDefault(н => н.Ключ == Ключ)?.Значение;
         // A saved account is dropped, returning null, if it is now archived, a group, or a
-        // cartridge.
+        // debt account.
         if (!Guid.TryParse(значение, out var ид) ||
             !база.Счета.Any(с => с.Ид == ид && !с.Архивный && !с.ЭтоГруппа
                 && с.Вид != ВидСчёта.Долг))
@@ -25,10 +25,10 @@ public static class СчётВвода
 
     public static void Записать(КонтекстБазы база, Guid счётИд)
     {
-        // Картриджный счёт не запоминается.
-        var картридж = база.Счета.Any(с => с.Ид == счётИд
+        // Долговой счёт не запоминается.
+        var этоДолг = база.Счета.Any(с => с.Ид == счётИд
             && с.Вид == ВидСчёта.Долг);
-        if (картридж) return;
+        if (этоДолг) return;
         var значение = счётИд.ToString();
         var запись = база.Настройки.FirstOrDefault(н => н.Ключ == Ключ);
         if (запись?.Значение == значение) return;
