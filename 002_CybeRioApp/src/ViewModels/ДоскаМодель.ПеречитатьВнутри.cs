@@ -270,29 +270,29 @@ public sealed partial class ДоскаМодель : ObservableObject
             ПрочностьПояснение = текст.МалоДанных
                 ? текст.МалоТекст
                 : "Щелчок — отчёт с формулами";
-            var рады = new List<СтрокаПрочности>();
+            var строкиПрочности = new List<СтрокаПрочности>();
             {
                 // The cushion bar fills at 12 months and warns below 1 month. 6 months gives 0.5.
                 // From 24 months on, the text no longer counts months.
                 if (запас.ПодушкаМесяцев is { } ж)
-                    рады.Add(new СтрокаПрочности("Подушка", ж >= 24 ? "больше 2 лет" : ПоказатьМесяцы(ж),
+                    строкиПрочности.Add(new СтрокаПрочности("Подушка", ж >= 24 ? "больше 2 лет" : ПоказатьМесяцы(ж),
                         Math.Min(1, (double)ж / 12), ж < 1));
                 // The debt bar fills at half of income and warns above one third. A load of 0.25
                 // draws 0.5.
                 if (запас.ЕстьДолги && запас.ДолговаяНагрузка is { } д)
-                    рады.Add(new СтрокаПрочности("Долги", $"{ПоказатьПроцент(д)} дохода",
+                    строкиПрочности.Add(new СтрокаПрочности("Долги", $"{ПоказатьПроцент(д)} дохода",
                         Math.Min(1, (double)д / 0.5), д > 0.3333333333333333333333333333m));
                 else
-                    рады.Add(new СтрокаПрочности("Долги", запас.ЕстьДолги ? "без дохода" : "нет", 0, false));
+                    строкиПрочности.Add(new СтрокаПрочности("Долги", запас.ЕстьДолги ? "без дохода" : "нет", 0, false));
                 // The sign is shown separately and the bar uses the absolute rate, full at 50%. A
                 // negative rate warns.
                 if (запас.НормаСбережений is { } н)
-                    рады.Add(new СтрокаПрочности("Остаётся от дохода",
+                    строкиПрочности.Add(new СтрокаПрочности("Остаётся от дохода",
                         (н < 0 ? "−" : "") + ПоказатьПроцент(Math.Abs(н)),
                         Math.Min(1, (double)Math.Abs(н) / 0.5), н < 0));
             }
             // Rows are dropped when there is too little data; only the text remains.
-            ПрочностьРяды = текст.МалоДанных ? [] : рады;
+            ПрочностьРяды = текст.МалоДанных ? [] : строкиПрочности;
         }
 
         // Goals and custom widgets have no visibility flag; they are recounted whenever their key
