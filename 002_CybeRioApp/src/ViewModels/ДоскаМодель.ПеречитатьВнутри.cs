@@ -152,7 +152,7 @@ public sealed partial class ДоскаМодель : ObservableObject
                 .ToList()
                 .GroupBy(р => р.ОперацияИд)
                 .ToDictionary(g => g.Key, g => g.ToList());
-            var доски = ЕдиницаЗаписи.Для(ctx,
+            var единицыЗаписей = ЕдиницаЗаписи.Для(ctx,
                 только6Последних.Select(x => x.Ид));
             foreach (var x in только6Последних)
             {
@@ -171,7 +171,7 @@ public sealed partial class ДоскаМодель : ObservableObject
                     описание,
                     x.Вид == ВидОперации.Перевод
                         ? "⇄"
-                        : ПоказатьСумму(сумма, доски.TryGetValue(x.Ид, out var ед) ? ед : default(Guid?)),
+                        : ПоказатьСумму(сумма, единицыЗаписей.TryGetValue(x.Ид, out var ед) ? ед : default(Guid?)),
                     x.Вид == ВидОперации.Расход, x.Вид == ВидОперации.Доход);
                 Последние.Add(плитка);
             }
