@@ -411,8 +411,8 @@ public sealed class ТегиМодель : ObservableObject
     {
         // Russian plural: 11–14 take «записей»; otherwise the last digit decides. 1 and 21 give
         // «запись», 3 gives «записи», 12 and 25 give «записей».
-        var двадцать = n % 100;
-        return двадцать is >= 11 and <= 14
+        var последниеДве = n % 100;
+        return последниеДве is >= 11 and <= 14
             ? $"{n} записей"
             : n % 10 == 1
                 ? $"{n} запись"
@@ -424,8 +424,8 @@ public sealed class ТегиМодель : ObservableObject
     private static string Тегов(int n)
     {
         // Same plural rule as Записей: 1 тег, 3 тега, 11 тегов.
-        var двадцать = n % 100;
-        return двадцать is >= 11 and <= 14
+        var последниеДве = n % 100;
+        return последниеДве is >= 11 and <= 14
             ? $"{n} тегов"
             : n % 10 == 1
                 ? $"{n} тег"
