@@ -1336,7 +1336,7 @@ public sealed partial class МастерВыписки : ObservableObject
         var записи = new List<Guid>();
         var ошибки = new List<string>();
         var службаСтатей = new СлужбаСтатей(база);
-        var прихожие = new Dictionary<ТипСтатьи, Guid>();
+        var веткиПоТипу = new Dictionary<ТипСтатьи, Guid>();
         var поИмени = new Dictionary<(ТипСтатьи, string), Guid>();
         var сделано = 0;
         var вторыеСчета = new List<(Guid, ОперацияВыписки, Guid?)>();
@@ -1563,7 +1563,7 @@ public sealed partial class МастерВыписки : ObservableObject
             var есть = база.Статьи.FirstOrDefault(с => с.Тип == тип && !с.Архивная && с.Название == имя);
             if (есть is not null) return поИмени[(тип, имя)] = есть.Ид;
             if (службаСтатей.ЦельСлитойПоИмени(имя, тип, false) is { } слитая) return поИмени[(тип, имя)] = слитая;
-            if (!прихожие.TryGetValue(тип, out var веткаИд))
+            if (!веткиПоТипу.TryGetValue(тип, out var веткаИд))
             {
                 var ветка = база.Статьи.FirstOrDefault(с => с.Тип == тип && с.РодительИд == null && с.Название == "Из выписок");
                 if (ветка is not null) веткаИд = ветка.Ид;
@@ -1573,7 +1573,7 @@ public sealed partial class МастерВыписки : ObservableObject
                     if (!создана.Удалось) return null;
                     веткаИд = создана.Запись.Value;
                 }
-                прихожие[тип] = веткаИд;
+                веткиПоТипу[тип] = веткаИд;
             }
             var заведена = службаСтатей.Создать(имя, тип, веткаИд, null, null, null, null, null);
             if (!заведена.Удалось) return null;
