@@ -74,8 +74,8 @@ public static class СходствоНазваний
          {
             // A miss returns the default tuple with '\0', so comparing Цел tells a hit from a
             // miss; Latin letters pass through unchanged.
-            var напутствие = Таблица.FirstOrDefault(т => т.Цел == ц);
-            б.Append(напутствие.Цел == ц ? напутствие.Ключ : ц.ToString());
+            var пара = Таблица.FirstOrDefault(т => т.Цел == ц);
+            б.Append(пара.Цел == ц ? пара.Ключ : ц.ToString());
          }
       string ключ = б.ToString();
       // Rewrites run in list order over the glued key, so they can span word boundaries; "Цветок"
