@@ -445,14 +445,14 @@ public sealed class ЗащищённыйКанал : IDisposable
             // Counter mode: each 16-byte block is the record number followed by the block index,
             // encrypted with ECB and XORed with the data.
             var блоков = (данные.Length + 15) / 16;
-            var стрелки = _счётчики.AsSpan(0, блоков * 16);
+            var блокиСчётчика = _счётчики.AsSpan(0, блоков * 16);
             for (var блок = 0; блок < блоков; блок++)
             {
-                BinaryPrimitives.WriteUInt64BigEndian(стрелки.Slice(блок * 16, 8), _записей);
-                BinaryPrimitives.WriteUInt64BigEndian(стрелки.Slice(блок * 16 + 8, 8), (ulong)блок);
+                BinaryPrimitives.WriteUInt64BigEndian(блокиСчётчика.Slice(блок * 16, 8), _записей);
+                BinaryPrimitives.WriteUInt64BigEndian(блокиСчётчика.Slice(блок * 16 + 8, 8), (ulong)блок);
             }
             var поток = _гамма.AsSpan(0, блоков * 16);
-            _aes.EncryptEcb(стрелки, поток, PaddingMode.None);
+            _aes.EncryptEcb(блокиСчётчика, поток, PaddingMode.None);
             var н = 0;
             // Whole vectors are XORed first, and the remaining bytes one at a time.
             if (System.Numerics.Vector.IsHardwareAccelerated)
