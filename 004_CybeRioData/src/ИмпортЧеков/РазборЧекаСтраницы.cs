@@ -54,9 +54,9 @@ public static partial class РазборЧекаСтраницы
                 ДатаВремя().Match(строка) is { Success: true } датаВремя)
             {
                 if (DateOnly.TryParseExact(датаВремя.Groups[1].Value, "dd.MM.yyyy",
-                        CultureInfo.InvariantCulture, DateTimeStyles.None, out var бездата))
+                        CultureInfo.InvariantCulture, DateTimeStyles.None, out var деньЧека))
                 {
-                    дата = бездата;
+                    дата = деньЧека;
                 }
 
                 // The time is kept even if the date fails to parse. Because the date stays unset,
