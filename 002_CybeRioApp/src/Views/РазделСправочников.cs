@@ -36,9 +36,9 @@ public partial class РазделСправочников : UserControl
             IsVisible = false, TextWrapping = Avalonia.Media.TextWrapping.Wrap, FontSize = 12
         };
         // If the resource is missing, the error keeps the default text colour.
-        if (this.TryFindResource("Минус", ActualThemeVariant, out var минус) && минус is Avalonia.Media.IBrush мерзотность)
+        if (this.TryFindResource("Минус", ActualThemeVariant, out var минус) && минус is Avalonia.Media.IBrush кистьМинуса)
         {
-            ошибка.Foreground = мерзотность;
+            ошибка.Foreground = кистьМинуса;
         }
         var панель = new FAContentDialog
         {
