@@ -51,17 +51,17 @@ public sealed partial class ГлавнаяМодель : ObservableObject
             return;
         }
 
-        var юрискция           = new СлужбаКурсов(база);
+        var службаКурсов           = new СлужбаКурсов(база);
         // With no base unit, the amount is shown with 2 decimals and no currency label. An empty
         // symbol falls back to the code.
-        var знакПослеЗапятой = юрискция.Базовая?.ЗнаковПослеЗапятой ?? 2;
-        var валюта          = юрискция.Базовая is { } р ? (р.Символ.Length > 0 ? р.Символ : р.Код) : string.Empty;
+        var знакПослеЗапятой = службаКурсов.Базовая?.ЗнаковПослеЗапятой ?? 2;
+        var валюта          = службаКурсов.Базовая is { } р ? (р.Символ.Length > 0 ? р.Символ : р.Код) : string.Empty;
         decimal расходов            = 0;
         // Only outflows are summed, negated and converted at the entry's own date. A movement that
         // cannot be converted is skipped instead of breaking the total.
         foreach (var н in наступившие.Where(н => н.Сумма < 0))
         {
-            if (юрискция.ВБазовой(-н.Сумма, н.ЕдиницаИд, н.Дата) is { } ск) расходов += ск;
+            if (службаКурсов.ВБазовой(-н.Сумма, н.ЕдиницаИд, н.Дата) is { } ск) расходов += ск;
         }
         // The join yields one row per movement, so an operation repeats. Counting distinct Ид
         // gives entries, not movements. Example: one entry with movements −500 and +200 counts as
