@@ -68,11 +68,11 @@ public static class ЦелиБазы
     {
         var дробь = new СлужбаОстатков(база).НаДату(цель.СчётИд, сегодня);
         var ед = база.Счета.AsNoTracking().Where(с => с.Ид == цель.СчётИд).Select(с => с.ЕдиницаИд).FirstOrDefault();
-        var кссы = new СлужбаКурсов(база);
+        var курсы = new СлужбаКурсов(база);
         // An account with no unit, no base currency or the base unit itself returns the balance as
         // is.
-        if (ед == Guid.Empty || кссы.Базовая is null || ед == кссы.Базовая.Ид) return дробь;
-        var руб = кссы.ВБазовой(дробь, ед, сегодня);
+        if (ед == Guid.Empty || курсы.Базовая is null || ед == курсы.Базовая.Ид) return дробь;
+        var руб = курсы.ВБазовой(дробь, ед, сегодня);
         return руб is null ? null : (long)Math.Round(руб.Value, MidpointRounding.AwayFromZero);
     }
 }
