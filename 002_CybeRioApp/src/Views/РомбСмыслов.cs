@@ -130,7 +130,7 @@ public sealed class РомбСмыслов : Control
 
         if (картина.След.Count > 1)
         {
-            var зелёня = ЦветКисти(КистьТусклая, Colors.Gray);
+            var цветТусклый = ЦветКисти(КистьТусклая, Colors.Gray);
             var путь = new StreamGeometry();
             using (var dc = путь.Open())
             {
@@ -138,7 +138,7 @@ public sealed class РомбСмыслов : Control
                 foreach (var т in картина.След.Skip(1)) dc.LineTo(Экран(т, лупа));
                 dc.EndFigure(false);
             }
-            холст.DrawGeometry(null, new Pen(new SolidColorBrush(Color.FromArgb(140, зелёня.R, зелёня.G, зелёня.B)), 1.6,
+            холст.DrawGeometry(null, new Pen(new SolidColorBrush(Color.FromArgb(140, цветТусклый.R, цветТусклый.G, цветТусклый.B)), 1.6,
                 null, PenLineCap.Round) { LineJoin = PenLineJoin.Round }, путь);
             for (var i = 0; i < картина.След.Count - 1; i++)
             {
@@ -146,13 +146,13 @@ public sealed class РомбСмыслов : Control
                 // points: i=0 gives 64, i=3 gives 64+432/5 = 150 after integer division. The last
                 // point is skipped by the loop bound, since the current point marks it.
                 var a = (byte)(64 + 144 * i / Math.Max(1, картина.След.Count));
-                холст.DrawEllipse(new SolidColorBrush(Color.FromArgb(a, зелёня.R, зелёня.G, зелёня.B)), null,
+                холст.DrawEllipse(new SolidColorBrush(Color.FromArgb(a, цветТусклый.R, цветТусклый.G, цветТусклый.B)), null,
                     Экран(картина.След[i], лупа), 2.2, 2.2);
             }
             // — заявленный след: ромбик и пунктир к соответствующему шагу следа —
             if (картина.ЗаявленоСледа is { } там)
             {
-                var чёрнь = ЦветКисти(КистьТекста, Colors.Black);
+                var цветТекста = ЦветКисти(КистьТекста, Colors.Black);
                 // Only steps present in both lists get a marker, and null entries are skipped, so
                 // the stated list may be shorter than the trail or have gaps.
                 for (var i = 0; i < там.Count && i < картина.След.Count; i++)
@@ -161,7 +161,7 @@ public sealed class РомбСмыслов : Control
                     // Alpha grows with the step's index, from 96 up to 224 at the last step. The
                     // count is already above 1 here, so the division is safe and the value stays
                     // within a byte.
-                    var перо = new SolidColorBrush(Color.FromArgb((byte)(96 + 128 * (i + 1) / картина.След.Count), чёрнь.R, чёрнь.G, чёрнь.B));
+                    var перо = new SolidColorBrush(Color.FromArgb((byte)(96 + 128 * (i + 1) / картина.След.Count), цветТекста.R, цветТекста.G, цветТекста.B));
                     var з = Экран(т, лупа); var ш = Экран(картина.След[i], лупа);
                     var dx = ш.X - з.X; var dy = ш.Y - з.Y;
                     var длина = Math.Sqrt(dx * dx + dy * dy);
@@ -194,8 +194,8 @@ public sealed class РомбСмыслов : Control
         Point? заявлено = null;
         if (картина.Заявлено is { } ф)
         {
-            var чёрнь = ЦветКисти(КистьТекста, Colors.Black);
-            var замёрзший = new SolidColorBrush(Color.FromArgb(176, чёрнь.R, чёрнь.G, чёрнь.B));
+            var цветТекста = ЦветКисти(КистьТекста, Colors.Black);
+            var замёрзший = new SolidColorBrush(Color.FromArgb(176, цветТекста.R, цветТекста.G, цветТекста.B));
             var з = Экран(ф, лупа);
             if (фигура.Точка is { } точка)
             {
@@ -225,20 +225,20 @@ public sealed class РомбСмыслов : Control
         if (фигура.Точка is { } точкаФигуры)
         {
             var мо = Экран(точкаФигуры, лупа);
-            var чёрнь = ЦветКисти(КистьТекста, Colors.Black);
-            холст.DrawEllipse(null, new Pen(new SolidColorBrush(Color.FromArgb(90, чёрнь.R, чёрнь.G, чёрнь.B)), 1.2), мо, 11, 11);
+            var цветТекста = ЦветКисти(КистьТекста, Colors.Black);
+            холст.DrawEllipse(null, new Pen(new SolidColorBrush(Color.FromArgb(90, цветТекста.R, цветТекста.G, цветТекста.B)), 1.2), мо, 11, 11);
             холст.DrawEllipse(new SolidColorBrush(картина.ЦветТочки), new Pen(КистьПанели ?? Brushes.White, 2), мо, 7, 7);
         }
         // заявленная точка — ромб с тёмной обводкой
         if (заявлено is { } заявленная)
         {
             var fa = заявленная;
-            var чёрнь = ЦветКисти(КистьТекста, Colors.Black);
+            var цветТекста = ЦветКисти(КистьТекста, Colors.Black);
             var ромб = Многоугольник(new[] { new Point(fa.X, fa.Y - 9), new Point(fa.X + 9, fa.Y), new Point(fa.X, fa.Y + 9), new Point(fa.X - 9, fa.Y) });
             // A wide panel-coloured stroke goes under the dark one as a halo, so the diamond stays
             // readable over the trail and the spread.
             холст.DrawGeometry(null, new Pen(КистьПанели ?? Brushes.White, 4), ромб);
-            холст.DrawGeometry(null, new Pen(new SolidColorBrush(Color.FromArgb(224, чёрнь.R, чёрнь.G, чёрнь.B)), 1.8), ромб);
+            холст.DrawGeometry(null, new Pen(new SolidColorBrush(Color.FromArgb(224, цветТекста.R, цветТекста.G, цветТекста.B)), 1.8), ромб);
         }
         } // конец фигуры, обрезанной кругом лупы
 
@@ -282,14 +282,14 @@ public sealed class РомбСмыслов : Control
             if (n > 2)
                 холст.DrawGeometry(КистьФона, new Pen(new SolidColorBrush(метка), 0.8),
                     Многоугольник(фигура.Вершины.Select(в => new Point(угол.X + в.X * 22, угол.Y + в.Y * 22))));
-            var чёрнь = ЦветКисти(КистьТекста, Colors.Black);
-            холст.DrawEllipse(null, new Pen(new SolidColorBrush(Color.FromArgb(153, чёрнь.R, чёрнь.G, чёрнь.B)), 0.8),
+            var цветТекста = ЦветКисти(КистьТекста, Colors.Black);
+            холст.DrawEllipse(null, new Pen(new SolidColorBrush(Color.FromArgb(153, цветТекста.R, цветТекста.G, цветТекста.B)), 0.8),
                 new Point(угол.X + фокус.X * 22, угол.Y + фокус.Y * 22), 22 / лупа, 22 / лупа);
             if (фигура.Точка is { } p)
                 холст.DrawEllipse(new SolidColorBrush(картина.ЦветТочки), null,
                     new Point(угол.X + p.X * 22, угол.Y + p.Y * 22), 2.4, 2.4);
             if (картина.Заявлено is { } запись) // заявленная точка в уменьшенной фигуре
-                холст.DrawGeometry(null, new Pen(new SolidColorBrush(Color.FromArgb(192, чёрнь.R, чёрнь.G, чёрнь.B)), 1),
+                холст.DrawGeometry(null, new Pen(new SolidColorBrush(Color.FromArgb(192, цветТекста.R, цветТекста.G, цветТекста.B)), 1),
                     Многоугольник(new[]
                     {
                         new Point(угол.X + запись.X * 22, угол.Y + запись.Y * 22 - 3),
