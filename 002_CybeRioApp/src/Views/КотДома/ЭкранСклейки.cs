@@ -333,19 +333,19 @@ public sealed class ФонПола : Avalonia.Controls.Control
             }
 
         // Кот — на полу; в левой половине поля отражён, чтобы смотреть к середине
-        if (то.Кот is { Length: 2 } котвидан)
+        if (то.Кот is { Length: 2 } клеткаКота)
         {
-            var x = Рамка + котвидан[0] * кл + кл*0.08;
+            var x = Рамка + клеткаКота[0] * кл + кл*0.08;
             // The cat is raised by 0.42 of a cell, so it stands on its cell and overlaps the row
             // above.
-            var y = Рамка + котвидан[1] * кл - кл *0.42;
+            var y = Рамка + клеткаКота[1] * кл - кл *0.42;
             var a = кл * 0.84;
             // For a cat in the left half, the 48-unit square is mirrored and shifted back by 48,
             // so it stays in the same cell but faces the middle.
-            var doom = котвидан[0] < поле.Ширина / 2.0
+            var разворот = клеткаКота[0] < поле.Ширина / 2.0
                 ? Avalonia.Matrix.CreateScale(-1, 1) * Avalonia.Matrix.CreateTranslation(48, 0) * Рисовальщик.ВКвадрат(x, y, a)
                 : Рисовальщик.ВКвадрат(x, y, a);
-            using (dc.PushTransform(doom))
+            using (dc.PushTransform(разворот))
             Рисовальщик.Слои(dc, _пол.Тема.Кот.Поза(поле.Победа ? "рад" : "сидит"), пал);
         }
     }
