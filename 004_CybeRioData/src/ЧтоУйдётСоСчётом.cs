@@ -108,9 +108,9 @@ public sealed partial class СлужбаСчетов
 		{
 			вложен.СчётИд = воЧто;
 		}
-		foreach(var котлак in dbContext.КассыКлассов.Where(к => к.СчётИд == изЧего).ToList())
+		foreach(var кассаКласса in dbContext.КассыКлассов.Where(к => к.СчётИд == изЧего).ToList())
 		{
-			котлак.СчётИд = воЧто;
+			кассаКласса.СчётИд = воЧто;
 		}
 		foreach(var человек in dbContext.ЛюдиСемьи.Where(ч => ч.СчётИд == изЧего || ч.КотёлИд == изЧего).ToList())
 		{
