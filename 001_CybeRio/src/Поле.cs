@@ -167,13 +167,13 @@ public sealed class Поле
         var было = new HashSet<string>(Правила.Тексты);
         var словаДо = РолиВсех();
         var pos0 = Предметы.ToDictionary(o => o, o => (o.X, o.Y));
-        var toes = Все("Я").ToList();
+        var управляемые = Все("Я").ToList();
         var задели = new HashSet<Предмет>();
 
         // 1. Игрок (YOU)
         var подталкивают = new HashSet<Предмет>();
         if (!ev.Ждать)
-            foreach (var o in toes)
+            foreach (var o in управляемые)
             {
                 if (подталкивают.Contains(o)) { задели.Add(o); continue; }
                 int ox = o.X, oy = o.Y;
@@ -267,7 +267,7 @@ public sealed class Поле
             if (задели.Contains(o))
                 foreach (var q in Предметы.Where(q => !ReferenceEquals(q, o) && Есть(q, "Пост") && q.X == o.X && q.Y == o.Y)) ev.Прошли.Add(q.Id);
         // Никто не сдвинулся, а перед кем-то из «Я» стоит преграда
-        ev.Затор = !ev.Сдвинулись && toes.Any(y => Предметы.Any(q => q.X == y.X + dx && q.Y == y.Y + dy && !q.Слово && Есть(q, "Стоп") && !Есть(q, "Груз")));
+        ev.Затор = !ev.Сдвинулись && управляемые.Any(y => Предметы.Any(q => q.X == y.X + dx && q.Y == y.Y + dy && !q.Слово && Есть(q, "Стоп") && !Есть(q, "Груз")));
 
         ev.НиктоНеЯ = наЯ.Count == 0;
         Победа = наЯ.Any(y => Предметы.Any(q => !ReferenceEquals(q, y) && q.X == y.X && q.Y == y.Y && Есть(q, "Победа")) || Встретил(y, "Победа"));
