@@ -204,10 +204,10 @@ public sealed class ГрафикГода : Control
         {
             // Rounding and adding half a pixel puts the one-pixel line exactly on a pixel row so
             // it is drawn sharp rather than smeared over two rows.
-            double Ow = Math.Round(Y(сумма)) + 0.5;
-            холст.DrawLine(сумма == 0 && !Линией ? new Pen(осьКисть) : линия, new Point(ПолеСлева, Ow), new Point(Bounds.Width, Ow));
+            double yЛинии = Math.Round(Y(сумма)) + 0.5;
+            холст.DrawLine(сумма == 0 && !Линией ? new Pen(осьКисть) : линия, new Point(ПолеСлева, yЛинии), new Point(Bounds.Width, yЛинии));
             FormattedText метка = Текст(ГрафикПотока.Коротко((long)сумма, Знаков), 10.5, подпись, 56, TextAlignment.Right);
-            холст.DrawText(метка, new Point(0, Ow - метка.Height / 2));
+            холст.DrawText(метка, new Point(0, yЛинии - метка.Height / 2));
         }
 
         // Stored for hit testing in Номер, so the pointer uses the same column width as the last
