@@ -113,8 +113,8 @@ public sealed partial class ГлавнаяМодель : ObservableObject
         {
             // The image is decoded straight to a 96‑pixel width, so large stored images never load
             // at full size.
-            using var сток = new MemoryStream(байты);
-            return new ImageBrush(Bitmap.DecodeToWidth(сток, 96, BitmapInterpolationMode.HighQuality)) { Stretch = Stretch.UniformToFill };
+            using var поток = new MemoryStream(байты);
+            return new ImageBrush(Bitmap.DecodeToWidth(поток, 96, BitmapInterpolationMode.HighQuality)) { Stretch = Stretch.UniformToFill };
         }
         catch
         {
