@@ -192,8 +192,8 @@ public static class ПакетПробыDeX
 
   private static async Task Сохранить(TopLevel верх, string файл)
   {
-    var пакеты = верх.StorageProvider;
-    var куда = await пакеты.SaveFilePickerAsync(new FilePickerSaveOptions
+    var хранилище = верх.StorageProvider;
+    var куда = await хранилище.SaveFilePickerAsync(new FilePickerSaveOptions
     {
       Title = "Сохранить пакет обмена",
       SuggestedFileName = Path.GetFileName(файл),
@@ -251,8 +251,8 @@ public static class ПакетПробыDeX
 
     if (путь == null)
     {
-      var пакеты = верх.StorageProvider;
-      var ответ = await пакеты.OpenFilePickerAsync(new FilePickerOpenOptions
+      var хранилище = верх.StorageProvider;
+      var ответ = await хранилище.OpenFilePickerAsync(new FilePickerOpenOptions
       {
         Title = "Пакет обмена с компьютера",
         AllowMultiple = false,
