@@ -56,7 +56,7 @@ public static class ЖурналЗагрузок
 
         // Commits and disposes only a transaction begun here. Inside a caller's transaction the
         // caller decides whether the cancellation is committed.
-        var сделай = база.Database.CurrentTransaction is null ? база.Database.BeginTransaction() : null;
+        var транзакция = база.Database.CurrentTransaction is null ? база.Database.BeginTransaction() : null;
         try
         {
             var операции = new СлужбаОпераций(база);
@@ -123,12 +123,12 @@ public static class ЖурналЗагрузок
             база.Настройки.First(н => н.Ключ == Приставка + ид.ToString("N")).Значение =
                 JsonSerializer.Serialize(загрузка with { ОтмененаUtc = DateTime.UtcNow });
             база.SaveChanges();
-            сделай?.Commit();
+            транзакция?.Commit();
             return new ИтогОтменыЗагрузки(удалено, удаленоСчетов, сверки, недоступные, сохранитьОстатки.Count);
         }
         finally
         {
-            сделай?.Dispose();
+            транзакция?.Dispose();
         }
     }
 
