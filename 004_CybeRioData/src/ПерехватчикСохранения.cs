@@ -230,10 +230,10 @@ public sealed class ПерехватчикСохранения : SaveChangesInte
     {
         if (запись.Entity is Повторение)
         {
-            var мена = запись.Properties.Where(с => с.IsModified).Select(с => с.Metadata.Name).ToList();
+            var изменённые = запись.Properties.Where(с => с.IsModified).Select(с => с.Metadata.Name).ToList();
             // With no modified columns the check is false, so such a row is still stamped and
             // journaled.
-            if (мена is { Count: > 0 } && мена.All(Служебные.Contains)) { return true; }
+            if (изменённые is { Count: > 0 } && изменённые.All(Служебные.Contains)) { return true; }
         }
         return false;
     }
