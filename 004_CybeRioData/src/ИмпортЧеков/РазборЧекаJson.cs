@@ -79,7 +79,7 @@ public static class РазборЧекаJson
             _ => ВидЧека.Приход
         };
 
-        var предприятие = new РазобранныйЧек(
+        var чек = new РазобранныйЧек(
             вид,
             Текст(ч["user"]),
             Текст(ч["userInn"]).Trim(),
@@ -96,7 +96,7 @@ public static class РазборЧекаJson
             АдресРасчётов = Текст(ч["retailPlaceAddress"]) is { Length: > 0 } адрес ? адрес : Текст(ч["address"]),
             Файл = файл
         };
-        return предприятие;
+        return чек;
     }
 
     private static (DateOnly? Дата, string Время) ДатаВремя(JsonNode? узел)
