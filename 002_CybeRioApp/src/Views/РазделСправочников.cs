@@ -7,12 +7,12 @@ namespace CybeRio.App.Views;
 
 public partial class РазделСправочников : UserControl
 {
-    internal void НаводканаВыбранную()
+    internal void ФокусНаВыбранную()
     {
         // Nothing gets focus when no entry is selected or the list has no container for it.
-        if (Модель?.Выбрана is { } strana && список?.ContainerFromItem(strana) is { } тайник)
+        if (Модель?.Выбрана is { } выбранная && список?.ContainerFromItem(выбранная) is { } контейнер)
         {
-            тайник.Focus();
+            контейнер.Focus();
         }
     }
 
