@@ -139,7 +139,7 @@ public partial class РазделКалендаря : UserControl
         модель.ОткрытьДень(день);
     }
 
-    private async void РельсоКалендаря_ЕщёНажато(object? отправитель, RoutedEventArgs e)
+    private async void СрокДня_Нажато(object? отправитель, RoutedEventArgs e)
     {
         if (отправитель is not Button { Tag: Guid id } || Модель is not { } модель)
             return;
