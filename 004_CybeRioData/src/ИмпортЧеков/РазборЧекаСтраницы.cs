@@ -80,9 +80,9 @@ public static partial class РазборЧекаСтраницы
                 // «ИТОГО» lines that mention НДС carry a tax amount, not the receipt total, so
                 // they are skipped. Among the rest, the last one wins.
                 if (!строка.Contains("НДС", StringComparison.OrdinalIgnoreCase) &&
-                    Сумма(строка) is { } бтогро)
+                    Сумма(строка) is { } итогоСтроки)
                 {
-                    итого = бтогро;
+                    итого = итогоСтроки;
                 }
 
                 continue;
