@@ -23,17 +23,17 @@ public static partial class СлужбаОбмена
             // With no own meaning revision, the row revision stands in. When the own meaning is
             // empty and ПустотаНеРешение holds, there is no own revision at all, so any dated
             // incoming meaning wins.
-            var своРевБсыр = своРев ?? (своСмыс is null && ПустотаНеРешение(своя, ревизияСтрокиТам) ? (DateTime?)null : своя.РевизияUtc);
+            var своРевизия = своРев ?? (своСмыс is null && ПустотаНеРешение(своя, ревизияСтрокиТам) ? (DateTime?)null : своя.РевизияUtc);
             // Ties go to the local side: the incoming meaning must be strictly newer to apply.
-            if (своРевБсыр is { } своРевЗн && ревизия <= своРевЗн) return;
-            var сошится = MapMeaningId(смыслТам);
+            if (своРевизия is { } своРевЗн && ревизия <= своРевЗн) return;
+            var смыслЗдесь = MapMeaningId(смыслТам);
             // An incoming meaning that maps to nothing here is ignored rather than clearing the
             // local one. A null incoming meaning still proceeds and can clear it.
-            if (смыслТам is not null && сошится is null) return; // смысл нездешний
+            if (смыслТам is not null && смыслЗдесь is null) return; // смысл нездешний
             // Nothing is written, and the revision is not bumped, when both sides already agree.
-            if (сошится == своСмыс) return; // свой смысл уже весит
-            if (своя is Статья ст) { ст.СмыслИд = сошится; ст.СмыслРевизияUtc = ревизия; }
-            else if (своя is Счёт х) { х.СмыслИд = сошится; х.СмыслРевизияUtc = ревизия; }
+            if (смыслЗдесь == своСмыс) return; // свой смысл уже весит
+            if (своя is Статья ст) { ст.СмыслИд = смыслЗдесь; ст.СмыслРевизияUtc = ревизия; }
+            else if (своя is Счёт х) { х.СмыслИд = смыслЗдесь; х.СмыслРевизияUtc = ревизия; }
         }
 
         /// <summary>
