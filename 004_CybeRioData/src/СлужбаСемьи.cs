@@ -71,9 +71,9 @@ public sealed partial class СлужбаСемьи
             {
                 // Each activity sums every article of its own project; this runs one query per
                 // activity.
-                var созначен = ТратыПроектов.ПоСтатьям(dbContext, [з.ПроектИд!.Value], с, по);
+                var тратыПоСтатьям = ТратыПроектов.ПоСтатьям(dbContext, [з.ПроектИд!.Value], с, по);
                 return new СтрокаВычета(з.Название, з.Вычет,
-                    созначен.Sum(х => х.Сумма), созначен.Sum(х => х.Записей));
+                    тратыПоСтатьям.Sum(х => х.Сумма), тратыПоСтатьям.Sum(х => х.Записей));
             })
             .Where(х => х.Сумма > 0)
             .ToList();
