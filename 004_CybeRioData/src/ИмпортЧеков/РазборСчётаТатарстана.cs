@@ -287,7 +287,7 @@ public static partial class РазборСчётаТатарстана
             if (строка.Count == 0)
                 continue;
             var текст = new List<string>();
-            var ченом = new Строка();
+            var новаяСтрока = new Строка();
             var нецифр = false;
             foreach (var сл in строка)
             {
@@ -304,18 +304,18 @@ public static partial class РазборСчётаТатарстана
                     // TryAdd keeps the first number that falls into a column and ignores any later
                     // one.
                     if (КолонкаЧисла(сл) is { } к)
-                        ченом.Числа.TryAdd(к, сл.Текст.Replace('−', '-'));
+                        новаяСтрока.Числа.TryAdd(к, сл.Текст.Replace('−', '-'));
                 }
                 else if (КолонкаЧисла(сл) is Колонка.В or Колонка.Г)
                     // Не число в колонках «В» и «Г» — единица измерения.
-                    ченом.Мера = сл.Текст;
+                    новаяСтрока.Мера = сл.Текст;
                 else
                     нецифр = true;
             }
             // Короткое число в конце названия — код исполнителя, в название не идёт.
             текст = текст.Count is > 1 and var ч && КодИсполнителя().IsMatch(текст[ч - 1])
                 ? [.. текст.Take(ч - 1)] : текст;
-            if (ченом.Числа.Count == 0)
+            if (новаяСтрока.Числа.Count == 0)
             {
                 // Строка без чисел — часть названия следующей услуги.
                 if (текст.Count > 0 && !нецифр)
@@ -338,14 +338,14 @@ public static partial class РазборСчётаТатарстана
                 if (названиеЧасти.Count > 0 && строкаНазв - с.Y < ПорогПереноса)
                     текст.InsertRange(0, названиеЧасти);
                 названиеЧасти.Clear();
-                ченом.Название = string.Join(" ", текст).Trim('*', ':', ',', ' ');
+                новаяСтрока.Название = string.Join(" ", текст).Trim('*', ':', ',', ' ');
                 // The «Всего» row is returned at once, and rows after it on this page are not
                 // read.
-                if (ченом.Название.StartsWith("Всего", StringComparison.OrdinalIgnoreCase))
-                    return ченом;
+                if (новаяСтрока.Название.StartsWith("Всего", StringComparison.OrdinalIgnoreCase))
+                    return новаяСтрока;
                 // Итоговые строки не считаются услугами, иначе начисленное удвоится.
-                if (!Итоговая(ченом.Название) && ченом.Название.Length > 0)
-                    услуги.Add(ченом);
+                if (!Итоговая(новаяСтрока.Название) && новаяСтрока.Название.Length > 0)
+                    услуги.Add(новаяСтрока);
             }
         }
         return null;
