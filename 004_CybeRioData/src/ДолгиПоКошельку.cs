@@ -90,8 +90,8 @@ public static class ДолгиПоКошельку
 		{
 			if (!повторения.TryGetValue(срок.ПовторениеИд, out var п)) continue;
 			// A repeat missing either account cannot be classified.
-			if (п.СчётИд is not { } спис || п.СчётКудаИд is not { } эдет) continue;
-			if (!виды.TryGetValue(спис, out var вСписания) || !виды.TryGetValue(эдет, out var вЗачисления)) continue;
+			if (п.СчётИд is not { } спис || п.СчётКудаИд is not { } кудаИд) continue;
+			if (!виды.TryGetValue(спис, out var вСписания) || !виды.TryGetValue(кудаИд, out var вЗачисления)) continue;
 			bool долгаяТрата = вСписания.Вид == ВидСчёта.Деньги && вЗачисления.Вид == ВидСчёта.Долг;
 			bool страхДоплата = вСписания.Вид == ВидСчёта.Долг && вЗачисления.Вид == ВидСчёта.Деньги;
 			if (!долгаяТрата && !страхДоплата) continue; // не долговой кошелёк
