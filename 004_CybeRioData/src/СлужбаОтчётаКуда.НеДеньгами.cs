@@ -51,8 +51,8 @@ public sealed partial class СлужбаОтчётаКуда
         var ушло = доли.Sum(д => д.Сумма);
         // The largest split row absorbs the rounding remainder so the shares add up exactly to the
         // non-money amount; ties go to the first such row in the original order.
-        var аккл = строки.IndexOf(строки.OrderByDescending(р => р.Сумма).First());
-        доли[аккл] = (доли[аккл].СтатьяИд, доли[аккл].Сумма + неДеньгами - ушло);
+        var индексНаибольшей = строки.IndexOf(строки.OrderByDescending(р => р.Сумма).First());
+        доли[индексНаибольшей] = (доли[индексНаибольшей].СтатьяИд, доли[индексНаибольшей].Сумма + неДеньгами - ушло);
         for (var то = 0; то < доли.Count; то++)
         {
           var доля = доли[то];
