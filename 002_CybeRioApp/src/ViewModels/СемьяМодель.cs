@@ -307,7 +307,7 @@ public sealed class СемьяМодель : ObservableObject
                 .OrderBy(с => с.Очередь).ThenBy(с => с.ДнейДоСрока ?? int.MaxValue).FirstOrDefault();
             var больше = срок is null ? string.Empty : срок.Срок.Название + ": " + срок.Когда;
             var тон = срок?.Тон ?? ТонСрока.Ровно;
-            string? нениципаВМесяце = null;
+            string? неоплаченноеВМесяце = null;
             // Finished lessons are checked only for pupils, so a pupil's unpaid debt still shows
             // after the lessons end. Only open lessons add to the count in the strip.
             foreach (var з in служба.Занятия(ч.Ид).Where(з => !з.Закрыто || НаУчениках))
@@ -316,9 +316,9 @@ public sealed class СемьяМодель : ObservableObject
                 if (!з.Закрыто)
                 {
                     занятий++;
-                    if (расчёт.МесяцОплачен == false && нениципаВМесяце is null)
+                    if (расчёт.МесяцОплачен == false && неоплаченноеВМесяце is null)
                     {
-                        нениципаВМесяце = з.Название;
+                        неоплаченноеВМесяце = з.Название;
                     }
                 }
 
@@ -336,10 +336,10 @@ public sealed class СемьяМодель : ObservableObject
 
             // An unpaid month shows only when there is no deadline or debt to show, and never for
             // archived people.
-            if (больше.Length == 0 && !ч.Архивный && нениципаВМесяце is not null)
+            if (больше.Length == 0 && !ч.Архивный && неоплаченноеВМесяце is not null)
             {
                 // "MMMM" with no day gives the month in the nominative form, as in "за март".
-                больше = нениципаВМесяце + ": за " + сегодня.ToString("MMMM", CultureInfo.GetCultureInfo("ru-RU")) + " не оплачено";
+                больше = неоплаченноеВМесяце + ": за " + сегодня.ToString("MMMM", CultureInfo.GetCultureInfo("ru-RU")) + " не оплачено";
                 тон = ТонСрока.СкороНадо;
             }
 
