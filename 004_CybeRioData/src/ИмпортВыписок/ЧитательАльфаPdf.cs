@@ -71,7 +71,7 @@ public sealed partial class ЧитательАльфаPdf : IЧитательВ�
             // never carried into the next row.
             текущая = null;
 
-            (СтрокаPdf Строка, int Ргур, long Сумма, double Право)? сумма = null;
+            (СтрокаPdf Строка, int ПервоеСлово, long Сумма, double Право)? сумма = null;
             foreach (var строкаПдф in склейка)
             {
                 // The loop starts at 1 because a currency mark needs at least one number word
@@ -84,7 +84,7 @@ public sealed partial class ЧитательАльфаPdf : IЧитательВ�
                         // right edges the first one found stays.
                         if (сумма is null || строкаПдф.Слова[j].Право > сумма.Value.Право)
                         {
-                            сумма = (строкаПдф, с.Ргур, с.Сумма, строкаПдф.Слова[j].Право);
+                            сумма = (строкаПдф, с.ПервоеСлово, с.Сумма, строкаПдф.Слова[j].Право);
                         }
                     }
                 }
@@ -99,7 +99,7 @@ public sealed partial class ЧитательАльфаPdf : IЧитательВ�
 
             // На строке с суммой в описание идут только слова левее этой суммы.
             var пдф = сумма.Value.Строка;
-            var ргур = сумма.Value.Ргур;
+            var первоеСлово = сумма.Value.ПервоеСлово;
             var слова = new List<string>();
             foreach (var строкаЭ in склейка)
             {
@@ -107,7 +107,7 @@ public sealed partial class ЧитательАльфаPdf : IЧитательВ�
                 {
                     // The cut goes by horizontal position, not word order. Anything to the right
                     // of the amount on that line, such as a balance column, is also left out.
-                    if (строкаЭ == пдф && словоЭ.Лево >= пдф.Слова[ргур].Лево)
+                    if (строкаЭ == пдф && словоЭ.Лево >= пдф.Слова[первоеСлово].Лево)
                     {
                         continue;
                     }
@@ -266,7 +266,7 @@ public sealed partial class ЧитательАльфаPdf : IЧитательВ�
     /// Склеивает сумму в рублях из слов строки: «105 654,33 RUR», «-1 204 050,96 RUR».
     /// Идём влево от «RUR»: группы по три цифры, затем старшая группа.
     /// </summary>
-    private static (int Ргур, long Сумма)? СклеитьЧисло(IReadOnlyList<СловоPdf> слова, int индексРур, int знаков)
+    private static (int ПервоеСлово, long Сумма)? СклеитьЧисло(IReadOnlyList<СловоPdf> слова, int индексРур, int знаков)
     {
         int i = индексРур - 1;
         // The lowest group must carry the kopecks. Its digit count decides whether more groups can
