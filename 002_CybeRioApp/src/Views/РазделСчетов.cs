@@ -28,9 +28,9 @@ public partial class РазделСчетов : UserControl
         {
             var узел = Модель?.Выбранный;
             if (узел == null) return;
-            var кэф = дерево?.ContainerFromItem(узел);
-            if (кэф == null) return;
-            кэф.Focus(NavigationMethod.Unspecified);
+            var контейнер = дерево?.ContainerFromItem(узел);
+            if (контейнер == null) return;
+            контейнер.Focus(NavigationMethod.Unspecified);
         }, DispatcherPriority.Background);
     }
 
@@ -66,13 +66,13 @@ public partial class РазделСчетов : UserControl
         // Without a neighbour id, nothing is reselected.
         if (соседИд is not Guid ид) return;
 
-        var кэф = дерево?.ItemsSource?
+        var сосед = дерево?.ItemsSource?
                           .OfType<УзелСчёта>()
                           .FirstOrDefault(у => у.Ид == ид);
-        if (кэф is not null)
+        if (сосед is not null)
         {
-            Модель!.Выбранный = кэф;
-            дерево?.ScrollIntoView(кэф);
+            Модель!.Выбранный = сосед;
+            дерево?.ScrollIntoView(сосед);
         }
     }
 
