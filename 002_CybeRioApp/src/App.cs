@@ -47,9 +47,9 @@ public partial class App : Application
 
         // Без OpenSSL программа честно останавливается и показывает, чего не хватает.
         // Базу на диске не трогаем в любом из двух исходов.
-        if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime класт && Program.НетOpenSsl)
+        if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime рабочийСтол && Program.НетOpenSsl)
         {
-            ПоказатьНетOpenSsl(класт);
+            ПоказатьНетOpenSsl(рабочийСтол);
         }
         else if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
         {
