@@ -97,7 +97,7 @@ public static class ДиалогИзмененияКредита
         // parsed or the preview is refused, and the confirm button checks it.
         var последний = (ПересчётКредита?)null;
 
-        void бересчёт()
+        void пересчитать()
         {
             // This is reset before anything else so that any early return leaves confirmation
             // blocked.
@@ -335,14 +335,14 @@ public static class ДиалогИзмененияКредита
 
         // Every input change reruns the full preview, and each preview opens a database context.
         // The handlers are attached even to fields hidden in the current mode.
-        дата.SelectedDateChanged += (_, _) => бересчёт();
-        сумма.TextChanged += (_, _) => бересчёт();
-        новаяСтавка.TextChanged += (_, _) => бересчёт();
-        долгБанка.TextChanged += (_, _) => бересчёт();
-        платёжБанка.TextChanged += (_, _) => бересчёт();
-        уменьшитьПлатёж.IsCheckedChanged += (_, _) => бересчёт();
-        процентыБанка.TextChanged += (_, _) => бересчёт();
-        корочеСрок.IsCheckedChanged += (_, _) => бересчёт();
+        дата.SelectedDateChanged += (_, _) => пересчитать();
+        сумма.TextChanged += (_, _) => пересчитать();
+        новаяСтавка.TextChanged += (_, _) => пересчитать();
+        долгБанка.TextChanged += (_, _) => пересчитать();
+        платёжБанка.TextChanged += (_, _) => пересчитать();
+        уменьшитьПлатёж.IsCheckedChanged += (_, _) => пересчитать();
+        процентыБанка.TextChanged += (_, _) => пересчитать();
+        корочеСрок.IsCheckedChanged += (_, _) => пересчитать();
 
         var строка = new StackPanel
         {
@@ -389,7 +389,7 @@ public static class ДиалогИзмененияКредита
             раньше.IsCheckedChanged += (_, _) =>
             {
                 проценты.IsVisible = раньше.IsChecked == true;
-                бересчёт();
+                пересчитать();
             };
         }
 
@@ -414,7 +414,7 @@ public static class ДиалогИзмененияКредита
 
         // The first preview runs before the dialog opens, so the summary is filled in and
         // confirmation is already possible with the default inputs.
-        бересчёт();
+        пересчитать();
 
         var диалог = new FAContentDialog
         {
