@@ -138,10 +138,10 @@ public sealed partial class Пирог : Control, ICustomHitTest
         if (всего <= 0) return;
 
         // Without an animation object the full circle is drawn at once.
-        var уясь = 2 * Math.PI * (_ход?.Доля ?? 1);
+        var уголОхвата = 2 * Math.PI * (_ход?.Доля ?? 1);
 
         /// <summary>Одна доля на полный круг рисуется кольцом, а не дугой.</summary>
-        if (доли.Count == 1 && уясь >= 2 * Math.PI)
+        if (доли.Count == 1 && уголОхвата >= 2 * Math.PI)
         {
             // A pen as wide as the ring, stroked at the mid radius, fills exactly the band. With
             // 66 and 39.6 that is a width of 26.4 at radius 52.8.
@@ -157,7 +157,7 @@ public sealed partial class Пирог : Control, ICustomHitTest
         {
             var д = доли[i];
             /// <summary>Доля режется об оставшийся путь хода анимации.</summary>
-            var размах = Math.Min(2 * Math.PI * д.Доля / всего, уясь - (угол + Math.PI / 2));
+            var размах = Math.Min(2 * Math.PI * д.Доля / всего, уголОхвата - (угол + Math.PI / 2));
             if (размах <= 0) continue;
             /// <summary>Дуга в полный круг не строится: чуть меньше 360.</summary>
             if (размах >= 2 * Math.PI - 1e-6) размах = 2 * Math.PI - 1e-4;
