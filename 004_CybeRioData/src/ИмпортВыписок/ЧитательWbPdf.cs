@@ -147,7 +147,7 @@ public sealed partial class ЧитательWbPdf : IЧитательВыпис�
         var n = опорные.Count;
         var описание = Enumerable.Range(0, n).Select(_ => new List<string>()).ToList();
         var отчётЗаНей = Enumerable.Range(0, n).Select(_ => new List<string>()).ToList();
-        var отчётЗаоблакам = new string[n];
+        var времяОперации = new string[n];
         var дата = new string[n];
         var группы = Enumerable.Range(0, n + 1).Select(_ => new List<Строчка>()).ToList();
 
@@ -156,13 +156,13 @@ public sealed partial class ЧитательWbPdf : IЧитательВыпис�
         {
             if (строка.Опорная)
             {
-                if (ВремяРегекс().IsMatch(строка.ДатаОперации)) отчётЗаоблакам[п] = строка.ДатаОперации;
+                if (ВремяРегекс().IsMatch(строка.ДатаОперации)) времяОперации[п] = строка.ДатаОперации;
                 else if (строка.ДатаОперации.Length > 0) дата[п] = строка.ДатаОперации;
                 п++;
                 continue;
             }
             if (строка.Отражение != null) continue;
-            if (ВремяРегекс().IsMatch(строка.ДатаОперации) && п > 0) отчётЗаоблакам[п - 1] ??= строка.ДатаОперации;
+            if (ВремяРегекс().IsMatch(строка.ДатаОперации) && п > 0) времяОперации[п - 1] ??= строка.ДатаОперации;
             else if (строка.ДатаОперации.Length > 0 && п < n) дата[п] ??= строка.ДатаОперации;
             if (строка.Описание.Length > 0) группы[п].Add(строка);
         }
@@ -206,7 +206,7 @@ public sealed partial class ЧитательWbPdf : IЧитательВыпис�
 
             var дата_ = ПомощникВыписок.ДатаИзСтроки(дата[k] ?? string.Empty)
                 ?? (карта.Success ? DateOnly.ParseExact(карта.Groups["дата"].Value, "yyyy-MM-dd") : строка.Отражение!.Value);
-            var время = отчётЗаоблакам[k] ?? (карта.Success ? карта.Groups["время"].Value : string.Empty);
+            var время = времяОперации[k] ?? (карта.Success ? карта.Groups["время"].Value : string.Empty);
 
             var (печальное, куда) = Прибрать(сырое);
             if (строка.Отражение != дата_) печальное += $" (проведено {строка.Отражение:dd.MM.yyyy})";
