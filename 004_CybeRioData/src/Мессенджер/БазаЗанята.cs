@@ -82,10 +82,10 @@ public sealed class ПриёмБота(
 
       if (!_неотвечено.TryGetValue(с.ИдСообщения, out var ответ))
       {
-        var сполн = с.Вложения.Count > 0 ? await Скачать(с, отмена) : с;
+        var полное = с.Вложения.Count > 0 ? await Скачать(с, отмена) : с;
         // Transient failures rethrow to the loop and leave the message at the head of the queue.
         // Any other failure becomes an error reply, so the message is not retried forever.
-        try { ответ = await _вБазе(база => _обработчик.Обработать(база, сполн, DateTime.UtcNow)); }
+        try { ответ = await _вБазе(база => _обработчик.Обработать(база, полное, DateTime.UtcNow)); }
         catch (Exception беда) when (!Переждать(беда))
         {
           Журнал?.Invoke($"бот {_канал.Мессенджер}: сообщение {с.ИдСообщения} не обработано — {беда.GetType().Name}: {беда.Message}");
