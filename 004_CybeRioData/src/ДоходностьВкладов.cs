@@ -195,10 +195,10 @@ public sealed partial class ДоходностьВкладов
             }
             // Amounts are converted at the rate on по. Zero skips the lookup, and a missing rate
             // becomes 0 at the call sites.
-            decimal? В(long миноримая) => миноримая switch
+            decimal? В(long вМинорных) => вМинорных switch
             {
                 0 => 0m,
-                _ when базовая == null || счёт.ЕдиницаИд == базовая => миноримая,
+                _ when базовая == null || счёт.ЕдиницаИд == базовая => вМинорных,
                 var сумма => курсы.ВБазовой(сумма, счёт.ЕдиницаИд, по),
             };
             for (var и = 0; и < месяцы.Count; и++)
