@@ -168,13 +168,13 @@ public sealed class ПредметКонтрол : Control
         подъём.Children.Add(Кадр(0.8, (TranslateTransform.YProperty, (double)0)));   // приземление
         подъём.Children.Add(Кадр(1, (TranslateTransform.YProperty, (double)0)));
         Запустить(подъём, this);
-        var шринк = new Animation { Duration = TimeSpan.FromMilliseconds(550), Easing = new CubicEaseOut() };
-        шринк.Children.Add(Кадр(0, (ScaleTransform.ScaleXProperty, 1.0), (ScaleTransform.ScaleYProperty, 1.0)));
-        шринк.Children.Add(Кадр(0.3, (ScaleTransform.ScaleXProperty, 1.05), (ScaleTransform.ScaleYProperty, 0.95)));
-        шринк.Children.Add(Кадр(0.55, (ScaleTransform.ScaleXProperty, 1.0), (ScaleTransform.ScaleYProperty, 1.0)));   // развис
-        шринк.Children.Add(Кадр(0.8, (ScaleTransform.ScaleXProperty, 1.07), (ScaleTransform.ScaleYProperty, 0.90)));  // шлёпнулся
-        шринк.Children.Add(Кадр(1, (ScaleTransform.ScaleXProperty, 1.0), (ScaleTransform.ScaleYProperty, 1.0)));
-        Запустить(шринк, this);
+        var сжатие = new Animation { Duration = TimeSpan.FromMilliseconds(550), Easing = new CubicEaseOut() };
+        сжатие.Children.Add(Кадр(0, (ScaleTransform.ScaleXProperty, 1.0), (ScaleTransform.ScaleYProperty, 1.0)));
+        сжатие.Children.Add(Кадр(0.3, (ScaleTransform.ScaleXProperty, 1.05), (ScaleTransform.ScaleYProperty, 0.95)));
+        сжатие.Children.Add(Кадр(0.55, (ScaleTransform.ScaleXProperty, 1.0), (ScaleTransform.ScaleYProperty, 1.0)));   // развис
+        сжатие.Children.Add(Кадр(0.8, (ScaleTransform.ScaleXProperty, 1.07), (ScaleTransform.ScaleYProperty, 0.90)));  // шлёпнулся
+        сжатие.Children.Add(Кадр(1, (ScaleTransform.ScaleXProperty, 1.0), (ScaleTransform.ScaleYProperty, 1.0)));
+        Запустить(сжатие, this);
     }
 
     /// <summary>
