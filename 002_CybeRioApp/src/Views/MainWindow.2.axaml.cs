@@ -228,10 +228,10 @@ public partial class MainWindow : Window
             {
                 // The chosen savings files go to one wizard as a single combined file. Only the
                 // source paths are marked processed.
-                var (путьСкленки, пути) = ОчередьСпутника.СклеитьЗаписи(модельВходящих.ПутиЗаписей());
+                var (путьСклейки, пути) = ОчередьСпутника.СклеитьЗаписи(модельВходящих.ПутиЗаписей());
                 try
                 {
-                    if (await МастераЗагрузки.Выписка(this, модель, путьСкленки))
+                    if (await МастераЗагрузки.Выписка(this, модель, путьСклейки))
                     {
                         foreach (var путь in пути)
                         {
@@ -244,9 +244,9 @@ public partial class MainWindow : Window
                     // The combined file is deleted even when the wizard fails or throws. It is
                     // kept only when it is one of the source paths, so a queued file is never
                     // deleted here. Only IOException is ignored.
-                    if (!пути.Contains(путьСкленки))
+                    if (!пути.Contains(путьСклейки))
                     {
-                        try { File.Delete(путьСкленки); } catch (IOException) { }
+                        try { File.Delete(путьСклейки); } catch (IOException) { }
                     }
                 }
             }
