@@ -322,7 +322,7 @@ public partial class РазделПитомцев : UserControl
         }
         // The species code picks the default product and unit, for example a cow gives milk in
         // litres. Any code not listed falls back to eggs counted in pieces.
-        var (оПриросте, меоВеса) = ВидыПитомцев.Найти(вид).Код switch
+        var (оПриросте, мераВеса) = ВидыПитомцев.Найти(вид).Код switch
         {
             "корова" or "коза" or "овцы" => ("Молоко", "л"),
             "пчёлы"                      => ("Мёд", "кг"),
@@ -338,7 +338,7 @@ public partial class РазделПитомцев : UserControl
             прежние.Select(п => п.Что).Concat(new[] { оПриросте, "Яйца", "Молоко", "Мёд", "Мясо", "Шерсть" }),
             прежние.FirstOrDefault().Что ?? оПриросте, null);
         var сколько = форма.Число("Сколько", null, подсказка: "30");
-        var мера = форма.Текст("В чём", прежние.FirstOrDefault().Мера ?? меоВеса, подсказка: "шт, л, кг");
+        var мера = форма.Текст("В чём", прежние.FirstOrDefault().Мера ?? мераВеса, подсказка: "шт, л, кг");
         // The Что-is-null check guards прежние[0]. A remembered price is shown only when at least
         // one earlier record exists.
         var цена = форма.Число("Цена рынка за 1", прежние.FirstOrDefault().Что is null ? null : Показать(прежние[0].ЦенаЗаВес, знаков), подсказка: "15");
