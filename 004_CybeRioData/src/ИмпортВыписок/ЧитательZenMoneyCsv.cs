@@ -46,7 +46,7 @@ public sealed class ЧитательZenMoneyCsv : IЧитательВыписк�
             }
             string кат = Хвост(Поле(категория));
             string тт = Поле(точка), ком = Поле(коммент);
-            string откуд = Поле(откуда), кууда = Поле(куда);
+            string откуд = Поле(откуда), кудаТекст = Поле(куда);
             string время = Время(Поле(когда));
             string показ = string.Join(" · ", new[] { тт, ком }.Where(з => з.Length > 0));
             if (показ.Length == 0)
@@ -54,16 +54,16 @@ public sealed class ЧитательZenMoneyCsv : IЧитательВыписк�
 
             // A row with both amounts on two different accounts becomes a transfer pair. If both
             // accounts are the same, only the outcome side is kept and the income is dropped.
-            if (сумЗ > 0 && сумП > 0 && !string.Equals(откуд, кууда, StringComparison.OrdinalIgnoreCase))
+            if (сумЗ > 0 && сумП > 0 && !string.Equals(откуд, кудаТекст, StringComparison.OrdinalIgnoreCase))
             {
                 операции.Add(Опер(-сумЗ.Value, откуд, true));
-                операции.Add(Опер(сумП.Value, кууда, true));
+                операции.Add(Опер(сумП.Value, кудаТекст, true));
                 переводов++;
             }
             else if (сумЗ > 0)
                 операции.Add(Опер(-сумЗ.Value, откуд, false));
             else if (сумП > 0)
-                операции.Add(Опер(сумП.Value, кууда, false));
+                операции.Add(Опер(сумП.Value, кудаТекст, false));
             else
                 continue;
             // The period widens only for rows that produced an operation. Rows with both amounts
