@@ -326,12 +326,12 @@ public sealed class ЭкранПлана : Экран
             var двумяСоседями = верхний is not null && нижний is not null;
             // An upper neighbour takes row 0 and a lower one row 2. With only one neighbour, the
             // stair spans all three rows and is taller.
-            foreach (var (сосед, ковед) in new[] { (верхний, 0), (нижний, 2) })
+            foreach (var (сосед, рядЛестницы) in new[] { (верхний, 0), (нижний, 2) })
             {
                 if (сосед is null) continue;
                 var лестница = Лестница(сосед, двумяСоседями);
                 Grid.SetColumn(лестница, колонок);
-                if (двумяСоседями) Grid.SetRow(лестница, ковед);
+                if (двумяСоседями) Grid.SetRow(лестница, рядЛестницы);
                 else { Grid.SetRow(лестница, 0); Grid.SetRowSpan(лестница, 3); }
                 _комнаты.Children.Add(лестница);
             }
