@@ -990,12 +990,12 @@ public sealed class КарточкаСчёта : ObservableObject, IПолеСу
             if (частота == 0 && ВыплатаКаждыйДень) частота = -1; // «каждый день»
             // With -1 the day text is still passed on, but only when it is an integer from 1 to
             // 31; otherwise null.
-            var втт = _служба.ОформитьСтавку(итог.Запись!.Value, ставка, частота,
+            var итогСтавки = _служба.ОформитьСтавку(итог.Запись!.Value, ставка, частота,
                 частота == -1 ? (int.TryParse(ДеньНачисления.Trim(), out var д) && д is >= 1 and <= 31 ? д : (int?)null) : деньСтавки,
                 счётНачисленияПроцентов, _статьяНачисленияИд);
-            if (!втт.Удалось)
+            if (!итогСтавки.Удалось)
             {
-                Беда = string.Join(" ", втт.Возражения.Select(в => в.Текст));
+                Беда = string.Join(" ", итогСтавки.Возражения.Select(в => в.Текст));
                 return false;
             }
         }
