@@ -101,15 +101,15 @@ public static class ДиалогПравилСтатей
         {
             // Правило со словами, но без статьи ничего бы не ставило: диалог не закрывается,
             // пока статью не выберут или правило не уберут.
-            var беспустые = строки.FirstOrDefault(с => !string.IsNullOrWhiteSpace(с.Слова.Text) && с.Выбор.Статья == null);
+            var безСтатьи = строки.FirstOrDefault(с => !string.IsNullOrWhiteSpace(с.Слова.Text) && с.Выбор.Статья == null);
             // Rows with no words and no category are not blocked here. Only words without a
             // category keep the dialog open.
-            if (беспустые == null)
+            if (безСтатьи == null)
                 return;
             // Cancelling the primary click keeps the dialog open. The message then names the first
             // offending rule by its trimmed words.
             а.Cancel = true;
-            беда.Text = $"У правила «{беспустые.Слова.Text.Trim()}» не выбрана статья — выберите её или уберите правило (×).";
+            беда.Text = $"У правила «{безСтатьи.Слова.Text.Trim()}» не выбрана статья — выберите её или уберите правило (×).";
             беда.IsVisible = true;
         };
 
