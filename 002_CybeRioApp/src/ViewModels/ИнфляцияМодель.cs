@@ -318,14 +318,14 @@ public sealed class ИнфляцияМодель : ObservableObject
 		decimal множитель = точки.Aggregate(1m, (с, т) => с * (1m + т.ПроцентСотых / 10000m));
 		decimal изменение = (множитель - 1m) * 100m;
 		decimal вГод = ((decimal)Math.Pow((double)множитель, 1.0 / точки.Count) - 1m) * 100m;
-		string страки = точки.Count % 10 == 1 && точки.Count % 100 != 11 ? "год" : точки.Count % 10 is >= 2 and <= 4 && точки.Count % 100 is < 12 or > 14 ? "года" : "лет";
+		string летСловом = точки.Count % 10 == 1 && точки.Count % 100 != 11 ? "год" : точки.Count % 10 is >= 2 and <= 4 && точки.Count % 100 is < 12 or > 14 ? "года" : "лет";
 
 		// Each point is that year against the previous one. So the first point, say 2022, measures
 		// from 2021, and the text starts from the year before it.
 		Накопленное = $"С {точки[0].Год - 1} года цены корзины " +
 			(изменение >= 0 ? "выросли" : "снизились") + " " +
 			"на " + System.Math.Abs(изменение).ToString("0.#") + " % — в среднем " +
-			System.Math.Abs(вГод).ToString("0.#") + " % в год за " + точки.Count + " " + страки + ".";
+			System.Math.Abs(вГод).ToString("0.#") + " % в год за " + точки.Count + " " + летСловом + ".";
 
 		// По Росстату — только за годы, что есть в таблице выпуска.
 		int последний = Math.Min(точки[^1].Год, сВыпуска);
