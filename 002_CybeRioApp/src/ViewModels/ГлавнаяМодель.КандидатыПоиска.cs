@@ -36,7 +36,7 @@ public sealed partial class ГлавнаяМодель : ObservableObject
 
 		// Categories are matched on the whole string returned by путьСтатьи, not on a bare name.
 		var идыПодходящихСтатей = идыСтатей.Where(ы => Подходит(путьСтатьи(ы))).ToHashSet();
-		// Проект и магазин - текст, по которому тоже ищут (благодаря #272): сперва их идентификаторы.
+		// Проект и магазин - текст, по которому тоже ищут: сперва их идентификаторы.
 		var проектыСовпавшие = проекты.Where(п => п.Value.Contains(искомое, StringComparison.CurrentCultureIgnoreCase)).Select(п => п.Key).ToHashSet();
 		var магазиныСовпавшие = магазины.Where(м => м.Value.Contains(искомое, StringComparison.CurrentCultureIgnoreCase)).Select(м => м.Key).ToHashSet();
 		var папкиПодходящихСчетов = счета.Where(с => Подходит(с.Путь)).Select(с => с.Ид).ToHashSet();
@@ -181,7 +181,7 @@ public sealed partial class ГлавнаяМодель : ObservableObject
 	/// <param name="день">Чей заголовок нажали.</param>
 	public void ПереключитьДень(DateOnly день)
 	{
-		// Две свёрнутые группы другие: «Запланировано» и «Вперёд» спрятаны целиком (#284), дни лежат внутри,
+		// Две свёрнутые группы другие: «Запланировано» и «Вперёд» спрятаны целиком, дни лежат внутри,
 		// и развернуть отдельный день внутри свёрнутой группы не вышло бы.
 		if (день == ДеньПланов)
 		{

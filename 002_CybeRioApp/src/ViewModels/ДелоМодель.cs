@@ -11,7 +11,7 @@ using System.IO;
 
 namespace CybeRio.App.ViewModels;
 
-/// <summary>Сторона товара — <i>Товар</i> (<c>docs/спр.md §1</c>).</summary>
+/// <summary>Сторона товара — <i>Товар</i>.</summary>
 public sealed class ДелоМодель : ObservableObject
 {
     private readonly CybeRio.Data.Открытие.СессияБазы _сессия;

@@ -16,7 +16,7 @@ public static class КнигаСправки
     public const string ИмяФайла = "Справка.html";
     private const string Сайт = "https://site.example/cyberio/";
 
-    /// <summary>Сколько последних выпусков помнит книга справки (п.17.12): прежние живут на сайте.</summary>
+    /// <summary>Сколько последних выпусков помнит книга справки: прежние живут на сайте.</summary>
     public const int ВерсийВКниге = 5;
 
     /// <summary>Порядок разделов в книге и их якоря.</summary>
