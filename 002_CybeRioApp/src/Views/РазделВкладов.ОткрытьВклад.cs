@@ -6,7 +6,7 @@ using CybeRio.App.ViewModels;
 
 namespace CybeRio.App.Views;
 
-/// <summary>Раздел «Вклады» (п.9 ТЗ): таблица «Отчёт по вкладам» (§9.1).</summary>
+/// <summary>Раздел «Вклады»: таблица «Отчёт по вкладам».</summary>
 public partial class РазделВкладов : UserControl
 {
     public РазделВкладов()
@@ -15,7 +15,7 @@ public partial class РазделВкладов : UserControl
         // after the XAML has been loaded.
         AvaloniaXamlLoader.Load(this);
 
-        // Enter в строке-вкладе = нажатие «Открыть» (§9.1): вызывает тот же вход, что и кнопкой
+        // Enter в строке-вкладе = нажатие «Открыть»: вызывает тот же вход, что и кнопкой
         ТаблицаОтчёта.ОткрыватьПоEnter<СтрокаВклада>(список: this.FindControl<ListBox>("ТаблицаВкладов"),
             открыть: с => (DataContext as ВкладыМодель)?.Открыть(с));
         // The projected income table gets the same Enter handling, so pressing Enter on one of its
@@ -26,7 +26,7 @@ public partial class РазделВкладов : UserControl
             открыть: с => (DataContext as ВкладыМодель)?.Открыть(с));
     }
 
-    /// <summary>п.9.1: двойной щелчок по строке-вкладу открывает вклад.</summary>
+    /// <summary>Двойной щелчок по строке-вкладу открывает вклад.</summary>
     private void ОткрытьВклад(object? отправитель, TappedEventArgs аргументы)
     {
         // The row's type is checked before opening, so a tap on a control bound to some other data
@@ -38,7 +38,7 @@ public partial class РазделВкладов : UserControl
         }
     }
 
-    /// <summary>п.9.1: двойной щелчок по строке таблицы прогнозируемого дохода открывает вклад.</summary>
+    /// <summary>Двойной щелчок по строке таблицы прогнозируемого дохода открывает вклад.</summary>
     private void ОткрытьВкладДоходности(object? отправитель, TappedEventArgs аргументы)
     {
         if (отправитель is Control { DataContext: СтрокаВкладаДоходности строка }
@@ -48,7 +48,7 @@ public partial class РазделВкладов : UserControl
         }
     }
 
-    /// <summary>п.9.1: двойной щелчок по строке-банку открывает паспорт банка.</summary>
+    /// <summary>Двойной щелчок по строке-банку открывает паспорт банка.</summary>
     private void ОткрытьБанк(object? отправитель, TappedEventArgs аргументы)
     {
         if (отправитель is Control { DataContext: СтрокаБанка строка }
@@ -58,7 +58,7 @@ public partial class РазделВкладов : UserControl
         }
     }
 
-    /// <summary>п.9.1: кнопка ▸ в активном списке вкладов — то же, что Enter в строке.</summary>
+    /// <summary>Кнопка ▸ в активном списке вкладов — то же, что Enter в строке.</summary>
     private void ОткрытьВкладСтрелкой(object? отправитель, RoutedEventArgs аргументы)
     {
         // The row comes from the arrow button through СтрокаСтрелки; when it yields no deposit
@@ -71,8 +71,8 @@ public partial class РазделВкладов : UserControl
     }
 #if ПОВТОР // другая версия; построено: Названия_ШаблонаВкладов (РазделВкладов.cs), кнопка «Заполнить из названий» в РазделВкладов.axaml
 
-    /// <summary>п.9.1: «Заполнить из названий» ‖ = п.9.2 шаг 7 (локальная функция, без LLM).
-    /// Диалог подтверждает; после обновления пересоздаём вкладки от текущей даты (п.9.1).</summary>
+    /// <summary>«Заполнить из названий» (локальная функция, без LLM).
+    /// Диалог подтверждает; после обновления пересоздаём вкладки от текущей даты.</summary>
     private async void ЗаполнитьИзНазваний(object? отправитель, RoutedEventArgs аргументы)
     {
         // The handler is async void because it is an event handler, so an exception from the

@@ -13,7 +13,7 @@ using CybeRio.App.ViewModels;
 namespace CybeRio.App.Views;
 
 /// <summary>
-/// Раздел отчёта (<c>docs/atg-journal.md</c> §10): заголовок (со значком разворота и
+/// Раздел отчёта: заголовок (со значком разворота и
 /// итогом) и строки счетов группы. Минусовые суммы помечаются классом «минус».
 /// </summary>
 public partial class РазделОтчёта : UserControl
