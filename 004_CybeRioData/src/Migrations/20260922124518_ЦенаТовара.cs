@@ -5,9 +5,9 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace CybeRio.Data.Migrations
 {
     /// <summary>
-    ///v2.1 (этап 9): карточке товара — цена продажи.
+    ///v2.1: карточке товара — цена продажи.
     ///Это справочный номинал («почём в магазине»), не остаток: места и
-    /// движения этапа 5 не затрагиваются. null = цена ещё не указана.
+    /// движения не затрагиваются. null = цена ещё не указана.
     ///</summary>
     public partial class ЦенаТовара : Migration
     {

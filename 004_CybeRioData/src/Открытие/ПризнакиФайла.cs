@@ -21,7 +21,7 @@ public static class ПризнакиФайла
     /// <summary>Своё application_id — «HOMF».</summary>
     public const int КодПриложения = 0x484F4D46;
 
-    /// <summary>Сквозная версия схемы (DATA-01, DESIGN §4.1).</summary>
+    /// <summary>Сквозная версия схемы.</summary>
     public const int ВерсияСхемы = 55;
 
     /// <summary>Ключи таблицы Мета — явные, короткие, через наш код.</summary>
@@ -29,10 +29,10 @@ public static class ПризнакиФайла
     public const string КлючИдентификатораБазы = "ИдентификаторБазы";
     public const string КлючБазовойЕдиницы = "БазоваяЕдиница";
     public const string КлючЭтоДемо = "ЭтоДемо";
-    public const string КлючЧистоеЗакрытие = "ЧистоеЗакрытие";   // PUBLIC-34: признак чистого закрытия
+    public const string КлючЧистоеЗакрытие = "ЧистоеЗакрытие";   // признак чистого закрытия
     public const string КлючИмениБазы = "ИмяБазы";
 
-    /// <summary>Короткий отпечаток файла для сверки глазами (PUBLIC-75).</summary>
+    /// <summary>Короткий отпечаток файла для сверки глазами.</summary>
     /// <remarks>
     /// <para>Это зрительная проверка, а не защита: первые восемь шестнадцатеричных знаков SHA-256.</para>
     /// </remarks>
@@ -94,7 +94,7 @@ public static class ПризнакиФайла
     /// Целостность страниц — строками, которые нужно показать человеку дословно.
     /// </summary>
     /// <param name="полностью"><c>true</c> — <c>PRAGMA integrity_check</c> (после ненормального
-    /// закрытия, SAFE-52, PUBLIC-34); <c>false</c> — быстрая <c>PRAGMA quick_check</c>.</param>
+    /// закрытия); <c>false</c> — быстрая <c>PRAGMA quick_check</c>.</param>
     public static IReadOnlyList<string> ПроверитьЦелостность(SqliteConnection подключение, bool полностью = true)
     {
         var замечания = new List<string>();
