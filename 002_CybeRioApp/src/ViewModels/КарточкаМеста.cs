@@ -107,7 +107,7 @@ public sealed class КарточкаМеста : ObservableObject
 
         // The limit is 2 * 1024 * 1024 = 2097152 bytes of the prepared image, not of the original
         // file.
-        if (готовый.Length > 2 * 1024 * 1024)
+        if (готовый.Length > СлужбаТоваров.НаибольшаяКартинка)
         {
             Беда = "Картинка и уменьшенной больше двух мегабайт — возьмите другую.";
             return false;

@@ -297,7 +297,7 @@ public sealed partial class КарточкаСправочника : ObservableO
     {
         Беда = null;
         // The limit is 2,097,152 bytes. A file of exactly that size passes.
-        if (байты.Length > 2 * 1024 * 1024)
+        if (байты.Length > СлужбаСправочников.НаибольшийАватар)
         {
             Беда = "Картинка больше двух мегабайт. Это аватарка, а не фотоальбом — уменьшите её.";
             return false;

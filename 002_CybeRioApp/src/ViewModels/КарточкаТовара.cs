@@ -203,7 +203,7 @@ public sealed class КарточкаТовара : ObservableObject
         }
 
         // The limit applies to the prepared copy, not to the chosen file. 2 MB is 2 097 152 bytes.
-        if (копия.Length > 2 * 1024 * 1024)
+        if (копия.Length > СлужбаТоваров.НаибольшаяКартинка)
         {
             Беда = "Картинка и уменьшенной больше двух мегабайт — возьмите другую.";
             return false;

@@ -97,9 +97,9 @@ public sealed class СписокВложений : ObservableObject
             if (!fi.Exists) { Беда = "Файл не найден: " + путь; return false; }
             // The 20 MiB limit (20 × 1024 × 1024 bytes) is checked before reading, so an oversized
             // file is never loaded into memory.
-            if (fi.Length > 20971520L)
+            if (fi.Length > СлужбаВложений.НаибольшийРазмер)
             {
-                Беда = $"«{fi.Name}» — {СлужбаВложений.Размером(fi.Length)}, предел {СлужбаВложений.Размером(20971520L)}. Такие лучше держать рядом с базой, а не внутри.";
+                Беда = $"«{fi.Name}» — {СлужбаВложений.Размером(fi.Length)}, предел {СлужбаВложений.Размером(СлужбаВложений.НаибольшийРазмер)}. Такие лучше держать рядом с базой, а не внутри.";
                 return false;
             }
             if (fi.Length == 0)
