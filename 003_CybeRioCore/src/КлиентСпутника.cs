@@ -17,7 +17,7 @@ public static class КлиентСпутника
     /// подсетей) и собирает отклики в течение <paramref name="сколькоЖдать"/>.
     /// </summary>
     public static async Task<List<УстройствоОбмена>> Найти(
-        TimeSpan сколькоЖдать, int порт = 51873, CancellationToken отмена = default,
+        TimeSpan сколькоЖдать, int порт = ПротоколОбмена.Порт, CancellationToken отмена = default,
         Action<string>? журнал = null)
     {
         using var udp = new UdpClient { EnableBroadcast = true };
