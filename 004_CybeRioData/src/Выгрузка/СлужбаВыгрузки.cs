@@ -40,10 +40,10 @@ public sealed partial class СлужбаВыгрузки
                     "папка",
                     null,
                     null,
-                    вБазовой is { } итог ? (object)Целых(итог, знаковБазовой) : null,
+                    вБазовой is { } итог ? Целых(итог, знаковБазовой) : null,
                     null,
                     null,
-                    операции.Count == 0 ? null : (object)операции.Count,
+                    операции.Count == 0 ? null : операции.Count,
                     первая,
                     последняя,
                     счёт.Архивный ? "да" : null,
@@ -78,10 +78,10 @@ public sealed partial class СлужбаВыгрузки
                     ВидСчётаСловом(счёт.Вид),
                     Символ(счёт),
                     Целых(остаток, счёт),
-                    вБазовой is { } сумма ? (object)Целых(сумма, знаковБазовой) : null,
-                    приход == 0 ? null : (object)Целых(приход, счёт),
-                    расход == 0 ? null : (object)Целых(расход, счёт),
-                    операции.Count == 0 ? null : (object)операции.Count,
+                    вБазовой is { } сумма ? Целых(сумма, знаковБазовой) : null,
+                    приход == 0 ? null : Целых(приход, счёт),
+                    расход == 0 ? null : Целых(расход, счёт),
+                    операции.Count == 0 ? null : операции.Count,
                     первая,
                     последняя,
                     счёт.Архивный ? "да" : null,
@@ -110,7 +110,7 @@ public sealed partial class СлужбаВыгрузки
         /// <summary>
         /// Zero sums become empty cells rather than a printed 0.
         /// </summary>
-        internal object? FormatSigned(decimal с) => с == 0 ? null : (object)Целых(с, знаков);
+        internal object? FormatSigned(decimal с) => с == 0 ? null : Целых(с, знаков);
     }
 
     private sealed class ArticleRowWriter
@@ -150,7 +150,7 @@ public sealed partial class СлужбаВыгрузки
                 // takes precedence for every row.
                 строка.AddRange(суммы.Select(State.FormatGroupCell ??= State.FormatSigned));
                 decimal итог = суммы.Sum();
-                строка.AddRange([итог == 0 ? null : (object)Целых(итог, State.знаков), записи.Count, последняя, null]);
+                строка.AddRange([итог == 0 ? null : Целых(итог, State.знаков), записи.Count, последняя, null]);
                 a.лист.Строка(false, строка.ToArray());
             }
             foreach (var дочерняя in дочерние)
@@ -172,8 +172,8 @@ public sealed partial class СлужбаВыгрузки
             decimal всего = суммы.Sum();
             ячейки.AddRange(
             [
-                всего == 0 ? null : (object)Целых(всего, State.знаков),
-                записи.Count == 0 ? null : (object)записи.Count,
+                всего == 0 ? null : Целых(всего, State.знаков),
+                записи.Count == 0 ? null : записи.Count,
                 последняя,
                 статья.Архивная ? "да" : null,
             ]);
@@ -232,7 +232,7 @@ public sealed partial class СлужбаВыгрузки
 
                 var строка = new List<object?> { new string(' ', уровень * 3) + статья.Название };
                 foreach (decimal сумма in месяцы)
-                    строка.Add(сумма == 0 ? null : (object)Целых(сумма, знаков));
+                    строка.Add(сумма == 0 ? null : Целых(сумма, знаков));
                 строка.Add(Целых(всего, знаков));
                 // The child check ignores type, so a row can be marked as a group even when all
                 // its children belong to the other type.
@@ -257,7 +257,7 @@ public sealed partial class СлужбаВыгрузки
                     {
                         var безУточнения = new List<object?> { new string(' ', (уровень + 1) * 3) + "без уточнения" };
                         foreach (decimal сумма in свои)
-                            безУточнения.Add(сумма == 0 ? null : (object)Целых(сумма, знаков));
+                            безУточнения.Add(сумма == 0 ? null : Целых(сумма, знаков));
                         безУточнения.Add(Целых(свои.Sum(), знаков));
                         a.лист.Строка(false, безУточнения.ToArray());
                     }
