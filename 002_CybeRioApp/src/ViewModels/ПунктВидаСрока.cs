@@ -79,11 +79,11 @@ public sealed partial class КарточкаСрока : ObservableObject
             {
                 var (месяцев, км, вДнях) = value.Вид switch
                 {
-                    ВидСрока.Гососмотр or ВидСрока.КпэмоТО or ВидСрока.Налог => ((int?)12, (int?)null, false),
-                    ВидСрока.ЗаменаМасла => ((int?)12, (int?)15000, false),
-                    ВидСрока.СезоннаяРезина or ВидСрока.МалыйСервис => ((int?)6, (int?)null, false),
-                    ВидСрока.Страховка or ВидСрока.Техосмотр => ((int?)12, (int?)null, false),
-                    ВидСрока.Патент or ВидСрока.ЕдиныйНалог => ((int?)30, (int?)null, true),
+                    ВидСрока.Гососмотр or ВидСрока.КпэмоТО or ВидСрока.Налог => (12, null, false),
+                    ВидСрока.ЗаменаМасла => (12, 15000, false),
+                    ВидСрока.СезоннаяРезина or ВидСрока.МалыйСервис => (6, null, false),
+                    ВидСрока.Страховка or ВидСрока.Техосмотр => (12, null, false),
+                    ВидСрока.Патент or ВидСрока.ЕдиныйНалог => (30, null, true),
                     _ => ((int?)null, (int?)null, false),
                 };
                 // An empty string means "no value", matching how Число reads an empty field.
