@@ -40,7 +40,6 @@ public static class РисункиХранилища
     {
         const double с = 48.0;
         double L = p.Len * с;
-        var ink = п.Кисть("ink");
         var линия = Перо(п.Кисть("line"), 1.6);
 
         if (p.Вид is "монеты" or "копейки") { Монеты(dc, p, п, с, L, линия); return; }
@@ -163,7 +162,6 @@ public static class РисункиХранилища
 
     private static void Витрина(DrawingContext dc, Палитра п, Pen o)
     {
-        var ink = п.Кисть("ink");
         var line = п.Кисть("line");
         dc.DrawGeometry(п.Кисть("wood"), o,
             Г("M6 22 v-9 a10 10 0 0 1 10-10 h16 a10 10 0 0 1 10 10 v9 M9 34 h30"));
@@ -176,7 +174,6 @@ public static class РисункиХранилища
 
     private static void Мешок(DrawingContext dc, Палитра п, Pen o, double cx, double yb)
     {
-        var ink = п.Кисть("ink");
         var line = п.Кисть("line");
         dc.DrawGeometry(п.Кисть("wood"), o,
             Г(И($"M{cx} {yb - 30} c-10 3 -14 10 -14 18 c0 8 6 12 14 12 c8 0 14 -4 14 -12 c0 -8 -4 -15 -14 -18z")));
