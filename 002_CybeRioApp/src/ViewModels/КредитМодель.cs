@@ -637,7 +637,7 @@ public sealed class КредитМодель : ObservableObject
 
     public ДанныеКредита? Собрать()
     {
-        string? беда = null;
+        string? беда;
         ПараметрыКредита? параметры = null;
         if (Название.Trim().Length == 0)
         {

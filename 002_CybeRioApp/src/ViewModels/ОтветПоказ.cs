@@ -105,7 +105,7 @@ public sealed class ПроведениеСценария : ObservableObject
     {
         беда = null;
         var словарь = new Dictionary<string, decimal>(StringComparer.OrdinalIgnoreCase);
-        string? ошибка = null;
+        string? ошибка;
         foreach (var ответ in Ответы)
         {
             // Answers are evaluated in display order, and each result is added before the next, so

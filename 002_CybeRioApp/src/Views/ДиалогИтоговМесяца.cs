@@ -65,7 +65,7 @@ public partial class ДиалогИтоговМесяца : UserControl
     private async void Печать(object? отправитель, RoutedEventArgs _)
     {
         if (Модель is not { } итоги) return;
-        string? беда = null;
+        string? беда;
         try
         {
             string папка = Path.Combine(Path.GetTempPath(), "CybeRio");
