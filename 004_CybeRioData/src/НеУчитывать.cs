@@ -48,14 +48,14 @@ public static class НеУчитывать
             .Join(база.Операции.AsNoTracking(), р => р.ОперацияИд, о => о.Ид, (р, о) => new { р, о })
             .Where(h => h.о.Дата >= с && h.о.Дата <= по && (h.о.Вид == ВидОперации.Расход || h.о.Вид == ВидОперации.Доход)
                         && h.р.Примечание != null && h.р.Примечание.Contains("#"))
-            .Select(h => new { ОперацияИд = h.р.ОперацияИд, h.р.Примечание, Сумма = (long)h.р.Сумма }).ToList()
+            .Select(h => new { ОперацияИд = h.р.ОперацияИд, h.р.Примечание, Сумма = h.р.Сумма }).ToList()
             .Where(р => !итог.ContainsKey(р.ОперацияИд) && ЕстьМетка(р.Примечание)).ToList();
         // Lines of entries already excluded whole were dropped above, so their share stays 1. With
         // no lines left, the totals query is skipped.
         if (строки.Count == 0) return итог;
         var ид = строки.Select(р => р.ОперацияИд).Distinct().ToList();
         var записи = база.Разбиения.AsNoTracking().Where(р => ид.Contains(р.ОперацияИд))
-            .GroupBy(р => р.ОперацияИд).Select(г => new { Ид = г.Key, Сумма = (long)г.Sum(р => р.Сумма), Строк = г.Count() })
+            .GroupBy(р => р.ОперацияИд).Select(г => new { Ид = г.Key, Сумма = г.Sum(р => р.Сумма), Строк = г.Count() })
             .ToDictionary(г => г.Ид);
         foreach (var помеченные in строки.GroupBy(р => р.ОперацияИд))
         {

@@ -140,7 +140,7 @@ public sealed class СлужбаРазбораСтатьи
             var вБазовой = _курсы.ВБазовой(x.Сумма, курс, x.Дата);
             // Amounts the rate service can't convert are skipped.
             if (вБазовой is null) continue;
-            var суммаВБазовой = знак * (long)Деньги.ДоМинорной(вБазовой.Value);
+            var суммаВБазовой = знак * Деньги.ДоМинорной(вБазовой.Value);
             // A shop takes the place over a contact when both are set.
             var место = x.МагазинИд ?? x.КонтактИд;
             // за год до периода — только чтобы сравнить месяцы с прошлым годом, не считается

@@ -234,9 +234,9 @@ public static class ОсмотрParadox
             return new Заголовок(
                 recordSize, headerSize, blockSize,
                 (int)BinaryPrimitives.ReadUInt32LittleEndian(д.AsSpan(6)),
-                (int)BinaryPrimitives.ReadUInt16LittleEndian(д.AsSpan(10)),
-                (int)BinaryPrimitives.ReadUInt16LittleEndian(д.AsSpan(14)),
-                (int)BinaryPrimitives.ReadUInt16LittleEndian(д.AsSpan(16)),
+                BinaryPrimitives.ReadUInt16LittleEndian(д.AsSpan(10)),
+                BinaryPrimitives.ReadUInt16LittleEndian(д.AsSpan(14)),
+                BinaryPrimitives.ReadUInt16LittleEndian(д.AsSpan(16)),
                 BinaryPrimitives.ReadUInt32LittleEndian(д.AsSpan(СмещениеСчётчика)),
                 ключ, драйвер, поле);
         }
