@@ -259,7 +259,7 @@ public sealed class ВоронкаУсловия : ObservableObject
             || вид.Length == 2 && (!int.TryParse(вид[1], out точность) || точность is < 0 or > 8)
             || !long.TryParse(части[1], out var multiU)
             || !long.TryParse(части[2], out var maxU)
-            || !Enum.IsDefined(typeof(ВидУсловия), (int)номер))
+            || !Enum.IsDefined(typeof(ВидУсловия), номер))
             return;
 
         var видСохранённого = (ВидУсловия)номер;

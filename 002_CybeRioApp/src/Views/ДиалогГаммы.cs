@@ -369,7 +369,7 @@ public static class ДиалогГаммы
             var ряд = new Grid { ColumnDefinitions = new ColumnDefinitions("56,*,90"), Height = 24 };
             ряд.Children.Add(new Border { Child = new TextBlock { Text = дата, FontSize = 12, VerticalAlignment = VerticalAlignment.Center, Foreground = Кисть("ТекстТусклый"), Margin = new Thickness(4, 0) }, CornerRadius = new CornerRadius(4), Background = выходной ? new SolidColorBrush(Схемы.ПилюляВыходного(п)) : Brushes.Transparent, VerticalAlignment = VerticalAlignment.Center });
             // The date border is the first child added, so index 0 refers to it.
-            Grid.SetColumn((Control)ряд.Children[0], 0);
+            Grid.SetColumn(ряд.Children[0], 0);
             var ст = new TextBlock { Text = статья, FontSize = 12.5, VerticalAlignment = VerticalAlignment.Center, Foreground = Кисть("Текст"), Margin = new Thickness(6, 0) };
             Grid.SetColumn(ст, 1);
             ряд.Children.Add(ст);

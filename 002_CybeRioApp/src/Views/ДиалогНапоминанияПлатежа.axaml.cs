@@ -29,7 +29,7 @@ public partial class ДиалогНапоминанияПлатежа : UserCont
             CloseButtonText = "Отмена",
             DefaultButton = FAContentDialogButton.Primary,
         };
-        ((Control)диалог).Resources["ContentDialogMaxWidth"] = 560d;
+        диалог.Resources["ContentDialogMaxWidth"] = 560d;
         диалог.PrimaryButtonClick += (_, событие) => { var отсрочка = событие.GetDeferral(); событие.Cancel = !модель.Сохранить(); отсрочка.Complete(); };
 
         var результат = откуда is null

@@ -32,7 +32,7 @@ public partial class ПанельВида : UserControl
         // Without a given TopLevel the dialog picks its own host.
         var но = над == null
             ? await диалог.ShowAsync()
-            : await диалог.ShowAsync((TopLevel)над);
+            : await диалог.ShowAsync(над);
         // Nothing is applied before this check, so cancelling leaves the current view untouched.
         if (но != FAContentDialogResult.Primary) return false;
         мастер.Применить();
