@@ -110,8 +110,6 @@ public sealed partial class СлужбаИтоговМесяца
         var сроки = dbContext.Сроки.AsNoTracking()
             .Where(с2 => !с2.Архивный && с2.ДействуетДо != null)
             .ToList()
-            .Where(с2 => (с2.ОтложеноДо is { } отл && отл > с2.ДействуетДо!.Value ? отл : с2.ДействуетДо!.Value) is var дата
-                && дата >= с && дата <= по)
             .Where(с2 => с2.Вид == ВидСрока.План || с2.Вид == ВидСрока.Цель ||
                 с2.Вид == ВидСрока.Отпуск || (с2.Сумма ?? 0) > 0);
         foreach (var с2 in сроки)
@@ -119,6 +117,7 @@ public sealed partial class СлужбаИтоговМесяца
             // A postponement applies only if it is later than the deadline.
             DateOnly срок = с2.ОтложеноДо is { } от && от > с2.ДействуетДо!.Value
                 ? от : с2.ДействуетДо!.Value;
+            if (срок < с || срок > по) continue;
             // With an account, the sum is converted from that account's unit; without one, it is
             // used as stored, and a failed conversion leaves no amount.
             long? сумма = с2.Сумма is > 0 && с2.СчётИд is { } сч && счетаПлана.TryGetValue(сч, out var ед)

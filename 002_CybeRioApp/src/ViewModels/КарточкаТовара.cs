@@ -287,10 +287,10 @@ public sealed class КарточкаТовара : ObservableObject
     /// </summary>
     private void СобратьРодителей(КонтекстБазы база, Guid? свой)
     {
-        var все = база.Товары.AsNoTracking().Where(т => !т.Архивный).ToList();
-        var поИд = все.ToDictionary(т => т.Ид);
         // The branch is traced through every product, archived ones included.
         var всеПоИд = база.Товары.AsNoTracking().ToDictionary(т => т.Ид);
+        var все = всеПоИд.Values.Where(т => !т.Архивный).ToList();
+        var поИд = все.ToDictionary(т => т.Ид);
 
         Родители.Clear();
         // null — верхний уровень
