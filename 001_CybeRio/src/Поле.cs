@@ -61,8 +61,9 @@ public sealed class Поле
     /// <summary>На что упрётся: толкаемые и обратимые уходят, остальное стоит</summary>
     bool Толкаемый(Предмет q) => q.Слово || Есть(q, "Груз") || Есть(q, "Прицеп");
 
-    /// <summary>Шаг предмета и всего, что на его пути. false — стена или не пустить</summary>
-    bool Шагнуть(Предмет o, int dx, int dy, Событие ev)
+    /// <summary>Шаг предмета и всего, что на его пути. false — стена или не пустить.
+    /// идут — кого толкнём; сдвигаем их по разу и лишь тогда, когда пускают всех</summary>
+    bool Шагнуть(Предмет o, int dx, int dy, Событие ev, HashSet<Предмет>? идут = null)
     {
         int tx = o.X + dx, ty = o.Y + dy;
         if (tx < 0 || ty < 0 || tx >= Тема.Поле.Ширина || ty >= Тема.Поле.Высота) return false;
@@ -73,9 +74,10 @@ public sealed class Поле
             if (Есть(q, "Стоп")) return false;
             if (Есть(q, "Пост") && !Есть(o, "Допуск")) { if (!o.Слово) ev.Замок = (o.Имя, q.Id); return false; }
         }
-        foreach (var q in на.Where(Толкаемый)) if (!Шагнуть(q, dx, dy, ev)) return false;
-        o.X = tx;
-        o.Y = ty;
+        var все = идут ?? [];
+        if (!все.Add(o)) return true;
+        foreach (var q in на.Where(Толкаемый)) if (!Шагнуть(q, dx, dy, ev, все)) return false;
+        if (идут is null) foreach (var q in все) { q.X += dx; q.Y += dy; }
         return true;
     }
 

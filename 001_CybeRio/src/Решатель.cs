@@ -219,7 +219,8 @@ public static class Решатель
         var pos0 = objs.ToDictionary(o => o, o => (o.X, o.Y));
         var толкнуты = new HashSet<Предмет>();
         bool Толкаемый(Предмет q) => q.Слово || rules.Есть(q, "Груз") || rules.Есть(q, "Прицеп");
-        bool Проходим(Предмет o, int mdx, int mdy)
+        // идут — кого толкнём; сдвигаем их по разу и лишь тогда, когда пускают всех
+        bool Проходим(Предмет o, int mdx, int mdy, HashSet<Предмет>? идут = null)
         {
             int nx = o.X + mdx, ny = o.Y + mdy;
             if (nx < 0 || ny < 0 || nx >= т.Поле.Ширина || ny >= т.Поле.Высота) return false;
@@ -233,14 +234,20 @@ public static class Решатель
                     if (rules.Есть(q, "Пост") && !rules.Есть(o, "Допуск")) return false;
                 }
             }
+            var все = идут ?? new HashSet<Предмет>();
+            if (!все.Add(o)) return true;
             foreach (var q in тут)
-                if (Толкаемый(q) && !Проходим(q, mdx, mdy)) return false;
-            at[(o.X, o.Y)].Remove(o);
-            if (!at.TryGetValue((nx, ny), out var dst))
-                at[(nx, ny)] = dst = new List<Предмет>();
-            dst.Add(o);
-            o.X = nx;
-            o.Y = ny;
+                if (Толкаемый(q) && !Проходим(q, mdx, mdy, все)) return false;
+            if (идут == null)
+                foreach (var q in все)
+                {
+                    at[(q.X, q.Y)].Remove(q);
+                    if (!at.TryGetValue((q.X + mdx, q.Y + mdy), out var dst))
+                        at[(q.X + mdx, q.Y + mdy)] = dst = new List<Предмет>();
+                    dst.Add(q);
+                    q.X += mdx;
+                    q.Y += mdy;
+                }
             return true;
         }
         // толчок: за сдвинутым предметом тянутся стоящие позади него
