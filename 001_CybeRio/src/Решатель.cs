@@ -80,7 +80,7 @@ public static class Решатель
         while (pq.TryDequeue(out var key, out var g))
         {
             if (g > dist[key]) continue;
-            if (best is { g: var bg } && g >= bg) break;
+            if (best is { g: var bg } && (g >= bg || dist.Count > предел)) break;
             var os = Разобрать(key);
             var rules = РазборСКешем(т, os, rulesCache);
             var ты = os.Where(o => rules.Есть(o, "Я")).ToList();
@@ -148,7 +148,7 @@ public static class Решатель
                         dist[nk] = ng;
                         parent[nk] = (key, cp.Item2 + h);
                         pq.Enqueue(nk, ng);
-                        if (dist.Count > предел) return (null, dist.Count);
+                        if (dist.Count > предел && best == null) return (null, dist.Count);
                     }
                 }
         }
