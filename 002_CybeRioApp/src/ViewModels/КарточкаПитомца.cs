@@ -359,7 +359,7 @@ public sealed partial class КарточкаПитомца : CommunityToolkit.Mv
     public string? Беда { get => _беда; private set { SetProperty(ref _беда, value); OnPropertyChanged(nameof(ЕстьБеда)); } }
     public bool ЕстьБеда => _беда != null;
 
-    /// <summary>Созданный или изменённый питомец (заполняется после успеха).</summary>
+    /// <summary>Созданный или изменённый питомец (заполняется, как только он записан).</summary>
     public Guid? Записан { get; private set; }
 
     /// <summary>Разбор веса: «38 г», «1,2 кг» или «4,8» без значка.</summary>
@@ -395,7 +395,9 @@ public sealed partial class КарточкаПитомца : CommunityToolkit.Mv
             Рождение != null ? DateOnly.FromDateTime(Рождение.Value) : null,
             Примерно, _окрас, Чип,
             КлиникаВыбор.Ид, Math.Max(1, головы),
-            ВыбиратьПроект ? ПроектВыбор.Ид : null,
+            // A retry after a failed later step keeps the project that the first save created.
+            ВыбиратьПроект ? ПроектВыбор.Ид : Записан is { } был
+                ? _база.Питомцы.AsNoTracking().Where(п => п.Ид == был).Select(п => п.ПроектИд).FirstOrDefault() : null,
             Примечание);
 
         long? ценаЗанятия = null;
@@ -413,9 +415,12 @@ public sealed partial class КарточкаПитомца : CommunityToolkit.Mv
         { Беда = "День поступления ещё не наступил — проверьте дату."; return false; }
 
         var служба = new СлужбаПитомцев(_база);
-        var итог = _правим is { } ид
+        var итог = (_правим ?? Записан) is { } ид
             ? служба.Изменить(ид, данные)
             : служба.Создать(данные, ЗавестиПроект, _роль);
+        // Kept at once, so a retry after a later step fails edits this pet instead of creating a
+        // second one.
+        if (итог.Удалось) Записан = итог.Запись;
 
         // Intake and lesson details need the record id, so they are written only after create or
         // edit has succeeded.
