@@ -31,7 +31,11 @@ public partial class КарточкаСправочника : UserControl
             FileTypeFilter = [new("Картинка") { Patterns = ["*.png", "*.jpg", "*.jpeg", "*.bmp", "*.gif", "*.webp"] }],
         });
         if (файлы.Count > 0 && файлы[0].TryGetLocalPath() is { } путь)
-            модель.ПоставитьАватар(await System.IO.File.ReadAllBytesAsync(путь));
+        {
+            // Запертый или нечитаемый файл называем, а не роняем программу.
+            try { модель.ПоставитьАватар(await System.IO.File.ReadAllBytesAsync(путь)); }
+            catch (Exception беда) { await Занятость.Сказать(this, "Не получилось", "Картинка не открылась: " + беда.Message); }
+        }
     }
 
     private void УбратьАватар(object? о, RoutedEventArgs а) => Модель?.УбратьАватар();

@@ -728,8 +728,8 @@ public partial class КарточкаСправочника : UserControl
     }
 
     /// <summary>
-    /// This is an async void event handler, so any exception from the picker, the file read or the
-    /// compression is not returned to a caller.
+    /// This is an async void event handler, so an exception here reaches no caller; a failed file
+    /// read or compression is caught and told to the user.
     /// </summary>
     private async void ВыбратьАватар(object? источник, RoutedEventArgs e)
     {
@@ -750,8 +750,9 @@ public partial class КарточкаСправочника : UserControl
         string? путь = файлы.Count > 0 ? файлы[0].TryGetLocalPath() : null;
         if (путь is null) return;
         // The file bytes pass through Картинки.Сжать before they reach the view model, so Аватар
-        // only ever receives its result.
-        карточка.Аватар = await Картинки.Сжать(await File.ReadAllBytesAsync(путь));
+        // only ever receives its result. A file that cannot be read or decoded is told to the user.
+        try { карточка.Аватар = await Картинки.Сжать(await File.ReadAllBytesAsync(путь)); }
+        catch (Exception беда) { await Занятость.Сказать(this, "Не получилось", "Картинка не открылась: " + беда.Message); }
     }
 
     private void УбратьАватар(object? источник, RoutedEventArgs e)
