@@ -724,7 +724,7 @@ public partial class КарточкаСправочника : UserControl
     private void СнятьЗначок(object? источник, RoutedEventArgs e)
     {
         if (DataContext is КарточкаЦены карточка)
-            карточка.Цвет = null;
+            карточка.Значок = null;
     }
 
     /// <summary>
