@@ -116,8 +116,8 @@ public partial class РазделСценариев : UserControl
         Grid.SetColumn(убрать, 3);
         убрать.Classes.Add("мини");
         убрать.Click += УбратьВопрос;
-        // An empty Binding puts the row's own data item into Tag.
-        убрать.Bind(TagProperty, new Binding());
+        // Tag carries the question's variable name, the string УбратьВопрос passes to the view model.
+        убрать.Bind(TagProperty, new Binding("Переменная"));
         ToolTip.SetTip(убрать, "Убрать вопрос");
         var крестик = new Значок { Размер = 11, Что = Значки.Крестик };
         крестик.Bind(Значок.КистьProperty, new DynamicResourceExtension("ТекстТусклый"));
