@@ -99,7 +99,7 @@ public partial class РазделРеестра : UserControl
             TextTrimming = TextTrimming.CharacterEllipsis,
         };
         колонкаНазвания.Children.Add(наАрхив);
-        наАрхив.Bind(TextBlock.TextProperty, new Binding("Archive"));
+        наАрхив.Bind(TextBlock.TextProperty, new Binding("Название"));
         // The same IsArchived flag drives both the archive icon and this dimming, so the two stay
         // in step.
         наАрхив.BindClass("тускло", new Binding("IsArchived"), null);
