@@ -341,7 +341,9 @@ public static partial class РазборЧекаПисьма
     private static long? Сумма(string текст)
     {
         var чисто = текст.Trim().TrimStart('=').Replace('\u00A0', ' ').Replace('\u202F', ' ')
-            .Replace(" ", string.Empty).Replace(',', '.');
+            .Replace(" ", string.Empty);
+        // Запятая перед точкой — разделитель тысяч («1,599.50»), иначе — дробная часть.
+        чисто = чисто.IndexOf(',') < чисто.IndexOf('.') ? чисто.Replace(",", string.Empty) : чисто.Replace(',', '.');
         if (чисто.Length == 0 || !ЧислоЦеликом().IsMatch(чисто))
             return null;
         return decimal.TryParse(чисто, NumberStyles.Float, CultureInfo.InvariantCulture, out var рубли)
@@ -584,7 +586,7 @@ public static partial class РазборЧекаПисьма
     [GeneratedRegex(@"^(\d{1,3}):\s*(.*\p{L}.*)$")]
     private static partial Regex ПозицияБлоком();
 
-    [GeneratedRegex(@"^(\d+(?:[.,]\d+)?)\s*([^\d\s]*)\s*[xхX×*]\s*(\d[\d\s]*(?:[.,]\d+)?)(?:\s*=\s*[\d\s.,]+)?$")]
+    [GeneratedRegex(@"^(\d+(?:[.,]\d+)?)\s*([^\d\s]*)\s*[xхX×*]\s*(\d[\d\s,]*(?:[.,]\d+)?)(?:\s*=\s*[\d\s.,]+)?$")]
     private static partial Regex КолХЦена();
 
     [GeneratedRegex(@"^(ООО|АО|ПАО|ЗАО|ИП|ОБЩЕСТВО|АКЦИОНЕРНОЕ|ПУБЛИЧНОЕ|ИНДИВИДУАЛЬНЫЙ)(?!\p{L})", RegexOptions.IgnoreCase)]
