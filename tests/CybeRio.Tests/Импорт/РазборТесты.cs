@@ -174,6 +174,7 @@ public sealed class РазборТесты : IDisposable
 
     [Theory]
     [InlineData("Объем")]
+    [InlineData("Объём")]
     public void КвитанцияЖСК_ОбъёмСвоимСтолбцом(string подпись)
     {
         СтрокаPdf Строка(double y, params (string, double)[] слова) => new(y, слова.Select(с => new СловоPdf(с.Item1, с.Item2, с.Item2 + 20)).ToList());
