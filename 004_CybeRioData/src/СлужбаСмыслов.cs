@@ -244,10 +244,10 @@ public sealed partial class СлужбаСмыслов
             .Select(с => с.Путь).ToList();
         if (кучи.Count == 0) return new HashSet<Guid>();
 
-        // A match must be the root path itself or the root path followed by "/". For example,
-        // "Дом" matches "Дом/Свет" but not "Домик".
+        // Paths end in "/", so a root's path is a prefix of each path in its branch and of no
+        // other.
         return dbContext.Статьи.AsNoTracking().Select(с => new { с.Ид, с.Путь }).ToList()
-            .Where(с => кучи.Any(к => с.Путь == к || с.Путь.StartsWith(к + "/", StringComparison.Ordinal)))
+            .Where(с => кучи.Any(к => с.Путь == к || с.Путь.StartsWith(к, StringComparison.Ordinal)))
             .Select(с => с.Ид).ToHashSet();
     }
 
