@@ -196,12 +196,12 @@ public sealed class КриваяМеры : Control
 
 		// Границы мер — пунктирные вертикали, слева направо. Подпись у вертикали, стоящей ближе 64
 		// к предыдущей подписанной, не рисуется, чтобы подписи не наезжали друг на друга.
-		var метки = картина.Линии.Where(л => л.КакЖили || л.Первая).ToList();
+		var метки = картина.Линии.Where(л => (л.КакЖили || л.Первая) && л.Граница is not null).ToList();
 		double? прежняя = null;
 		foreach (var метка in метки.OrderBy(л => л.Граница))
 		{
-			// Граница is force-read as non-null here; only lines that are the actual one or the
-			// first plan get a dashed boundary.
+			// Only lines that are the actual one or the first plan get a dashed boundary, and only
+			// when there is income to fall: without it Граница is null and no boundary is drawn.
 			double y = X(поле, (double)метка.Граница!);
 			Color цветМетки = метка.КакЖили ? текстЦвет : метка.Цвет;
 			// Тонкий донный — чтобы было видно, до какого падения смысл ещё сохраняется, а дальше жизнь

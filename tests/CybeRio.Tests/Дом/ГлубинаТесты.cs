@@ -1,4 +1,8 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless;
 using CybeRio.App.ViewModels;
+using CybeRio.App.Views;
 using CybeRio.Core;
 using CybeRio.Core.Сущности;
 using CybeRio.Data;
@@ -7,6 +11,7 @@ using Xunit;
 
 namespace CybeRio.Tests.Дом;
 
+[Collection("Окна")]
 public sealed class ГлубинаТесты : БазаСНабором
 {
     private static readonly DateOnly Сегодня = DateOnly.FromDateTime(DateTime.Today);
@@ -175,6 +180,26 @@ public sealed class ГлубинаТесты : БазаСНабором
         using var чтение = _сессия.СоздатьКонтекст();
         var доли = new СлужбаСмыслов(чтение).Доли(new(Сегодня.Year, 1, 1), new(Сегодня.Year, 12, 31));
         Assert.Equal((700L, 700L), (доли.Кучи, доли.Неразнесено));
+    }
+
+    /// <summary>«Мера» без дохода в записях: у линий нет границы, и раздел всё равно рисуется.</summary>
+    [Fact]
+    public async Task Мера_без_дохода_рисуется()
+    {
+        using (var база = _сессия.СоздатьКонтекст())
+            for (var м = 0; м < 4; м++)
+                new СлужбаОпераций(база).ЗаписатьРасход(Сегодня.AddMonths(-м), база.Счета.Single(с => с.Название == "Карта").Ид,
+                    [new СтрокаВвода(Статья(база, "Продукты домой"), 30000)]);
+        using var сеанс = HeadlessUnitTestSession.StartNew(typeof(Application));
+        await сеанс.Dispatch(() =>
+        {
+            var модель = new ГлубинаМодель(_сессия);
+            модель.Перечитать();
+            модель.ЗавестиНабор(НаборСмыслов.Четыре);
+            модель.ЭтоМера = true;
+            new Window { Content = new РазделГлубины { DataContext = модель } }.Show();
+            AvaloniaHeadlessPlatform.ForceRenderTimerTick();
+        }, CancellationToken.None);
     }
 
     /// <summary>Погода: трата из кассы класса (её счёт вне итогов) в поток погоды не входит.</summary>
