@@ -1,3 +1,4 @@
+using CybeRio.Core;
 using CybeRio.Core.Сущности;
 using Microsoft.EntityFrameworkCore;
 
@@ -244,10 +245,8 @@ public sealed partial class СлужбаСмыслов
             .Select(с => с.Путь).ToList();
         if (кучи.Count == 0) return new HashSet<Guid>();
 
-        // Paths end in "/", so a root's path is a prefix of each path in its branch and of no
-        // other.
         return dbContext.Статьи.AsNoTracking().Select(с => new { с.Ид, с.Путь }).ToList()
-            .Where(с => кучи.Any(к => с.Путь == к || с.Путь.StartsWith(к, StringComparison.Ordinal)))
+            .Where(с => кучи.Any(к => Путь.ВходитВ(с.Путь, к)))
             .Select(с => с.Ид).ToHashSet();
     }
 

@@ -105,11 +105,11 @@ namespace CybeRio.Data
 				{
 					var статья = статьи[строка.СтатьяИд!.Value];
 
-					// A row is skipped when another row of the same period has an article whose
-					// Item1 (a path ending in "/") starts with this one's. Only the deepest rows
-					// count, so a parent and its child are never both added.
+					// A row is skipped when another row of the same period has an article in this
+					// one's branch (Item1 is the path). Only the deepest rows count, so a parent and
+					// its child are never both added.
 					if (строкиСоСтатьёй.Any(д => д.СтатьяИд != строка.СтатьяИд
-					        && статьи[д.СтатьяИд!.Value].Item1.StartsWith(статья.Item1, StringComparison.Ordinal))) continue;
+					        && Путь.ВходитВ(статьи[д.СтатьяИд!.Value].Item1, статья.Item1))) continue;
 
 					var план = строка.ПланСумма * экстраполяция;
 					if (статья.Тип == ТипСтатьи.Доход)

@@ -187,7 +187,7 @@ public sealed partial class ЧитательБеларусбанкPdf : IЧит�
             .ToList();
 
         return new РазобраннаяВыписка(Банк, счёт,
-            datePeriodStart ?? (операции.Count > 0 ? операции.Min(о => о.Дата) : (DateOnly?)null), datePeriodEnd, операции, след, замеченное)
+            datePeriodStart ?? операции.Min(о => (DateOnly?)о.Дата), datePeriodEnd, операции, след, замеченное)
         {
             ВходящийОстаток = цепочкаОстатковСходится ? началоПериода : null,
             ИсходящийОстаток = цепочкаОстатковСходится ? конецПериода : null,
